@@ -1,0 +1,8 @@
+namespace BeautifyEffect
+{
+	public enum BEAUTIFY_BLINK_STYLE
+	{
+		Cutscene,
+		Human
+	}
+}

@@ -1,0 +1,8 @@
+namespace BeautifyEffect
+{
+	public enum BEAUTIFY_BOKEH_COMPOSITION
+	{
+		Integrated,
+		Separated
+	}
+}

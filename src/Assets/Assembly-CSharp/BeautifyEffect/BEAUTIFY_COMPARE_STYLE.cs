@@ -1,0 +1,9 @@
+namespace BeautifyEffect
+{
+	public enum BEAUTIFY_COMPARE_STYLE
+	{
+		FreeAngle,
+		VerticalLine,
+		SameSide
+	}
+}

@@ -1,0 +1,8 @@
+namespace BeautifyEffect
+{
+	public enum BEAUTIFY_OUTLINE_STAGE
+	{
+		BeforeBloom,
+		AfterBloom = 10
+	}
+}

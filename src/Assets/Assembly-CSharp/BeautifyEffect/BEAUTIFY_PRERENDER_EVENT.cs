@@ -1,0 +1,8 @@
+namespace BeautifyEffect
+{
+	public enum BEAUTIFY_PRERENDER_EVENT
+	{
+		OnPreCull,
+		OnPreRender
+	}
+}

@@ -1,0 +1,9 @@
+namespace BeautifyEffect
+{
+	public enum BEAUTIFY_QUALITY
+	{
+		BestQuality,
+		BestPerformance,
+		Basic
+	}
+}

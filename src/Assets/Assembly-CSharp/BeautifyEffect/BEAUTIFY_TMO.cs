@@ -1,0 +1,9 @@
+namespace BeautifyEffect
+{
+	public enum BEAUTIFY_TMO
+	{
+		Linear,
+		ACES = 10,
+		AGX = 20
+	}
+}

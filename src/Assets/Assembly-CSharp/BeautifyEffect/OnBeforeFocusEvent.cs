@@ -1,0 +1,4 @@
+namespace BeautifyEffect
+{
+	public delegate float OnBeforeFocusEvent(float currentFocusDistance);
+}

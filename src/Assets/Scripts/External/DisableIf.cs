@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class DisableIf : MonoBehaviour
+{
+	[SerializeField] private bool ifWebGL;
+	[SerializeField] private bool ifMobile;
+	[SerializeField] private bool iOSOverride;
+	[SerializeField] private bool ifDesktop;
+
+	public void OnEnable()
+	{
+		if ((ifWebGL && Application.platform == RuntimePlatform.WebGLPlayer)
+		    || (ifMobile && Application.isMobilePlatform)
+		    || (iOSOverride && Application.platform == RuntimePlatform.IPhonePlayer)
+		    || ifDesktop)
+		{
+			gameObject.SetActive(false);
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class Immortal : MonoBehaviour
+{
+    #region Variables
+    #endregion
+
+    #region Built-In
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+    #endregion
+}

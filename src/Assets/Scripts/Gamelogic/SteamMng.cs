@@ -1,0 +1,6 @@
+using UnityEngine;
+using Steamworks;
+
+public class SteamMng : MonoBehaviour
+{
+}

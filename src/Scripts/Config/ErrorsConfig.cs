@@ -1,0 +1,3 @@
+public class ErrorsConfig {
+	public enum ERRORTYPE { COMMON, OAUTH, CLIENT, MAINTENANCE };
+}

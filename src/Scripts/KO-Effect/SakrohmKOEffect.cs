@@ -1,0 +1,25 @@
+using System;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+public class SakrohmKOEffect : KOEffect
+{
+    public override void ShowEffect(SpriteRenderer affectedCard, bool isTargetPlayer)
+    {
+        koGameObject.SetActive(true);
+        koGameObject.GetComponent<ParticleSystem>().Play();
+        SoundMng.Instance.PlaySFX("ko_sakrohm");
+        LeanTween.scaleX(affectedCard.gameObject, 0, 1.75f).setDelay(0.25f);
+        LeanTween.moveZ(affectedCard.gameObject, 2.0f, 1.75f).setDelay(0.25f);
+        LeanTween.delayedCall(koDuration - 1f, () => {
+            UnityEngine.Object.Destroy(affectedCard);
+            if (isTargetPlayer)
+                BattleScene.Instance.PlayerInBattleUI.RemoveLife(BattleMng.Instance.CurrentBattle.Player.Life);
+            else
+                BattleScene.Instance.OpponentInBattleUI.RemoveLife(BattleMng.Instance.CurrentBattle.Opponent.Life);
+        });
+        LeanTween.delayedCall(koDuration, () => {
+            koGameObject.SetActive(false);
+        });
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+public class SentinelKOEffect : KOEffect
+{
+    public override void ShowEffect(SpriteRenderer affectedCard, bool isTargetPlayer)
+    {
+        koGameObject.SetActive(true);
+        koGameObject.GetComponent<ParticleSystem>().Play();
+        LeanTween.delayedCall(0.5f, () => {
+            SoundMng.Instance.PlaySFX("ko_sentinel");
+        });
+        LeanTween.delayedCall(koDuration - 1f, () => {
+            UnityEngine.Object.Destroy(affectedCard);
+            if (isTargetPlayer)
+                BattleScene.Instance.PlayerInBattleUI.RemoveLife(BattleMng.Instance.CurrentBattle.Player.Life);
+            else
+                BattleScene.Instance.OpponentInBattleUI.RemoveLife(BattleMng.Instance.CurrentBattle.Opponent.Life);
+        });
+        LeanTween.delayedCall(koDuration, () => {
+            koGameObject.SetActive(false);
+        });
+    }
+}
