@@ -67,14 +67,14 @@ public class CauldronCardHandlerPrefab : MonoBehaviour
 	}
 
     public void SetCard( CardInDeck c, float spawnTimer, bool craftable, bool big = false ) {
-        SetCard( new CardInCollection( c, c.Level, c.State ), spawnTimer, craftable );
+        SetCard( new CardInCollection( c, c.Level, c.State ), spawnTimer, craftable, big );
     }
 	
     public void SetLevel( int level ) {
 	    cardInCollection = new CardInCollection(cardInCollection.Card, level, cardInCollection.State);
 
         if ( spawnedCard != null ) {
-		    spawnedCard.SetCard(cardInCollection.Card, cardInCollection.Level, cardInCollection.State, disablePlayedEffect: true);
+		    spawnedCard.SetCard(cardInCollection.Card, cardInCollection.Level, cardInCollection.State, craftCard: true);
         }
     }
 
@@ -100,7 +100,7 @@ public class CauldronCardHandlerPrefab : MonoBehaviour
             spawnedCard.OnLongClickCb = OnLongClick;
 		}
 
-		spawnedCard.SetCard( cardInCollection.Card, cardInCollection.Level, cardInCollection.State, disablePlayedEffect: true );
+		spawnedCard.SetCard( cardInCollection.Card, cardInCollection.Level, cardInCollection.State, craftCard: true );
 	}
 
     public void RefreshCard() {

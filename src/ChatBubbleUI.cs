@@ -43,7 +43,7 @@ public class ChatBubbleUI : MonoBehaviour
             {
                 emotePrefab.SetEmote( ( EmotesConfig.EMOTE )chatBubble.EmoteID, chatBubble.PlayerLevel );
                 // Sticker pattern effect for every emote except the "just playing" one
-                if ( chatBubble.EmoteID != ( int )EmotesConfig.EMOTE.JUST_PLAYING )
+                if ( chatBubble.EmoteID != ( int )EmotesConfig.EMOTE.LEVEL )
                     StickerEffect();
             }
         }

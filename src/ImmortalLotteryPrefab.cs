@@ -89,6 +89,6 @@ public class ImmortalLotteryPrefab : MonoBehaviour
 
 	public void OnFAQ()
 	{
-		GenericToolTipView.Instance.ShowFAQ(FAQList.FAQ_ID.IMMORTAL_LOTTERY);
+		GenericToolTipView.Instance.ShowFAQ((int)FAQList.FAQ_ID.IMMORTAL_LOTTERY);
 	}
 }

@@ -387,7 +387,12 @@ public class Player : ServerObject, ICloneable
 
     protected override void SetSpecificData(string key, object value)
     {
-        if (key.Equals("Club"))
+        if (key.Equals("id"))
+        {
+            aao = Convert.ToInt32(value);
+            return;
+        }
+        else if (key.Equals("Club"))
         {
             club = new Club(new Data(value));
             return;

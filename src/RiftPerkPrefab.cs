@@ -262,7 +262,7 @@ public class RiftPerkPrefab : MonoBehaviour {
             SoundMng.Instance.PlaySFX("rift_vortex");
             switch ((RiftConfig.PERK_RARITY)perk.Rarity) {
                 case RiftConfig.PERK_RARITY.LEGENDARY:
-                case RiftConfig.PERK_RARITY.MYTHIC:
+                case RiftConfig.PERK_RARITY.COLLECTOR:
                     pE = Instantiate(legendaryPortalEffectPrefab, transform, false);
                     break;
                 default: pE = Instantiate(portalEffectPrefab, transform, false); break;

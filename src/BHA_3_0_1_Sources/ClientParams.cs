@@ -564,7 +564,7 @@ public class ClientParams : ServerObject
         }
         else
         {
-            nextBankRefreshTimestamp = AcuteUtils.Timestamp + 300 + ((AcuteUtils.Timestamp - (long)timestampNextDailyRefresh) % 300);
+            nextBankRefreshTimestamp = AcuteUtils.Timestamp + 300 - ((AcuteUtils.Timestamp - (long)timestampNextDailyRefresh) % 300);
         }
     }
 }

@@ -718,7 +718,7 @@ public class RoomView : MonoBehaviour {
             }
 
             if (!first5Tutos)
-                players = players.GetRange(0, 5);
+                players = players.GetRange(0, Math.Min(5, players.Count));
             else // Else, we make sure the 5 first are done
                 players = players.OrderBy(p => p.IsTutorialDone).ToList();
         }
@@ -774,7 +774,7 @@ public class RoomView : MonoBehaviour {
                     }
 
                     if (!first5Tutos)
-                        players = players.GetRange(0, 5);
+                        players = players.GetRange(0, Math.Min(5, players.Count));
                     else // Else, we make sure the 5 first are done
                         players = players.OrderBy(p => p.IsTutorialDone).ToList();
                 }
@@ -924,7 +924,7 @@ public class RoomView : MonoBehaviour {
             GenericPopupView.Instance.Show(T._("Wait!"), T._("Team Matchmaking is down, try again later"));
             return;
         }
-        TeamBattleHandler.CreateNewTeam();
+        TeamBattleHandler.CreateNewTeam(() => TeamBattleMng.Instance.GetTeamBattleStatus());
     }
 
     public void OnRandomTeam() {
@@ -958,7 +958,7 @@ public class RoomView : MonoBehaviour {
         if (decksLayout.childCount <= 0 || force) {
             foreach (Deck d in decks) {
                 GameObject deckGo = Instantiate(deckLinePrefab, decksLayout, false) as GameObject;
-                deckGo.GetComponent<DeckLinePrefab>().SetDeck(d, OnDeckClick);
+                deckGo.GetComponent<DeckLinePrefab>().SetDeck(d, OnDeckClick, null, null);
             }
         }
     }

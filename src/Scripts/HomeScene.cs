@@ -101,7 +101,7 @@ public class HomeScene : MonoBehaviour
         else
             OnHome(true);
 
-        CardsDB.Instance.GetLastCardsDataFromServer();
+        CardsDB.Instance.GetLastCardsDataFromServer(null);
         TeamBattleMng.Instance.GetTeamBattleStatus();
         StatusHandler.GetStatusNow();
         MissionsProgressMng.Instance.LoadMissionsProgress();

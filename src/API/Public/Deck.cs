@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Linq;
 
 public class Deck : ServerObject
 {
@@ -143,6 +144,13 @@ public class Deck : ServerObject
             temporaryName = name;
         }
         temporaryCharacters = CopyCards(characters);
+    }
+
+    /// <summary>Whether the deck differs from its saved version (never saved, renamed or other cards).</summary>
+    public bool IsEdited()
+    {
+        Func<List<CardInDeck>, string> cardsKey = l => l == null ? "" : string.Join(",", l.Select(c => c.ID + "/" + c.Level + "/" + c.State).OrderBy(k => k));
+        return id == 0 || temporaryName != name || cardsKey(characters) != cardsKey(temporaryCharacters);
     }
 
     public List<Dictionary<string, object>> GetTemporaryCardsToSend()

@@ -93,7 +93,8 @@ public class API
 
             request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
             request.SetRequestHeader("X-HTTP-Method-Override", "POST");
-            request.SetRequestHeader("Authorization", ServerMng.Instance.GetOAuth().BuildOAuthParams() + "oauth_signature=\"" + ServerMng.Instance.GetOAuth().GenerateUrbanSignature(ServerConfig.API_URL, "POST", Json.Serialize(requestList)) + "\"");
+            if (apiRequest.ApiCalls.TrueForAll(c => c.UseOauth))
+                request.SetRequestHeader("Authorization", ServerMng.Instance.GetOAuth().BuildOAuthParams() + "oauth_signature=\"" + ServerMng.Instance.GetOAuth().GenerateUrbanSignature(ServerConfig.API_URL, "POST", Json.Serialize(requestList)) + "\"");
             request.SetRequestHeader("Accept-Language", TranslationMng.Instance.GetCurrentLocaleHeader());
             request.timeout = 20; // if problem, more info : https://docs.unity3d.com/ScriptReference/Networking.UnityWebRequest-timeout.html
             

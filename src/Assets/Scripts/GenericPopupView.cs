@@ -80,6 +80,10 @@ public class GenericPopupView : MonoBehaviour
         noBtn.GetComponentInChildren<TextMeshProUGUI>().text = T._("No");
     }
 
+    public void Show(string title, string content, Action onYes) => Show(title, content, onYes, null);
+
+    public void Show(string title, string content, string placeholder, Action<string> onValidate, bool maskInput = false) => Show(title, content, placeholder, onValidate, null, maskInput);
+
     public void Show(string title, string content, string placeholder, Action<string> onValidate, Action onCancel, bool password = false)
     {
         gameObject.SetActive(true);

@@ -309,7 +309,7 @@ public class FightFXsUI : MonoBehaviour
 
     public void ProjectBonusOnCardPlayed(bool isPlayerCard, CardPrefab cardPlayed)
     {
-        List<CardPrefab> targetCards = isPlayerCard ? BattleScene.Instance.OpponentCards : BattleScene.Instance.PlayerCards;
+        CardPrefab[] targetCards = isPlayerCard ? BattleScene.Instance.OpponentCards : BattleScene.Instance.PlayerCards;
 
         foreach (var targetCard in targetCards)
         {
@@ -801,9 +801,9 @@ public class FightFXsUI : MonoBehaviour
 
         var emitterCardClanName = emitterCard.Card.Clan.GetCodename();
         
-        if (emitterCard.Card.InfiltratedClanID >= 0)
+        if (emitterCard.CardInBattle.InfiltratedClanID >= 0)
         {
-            var infiltratedClan = ClansMng.Instance.GetClan(emitterCard.Card.InfiltratedClanID);
+            var infiltratedClan = ClansMng.Instance.GetClan(emitterCard.CardInBattle.InfiltratedClanID);
             emitterCardClanName = infiltratedClan.GetCodename();
             
             ShowNeutralPreRevealBonus(emitterCardClanName, isPlayer, emitterPlayer, emitterCard, targetCard);
@@ -1287,9 +1287,9 @@ public class FightFXsUI : MonoBehaviour
 
         var emitterCardClanName = emitterCard.Card.Clan.GetCodename();
         
-        if (emitterCard.Card.InfiltratedClanID >= 0)
+        if (emitterCard.CardInBattle.InfiltratedClanID >= 0)
         {
-            var infiltratedClan = ClansMng.Instance.GetClan(emitterCard.Card.InfiltratedClanID);
+            var infiltratedClan = ClansMng.Instance.GetClan(emitterCard.CardInBattle.InfiltratedClanID);
             emitterCardClanName = infiltratedClan.GetCodename();
             
             ShowNeutralPostRevealBonus(emitterCardClanName, isPlayer, emitterPlayerUI, emitterPlayer, emitterCard, targetCard, emitterAttackText, targetAttackText);
@@ -1737,9 +1737,9 @@ public class FightFXsUI : MonoBehaviour
 
         var emitterCardClanName = emitterCard.Card.Clan.GetCodename();
         
-        if (emitterCard.Card.InfiltratedClanID >= 0)
+        if (emitterCard.CardInBattle.InfiltratedClanID >= 0)
         {
-            var infiltratedClan = ClansMng.Instance.GetClan(emitterCard.Card.InfiltratedClanID);
+            var infiltratedClan = ClansMng.Instance.GetClan(emitterCard.CardInBattle.InfiltratedClanID);
             emitterCardClanName = infiltratedClan.GetCodename();
             
             ShowNeutralPostFightBonus(emitterCardClanName, isPlayer, emitterPlayerUI, targetPlayerUI, emitterPlayer, emitterCard, targetCard);
@@ -1775,7 +1775,7 @@ public class FightFXsUI : MonoBehaviour
 
                 if (wonRound == false)
                 {
-                    int modifier = (int) Mathf.Ceil(emitterCard.Card.PillzUsed * (2f / 3f));
+                    int modifier = (int) Mathf.Ceil(emitterCard.CardInBattle.PillzUsed * (2f / 3f));
                 
                     if (modifier > 0)
                     {

@@ -61,7 +61,7 @@ public class ExitRiftPopupView : MonoBehaviour
             return;
         }
 
-        if (RiftMng.Instance.CurrentRift == null || RiftMng.Instance.CurrentRift.Step == RiftConfig.STEP.GAMEOVER || RiftMng.Instance.CurrentRift.Step == RiftConfig.STEP.NONE)
+        if (RiftMng.Instance.CurrentRift == null || RiftMng.Instance.CurrentRift.Step == RiftConfig.STEP.GAMEOVER || RiftMng.Instance.CurrentRift.Step == RiftConfig.STEP.NO_RUN)
         {
             Hide();
             return;

@@ -9,7 +9,6 @@ using Debug = UnityEngine.Debug;
 
 #if UNITY_STANDALONE
 using Ookii.Dialogs.Unity;
-using Steamworks;
 using Rect = UnityEngine.Rect;
 #endif
 

@@ -76,7 +76,7 @@ public class ScenesMng : MonoBehaviour
                 PlayerMng.Instance.LoadPlayer(gameObject, () =>
                 {
                     Coroutines.SecureStart(LoadScene(scene), ref loadSceneCr);
-                }, setAsConnected: false);
+                });
             }
             else
             {

@@ -213,7 +213,7 @@ public class ServerMng : MonoBehaviour
         {
             GameMng.Instance.SetParams(data);
             PlayerMng.Instance.IsConnected = true;
-            PlayerMng.Instance.LoadPlayer(gameObject, LoadBaseData, setAsConnected: false);
+            PlayerMng.Instance.LoadPlayer(gameObject, LoadBaseData);
         }
     }
 
@@ -251,7 +251,7 @@ public class ServerMng : MonoBehaviour
                         {
                             FirstLoadingView.Instance.Hide();
                             OnSessionStarted();
-                        }, download: true);
+                        }, isStart: true);
                     });
                 });
             });

@@ -10,7 +10,7 @@ public class AdvancedNotificationUI : MonoBehaviour
     #endregion
 
     #region Variables
-    private AdvancedNotification currentAdvancedNotification = null;
+    private AdvancedNotification currentAdvancedNotification;
     private int uniqueTweenID;
     #endregion
 

@@ -29,7 +29,7 @@ public class TeamEmotesUI : MonoBehaviour
 		}
 	}
 
-	public void ShowEmote(EmotesConfig.EMOTE emote, bool fromSocket, bool inFight)
+	public void ShowEmote(EmotesConfig.EMOTE emote, bool fromSocket, bool inFight = false)
 	{
 		if (TeamBattleMng.Instance.CurrentTeam == null)
 		{

@@ -9,6 +9,8 @@ public class APICall
     private Action<Data, ErrorsData> successCallback;
     private Action<string> failedCallback;
     private bool removeAPIFromURL;
+    private bool useOauth;
+    public bool UseOauth { get { return useOauth; } }
     public string ApiURLRaw
     {
         get
@@ -53,7 +55,7 @@ public class APICall
         }
     }
 
-    public APICall(string api, Dictionary<string, object> parms, Action<Data, ErrorsData> success = null, Action<string> fail = null, bool noAPIInURL = false)
+    public APICall(string api, Dictionary<string, object> parms, Action<Data, ErrorsData> success = null, Action<string> fail = null, bool noAPIInURL = false, bool useOauth = true)
     {
         this.apiURLRaw = api;
         this.apiURL = ServerConfig.API_URL + api.Replace(".", "/") + ".php";
@@ -61,5 +63,6 @@ public class APICall
         this.successCallback = success;
         this.failedCallback = fail;
         this.removeAPIFromURL = noAPIInURL;
+        this.useOauth = useOauth;
     }
 }

@@ -1,4 +1,3 @@
-using PixelCrushers.CharacterSheetSystem;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;

@@ -15,6 +15,8 @@ public class ClassicOAuth
     const string oauthVersion = "1.0";
     Dictionary<string, string> urlParamsDictionary;
 
+    public string OAuthToken { get { return oauthToken; } }
+
     public ClassicOAuth(string consumerKey, string consumerSecret)
     {
         this.oauthConsumerKey = consumerKey;

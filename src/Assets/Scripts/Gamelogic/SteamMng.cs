@@ -1,5 +1,4 @@
 using UnityEngine;
-using Steamworks;
 
 public class SteamMng : MonoBehaviour
 {

@@ -353,16 +353,16 @@ public class SocketMng : MonoBehaviour
                         int pathRarity;
                         if (pathSplit.Length < 2 || !int.TryParse(pathSplit[1], out pathRarity))
                             break;
-                        RiftScene.Instance.ShowPlayerFoundPathMessage(BradaRio.Base64Decode(pathSplit[0]) + " found a " + RiftConfig.GetPathRarityName((RiftConfig.PATH_RARITIES)pathRarity) + " path!");
+                        RiftScene.Instance.ShowPlayerFoundPathMessage(BradaRio.Base64Decode(pathSplit[0]) + " found a " + RiftConfig.GetPathRarityName((RiftConfig.PATH_RARITIES)pathRarity, false) + " path!");
                     }
                     break;
                 // 35 - Cards changed
                 case 35:
-                    CardsDB.Instance.GetLastCardsDataFromServer();
+                    CardsDB.Instance.GetLastCardsDataFromServer(null);
                     break;
                 // 36 - Clans changed
                 case 36:
-                    ClansDB.Instance.GetLastClansDataFromServer();
+                    ClansDB.Instance.GetLastClansDataFromServer(null);
                     break;
 
                 // 37 - New advanced notification
@@ -408,7 +408,7 @@ public class SocketMng : MonoBehaviour
                         opponentsIDs.Add(opponentID);
                     }
                     if (opponentsParsed)
-                        TeamBattleHandler.CreateTeamAndFindOpponents(opponentsIDs, true);
+                        TeamBattleHandler.CreateTeamAndFindOpponents(opponentsIDs, true, null);
                     break;
                 // 42 - A team battle is about to start, get ready
                 case 42:
@@ -423,7 +423,7 @@ public class SocketMng : MonoBehaviour
                     int teamBattleSecond;
                     if (split2.Length < 2 || !int.TryParse(split2[0], out teamBattleFirst) || !int.TryParse(split2[1], out teamBattleSecond))
                         break;
-                    TeamBattleHandler.CreateTeamBattle(teamBattleFirst, teamBattleSecond);
+                    TeamBattleHandler.CreateTeamBattle(teamBattleFirst, teamBattleSecond, null);
                     break;
                 // 44 - There's already a team battle status
                 case 44:
@@ -468,9 +468,9 @@ public class SocketMng : MonoBehaviour
                     {
                         if (TeamBattleMng.Instance.CurrentTeam.TeamBattle == null) // Matchmaking phase
                             TeamBattleMatchmakingView.Instance.TeamEmotesUI.ShowEmote((EmotesConfig.EMOTE)value, true);
-                        else if (TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == TeamBattle.STEP.TEAM_PICKS_BANS || TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == TeamBattle.STEP.TEAM_TRY_PICKS) // Try Phase
+                        else if (TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == TeamBattleConfig.STEP_BANS || TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == TeamBattleConfig.STEP_PICKS) // Try Phase
                             TeamBattlePicksAndBansView.Instance.TeamEmotesUI.ShowEmote((EmotesConfig.EMOTE)value, true);
-                        else if(TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == TeamBattle.STEP.TEAM_BATTLE)
+                        else if(TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == TeamBattleConfig.STEP_BATTLES)
                         {
                             if (BattleScene.Instance != null)
                             {

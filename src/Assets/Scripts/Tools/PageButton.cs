@@ -1,4 +1,3 @@
-using Coffee.UIExtensions;
 using System;
 using TMPro;
 using UnityEngine;

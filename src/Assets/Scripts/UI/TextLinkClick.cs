@@ -1,4 +1,3 @@
-using PixelCrushers.CharacterSheetSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using PixelCrushers.CharacterSheetSystem;
 using System;
 
 public class Translatable : MonoBehaviour

@@ -85,7 +85,7 @@ public class SettingsView : MonoBehaviour
         }
 
         forfeitButton.SetActive(BattleScene.Instance != null && BattleMng.Instance.CurrentBattle != null && BattleMng.Instance.CurrentBattle.ID != 0);
-        forfeitRiftButton.SetActive(RiftScene.Instance != null && RiftMng.Instance.CurrentRift != null && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.GAMEOVER && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.NONE);
+        forfeitRiftButton.SetActive(RiftScene.Instance != null && RiftMng.Instance.CurrentRift != null && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.GAMEOVER && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.NO_RUN);
         freePillzToggle.transform.parent.gameObject.SetActive(BattleScene.Instance == null);
 
         versionText.text = T._("Version") + " " + GameConfig.GAME_VERSION;
@@ -238,7 +238,7 @@ public class SettingsView : MonoBehaviour
 
     public void OnForfeitRift()
     {
-        if (RiftScene.Instance != null && RiftMng.Instance.CurrentRift != null && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.GAMEOVER && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.NONE)
+        if (RiftScene.Instance != null && RiftMng.Instance.CurrentRift != null && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.GAMEOVER && RiftMng.Instance.CurrentRift.Step != RiftConfig.STEP.NO_RUN)
         {
             GenericPopupView.Instance.Show(T._("Forfeit current rift"), T._("Are you sure you want to forfeit your current run? You will be able to spend your rewards but you won't be able to progress any further in this run"), () =>
             {

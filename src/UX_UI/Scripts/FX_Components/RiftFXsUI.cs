@@ -120,7 +120,7 @@ public class RiftFXsUI : MonoBehaviour
         SpawnFadingText(text, goUp, textColor, RectTransformUtility.WorldToScreenPoint(Camera.main, from), fadeDuration, scale, alternate);
     }
     
-    public void SpawnFadingTextFromUICameraPosition(string text, bool goUp, TEXT_COLOR textColor, Vector3 from, float fadeDuration, float scale = 1f,
+    public void SpawnFadingTextFromUICameraPosition(string text, bool goUp, TEXT_COLOR textColor, Vector3 from, float fadeDuration = 1f, float scale = 1f,
         bool alternate = false)
     {
         SpawnFadingText(text, goUp, textColor, RectTransformUtility.WorldToScreenPoint(CameraUI.Instance, from), fadeDuration, scale, alternate);

@@ -7,9 +7,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-public class BradaRio : MonoBehaviour
+public static class BradaRio
 {
-	public static string GetMoneyNumber(long number, float size)
+	public static string GetMoneyNumber(long number, float size = 24f)
 	{
 		if (number >= 1000000000000000L)
 		{
@@ -34,7 +34,7 @@ public class BradaRio : MonoBehaviour
 		return BradaRio.GetCleanNumber(number);
 	}
 
-	public static string GetCleanNumber(int number)
+	public static string GetCleanNumber(this int number)
 	{
 		return BradaRio.GetCleanNumber((long)number);
 	}
@@ -44,7 +44,7 @@ public class BradaRio : MonoBehaviour
 		return BradaRio.GetCleanNumber((long)number);
 	}
 
-	public static string GetCleanNumber(long number)
+	public static string GetCleanNumber(this long number)
 	{
 		return number.ToString("n1", new CultureInfo("fr-FR")).Replace(new CultureInfo("fr-FR").NumberFormat.NumberDecimalSeparator + "0", "");
 	}
@@ -54,7 +54,7 @@ public class BradaRio : MonoBehaviour
 		return Regex.Replace(html.Replace("<br>", "\n").Replace("<br />", "\n").Replace("<p>", "").Replace("</p>", "").Replace("<div>", "").Replace("</div>", ""), "<a\\b[^>]+>([^<]*(?:(?!</a)<[^<]*)*)</a>", "$1");
 	}
 
-	public static string GetTimerTextFromTimestamp(long timestamp, bool fullText = false, int customSize = -1, bool includeDays = false)
+	public static string GetTimerTextFromTimestamp(this long timestamp, bool fullText = false, int customSize = -1, bool includeDays = false)
 	{
 		return BradaRio.GetTimerTextFromSecondsLeft(timestamp - AcuteUtils.Timestamp, fullText, customSize, includeDays);
 	}

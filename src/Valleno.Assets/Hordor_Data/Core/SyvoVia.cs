@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class SyvoVia : MonoBehaviour
+public static class SyvoVia
 {
 	public static LTDescr MoveAnchoredX(RectTransform rT, float endPosX, float duration)
 	{
@@ -30,7 +30,7 @@ public class SyvoVia : MonoBehaviour
         }, rT.anchoredPosition, newPos, duration);
     }
 
-    public static LTDescr AlphaText(TextMeshProUGUI text, float maxValue, float duration)
+    public static LTDescr AlphaText(this TextMeshProUGUI text, float maxValue, float duration)
 	{
 		return LeanTween.value( ((Component)text).gameObject, delegate(float value)
 		{
@@ -84,7 +84,7 @@ public class SyvoVia : MonoBehaviour
 			}, ((Graphic)text).color, to, duration);
 	}
 
-	public static LTDescr AlphaSpriteRenderer(SpriteRenderer sR, float alpha, float duration)
+	public static LTDescr AlphaSpriteRenderer(this SpriteRenderer sR, float alpha, float duration)
 	{
 		return LerpSpriteRendererColor(sR, new Color(sR.color.r, sR.color.g, sR.color.b, alpha), duration);
 	}
@@ -113,7 +113,7 @@ public class SyvoVia : MonoBehaviour
 		}, img.fillAmount, to, duration);
 	}
 
-	public static LTDescr CountFromTo(TextMeshProUGUI text, int from, int to, float duration)
+	public static LTDescr CountFromTo(this TextMeshProUGUI text, int from, int to, float duration)
 	{
 		return LeanTween.value( ((Component)text).gameObject, delegate(float value)
 		{

@@ -1,8 +1,5 @@
-using UI;
-using UI.Screens.BattleScene;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityTemplateProjects.Localization;
 using TMPro;
 
 public class InfoBoxUI : MonoBehaviour

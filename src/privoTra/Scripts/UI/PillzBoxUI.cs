@@ -1,10 +1,6 @@
 using System;
-using UI;
-using UI.Screens.BattleScene;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityTemplateProjects;
-using UnityTemplateProjects.Localization;
 using Random = UnityEngine.Random;
 using TMPro;
 

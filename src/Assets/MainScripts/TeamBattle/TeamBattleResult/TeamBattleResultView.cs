@@ -125,7 +125,7 @@ public class TeamBattleResultView : MonoBehaviour
 			
 			if (PlayerMng.Instance.Player.OldEFCLeague != PlayerMng.Instance.Player.EFCleague)
 			{
-				GenericFXsUI.Instance.ShowRankUpAnim(PlayerMng.Instance.Player.OldEFCLeague, PlayerMng.Instance.Player.EFCleague);
+				GenericFXsUI.Instance.ShowRankUpAnim(PlayerMng.Instance.Player.OldEFCLeague, PlayerMng.Instance.Player.EFCleague, null);
 				PlayerMng.Instance.Player.SyncLeague();
 			}
 		});

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using Lean.Localization;
-using Polyglot;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -220,7 +218,7 @@ public class RiftScene : MonoBehaviour
                 break;
             case RiftConfig.STEP.PLAY:
                 wasInStage = true;
-                transitionTitlesRiftUI.ShowFightTransition();
+                transitionTitlesRiftUI.ShowFightTransition(null);
                 otherInfosInRiftUI.Refresh(stageInRiftUI.IsSmall);
                 stageInRiftUI.PickPerkTitleText.GetComponent<Translatable>()
                     .T_Start("place your cards and fight")
@@ -1002,7 +1000,7 @@ public class RiftScene : MonoBehaviour
                                 switchCardPrefabTemp.OnInstantEnterArena();
                                 switchCardPrefabTemp = null;
 
-                                middleInfosInRiftUI.RefreshWinrates();
+                                middleInfosInRiftUI.RefreshWinrates(false);
                                 otherInfosInRiftUI.Refresh(stageInRiftUI.IsSmall);
                                 riftTutorialUI.OnAction(RiftConfig.TUTORIAL_ACTION.SWITCH);
                             });

@@ -1,4 +1,3 @@
-using Galdalio.Mahjong.Api;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -52,7 +51,7 @@ public class OtherProfileView : MonoBehaviour
         Instance = this;
     }
 
-    public void ShowPlayerProfile(Player p, bool challenge)
+    public void ShowPlayerProfile(Player p, bool challenge = false)
     {
         gameObject.SetActive(true);
         leftGroup.GetComponent<RectTransform>().anchoredPosition = new Vector2(-325, 0);
@@ -119,7 +118,7 @@ public class OtherProfileView : MonoBehaviour
             playerClub.GetComponent<Translatable>().T_Start("No club").Translate();
         }
 
-        playerLevel.text = player.LevelNumber >= 1000 ? BradaRio.ApplyDradalioGlow(player.DisplayedLevel) : player.DisplayedLevel;
+        playerLevel.text = player.LevelNumber >= 1000 ? BradaRio.ApplyHauserGlow(player.DisplayedLevel) : player.DisplayedLevel;
 
         biographyText.text = player.Bio.IsNullOrEmpty() ? T._("No biography") : player.Bio;
 
@@ -201,7 +200,7 @@ public class OtherProfileView : MonoBehaviour
         }
         else
         {
-            CommunityHandler.UnfollowPlayer(player, () =>
+            CommunityHandler.FollowPlayer(player, () =>
             {
                 player.Followed = true;
                 followText.text = T._("Unfollow");

@@ -1,4 +1,3 @@
-using Galdalio.Mahjong.Api;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -105,7 +105,7 @@ public class CardInBattleZoomedUI : MonoBehaviour
 
     public void OnInfoBox ()
     {
-        infoBoxUI.Show (zoomedCard.Card);
+        infoBoxUI.Show (zoomedCard.CardInBattle);
         pillzBoxUI.Hide ();
     }
 
@@ -125,8 +125,8 @@ public class CardInBattleZoomedUI : MonoBehaviour
 
         if (BattleMng.Instance.CurrentBattle != null &&
             infoBoxUI.gameObject.activeSelf &&
-            zoomedCard.Card.IsPlayerCard &&
-            zoomedCard.Card.RoundPlayed == -1 &&
+            zoomedCard.CardInBattle.IsPlayerCard &&
+            zoomedCard.CardInBattle.RoundPlayed == -1 &&
             BattleMng.Instance.CurrentBattle.IsPlayerTurn () &&
             !BattleMng.Instance.IsFirstTutorial ()) {
             OnPillzBox ();

@@ -21,7 +21,7 @@ public class SlotInMachinePrefab : MonoBehaviour
 
     public SlotInMachine Slot { get => slot; }
 
-    public void SetSlot(SlotInMachine s, int position, int nudgeRandom, bool blurred = false)
+    public void SetSlot(SlotInMachine s, int position, int nudgeRandom = 0, bool blurred = false)
     {
         slot = s;
 

@@ -41,7 +41,7 @@ public class EmotesUI : MonoBehaviour
     {
         emoteBubble.SetActive(true);
 
-        if (emote == EmotesConfig.EMOTE.PILLZ_ROTATE)
+        if (emote == EmotesConfig.EMOTE.PILLZ)
         {
             emotePrefab.gameObject.SetActive(false);
             rotatingPillz.SetActive(true);

@@ -76,7 +76,7 @@ public class VersusBattleHandler
         foreach (var card in BattleScene.Instance.OpponentCards)
             card.ForcePreviouslyPlayedEffect();
 
-        stoppedAbilities = AbilityFeedbackHandler.GetStoppedAbilities(BattleScene.Instance.CurrentPlayerCard().Card, BattleScene.Instance.CurrentOpponentCard().Card);
+        stoppedAbilities = AbilityFeedbackHandler.GetStoppedAbilities(BattleScene.Instance.CurrentPlayerCard().CardInBattle, BattleScene.Instance.CurrentOpponentCard().CardInBattle);
 
         BattleScene.Instance.CurrentPlayerCard().ForceFightAbility();
         BattleScene.Instance.CurrentPlayerCard().ForceFightBonus();
@@ -109,17 +109,17 @@ public class VersusBattleHandler
             BattleScene.Instance.VSAnim.SetActive(true);
 
             // Check for Kate switch if player has one
-            if (BattleScene.Instance.CurrentPlayerCard().Card.MockCharacterID >= 0)
+            if (BattleScene.Instance.CurrentPlayerCard().CardInBattle.MockCharacterID >= 0)
             {
                 SoundMng.Instance.PlaySFX("kate_reveal", 1f);
                 BattleScene.Instance.CurrentPlayerCard().PlayKateRevealEffect();
             }
 
             // Check for Kate switch if opponent has one
-            if (BattleScene.Instance.CurrentOpponentCard().Card.MockCharacterID >= 0 || BattleScene.Instance.CurrentOpponentCard().Card.HasChangedID)
+            if (BattleScene.Instance.CurrentOpponentCard().CardInBattle.MockCharacterID >= 0 || BattleScene.Instance.CurrentOpponentCard().Card.HasChangedID)
             {
                 var kateDelay = 0f;
-                if (BattleScene.Instance.CurrentOpponentCard().Card.MockCharacterID >= 0)
+                if (BattleScene.Instance.CurrentOpponentCard().CardInBattle.MockCharacterID >= 0)
                 {
                     SoundMng.Instance.PlaySFX("kate_reveal", 1f);
                     BattleScene.Instance.CurrentOpponentCard().PlayKateRevealEffect();
@@ -214,10 +214,10 @@ public class VersusBattleHandler
         SyvoVia.AlphaText(BattleScene.Instance.OpponentAttackText, 1f, 0.2f);
 
         BattleScene.Instance.PlayerPillzText.text = SettingsMng.Instance.CurrentFreePillzIndex > 0 ? "0)" : "1)";
-        BattleScene.Instance.PlayerPowerText.text = "(" + BattleScene.Instance.CurrentPlayerCard().Card.RoundPower.ToString();
+        BattleScene.Instance.PlayerPowerText.text = "(" + BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundPower.ToString();
 
         BattleScene.Instance.OpponentPillzText.text = SettingsMng.Instance.CurrentFreePillzIndex > 0 ? "0)" : "1)";
-        BattleScene.Instance.OpponentPowerText.text = "(" + BattleScene.Instance.CurrentOpponentCard().Card.RoundPower.ToString();
+        BattleScene.Instance.OpponentPowerText.text = "(" + BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundPower.ToString();
 
         if (isTuneOut)
         {
@@ -226,8 +226,8 @@ public class VersusBattleHandler
         }
         else
         {
-            BattleScene.Instance.PlayerAttackText.text = SettingsMng.Instance.CurrentFreePillzIndex > 0 ? "0" : BattleScene.Instance.CurrentPlayerCard().Card.RoundPower.ToString();
-            BattleScene.Instance.OpponentAttackText.text = SettingsMng.Instance.CurrentFreePillzIndex > 0 ? "0" : BattleScene.Instance.CurrentOpponentCard().Card.RoundPower.ToString();
+            BattleScene.Instance.PlayerAttackText.text = SettingsMng.Instance.CurrentFreePillzIndex > 0 ? "0" : BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundPower.ToString();
+            BattleScene.Instance.OpponentAttackText.text = SettingsMng.Instance.CurrentFreePillzIndex > 0 ? "0" : BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundPower.ToString();
         }
 
         versusTweenID = LeanTween.delayedCall(0.25f, () =>
@@ -293,10 +293,10 @@ public class VersusBattleHandler
     {
         bool isTuneOut = FightFXsUI.Instance.IsTuneOutVS(stoppedAbilities, BattleScene.Instance.CurrentPlayerCard(), BattleScene.Instance.CurrentOpponentCard());
 
-        var playerPower = BattleScene.Instance.CurrentPlayerCard().Card.RoundPower;
+        var playerPower = BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundPower;
         BattleScene.Instance.CurrentPlayerCard().RaiseRoundPower(playerPower);
 
-        var opponentPower = BattleScene.Instance.CurrentOpponentCard().Card.RoundPower;
+        var opponentPower = BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundPower;
         BattleScene.Instance.CurrentOpponentCard().RaiseRoundPower(opponentPower);
 
         if (BattleScene.Instance.CurrentPlayerCard().IsOverdose())
@@ -333,8 +333,8 @@ public class VersusBattleHandler
             BattleScene.Instance.CurrentOpponentCard().RaiseRoundDamages(BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundDamage);
         }
 
-        var playerPillz = BattleScene.Instance.CurrentPlayerCard().Card.PillzUsed;
-        int opponentPillz = BattleScene.Instance.CurrentOpponentCard().Card.PillzUsed;
+        var playerPillz = BattleScene.Instance.CurrentPlayerCard().CardInBattle.PillzUsed;
+        int opponentPillz = BattleScene.Instance.CurrentOpponentCard().CardInBattle.PillzUsed;
 
         var pillzIndex = 1;
         for (int i = 0; i < playerPillz; i++)
@@ -478,12 +478,12 @@ public class VersusBattleHandler
 
     private static void ApplyPostRevealBonuses()
     {
-        if (BattleScene.Instance.CurrentPlayerCard().Card.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentPlayerCard().CardInBattle.InfiltratedClanID, true, BattleScene.Instance.CurrentPlayerCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentPlayerCard().CardInBattle.PillzUsed)
+        if (BattleScene.Instance.CurrentPlayerCard().CardInBattle.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentPlayerCard().CardInBattle.InfiltratedClanID, true, BattleScene.Instance.CurrentPlayerCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentPlayerCard().CardInBattle.PillzUsed)
             && stoppedAbilities[1] == BattleScene.Instance.CurrentPlayerCard().IsBonusStopAdvantage())
         {
             FightFXsUI.Instance.ShowPostRevealBonus(true, BattleScene.Instance.PlayerInBattleUI, BattleMng.Instance.CurrentBattle.Player, BattleScene.Instance.CurrentPlayerCard(), BattleScene.Instance.CurrentOpponentCard(), BattleScene.Instance.PlayerAttackText, BattleScene.Instance.OpponentAttackText);
         }
-        if (BattleScene.Instance.CurrentOpponentCard().Card.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentOpponentCard().CardInBattle.InfiltratedClanID, false, BattleScene.Instance.CurrentOpponentCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentOpponentCard().CardInBattle.PillzUsed)
+        if (BattleScene.Instance.CurrentOpponentCard().CardInBattle.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentOpponentCard().CardInBattle.InfiltratedClanID, false, BattleScene.Instance.CurrentOpponentCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentOpponentCard().CardInBattle.PillzUsed)
             && stoppedAbilities[3] == BattleScene.Instance.CurrentOpponentCard().IsBonusStopAdvantage())
         {
             FightFXsUI.Instance.ShowPostRevealBonus(false, BattleScene.Instance.OpponentInBattleUI, BattleMng.Instance.CurrentBattle.Opponent, BattleScene.Instance.CurrentOpponentCard(), BattleScene.Instance.CurrentPlayerCard(), BattleScene.Instance.OpponentAttackText, BattleScene.Instance.PlayerAttackText);
@@ -493,13 +493,13 @@ public class VersusBattleHandler
         {
             if (FightFXsUI.Instance.IsTuneOutVS(stoppedAbilities, BattleScene.Instance.CurrentPlayerCard(), BattleScene.Instance.CurrentOpponentCard()))
             {
-                BattleScene.Instance.PlayerAttackText.text = BattleScene.Instance.CurrentPlayerCard().Card.PillzUsed.ToString();
-                BattleScene.Instance.OpponentAttackText.text = BattleScene.Instance.CurrentOpponentCard().Card.PillzUsed.ToString();
+                BattleScene.Instance.PlayerAttackText.text = BattleScene.Instance.CurrentPlayerCard().CardInBattle.PillzUsed.ToString();
+                BattleScene.Instance.OpponentAttackText.text = BattleScene.Instance.CurrentOpponentCard().CardInBattle.PillzUsed.ToString();
             }
             else
             {
-                BattleScene.Instance.PlayerAttackText.text = BattleScene.Instance.CurrentPlayerCard().Card.RoundAttack.ToString();
-                BattleScene.Instance.OpponentAttackText.text = BattleScene.Instance.CurrentOpponentCard().Card.RoundAttack.ToString();
+                BattleScene.Instance.PlayerAttackText.text = BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundAttack.ToString();
+                BattleScene.Instance.OpponentAttackText.text = BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundAttack.ToString();
             }
 
             versusTweenID = -1;
@@ -614,9 +614,9 @@ public class VersusBattleHandler
 
     private static void ShowSmallDialogs()
     {
-        if (BattleScene.Instance.CurrentPlayerCard().Card.RoundAttack > BattleScene.Instance.CurrentOpponentCard().Card.RoundAttack)
+        if (BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundAttack > BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundAttack)
             BattleScene.Instance.PlayerAttackText.GetComponent<BounceEffect>().Bounce(false, 0.1f);
-        else if (BattleScene.Instance.CurrentPlayerCard().Card.RoundAttack < BattleScene.Instance.CurrentOpponentCard().Card.RoundAttack)
+        else if (BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundAttack < BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundAttack)
             BattleScene.Instance.OpponentAttackText.GetComponent<BounceEffect>().Bounce(false, 0.1f);
 
         BattleScene.Instance.PlayerPillzGroup.SetActive(false);
@@ -857,7 +857,7 @@ public class VersusBattleHandler
 
     private static void HitHealth()
     {
-        var roundDamages = BattleScene.Instance.CurrentPlayerCard().HasWonRound() ? BattleScene.Instance.CurrentPlayerCard().Card.RoundDamage : BattleScene.Instance.CurrentOpponentCard().Card.RoundDamage;
+        var roundDamages = BattleScene.Instance.CurrentPlayerCard().HasWonRound() ? BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundDamage : BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundDamage;
 
         LeanTween.delayedCall(0.25f, () =>
         {
@@ -911,12 +911,12 @@ public class VersusBattleHandler
 
     private static void ApplyPostFightBonuses()
     {
-        if (BattleScene.Instance.CurrentPlayerCard().Card.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentPlayerCard().CardInBattle.InfiltratedClanID, true, BattleScene.Instance.CurrentPlayerCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentPlayerCard().CardInBattle.PillzUsed)
+        if (BattleScene.Instance.CurrentPlayerCard().CardInBattle.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentPlayerCard().CardInBattle.InfiltratedClanID, true, BattleScene.Instance.CurrentPlayerCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentPlayerCard().CardInBattle.PillzUsed)
             && stoppedAbilities[1] == BattleScene.Instance.CurrentPlayerCard().IsBonusStopAdvantage())
         {
             FightFXsUI.Instance.ShowPostFightBonus(true, BattleScene.Instance.PlayerInBattleUI, BattleScene.Instance.OpponentInBattleUI, BattleMng.Instance.CurrentBattle.Player, BattleScene.Instance.CurrentPlayerCard(), BattleScene.Instance.CurrentOpponentCard());
         }
-        if (BattleScene.Instance.CurrentOpponentCard().Card.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentOpponentCard().CardInBattle.InfiltratedClanID, false, BattleScene.Instance.CurrentOpponentCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentOpponentCard().CardInBattle.PillzUsed)
+        if (BattleScene.Instance.CurrentOpponentCard().CardInBattle.Bonus.AbilityData != null && AbilityFeedbackHandler.IsAbilityRequirementsMet(BattleMng.Instance.CurrentBattle, BattleScene.Instance.CurrentOpponentCard().CardInBattle.InfiltratedClanID, false, BattleScene.Instance.CurrentOpponentCard().CardInBattle.Bonus.AbilityData, BattleScene.Instance.CurrentOpponentCard().CardInBattle.PillzUsed)
             && stoppedAbilities[3] == BattleScene.Instance.CurrentOpponentCard().IsBonusStopAdvantage())
         {
             FightFXsUI.Instance.ShowPostFightBonus(false, BattleScene.Instance.OpponentInBattleUI, BattleScene.Instance.PlayerInBattleUI, BattleMng.Instance.CurrentBattle.Opponent, BattleScene.Instance.CurrentOpponentCard(), BattleScene.Instance.CurrentPlayerCard());
@@ -924,8 +924,8 @@ public class VersusBattleHandler
 
         versusTweenID = LeanTween.delayedCall(0.5f, () =>
         {
-            BattleScene.Instance.PlayerAttackText.text = BattleScene.Instance.CurrentPlayerCard().Card.RoundAttack.ToString();
-            BattleScene.Instance.OpponentAttackText.text = BattleScene.Instance.CurrentOpponentCard().Card.RoundAttack.ToString();
+            BattleScene.Instance.PlayerAttackText.text = BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundAttack.ToString();
+            BattleScene.Instance.OpponentAttackText.text = BattleScene.Instance.CurrentOpponentCard().CardInBattle.RoundAttack.ToString();
 
             versusTweenID = -1;
             ShowAllCards();

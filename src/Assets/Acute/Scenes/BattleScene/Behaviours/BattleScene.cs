@@ -986,7 +986,7 @@ public class BattleScene : MonoBehaviour
             // Player can forfeit
             else
             {
-                TeamBattleHandler.Forfeit(TeamBattleMng.Instance.CurrentTeam.TeamBattle.ID);
+                TeamBattleHandler.Forfeit(TeamBattleMng.Instance.CurrentTeam.TeamBattle.ID, null);
             }
         }
 
@@ -1167,7 +1167,7 @@ public class BattleScene : MonoBehaviour
             // Some animation if we gain or drop ranks
             if (playerRankEvolution != 0)
             {
-                FightFXsUI.Instance.SpawnFadingTextFromUICameraPosition(playerRankEvolution > 0 ? "+" + playerRankEvolution : playerRankEvolution.ToString(), true, playerRankEvolution > 0 ? FightFXsUI.TEXT_COLOR.GREEN : FightFXsUI.TEXT_COLOR.RED, leftRankingFolder.transform.position, 1f);
+                FightFXsUI.Instance.SpawnFadingTextFromUICameraPosition(playerRankEvolution > 0 ? "+" + playerRankEvolution : playerRankEvolution.ToString(), true, playerRankEvolution > 0 ? FightFXsUI.TEXT_COLOR.INCREASE : FightFXsUI.TEXT_COLOR.DECREASE, leftRankingFolder.transform.position, 1f);
             }
         });
     }

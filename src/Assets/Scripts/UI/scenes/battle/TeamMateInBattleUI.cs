@@ -251,7 +251,7 @@ public class TeamMateInBattleUI : MonoBehaviour
 											{
 												abilityHeartImg.gameObject.SetActive(false);
 												FightFXsUI.Instance.SpawnFadingTextFromUICameraPosition((increase ? "+" : "-") + ability.Quantity.ToString(),
-												true, (increase ? FightFXsUI.TEXT_COLOR.GREEN : FightFXsUI.TEXT_COLOR.RED), BattleScene.Instance.PlayerInBattleUI.LifeText.transform.position, 2f, 2f);
+												true, (increase ? FightFXsUI.TEXT_COLOR.INCREASE : FightFXsUI.TEXT_COLOR.DECREASE), BattleScene.Instance.PlayerInBattleUI.LifeText.transform.position, 2f, 2f);
 												BattleScene.Instance.PlayerInBattleUI.AddLife((increase ? ability.Quantity : -ability.Quantity));
 												SoundMng.Instance.PlaySFX("rift_perk_hp_heal", 1.0f);
 											}
@@ -268,7 +268,7 @@ public class TeamMateInBattleUI : MonoBehaviour
 											{
 												abilityPillzImg.gameObject.SetActive(false);
 												FightFXsUI.Instance.SpawnFadingTextFromUICameraPosition((increase ? "+" : "-") + ability.Quantity.ToString(),
-												true, (increase ? FightFXsUI.TEXT_COLOR.GREEN : FightFXsUI.TEXT_COLOR.RED), BattleScene.Instance.PlayerInBattleUI.PillzText.transform.position, 2f, 2f);
+												true, (increase ? FightFXsUI.TEXT_COLOR.INCREASE : FightFXsUI.TEXT_COLOR.DECREASE), BattleScene.Instance.PlayerInBattleUI.PillzText.transform.position, 2f, 2f);
 												BattleScene.Instance.PlayerInBattleUI.AddPillz((increase ? ability.Quantity : -ability.Quantity));
 												SoundMng.Instance.PlaySFX("pillz_note_*", 1.0f);
 											}
@@ -349,7 +349,7 @@ public class TeamMateInBattleUI : MonoBehaviour
 											{
 												opponentAbilityHeartImg.gameObject.SetActive(false);
 												FightFXsUI.Instance.SpawnFadingTextFromUICameraPosition((increase ? "+" : "-") + ability.Quantity.ToString(),
-												true, (increase ? FightFXsUI.TEXT_COLOR.GREEN : FightFXsUI.TEXT_COLOR.RED), BattleScene.Instance.OpponentInBattleUI.LifeText.transform.position, 2f, 2f);
+												true, (increase ? FightFXsUI.TEXT_COLOR.INCREASE : FightFXsUI.TEXT_COLOR.DECREASE), BattleScene.Instance.OpponentInBattleUI.LifeText.transform.position, 2f, 2f);
 												BattleScene.Instance.OpponentInBattleUI.AddLife((increase ? ability.Quantity : -ability.Quantity));
 												SoundMng.Instance.PlaySFX("rift_perk_hp_heal", 1.0f);
 											}
@@ -366,7 +366,7 @@ public class TeamMateInBattleUI : MonoBehaviour
 											{
 												opponentAbilityPillzImg.gameObject.SetActive(false);
 												FightFXsUI.Instance.SpawnFadingTextFromUICameraPosition((increase ? "+" : "-") + ability.Quantity.ToString(),
-												true, (increase ? FightFXsUI.TEXT_COLOR.GREEN : FightFXsUI.TEXT_COLOR.RED), BattleScene.Instance.OpponentInBattleUI.PillzText.transform.position, 2f, 2f);
+												true, (increase ? FightFXsUI.TEXT_COLOR.INCREASE : FightFXsUI.TEXT_COLOR.DECREASE), BattleScene.Instance.OpponentInBattleUI.PillzText.transform.position, 2f, 2f);
 												BattleScene.Instance.OpponentInBattleUI.AddPillz((increase ? ability.Quantity : -ability.Quantity));
 												SoundMng.Instance.PlaySFX("pillz_note_*", 1.0f);
 											}

@@ -21,7 +21,7 @@ public class TWOFACodeInputView : MonoBehaviour
 		Instance = this;
 	}
 
-	public void Show(Action<string> validate, Action onSkip, Action cancel, bool force = false, string phone = "") {
+	public void Show(Action<string> validate, Action onSkip, Action cancel = null, bool force = false, string phone = "") {
 		if (!PlayerMng.Instance.Player.Has2FA && !force) {
 			onSkip?.Invoke();
 			return;

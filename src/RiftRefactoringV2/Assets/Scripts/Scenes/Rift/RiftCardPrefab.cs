@@ -259,19 +259,19 @@ public class RiftCardPrefab : MonoBehaviour
                     infoText.GetComponent<Translatable>().T_Start(RiftConfig.GetStageVariableDescription((RiftConfig.STAGE_VARIABLE)stageVariable.ID, stageVariable.Intensity)).Translate();
                 });
 
-                if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.STAY_BOOST)
+                if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.SWITCH)
                 {
                     noSwitch = true;
                 }
 
                 if (!card.Pickable)
                 {
-                    if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.POWER_INCREASE)
+                    if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.POWER_UP)
                     {
                         powerText.color = Color.green;
                         hasPowerBonus = true;
                     }
-                    else if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.POWER_DECREASE)
+                    else if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.POWER_DOWN)
                     {
                         powerText.color = Color.red;
                         hasPowerMalus = true;
@@ -298,7 +298,7 @@ public class RiftCardPrefab : MonoBehaviour
                 if (stageVariable.Position != card.Position || stageVariable.AffectsPlayer != inPlayerHand)
                     continue;
 
-                if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.LEVEL_REDUCE)
+                if (stageVariable.ID == (int)RiftConfig.STAGE_VARIABLE.EVO_DOWN)
                 {
                     // If card become to weak, reduce the malus
                     if (card.Level - stageVariable.Intensity < card.MinLevel)

@@ -284,7 +284,7 @@ public class Rift : ServerObject {
 			}
 		} else if( key.Equals("step") ) {
 			step = Convert.ToInt32( value ) ;
-			if( ( step == (int)RiftConfig.STEP.MATCH_END ) && ( ai_hand != null ) && ( ai_hand.Cards != null ) ) {
+			if( ( step == (int)RiftConfig.STEP.MAP ) && ( ai_hand != null ) && ( ai_hand.Cards != null ) ) {
 				ai_hand.Cards.Clear();
 			}
 		}

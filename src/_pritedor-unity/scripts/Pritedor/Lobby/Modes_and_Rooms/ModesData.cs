@@ -432,9 +432,9 @@ public class TournamentPeriod : ServerObject
     /// <summary>Accesses EndUnixTime</summary>
     public int EndUnixTime { get { return endUnixtime; } }
     /// <summary>Accesses the start timer in second</summary>
-    public int TournamentStartTimeFromNowInSec { get { return startUnixtime - (int)PritedorUtils.Timestamp; } }
+    public int TournamentStartTimeFromNowInSec { get { return startUnixtime - (int)AcuteUtils.Timestamp; } }
     /// <summary>Accesses the end timer in second</summary>
-    public int TournamentEndTimeFromNowInSec { get { return endUnixtime - (int)PritedorUtils.Timestamp; } }
+    public int TournamentEndTimeFromNowInSec { get { return endUnixtime - (int)AcuteUtils.Timestamp; } }
 
     /// <summary>
     /// Constructor with data

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// PritedorProduct: A product that can be bought in the Shop
+/// AcuteProduct: A product that can be bought in the Shop
 /// </summary>
-public class PritedorProduct : ServerObject
+public class AcuteProduct : ServerObject
 {
-    public PritedorProduct() { }
+    public AcuteProduct() { }
 }
 /// <summary>
 /// CardsPack

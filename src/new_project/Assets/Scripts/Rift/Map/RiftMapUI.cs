@@ -452,7 +452,7 @@ public class RiftMapUI : MonoBehaviour
     {
         SoundMng.Instance.PlaySFX("rift_metro_jingle");
 
-        visibilityText.GetComponent<Translatable>().X_Start().Translate();
+        visibilityText.GetComponent<Translatable>().X_Start("").Translate();
 
         // Notifications
         skillzNotif.SetActive(RiftMng.Instance.RiftPlayer.AvailableSkillPoints > 0);
@@ -591,7 +591,7 @@ public class RiftMapUI : MonoBehaviour
 
         SyvoVia.MoveAnchoredX(topZoneGroup, -1200f, 0.75f).setEase(LeanTweenType.easeInCubic);
 
-        visibilityText.GetComponent<Translatable>().X_Start().Translate();
+        visibilityText.GetComponent<Translatable>().X_Start("").Translate();
         goToCenterButton.SetActive(false);
         starParticles.SetActive(false);
         skillsBtn.gameObject.SetActive(false);

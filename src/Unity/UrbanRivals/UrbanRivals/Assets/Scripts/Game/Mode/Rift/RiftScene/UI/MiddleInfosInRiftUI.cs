@@ -64,9 +64,9 @@ public class MiddleInfosInRiftUI : MonoBehaviour
             }
 
             if (HasWonRound(results))
-                RiftScene.Instance.TransitionTitlesInRiftUI.ShowWinTransition(damages);
+                RiftScene.Instance.TransitionTitlesInRiftUI.ShowWinTransition(damages, null);
             else 
-                RiftScene.Instance.TransitionTitlesInRiftUI.ShowLostTransition(Mathf.Abs(damages));
+                RiftScene.Instance.TransitionTitlesInRiftUI.ShowLostTransition(Mathf.Abs(damages), null);
         });
 
         LeanTween.delayedCall(0.8f, () => {

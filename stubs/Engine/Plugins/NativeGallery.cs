@@ -1,0 +1,12 @@
+// Stand-in for the Native Gallery plug-in (yasirkula): images are not decoded; LoadImageAtPath gives a
+// blank texture for an existing file, null otherwise (as the plug-in does on failure).
+using UnityEngine;
+
+public static class NativeGallery
+{
+    public static Texture2D LoadImageAtPath(string imagePath, int maxSize = -1, bool markTextureNonReadable = true, bool generateMipmaps = true, bool linearColorSpace = false)
+    {
+        if (string.IsNullOrEmpty(imagePath) || !System.IO.File.Exists(imagePath)) return null;
+        return new Texture2D(1, 1) { name = System.IO.Path.GetFileNameWithoutExtension(imagePath) };
+    }
+}

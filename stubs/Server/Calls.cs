@@ -1,0 +1,125 @@
+// Stand-in for the game's server: the API calls, one plain handler per call name, working on ServerState.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace ServerStub
+{
+    public partial class GameServer
+    {
+        static JsonObject Page(IEnumerable<JsonNode> items, int page, int perPage, string key)
+        {
+            var l = items.ToList();
+            return new JsonObject
+            {
+                [key] = new JsonArray(l.Skip(page * perPage).Take(perPage).Select(i => i.DeepClone()).ToArray()),
+                ["hasNextPage"] = (page + 1) * perPage < l.Count,
+            };
+        }
+
+        static int RequestTokenOwner(CallContext c)
+        {
+            if (!c.State.RequestTokens.TryGetValue(c.Token, out int id)) throw new ServerError(2, "Invalid request token");
+            if (id == 0) throw new ServerError(4, "You are not logged in");
+            return id;
+        }
+
+        // Every character with the player's owned counts: "lvl_<level>" (normal) and "lvl_<level>_<state>".
+        static JsonObject CollectionEntry(ServerPlayer p, JsonObject ch)
+        {
+            int id = (int)ch["id"];
+            var e = new JsonObject { ["id"] = id, ["clanID"] = (int)ch["clanID"] };
+            for (int l = (int)ch["levelMin"]; l <= (int)ch["levelMax"]; l++) e["lvl_" + l] = 0;
+            foreach (var g in p.Collection.Where(o => o.CharacterId == id).GroupBy(o => "lvl_" + o.Level + (o.State == "" ? "" : "_" + o.State)))
+                e[g.Key] = g.Count();
+            return e;
+        }
+
+        void RegisterCalls()
+        {
+            // --- authentication: request token -> register or web login -> access token ---
+            Calls["auth.getRequestToken"] = c =>
+            {
+                string t = c.State.NewToken("rt");
+                c.State.RequestTokens[t] = 0;
+                return new JsonObject { ["oauth_token"] = t, ["oauth_token_secret"] = c.State.TokenSecrets[t] };
+            };
+            Calls["auth.register"] = c =>
+            {
+                if (!c.State.RequestTokens.ContainsKey(c.Token)) throw new ServerError(2, "Invalid request token");
+                string name = c.Str("nicknameOrEmail").Trim(), password = c.Str("password"), email = c.Str("email").Trim();
+                if (c.Bool("encoded")) password = Encoding.UTF8.GetString(Convert.FromBase64String(password));
+                if (name == "") name = "Guest" + c.State.NextId; // guest account
+                if (c.State.FindPlayer(name) != null) throw new ServerError(3, "This nickname is already taken");
+                if (email != "" && c.State.FindPlayer(email) != null) throw new ServerError(3, "This e-mail is already used");
+                var d = (JsonObject)c.State.NewPlayer.DeepClone();
+                d["name"] = name; d["password"] = password; d["email"] = email;
+                var p = c.State.AddPlayer(d);
+                c.State.RequestTokens[c.Token] = p.Id;
+                return new JsonObject { ["id"] = p.Id };
+            };
+            Calls["auth.authorizeToken"] = c => { RequestTokenOwner(c); return new JsonObject(); };
+            Calls["auth.getAccessToken"] = c =>
+            {
+                int id = RequestTokenOwner(c);
+                c.State.RequestTokens.Remove(c.Token);
+                string t = c.State.NewToken("at");
+                c.State.AccessTokens[t] = id;
+                return new JsonObject { ["oauth_token"] = t, ["oauth_token_secret"] = c.State.TokenSecrets[t] };
+            };
+            Calls["auth.forgottenPassword"] = c =>
+            {
+                if (c.State.FindPlayer(c.Str("nicknameOrEmail").Trim()) == null) throw new ServerError(5, "No account matches this nickname or e-mail");
+                return new JsonObject();
+            };
+
+            // --- session start ---
+            Calls["general.config"] = c =>
+            {
+                var o = (JsonObject)c.State.Config.DeepClone();
+                long now = ServerState.Now;
+                o["timestampNextMissionReset"] = now + 86400 - now % 86400;
+                o["missionSeasonEndTime"] = now + 30 * 86400;
+                o["EFCSeasonEndTime"] = now + 30 * 86400;
+                o["timestampNextDailyRefresh"] = now + 300 - now % 300;
+                return o;
+            };
+            Func<CallContext, JsonObject> player = c => new JsonObject
+            {
+                ["Player"] = c.Player.ToClient(), ["Onboarding"] = c.Player.Onboarding.DeepClone(),
+                ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = false, ["showNewEFCSeasonPopup"] = false,
+                ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = false,
+            };
+            Calls["general.initPlayer"] = player;
+            Calls["general.refreshPlayer"] = player;
+            Calls["general.externalAccountTypes"] = c => new JsonObject { ["externalAccountTypeIDs"] = new JsonArray() };
+            Calls["general.loginToSocketServer"] = c =>
+            {
+                List<SocketSession> l;
+                lock (Sockets) l = Sockets.Where(s => s.PlayerId == c.Player.Id && !s.Valid).ToList();
+                if (l.Count == 0) throw new ServerError(6, "No socket connection to validate");
+                foreach (var s in l) { s.Valid = true; s.SendText("20:"); }
+                return new JsonObject();
+            };
+            Calls["clans.get"] = c => Page(c.State.Clans.Where(k => (long)k["timestampLastUpdate"] > c.Long("timestampLastUpdate")), c.Int("page"), 50, "Clans");
+            Calls["characters.get"] = c => Page(c.State.Characters.Where(k => (long)k["timestampLastUpdate"] > c.Long("timestampLastUpdate")), c.Int("page"), 100, "Characters");
+            Calls["characters.getOne"] = c => new JsonObject { ["Character"] = (c.State.Character(c.Int("id")) ?? throw new ServerError(7, "Unknown character")).DeepClone() };
+            Calls["characters.getBoosters"] = c => new JsonObject { ["boostersData"] = new JsonArray() };
+            Calls["collections.get"] = c => Page(c.State.Characters.Select(ch => CollectionEntry(c.Player, ch)), c.Int("page"), c.Int("nbPerPage", 1000), "Collection");
+            Calls["collections.certificates"] = c => new JsonObject { ["ILECertificates"] = new JsonArray(), ["RECertificates"] = new JsonArray() };
+            Calls["therift.data"] = c => (JsonObject)c.State.Rift.DeepClone();
+
+            // --- what Home asks on entering, answered with "nothing going on" ---
+            Calls["slotmachine.uniqueReward"] = c => new JsonObject { ["nbBonusToWin"] = 0, ["nbBonusAccumulated"] = 0, ["descriptionData"] = new JsonArray() };
+            Calls["teambattles.clans"] = c => new JsonObject { ["clanIDs"] = new JsonArray(c.State.Clans.Select(k => (JsonNode)(int)k["id"]).ToArray()) };
+            Calls["teams.get"] = c => new JsonObject();           // no "Team": not in a team
+            Calls["battles.ongoingBattleID"] = c => new JsonObject(); // no "Battle": no battle going on
+            Calls["battles.status"] = c => new JsonObject();
+            Calls["missions.seasonData"] = c => new JsonObject();
+            Calls["shop.hasPromoGauge"] = c => new JsonObject { ["hasPromoGauge"] = false };
+            Calls["craft.get"] = c => new JsonObject();            // no "Craft": nothing brewing
+        }
+    }
+}
