@@ -56,6 +56,7 @@ public class RulesTests
     public void SaveKeepsValuesOnDisk()
     {
         Runtime.Reset();
+        Game.ResetStatics();
         new GameObject("Coroutines").AddComponent<CoroutinesMng>();
         var path = Path.Combine(Application.persistentDataPath, "save.ur");
         File.Delete(path);
@@ -70,6 +71,7 @@ public class RulesTests
     public void OAuthHeaderCarriesTheAccessToken()
     {
         Runtime.Reset();
+        Game.ResetStatics();
         new GameObject("Coroutines").AddComponent<CoroutinesMng>();
         var oauth = new OAuth("key", "secret");
         oauth.AddAccessToken("tok123", "sec456");

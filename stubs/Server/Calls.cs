@@ -120,6 +120,10 @@ namespace ServerStub
             Calls["missions.seasonData"] = c => new JsonObject();
             Calls["shop.hasPromoGauge"] = c => new JsonObject { ["hasPromoGauge"] = false };
             Calls["craft.get"] = c => new JsonObject();            // no "Craft": nothing brewing
+            Calls["news.get"] = c => new JsonObject { ["News"] = c.State.News.DeepClone() };
+            Calls["news.live"] = c => new JsonObject { ["LiveNews"] = new JsonArray() };
+            Calls["messaging.unreadCount"] = c => new JsonObject { ["nbUnread"] = 0 };
+            Calls["notifications.unreadCount"] = c => new JsonObject { ["nbUnread"] = 0 };
         }
     }
 }

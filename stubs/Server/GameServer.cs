@@ -61,7 +61,7 @@ namespace ServerStub
         public readonly Dictionary<string, Func<CallContext, JsonObject>> Calls = new Dictionary<string, Func<CallContext, JsonObject>>();
         public readonly List<SocketSession> Sockets = new List<SocketSession>();
         public readonly List<string> Log = new List<string>(); // call names received, in order
-        static readonly HashSet<string> NoToken = new HashSet<string> { "auth.getRequestToken", "auth.register", "auth.authorizeToken", "auth.getAccessToken", "auth.forgottenPassword", "general.config" };
+        static readonly HashSet<string> NoToken = new HashSet<string> { "auth.getRequestToken", "auth.register", "auth.authorizeToken", "auth.getAccessToken", "auth.forgottenPassword", "general.config", "clans.get", "characters.get", "characters.getOne" }; // public game data needs no player
         static readonly JsonSerializerOptions Out = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         HttpListener http;
         WebSocketServer ws;

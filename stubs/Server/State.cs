@@ -60,6 +60,7 @@ namespace ServerStub
         public List<JsonObject> Clans = new List<JsonObject>();
         public List<JsonObject> Characters = new List<JsonObject>();
         public JsonObject Config, Rift, NewPlayer;
+        public JsonArray News;
 
         public static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
@@ -76,6 +77,7 @@ namespace ServerStub
             Config = seed["config"].AsObject();
             Rift = seed["rift"].AsObject();
             NewPlayer = seed["newPlayer"].AsObject();
+            News = seed["news"].AsArray();
             foreach (var c in seed["clans"].AsArray()) Clans.Add(NormalizeClan(c.AsObject()));
             foreach (var c in seed["characters"].AsArray()) Characters.Add(NormalizeCharacter(c.AsObject()));
             foreach (var p in seed["players"].AsArray()) AddPlayer(p.AsObject());

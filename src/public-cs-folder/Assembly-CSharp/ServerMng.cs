@@ -386,7 +386,7 @@ public class ServerMng : MonoBehaviour
 
     private IEnumerator GetStatusWebPage()
     {
-        UnityWebRequest request = UnityWebRequest.Get("https://www.cardgame.example/api/clientdata/");
+        UnityWebRequest request = UnityWebRequest.Get(ServerConfig.STATUS_URL);
 
         yield return request.SendWebRequest();
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement. Scene files are not here: the host registers what each
-// scene name holds (a list of root component types), and loading a scene destroys the roots that
-// are not DontDestroyOnLoad and creates one root GameObject per registered component.
+// scene name holds (an action that creates its root objects), and loading a scene destroys the roots
+// that are not DontDestroyOnLoad, then runs that action.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +20,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        static readonly List<(string name, Type[] roots)> registered = new List<(string, Type[])>();
+        static readonly List<(string name, Action build)> registered = new List<(string, Action)>();
         static readonly List<(string name, AsyncOperation op)> pending = new List<(string, AsyncOperation)>();
         static Scene active;
 
@@ -28,11 +28,11 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => active.isLoaded ? 1 : 0;
         public static int sceneCountInBuildSettings => registered.Count;
 
-        /// <summary>The host says what a scene holds: its root components, one GameObject each.</summary>
-        public static void RegisterScene(string name, params Type[] rootComponents)
+        /// <summary>The host says what a scene holds: an action that creates its root objects.</summary>
+        public static void RegisterScene(string name, Action build)
         {
             registered.RemoveAll(r => r.name == name);
-            registered.Add((name, rootComponents));
+            registered.Add((name, build));
         }
 
         public static Scene GetActiveScene() => active;
@@ -65,12 +65,12 @@ namespace UnityEngine.SceneManagement
                 int index = registered.FindIndex(r => r.name == name);
                 foreach (var root in Runtime.RootObjects()) if (!root.dontDestroy) Runtime.DestroyNow(root);
                 active = new Scene { name = name, buildIndex = index };
-                foreach (var type in registered[index].roots) new GameObject(type.Name).AddComponent(type);
+                registered[index].build();
                 op.Complete();
                 sceneLoaded?.Invoke(active, LoadSceneMode.Single);
             }
         }
 
-        internal static void Clear() { registered.Clear(); pending.Clear(); active = default; }
+        internal static void Clear() { pending.Clear(); active = default; }
     }
 }

@@ -53,7 +53,9 @@ namespace UnityEngine
         public static string identifier { get; set; } = "com.program.client";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; } = true;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        // The operating system's language, from the process's culture (e.g. LANG=fr_FR.UTF-8).
+        public static SystemLanguage systemLanguage { get; set; } =
+            Enum.TryParse(System.Globalization.CultureInfo.CurrentUICulture.EnglishName.Split(' ')[0], out SystemLanguage l) ? l : SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         /// <summary>The addresses the game asked to open (the host or a test may read them).</summary>

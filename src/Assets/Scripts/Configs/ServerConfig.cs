@@ -4,6 +4,12 @@ public class ServerConfig
 {
     public const int SOCKET_PORT = 8000;
 
+    // The server's base address (e.g. http://127.0.0.1:8765/) when the environment names one; the socket listens on the next port.
+    static string ServerUrl => System.Environment.GetEnvironmentVariable("SERVER_URL")?.TrimEnd('/') + "/";
+    static bool HasServerUrl => !string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("SERVER_URL"));
+
+    public static string STATUS_URL => HasServerUrl ? CLASSIC_API_URL + STATUS_SUFFIX_URL : "https://www.cardgame.example/api/clientdata/";
+
     public static bool IsDevBuild()
     {
         return false;
@@ -13,6 +19,7 @@ public class ServerConfig
     {
         get
         {
+            if (HasServerUrl) return ServerUrl + "api/private/";
             if (IsDevBuild())
             {
                 return "https://dev.game.example/api/private/";
@@ -25,6 +32,7 @@ public class ServerConfig
     {
         get
         {
+            if (HasServerUrl) return ServerUrl;
             if (IsDevBuild())
             {
                 return "https://dev.game.example/";
@@ -38,6 +46,7 @@ public class ServerConfig
     {
         get
         {
+            if (HasServerUrl) return ServerUrl + "api/";
             if (IsDevBuild())
             {
                 return "https://dev.game.example/api/";
@@ -52,6 +61,7 @@ public class ServerConfig
     {
         get
         {
+            if (HasServerUrl) return "ws://" + new System.Uri(ServerUrl).Host + ":" + (new System.Uri(ServerUrl).Port + 1);
             if (IsDevBuild())
             {
                 return "wss://dev.game.example:" + SOCKET_PORT;

@@ -1,0 +1,73 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>What each scene holds (scene files are not here): its root objects. Managers are active;
+/// views start inactive, as in the scenes, unless they show themselves through a popup (Runtime.StartsHidden).</summary>
+public static class Scenes
+{
+    static readonly Type[] bootManagers =
+    {
+        typeof(CoroutinesMng), typeof(SettingsMng), typeof(TranslationMng), typeof(SoundMng), typeof(ScenesMng),
+        typeof(ServerMng), typeof(SocketMng), typeof(PlayerMng), typeof(GameMng), typeof(ClansDB), typeof(ClansMng),
+        typeof(CardsDB), typeof(OnboardingMng), typeof(MatchmakingMng), typeof(BattleRulesMng), typeof(BattleMng),
+        typeof(NotificationsMng), typeof(FirebaseMng), typeof(DaytimeMng), typeof(NewsMng), typeof(ClubChatMng),
+        typeof(KeyboardMng), typeof(ParallaxMng), typeof(CommonAssetsMng), typeof(MissionsProgressMng),
+        typeof(CustomCurvesMng), typeof(TeamBattleMng), typeof(TourneyMng), typeof(RiftMng), typeof(RiftWeathersMng),
+        typeof(ShopMng), typeof(SecureWebMng), typeof(PopupsMng),
+    };
+
+    static readonly Type[] bootViews =
+    {
+        typeof(IntroView), typeof(GenericPopupView), typeof(TransitionView), typeof(FirstLoadingView),
+        typeof(SettingsButtonsView), typeof(SettingsView), typeof(TutorialView), typeof(InfoCardView),
+        typeof(OtherProfileView), typeof(AvatarPopupView), typeof(BugReportView), typeof(PhoneNumberInputView),
+        typeof(TWOFACodeInputView), typeof(AdsPrivacyPolicyView), typeof(AdvancedNotificationsView),
+        typeof(AutoDeckPopupView), typeof(BattlePointsToolTipView), typeof(CreditsToolTipView),
+        typeof(VallenoToolTipView), typeof(XPToolTipView), typeof(ClanPopupView), typeof(ClintCityMapView),
+        typeof(ClubChatView), typeof(DebugView), typeof(DeckInMatchmakingView), typeof(GenericFXsUI),
+        typeof(GenericScrollableSelectorPopup), typeof(GenericSelectorPopup), typeof(GenericToolTipView),
+        typeof(LightRewardsView), typeof(MarketPopupView), typeof(MatchmakingView), typeof(NewBloodsView),
+        typeof(ProgressedMissionsView), typeof(RewardsCalendarView), typeof(RewardsView), typeof(SalesPopupView),
+        typeof(SeasonLevelPopupView), typeof(SlotMachinePopupView), typeof(SkillPopupView), typeof(CauldronView),
+        typeof(TeamBattleDeckBuilderView), typeof(TeamBattleForfeitView), typeof(TeamBattleFoundView),
+        typeof(TeamBattleInviteView), typeof(TeamBattleMatchmakingView), typeof(TeamBattlePicksAndBansView),
+        typeof(TeamBattleResultView), typeof(TrainingLoadingView), typeof(WelcomeBackPopupView), typeof(YearlyRecapView),
+    };
+
+    public static void Register()
+    {
+        SceneManager.RegisterScene("Boot", () =>
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraUI)) { tag = "MainCamera" };
+            UnityEngine.Object.DontDestroyOnLoad(camera);
+            foreach (var type in bootManagers) UnityEngine.Object.DontDestroyOnLoad(Root(type));
+            foreach (var type in bootViews) UnityEngine.Object.DontDestroyOnLoad(Root(type));
+            Root(typeof(GameStart));
+        });
+        SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));
+        SceneManager.RegisterScene("Home", () => Root(typeof(HomeScene)));
+        SceneManager.RegisterScene("Fight", () =>
+        {
+            Root(typeof(BattleScene));
+            Root(typeof(BattleLogUI));
+            Root(typeof(FightFXsUI));
+        });
+        SceneManager.RegisterScene("Rift", () =>
+        {
+            Root(typeof(RiftScene));
+            Root(typeof(RiftEnvironmentsMng));
+            Root(typeof(RiftFXsUI));
+            Root(typeof(RiftObjectivesView));
+            Root(typeof(ExitRiftPopupView));
+        });
+    }
+
+    static GameObject Root(Type type)
+    {
+        var go = new GameObject(type.Name);
+        go.SetActive(!Runtime.StartsHidden(type));
+        go.AddComponent(type);
+        return go;
+    }
+}

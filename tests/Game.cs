@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using ServerStub;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>Starts the server stand-in in-process and the game from its start with example/'s scenes.</summary>
+public static class Game
+{
+    public static GameServer Server { get; private set; }
+
+    [ModuleInitializer]
+    internal static void Init()
+    {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N")));
+        Debug.Quiet = true;
+        Scenes.Register();
+    }
+
+    /// <summary>A new start of the program: a new server unless kept, no saved session unless kept.</summary>
+    public static void Start(bool keepSession = false, SystemLanguage language = SystemLanguage.English)
+    {
+        if (Server == null || !keepSession)
+        {
+            Server?.Stop();
+            Server = new GameServer();
+            Server.Start();
+            Environment.SetEnvironmentVariable("SERVER_URL", Server.Url);
+        }
+        Runtime.Reset();
+        Debug.Lines.Clear();
+        Runtime.Speed = 4f;
+        Application.systemLanguage = language;
+        if (!keepSession) File.Delete(Path.Combine(Application.persistentDataPath, "save.ur"));
+        ResetStatics();
+        SceneManager.LoadNow("Boot");
+    }
+
+    /// <summary>The game's static state as a new process has it (the save is read again from disk...).</summary>
+    public static void ResetStatics()
+    {
+        foreach (var type in typeof(GameStart).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+        {
+            foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            if (type.TypeInitializer == null) continue;
+            var rerun = new System.Reflection.Emit.DynamicMethod("cctor", null, null, type, true); // runs the static initializers again
+            var il = rerun.GetILGenerator();
+            il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+            il.Emit(System.Reflection.Emit.OpCodes.Ret);
+            try { rerun.Invoke(null, null); } catch (TargetInvocationException) { }
+        }
+    }
+
+    public static bool Until(Func<bool> condition, float seconds = 30)
+    {
+        if (Runtime.RunUntil(condition, seconds)) return true;
+        foreach (var l in Debug.Lines.Skip(Math.Max(0, Debug.Lines.Count - 30))) Console.WriteLine("DBG " + (l.Length > 400 ? l.Substring(0, 400) : l));
+        return false;
+    }
+    public static void Run(float seconds) => Runtime.RunUntil(null, seconds);
+    public static string Scene => SceneManager.GetActiveScene().name;
+    public static bool Shows(string text) => UnityEngine.UI.ScreenText.ActiveTexts().Any(t => t.Contains(text));
+    public static string Screen => string.Join(" | ", UnityEngine.UI.ScreenText.ActiveTexts());
+    public static string Call(string spec) => Program.Call(spec);
+
+    /// <summary>From the start to Home as a new player.</summary>
+    public static void StartAsNewPlayer()
+    {
+        Start();
+        Until(() => LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled && Scene == "Login");
+        Call("LoginScene.OnNewPlayer");
+        Until(() => Scene == "Home" && PlayerMng.Instance.Player != null && Shows(PlayerMng.Instance.Player.Name));
+    }
+}
