@@ -37,8 +37,22 @@ namespace ServerStub
             return e;
         }
 
+        // Each area's calls, in Calls.<Area>.cs.
+        partial void RegisterHomeCalls();
+        partial void RegisterCollectionCalls();
+        partial void RegisterRoomsCalls();
+        partial void RegisterBattleCalls();
+        partial void RegisterTeamBattleCalls();
+        partial void RegisterRiftCalls();
+        partial void RegisterMarketCalls();
+        partial void RegisterShopCalls();
+        partial void RegisterProgressionCalls();
+        partial void RegisterSettingsCalls();
+
         void RegisterCalls()
         {
+            RegisterHomeCalls(); RegisterCollectionCalls(); RegisterRoomsCalls(); RegisterBattleCalls(); RegisterTeamBattleCalls();
+            RegisterRiftCalls(); RegisterMarketCalls(); RegisterShopCalls(); RegisterProgressionCalls(); RegisterSettingsCalls();
             // --- authentication: request token -> register or web login -> access token ---
             Calls["auth.getRequestToken"] = c =>
             {

@@ -61,6 +61,7 @@ namespace ServerStub
         public readonly Dictionary<string, Func<CallContext, JsonObject>> Calls = new Dictionary<string, Func<CallContext, JsonObject>>();
         public readonly List<SocketSession> Sockets = new List<SocketSession>();
         public readonly List<string> Log = new List<string>(); // call names received, in order
+        public readonly List<Action<SocketSession, ServerPlayer, string>> SocketCommands = new List<Action<SocketSession, ServerPlayer, string>>(); // further socket texts, by area
         static readonly HashSet<string> NoToken = new HashSet<string> { "auth.getRequestToken", "auth.register", "auth.authorizeToken", "auth.getAccessToken", "auth.forgottenPassword", "general.config", "clans.get", "characters.get", "characters.getOne" }; // public game data needs no player
         static readonly JsonSerializerOptions Out = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         HttpListener http;
@@ -246,6 +247,7 @@ namespace ServerStub
             lock (State) p = State.Players.GetValueOrDefault(s.PlayerId);
             if (msg == "matchmakingstate") s.SendText(p?.MatchmakingState != null ? "15:" + p.MatchmakingState : "14:");
             else if (msg == "teammatchmakingstate") s.SendText(p?.TeamMatchmakingState != null ? "40:" + p.TeamMatchmakingState : "39:");
+            else if (SocketCommands.Count > 0 && !msg.StartsWith("toclient:")) foreach (var command in SocketCommands) command(s, p, msg);
             else if (msg.StartsWith("toclient:"))
             {
                 var parts = msg.Split(':');

@@ -14,7 +14,7 @@ namespace ServerStub
         public string State = ""; // "" normal, "p" prismatic...
     }
 
-    public class ServerPlayer
+    public partial class ServerPlayer
     {
         public int Id;
         public string Name, Password = "", Email = "", Grade = "novice";
@@ -43,7 +43,7 @@ namespace ServerStub
         }
     }
 
-    public class ServerState
+    public partial class ServerState
     {
         public readonly long StartTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         public int NextId = 5000;
@@ -61,6 +61,8 @@ namespace ServerStub
         public List<JsonObject> Characters = new List<JsonObject>();
         public JsonObject Config, Rift, NewPlayer;
         public JsonArray News;
+        partial void SeedAreas(); // each area's state, in State.<Area>.cs, seeded from seed/<area>.json
+        public static JsonObject AreaSeed(string area) => JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed", area + ".json"))).AsObject();
 
         public static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
@@ -81,6 +83,7 @@ namespace ServerStub
             foreach (var c in seed["clans"].AsArray()) Clans.Add(NormalizeClan(c.AsObject()));
             foreach (var c in seed["characters"].AsArray()) Characters.Add(NormalizeCharacter(c.AsObject()));
             foreach (var p in seed["players"].AsArray()) AddPlayer(p.AsObject());
+            SeedAreas();
         }
 
         public ServerPlayer FindPlayer(string nameOrEmail) =>
