@@ -976,7 +976,7 @@ public class RoomView : MonoBehaviour {
     }
 
     public void OnClickOnFormat() {
-        PopupsMng.Instance.ShowFormatInfos(currentRoomDeckFormat);
+        PopupsMng.Instance.ShowFormatInfos(room.DeckFormat);
     }
 
     public void OnClickOnCreateDeck() {

@@ -98,6 +98,7 @@ namespace ServerStub
                 o["missionSeasonEndTime"] = now + 30 * 86400;
                 o["EFCSeasonEndTime"] = now + 30 * 86400;
                 o["timestampNextDailyRefresh"] = now + 300 - now % 300;
+                o["Tourney"] = c.State.TourneyPlanning(); // tourney periods (rooms area)
                 return o;
             };
             Func<CallContext, JsonObject> player = c => new JsonObject

@@ -117,6 +117,7 @@ public class MatchmakingMng : MonoBehaviour
 
 	public void ChallengeNpc(Player npc)
 	{
+		TrainingLoadingView.Instance.Show();
 		API.DoSingleApiCall(new APICall("battles.challengeNpc", new Dictionary<string, object>()
 		{
 			{ "playerID", npc.ID },
@@ -124,6 +125,7 @@ public class MatchmakingMng : MonoBehaviour
 		{
 			if (errors != null && errors.HasErrors())
 			{
+				TrainingLoadingView.Instance.Hide();
 				GenericPopupView.Instance.Show(T._("Error"), errors.Errors[0].Message);
 				return;
 			}

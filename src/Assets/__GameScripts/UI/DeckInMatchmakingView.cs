@@ -37,6 +37,7 @@ public class DeckInMatchmakingView : MonoBehaviour
                                             if(errors != null && errors.HasErrors())
                                             {
                                                 GenericPopupView.Instance.Show(T._($"Error"), errors.Errors[0].Message);
+                                                return;
                                             }
 
                                             var list = data.Get("CharactersList") as List<object>;
