@@ -29,7 +29,7 @@ public class RoomsTests
     static void EnterRoom(int rule)
     {
         Tile(rule).OnClick();
-        Assert.True(Game.Until(() => RoomShown && InRoom(PlayerMng.Instance.Player.Name) != null || InRoom("Punchingbot") != null), Game.Screen);
+        Assert.True(Game.Until(() => RoomShown && (InRoom(PlayerMng.Instance.Player.Name) != null || InRoom("Punchingbot") != null)), Game.Screen);
     }
 
     /// <summary>Runs a call of the server stand-in as another player would.</summary>
