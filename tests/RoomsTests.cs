@@ -196,6 +196,8 @@ public class RoomsTests
         Game.Run(1);
         Assert.Null(Me.MatchmakingState);
         Assert.False(MatchmakingMng.Instance.InQueue);
+        Game.Call("RoomView.OnClickOnFormat"); // why: the room's format
+        Assert.True(Game.Shows("Banned: Hollow Jack, Foreman Kruger"), Game.Screen);
     }
 
     [Fact]

@@ -16,7 +16,11 @@ namespace ServerStub
         {
             var o = (JsonObject)room.DeepClone();
             var format = s.DeckFormat((long)room["id_deck_format"]);
-            o["deckFormat"] = new JsonObject { ["id"] = (int)format["id"], ["name"] = (string)format["name"] };
+            o["deckFormat"] = new JsonObject
+            {
+                ["id"] = (int)format["id"], ["name"] = (string)format["name"],
+                ["criteria"] = new JsonArray(format["criteria"].AsArray().Select(t => (JsonNode)new JsonObject { ["name"] = (string)t, ["description"] = (string)t }).ToArray()),
+            };
             return o;
         }
 
