@@ -69,6 +69,8 @@ public class RoomsTests
         Assert.True(Game.Until(() => Game.Shows("Starter deck")), Game.Screen);
         Game.Call("RoomView.OnMoreRoomInfos");
         Assert.Contains("gamemode=freefight", Application.OpenedURLs.Last());
+        Game.Call("RoomView.OnRanking");
+        Assert.Contains("ranking=battlepoints", Application.OpenedURLs.Last());
 
         Game.Call("RoomView.OnBack");
         Assert.True(Game.Until(() => !RoomShown && Me.RoomID == 0), Game.Screen);
