@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -47,7 +46,7 @@ public static class Scenes
             Root(typeof(GameStart));
         });
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));
-        SceneManager.RegisterScene("Home", HomeWithPopupViews);
+        SceneManager.RegisterScene("Home", () => Root(typeof(HomeScene)));
         SceneManager.RegisterScene("Fight", () =>
         {
             Root(typeof(BattleScene));
@@ -62,23 +61,6 @@ public static class Scenes
             Root(typeof(RiftObjectivesView));
             Root(typeof(ExitRiftPopupView));
         });
-    }
-
-    /// <summary>Home, whose room and events views are the groups their own MotionPopups show and hide (their OnEnable loads
-    /// the room or the events, their OnDisable clears them): inactive until shown; the players' loader too.</summary>
-    static void HomeWithPopupViews()
-    {
-        var go = new GameObject(nameof(HomeScene));
-        go.SetActive(false);
-        var home = go.AddComponent<HomeScene>();
-        foreach (MonoBehaviour view in new MonoBehaviour[] { home.RoomView, home.EventRoomsView })
-        {
-            var popup = view.GetType().GetField("motionPopup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
-            typeof(MotionPopup).GetField("popupGroup", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(popup, view.gameObject);
-            view.gameObject.SetActive(false);
-        }
-        ((GameObject)typeof(RoomView).GetField("playerListLoader", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(home.RoomView)).SetActive(false); // shown while loading
-        go.SetActive(true);
     }
 
     static GameObject Root(Type type)
