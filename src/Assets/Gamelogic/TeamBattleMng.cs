@@ -172,7 +172,6 @@ public class TeamBattleMng : MonoBehaviour
 					ShouldCloseTeamBattlePicksAndBansView();
 					ShouldCloseTeamBattleDeckBuilderView();
 					ShouldCloseTeamBattleResultView();
-					ShouldCloseTeamBattleForfeitView();
 					
 					if(shouldGetStatus)
 					{

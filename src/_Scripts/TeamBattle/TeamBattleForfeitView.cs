@@ -58,7 +58,7 @@ public class TeamBattleForfeitView : MonoBehaviour
 
     public void Refresh()
     {
-        forfeitBtn.interactable = !TeamBattleMng.Instance.CurrentTeam.TeamBattle.CanForfeit();
+        forfeitBtn.interactable = TeamBattleMng.Instance.CurrentTeam.TeamBattle.CanForfeit();
     }
 
     public void OnForfeit()

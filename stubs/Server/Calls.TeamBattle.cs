@@ -1,0 +1,294 @@
+// Stand-in for the game's server: 2v2 team battles. A team of two (a player may invite a friend or the AI),
+// team matchmaking (an AI team answers after a short wait), then the team battle's steps: 1 everyone ready,
+// 2 bans and 3 picks in turn (A1, B1, A2, B2), 4 decks (8 cards of the picked clans, 25 stars at most),
+// 5 battles (the fights themselves are the battle area's), 6 result (a team that forfeits loses).
+// AI members play their turn at once (no ban, two clans picked). Every change is pushed to the human members (socket 48).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+
+namespace ServerStub
+{
+    public partial class GameServer
+    {
+        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25;
+        const string ModeTeamDraft = "20";
+        static readonly Random TeamRandom = new Random();
+
+        JsonObject MemberJson(ServerTeam t, TeamMember m, long battleId)
+        {
+            var o = m.Ai ? new ServerPlayer { Id = m.PlayerId, Name = m.Name }.ToClient() : State.Players[m.PlayerId].ToClient();
+            o["id"] = m.PlayerId; o["aan"] = m.PlayerId; // PlayerInTeam reads "aan", PlayerInTeamBattle "id", Player "aao": the same player
+            o["leader"] = t.Members[0] == m ? 1 : 0; o["ready"] = m.Ready ? 1 : 0; o["forfeit"] = m.Forfeit ? 1 : 0;
+            o["bans"] = new JsonArray(m.Bans.Select(i => (JsonNode)i).ToArray());
+            o["picks"] = new JsonArray(m.Picks.Select(i => (JsonNode)i).ToArray());
+            o["id_battle"] = battleId; o["score"] = 1000; o["deck"] = m.Deck.DeepClone();
+            return o;
+        }
+
+        JsonObject TeamJson(ServerTeam t, bool withBattle = true)
+        {
+            var b = t.Battle;
+            var o = new JsonObject
+            {
+                ["id"] = t.Id, ["average_score"] = 1000, ["manual_team"] = t.Manual ? 1 : 0,
+                ["players"] = new JsonArray(t.Members.Select(m => (JsonNode)MemberJson(t, m, b != null && b.Step >= 5 ? b.Id * 10 + t.Members.IndexOf(m) : 0)).ToArray()),
+            };
+            if (!withBattle || b == null) return o;
+            long now = ServerState.Now;
+            var battle = new JsonObject
+            {
+                ["id"] = b.Id, ["date_creation"] = b.Created, ["id_room"] = 0, ["step"] = b.Step,
+                ["id_player_step_turn"] = b.Step == 2 || b.Step == 3 ? b.TurnOrder[b.Turn].PlayerId : 0,
+                ["teams"] = new JsonArray(b.Teams.Select(x => (JsonNode)TeamJson(x, false)).ToArray()),
+                ["ids_battles"] = new JsonArray(b.Step >= 5 ? new JsonNode[] { b.Id * 10, b.Id * 10 + 1 } : new JsonNode[0]),
+                ["id_battle_turn"] = b.Step >= 5 ? b.Id * 10 : 0,
+                ["time_last_update"] = now, ["time_running"] = now - b.StepStart, ["time_step_max"] = TeamStepSeconds, ["timestamp_last_forfeit"] = b.LastForfeit,
+            };
+            if (b.Step == 6)
+                battle["result"] = new JsonObject
+                {
+                    ["winningTeamID"] = b.WinningTeamId,
+                    ["teams"] = new JsonArray(b.Teams.Select(x => (JsonNode)new JsonObject
+                    {
+                        ["id"] = x.Id, ["life"] = x.Id == b.WinningTeamId ? 12 : 0,
+                        ["players"] = new JsonArray(x.Members.Select(m => (JsonNode)new JsonObject
+                        {
+                            ["id"] = m.PlayerId, ["newScore"] = x.Id == b.WinningTeamId ? 1010 : 990,
+                            ["rewards"] = new JsonArray(new JsonObject { ["type"] = "xp", ["value"] = x.Id == b.WinningTeamId ? 20 : 5 }),
+                        }).ToArray()),
+                    }).ToArray()),
+                };
+            o["TeamBattle"] = battle;
+            return o;
+        }
+
+        JsonObject TeamAnswer(ServerTeam t) => new JsonObject { ["Team"] = TeamJson(t) };
+
+        void PushTeam(ServerTeam t, string line, int except = 0)
+        {
+            foreach (var m in (t.Battle?.Teams ?? new List<ServerTeam> { t }).SelectMany(x => x.Members))
+                if (!m.Ai && m.PlayerId != except) PushToPlayer(m.PlayerId, line);
+        }
+
+        ServerTeam NewTeam(params TeamMember[] members)
+        {
+            var t = new ServerTeam { Id = State.NextId++ };
+            t.Members.AddRange(members);
+            State.Teams[t.Id] = t;
+            return t;
+        }
+
+        TeamMember AiMember() => new TeamMember { PlayerId = State.NextId++, Name = "AI " + TeamRandom.Next(100, 999), Ai = true, Ready = true };
+
+        static ServerTeam CallerTeam(CallContext c) => c.State.TeamOf(c.Player.Id) ?? throw new ServerError(30, "You are not in a team");
+
+        static ServerTeamBattle CallerTeamBattle(CallContext c)
+        {
+            var b = CallerTeam(c).Battle;
+            if (b == null || b.Id != c.Int("teamBattleID")) throw new ServerError(31, "Unknown team battle");
+            return b;
+        }
+
+        static TeamMember Me(ServerTeam t, CallContext c) => t.Members.First(m => !m.Ai && m.PlayerId == c.Player.Id);
+
+        void LeaveTeam(ServerTeam t, int playerId)
+        {
+            t.Members.RemoveAll(m => !m.Ai && m.PlayerId == playerId);
+            if (t.Members.All(m => m.Ai)) State.Teams.Remove(t.Id);
+        }
+
+        void StartTeamBattle(ServerTeam a, ServerTeam b)
+        {
+            var battle = new ServerTeamBattle { Id = State.NextId++, Created = ServerState.Now, StepStart = ServerState.Now };
+            battle.Teams.Add(a); battle.Teams.Add(b);
+            foreach (var t in battle.Teams) { t.Queued = false; t.Battle = battle; foreach (var m in t.Members) m.Ready = m.Ai; }
+            foreach (var m in battle.Teams.SelectMany(t => t.Members).Where(m => !m.Ai)) State.Players[m.PlayerId].TeamMatchmakingState = null;
+            PushTeam(a, "42:");
+        }
+
+        // Moves the battle on when its step is complete; AI members ban, pick and build their deck at once.
+        void AdvanceTeamBattle(ServerTeamBattle b)
+        {
+            var members = b.Teams.SelectMany(t => t.Members).ToList();
+            int step = b.Step;
+            if (b.Step == 1 && members.All(m => m.Ready)) { b.Step = 2; b.Turn = 0; }
+            while (b.Step == 2 || b.Step == 3)
+            {
+                var turn = b.TurnOrder[b.Turn];
+                if (b.Step == 3 && turn.Picks.Contains(0)) { if (members.All(m => m.Picks.Contains(0))) { b.Step = 4; break; } b.Turn = (b.Turn + 1) % 4; continue; }
+                if (!turn.Ai) break;
+                var free = State.Clans.Select(k => (int)k["id"]).Except(members.SelectMany(m => m.Bans)).ToList();
+                if (b.Step == 3) turn.Picks.AddRange(free.OrderBy(_ => TeamRandom.Next()).Take(2).Append(0)); // an AI bans nothing
+                NextTurn(b);
+            }
+            foreach (var m in members.Where(m => b.Step == 4 && m.Ai && m.Deck.Count == 0))
+                foreach (var ch in State.Characters.Where(ch => m.Picks.Contains((int)ch["clanID"])).Take(8))
+                    m.Deck.Add(new JsonObject { ["id"] = (int)ch["id"], ["level"] = (int)ch["levelMin"], ["state"] = "" });
+            if (b.Step == 4 && members.All(m => m.Deck.Count > 0)) b.Step = 5;
+            if (b.Step != step) b.StepStart = ServerState.Now;
+            PushTeam(b.Teams[0], "48:");
+        }
+
+        static void NextTurn(ServerTeamBattle b)
+        {
+            if (b.Step == 2 && ++b.Turn == 4) { b.Step = 3; b.Turn = 0; }
+            else if (b.Step == 3) b.Turn = (b.Turn + 1) % 4;
+        }
+
+        partial void RegisterTeamBattleCalls()
+        {
+            Calls["teams.get"] = c => c.State.TeamOf(c.Player.Id) is ServerTeam t ? TeamAnswer(t) : new JsonObject(); // no "Team": not in a team
+            Calls["teams.create"] = c =>
+            {
+                if (c.State.TeamOf(c.Player.Id) != null) throw new ServerError(32, "You are already in a team");
+                var t = NewTeam(new TeamMember { PlayerId = c.Player.Id, Name = c.Player.Name });
+                t.Manual = !c.Bool("fromQuickTeam");
+                return TeamAnswer(t);
+            };
+            Calls["teams.invitablePlayers"] = c => new JsonObject
+            {
+                ["Players"] = new JsonArray(c.State.Players.Values.Where(p => p.Id != c.Player.Id && c.State.TeamOf(p.Id) == null)
+                    .Take(30).Select(p => (JsonNode)p.ToClient()).ToArray()),
+            };
+            Calls["teams.invite"] = c =>
+            {
+                var t = CallerTeam(c);
+                if (t.Members.Count >= 2) throw new ServerError(33, "Your team is full");
+                int id = c.Int("playerID");
+                if (id == 0) { t.Members.Add(AiMember()); PushTeam(t, "48:"); }
+                else if (c.State.Players.ContainsKey(id)) PushToPlayer(id, "47:" + c.Player.Id + ":" + c.Player.Name + ":" + t.Id); // seen once online
+                else throw new ServerError(34, "Unknown player");
+                return TeamAnswer(t);
+            };
+            Calls["teams.join"] = c =>
+            {
+                if (!c.State.Teams.TryGetValue(c.Int("teamID"), out var t)) throw new ServerError(35, "This team doesn't exist anymore");
+                if (t.Members.Count >= 2) throw new ServerError(33, "This team is full");
+                if (c.State.TeamOf(c.Player.Id) is ServerTeam old) LeaveTeam(old, c.Player.Id);
+                t.Members.Add(new TeamMember { PlayerId = c.Player.Id, Name = c.Player.Name });
+                PushTeam(t, "48:", c.Player.Id);
+                return TeamAnswer(t);
+            };
+            Calls["teams.kick"] = c =>
+            {
+                var t = CallerTeam(c);
+                int id = c.Int("playerID");
+                if (id != c.Player.Id && t.Members[0].PlayerId != c.Player.Id) throw new ServerError(36, "Only the team leader can kick");
+                if (id == c.Player.Id || t.Members.Any(m => m.PlayerId == id && !m.Ai)) LeaveTeam(t, id);
+                else t.Members.RemoveAll(m => m.PlayerId == id);
+                PushTeam(t, "48:");
+                PushToPlayer(id, "48:"); // the one who left, now without a team
+                return c.State.Teams.ContainsKey(t.Id) && id != c.Player.Id ? TeamAnswer(t) : new JsonObject();
+            };
+            Calls["teams.ready"] = c =>
+            {
+                var t = CallerTeam(c);
+                var me = Me(t, c);
+                me.Ready = !me.Ready;
+                PushTeam(t, "48:");
+                return TeamAnswer(t);
+            };
+            Calls["teambattles.quickTeamBattle"] = c =>
+            {
+                var t = CallerTeam(c);
+                if (t.Members.Count < 2) throw new ServerError(37, "Your team needs two players");
+                if (!t.Members.All(m => m.Ready)) throw new ServerError(38, "Everyone in the team must be ready");
+                t.Queued = true;
+                foreach (var m in t.Members.Where(m => !m.Ai)) c.State.Players[m.PlayerId].TeamMatchmakingState = ModeTeamDraft + "_" + ServerState.Now + "_30";
+                PushTeam(t, "40:" + ModeTeamDraft + "_" + ServerState.Now + "_30");
+                var other = c.State.Teams.Values.FirstOrDefault(x => x != t && x.Queued);
+                if (other != null) StartTeamBattle(other, t);
+                else Task.Delay(TeamOpponentsAfterMs).ContinueWith(_ => { lock (State) if (t.Queued && State.Teams.ContainsKey(t.Id)) StartTeamBattle(t, NewTeam(AiMember(), AiMember())); });
+                return new JsonObject();
+            };
+            Calls["teambattles.stopQuickTeamBattle"] = c =>
+            {
+                var t = CallerTeam(c);
+                if (!t.Queued) throw new ServerError(39, "Your team is not searching for opponents");
+                t.Queued = false;
+                foreach (var m in t.Members.Where(m => !m.Ai)) c.State.Players[m.PlayerId].TeamMatchmakingState = null;
+                PushTeam(t, "54:");
+                PushTeam(t, "42:"); // out of the queue: the client stops its search and asks for the status
+                return new JsonObject();
+            };
+            Calls["teambattles.create"] = c => new JsonObject(); // the stand-in creates the team battle itself when it matches teams
+            Calls["teambattles.ready"] = c =>
+            {
+                var b = CallerTeamBattle(c);
+                if (b.Step != 1) throw new ServerError(40, "Too late");
+                Me(CallerTeam(c), c).Ready = true;
+                AdvanceTeamBattle(b);
+                return TeamAnswer(CallerTeam(c));
+            };
+            Calls["teambattles.ban"] = c => TeamTurn(c, 2, (b, me, clans) =>
+            {
+                if (clans.Count > 2) throw new ServerError(41, "You can't ban more than 2 clans");
+                me.Bans.AddRange(clans);
+            });
+            Calls["teambattles.pick"] = c => TeamTurn(c, 3, (b, me, clans) =>
+            {
+                if (clans.Any(k => b.Teams.SelectMany(t => t.Members).Any(m => m.Bans.Contains(k)))) throw new ServerError(42, "This clan is banned");
+                if (me.Picks.Count(k => k != 0) + clans.Count(k => k != 0) > 8) throw new ServerError(43, "You can't pick more than 8 clans");
+                if (clans.SequenceEqual(new[] { 0 }) && me.Picks.Count == 0) // "random": nothing picked yet
+                    clans = c.State.Clans.Select(k => (int)k["id"]).Except(b.Teams.SelectMany(t => t.Members).SelectMany(m => m.Bans)).OrderBy(_ => TeamRandom.Next()).Take(2).Append(0).ToList();
+                me.Picks.AddRange(clans.Where(k => !me.Picks.Contains(k)));
+            });
+            Calls["teambattles.clans"] = c => new JsonObject { ["clanIDs"] = new JsonArray(c.State.Clans.Select(k => (JsonNode)(int)k["id"]).ToArray()) };
+            Calls["teambattles.charactersForClans"] = c =>
+            {
+                var clans = (c.Params["clanIDs"] as JsonArray ?? new JsonArray()).Select(n => (int)n).ToList();
+                return new JsonObject
+                {
+                    ["charactersData"] = new JsonArray(c.State.Characters.Where(ch => clans.Contains((int)ch["clanID"]))
+                        .SelectMany(ch => Enumerable.Range((int)ch["levelMin"], (int)ch["levelMax"] - (int)ch["levelMin"] + 1)
+                            .Select(l => (JsonNode)new JsonObject { ["id"] = (int)ch["id"], ["level"] = l, ["state"] = "" })).ToArray()),
+                };
+            };
+            Calls["teambattles.deck"] = c =>
+            {
+                var b = CallerTeamBattle(c);
+                var me = Me(CallerTeam(c), c);
+                if (b.Step != 4) throw new ServerError(40, "Too late");
+                var deck = c.Params["charactersData"] as JsonArray ?? new JsonArray();
+                if (deck.Count != 8) throw new ServerError(44, "Your deck must have 8 cards");
+                if (deck.Sum(d => (int)d["level"]) > TeamMaxStars) throw new ServerError(45, "Your deck has too many stars");
+                if (deck.Any(d => !me.Picks.Contains((int)(c.State.Character((int)d["id"])?["clanID"] ?? -1)))) throw new ServerError(46, "These cards are not from your clans");
+                me.Deck = (JsonArray)deck.DeepClone();
+                AdvanceTeamBattle(b);
+                return new JsonObject();
+            };
+            Calls["teambattles.forfeit"] = c =>
+            {
+                var b = CallerTeamBattle(c);
+                var t = CallerTeam(c);
+                if (b.Step != 5) throw new ServerError(40, "Too late");
+                if (t.Members.All(m => !m.Forfeit)) b.LastForfeit = ServerState.Now; // a forfeit vote starts
+                Me(t, c).Forfeit = true;
+                if (t.Members.All(m => m.Forfeit || m.Ai)) { b.Step = 6; b.WinningTeamId = b.Teams.First(x => x != t).Id; b.StepStart = ServerState.Now; }
+                PushTeam(t, "48:");
+                return new JsonObject();
+            };
+            Calls["teambattles.end"] = c =>
+            {
+                var b = CallerTeamBattle(c);
+                if (b.Step != 6) throw new ServerError(40, "The team battle isn't over");
+                LeaveTeam(CallerTeam(c), c.Player.Id);
+                return new JsonObject();
+            };
+        }
+
+        JsonObject TeamTurn(CallContext c, int step, Action<ServerTeamBattle, TeamMember, List<int>> play)
+        {
+            var b = CallerTeamBattle(c);
+            if (b.Step != step || b.TurnOrder[b.Turn].PlayerId != c.Player.Id) throw new ServerError(47, "It's not your turn");
+            var me = b.TurnOrder[b.Turn];
+            play(b, me, (c.Params["clanIDs"] as JsonArray ?? new JsonArray()).Select(n => (int)n).ToList());
+            NextTurn(b);
+            AdvanceTeamBattle(b);
+            return new JsonObject();
+        }
+    }
+}

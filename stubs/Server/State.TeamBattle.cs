@@ -1,0 +1,39 @@
+// Stand-in for the game's server: the state of 2v2 team battles (teams, their members, the team battle's steps).
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace ServerStub
+{
+    public class TeamMember
+    {
+        public int PlayerId;
+        public string Name;
+        public bool Ai, Ready, Forfeit;
+        public List<int> Bans = new List<int>(), Picks = new List<int>(); // a pick 0: done picking
+        public JsonArray Deck = new JsonArray();
+    }
+
+    public class ServerTeam
+    {
+        public int Id;
+        public bool Manual, Queued;
+        public List<TeamMember> Members = new List<TeamMember>(); // the first is the leader
+        public ServerTeamBattle Battle;
+    }
+
+    public class ServerTeamBattle
+    {
+        public int Id, Step = 1, Turn; // Turn: index in TurnOrder during bans (2) and picks (3)
+        public long Created, StepStart, LastForfeit;
+        public List<ServerTeam> Teams = new List<ServerTeam>();
+        public int WinningTeamId = -1;
+        public List<TeamMember> TurnOrder => new[] { Teams[0].Members[0], Teams[1].Members[0], Teams[0].Members[1], Teams[1].Members[1] }.ToList();
+    }
+
+    public partial class ServerState
+    {
+        public readonly Dictionary<int, ServerTeam> Teams = new Dictionary<int, ServerTeam>();
+        public ServerTeam TeamOf(int playerId) => Teams.Values.FirstOrDefault(t => t.Members.Any(m => !m.Ai && m.PlayerId == playerId));
+    }
+}

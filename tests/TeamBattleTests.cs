@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using ServerStub;
+using UnityEngine;
+using Xunit;
+
+// Team battles (area 6): team, invitation, team matchmaking, the team battle's steps, bans and picks,
+// team deck, forfeit and result, against the server stand-in.
+public class TeamBattleTests
+{
+    const int Alice = 1001; // seeded player: the teammate, playing on her own device (her calls go straight to the server)
+
+    static Team MyTeam => TeamBattleMng.Instance.CurrentTeam;
+    static TeamBattle Battle => MyTeam?.TeamBattle;
+    static bool Shown(MonoBehaviour view) => view.gameObject.activeSelf;
+
+    static JsonObject As(int playerId, string call, JsonObject parameters = null)
+    {
+        lock (Game.Server.State)
+            return Game.Server.Calls[call](new CallContext { Server = Game.Server, State = Game.Server.State, Name = call,
+                Player = Game.Server.State.Players[playerId], Params = parameters ?? new JsonObject() });
+    }
+
+    /// <summary>Home, then RoomView.OnTeamWithAI / OnMyTeam's path: a new team, with the AI as teammate or not.</summary>
+    static void NewTeam(bool withAI)
+    {
+        Game.StartAsNewPlayer();
+        TeamBattleHandler.CreateNewTeam(() => { if (withAI) TeamBattleInviteView.Instance.OnInviteAI(); else TeamBattleMng.Instance.GetTeamBattleStatus(); });
+        Assert.True(Game.Until(() => Shown(TeamBattleMatchmakingView.Instance) && MyTeam.Players.Count == (withAI ? 2 : 1)), Game.Screen);
+    }
+
+    /// <summary>With the AI: ready, find opponents (an AI team), confirm the match.</summary>
+    static void ToBans()
+    {
+        NewTeam(withAI: true);
+        Game.Call("TeamBattleMatchmakingView.OnReady");
+        Assert.True(Game.Until(() => MyTeam.IsEveryoneReady()));
+        Game.Call("TeamBattleMatchmakingView.OnStartMatchmaking");
+        Assert.True(Game.Until(() => Shown(TeamBattleFoundView.Instance)), Game.Screen);
+        Game.Call("TeamBattleFoundView.OnReady");
+        Assert.True(Game.Until(() => Shown(TeamBattlePicksAndBansView.Instance) && Battle.Step == TeamBattleConfig.STEP_BANS), Game.Screen);
+    }
+
+    static void ClickClan(int clanID) =>
+        TeamBattlePicksAndBansView.Instance.GetComponentsInChildren<ClanSelectorPrefab>().First(c => c.Clan.ID == clanID).OnClick();
+
+    [Fact]
+    public void FormATeamAndInviteAFriend()
+    {
+        NewTeam(withAI: false);
+        Game.Call("TeamBattleMatchmakingView.OnInviteFriend");
+        Assert.True(Game.Until(() => Game.Shows("alice")), Game.Screen);
+        TeamBattleInviteView.Instance.GetComponentsInChildren<FollowerPrefab>().First(f => f.Player.Name == "alice").OnFollow();
+        Assert.True(Game.Until(() => Game.Shows("Team invitation sent to alice")), Game.Screen);
+
+        As(Alice, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID }); // alice accepts
+        Assert.True(Game.Until(() => MyTeam.Players.Count == 2 && Game.Shows("Waiting until everyone is ready...")), Game.Screen);
+
+        Game.Call("TeamBattleMatchmakingView.LeaveTeam");
+        Game.Call("GenericPopupView.OnYes");
+        Assert.True(Game.Until(() => MyTeam == null && !Shown(TeamBattleMatchmakingView.Instance)), Game.Screen);
+        Assert.Equal(new[] { Alice }, Game.Server.State.TeamOf(Alice).Members.Select(m => m.PlayerId));
+    }
+
+    [Fact]
+    public void AnInvitationIsAnsweredByJoining()
+    {
+        Game.StartAsNewPlayer();
+        var team = As(Alice, "teams.create")["Team"];
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        As(Alice, "teams.invite", new JsonObject { ["playerID"] = PlayerMng.Instance.Player.ID });
+        Assert.True(Game.Until(() => Game.Shows("alice invited you to join their team.")), Game.Screen);
+        Game.Call("GenericPopupView.OnYes");
+        Assert.True(Game.Until(() => MyTeam != null && MyTeam.ID == (int)team["id"] && MyTeam.Players.Count == 2), Game.Screen);
+    }
+
+    [Fact]
+    public void ReadyTeamFindsOpponentsOrStopsSearching()
+    {
+        NewTeam(withAI: true);
+        Game.Call("TeamBattleMatchmakingView.OnStartMatchmaking");
+        Assert.True(Game.Until(() => Game.Shows("Everyone in the team must be ready")), Game.Screen);
+        Game.Call("GenericPopupView.OnYes");
+
+        Game.Call("TeamBattleMatchmakingView.OnReady");
+        Assert.True(Game.Until(() => MyTeam.IsEveryoneReady()));
+        Game.Call("TeamBattleMatchmakingView.OnStartMatchmaking");
+        Assert.True(Game.Until(() => TeamBattleMng.Instance.IsInMatchmaking && Game.Shows("Searching opponents")), Game.Screen);
+        Game.Call("TeamBattleMatchmakingView.OnStopMatchmaking");
+        Assert.True(Game.Until(() => !TeamBattleMng.Instance.IsInMatchmaking), Game.Screen);
+        Game.Run(3);
+        Assert.Null(Battle); // no opponents once the search is stopped
+
+        Game.Call("TeamBattleMatchmakingView.OnStartMatchmaking");
+        Assert.True(Game.Until(() => Shown(TeamBattleFoundView.Instance) && Game.Shows("3/4 players ready")), Game.Screen);
+        Assert.True(Game.Until(() => !Shown(TeamBattleMatchmakingView.Instance)));
+    }
+
+    [Fact]
+    public void ConfirmedMatchGoesToBansWithTurns()
+    {
+        ToBans();
+        Assert.Equal(PlayerMng.Instance.Player.ID, Battle.PlayerIDStepTurn); // the first turn is the leader's
+        Assert.True(Game.Shows("Select up to two clans to ban"), Game.Screen);
+    }
+
+    [Fact]
+    public void BannedClansCantBePickedAndPicksLeadToDecks()
+    {
+        ToBans();
+        ClickClan(1);
+        Game.Call("TeamBattlePicksAndBansView.OnBanClan");
+        Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_PICKS && Battle.PlayerIDStepTurn == PlayerMng.Instance.Player.ID), Game.Screen);
+        Assert.Equal(new List<int> { 1 }, Battle.GetBannedClans());
+
+        ClickClan(2);
+        Assert.Throws<System.InvalidOperationException>(() => ClickClan(1)); // a banned clan isn't offered in the picks
+        Game.Call("TeamBattlePicksAndBansView.OnPickClans");
+        Assert.True(Game.Until(() => Battle.GetPlayerInTeamBattle().Picks.Contains(2) && Battle.PlayerIDStepTurn == PlayerMng.Instance.Player.ID), Game.Screen);
+        Game.Call("TeamBattlePicksAndBansView.OnRandomOrFinishPickClans");
+        Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_DECKS && Shown(TeamBattleDeckBuilderView.Instance)), Game.Screen);
+        Assert.Equal(new List<int> { 2, 0 }, Battle.GetPlayerInTeamBattle().Picks);
+    }
+
+    [Fact]
+    public void TeamDeckOfEightCardsWithinTheStarsIsSent()
+    {
+        ToBans();
+        Game.Call("TeamBattlePicksAndBansView.OnSkipBanClan");
+        Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_PICKS && Battle.PlayerIDStepTurn == PlayerMng.Instance.Player.ID));
+        Game.Call("TeamBattlePicksAndBansView.OnRandomOrFinishPickClans"); // nothing picked: two clans at random
+        Assert.True(Game.Until(() => Shown(TeamBattleDeckBuilderView.Instance) && Game.Shows("(Max. 25)")), Game.Screen);
+
+        List<CardInDeck> cards = null;
+        TeamBattleHandler.GetPickableCharacters(Battle.GetPlayerInTeamBattle().Picks, c => cards = c);
+        Assert.True(Game.Until(() => cards != null));
+        Assert.All(cards, c => Assert.Contains(c.ClanID, Battle.GetPlayerInTeamBattle().Picks));
+        foreach (var card in cards.OrderByDescending(c => c.Level).Take(8)) TeamBattleDeckBuilderView.Instance.OnClickOnCard(card);
+        Assert.Contains(UnityEngine.UI.ScreenText.ActiveTexts(), t => t.StartsWith("<color=#FF0600>") && t.EndsWith("(Max. 25)")); // over 25 stars: in red
+
+        foreach (var card in cards.OrderByDescending(c => c.Level).Take(8)) TeamBattleDeckBuilderView.Instance.OnClickOnCard(card);
+        foreach (var card in cards.OrderBy(c => c.Level).Take(8)) TeamBattleDeckBuilderView.Instance.OnClickOnCard(card);
+        Game.Call("TeamBattleDeckBuilderView.OnConfirmDeck");
+        Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_BATTLES), Game.Screen);
+        Assert.Equal(8, Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID).Members[0].Deck.Count);
+    }
+
+    [Fact]
+    public void TeamForfeitsWhenBothVoteAndSeesTheResult()
+    {
+        NewTeam(withAI: false);
+        As(Alice, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID });
+        var server = Game.Server.State.TeamOf(Alice);
+        var opponents = new ServerTeam { Id = 99 };
+        opponents.Members.AddRange(new[] { new TeamMember { PlayerId = 98, Name = "AI 98", Ai = true }, new TeamMember { PlayerId = 97, Name = "AI 97", Ai = true } });
+        lock (Game.Server.State)
+        {
+            var battle = new ServerTeamBattle { Id = 50, Step = TeamBattleConfig.STEP_BATTLES, Teams = { server, opponents } };
+            server.Battle = opponents.Battle = battle;
+        }
+        As(Alice, "teambattles.forfeit", new JsonObject { ["teamBattleID"] = 50 }); // alice starts a forfeit vote
+        Assert.True(Game.Until(() => Shown(TeamBattleForfeitView.Instance)), Game.Screen);
+        Game.Call("TeamBattleForfeitView.OnForfeit");
+        Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_RESULT && Shown(TeamBattleResultView.Instance)), Game.Screen);
+        Assert.False(Battle.Result.HasWon());
+        Game.Call("TeamBattleResultView.OnContinue");
+        Assert.True(Game.Until(() => !Shown(TeamBattleResultView.Instance) && Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID) == null));
+    }
+}
