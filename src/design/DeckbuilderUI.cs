@@ -125,6 +125,7 @@ public class DeckbuilderUI : MonoBehaviour
         if (deck.IsEdited())
         {
             GenericPopupView.Instance.Show(T._("Wait"), T._("Save this deck before you can select it as your current deck"));
+            return;
         }
         CollectionHandler.SelectDeck(deck, () =>
         {
@@ -172,7 +173,7 @@ public class DeckbuilderUI : MonoBehaviour
     void OnDeckEdit(Deck deck)
     {
         selectedDeckIndex = loadedDecks.FirstOrDefault(d => d.Value.ID == deck.ID).Key;
-        HomeScene.Instance.CollectionView.FiltersUI.FormatsUI.ReloadDecksFormats();
+        HomeScene.Instance.CollectionView.FormatsUI.ReloadDecksFormats();
         RefreshDeckCards();
     }
 

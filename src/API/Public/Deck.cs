@@ -75,7 +75,7 @@ public class Deck : ServerObject
             int nbDamages = 0;
             foreach (CardInDeck cID in temporaryCharacters)
             {
-                nbDamages += cID.GetEvo().Power;
+                nbDamages += cID.GetEvo().Damages;
             }
             return nbDamages;
         }
