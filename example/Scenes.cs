@@ -46,7 +46,7 @@ public static class Scenes
             Root(typeof(GameStart));
         });
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));
-        SceneManager.RegisterScene("Home", () => Root(typeof(HomeScene)));
+        SceneManager.RegisterScene("Home", () => CollectionLinks.Link(Root(typeof(HomeScene))));
         SceneManager.RegisterScene("Fight", () =>
         {
             Root(typeof(BattleScene));

@@ -20,6 +20,13 @@ public class CollectionTests
 
     static void OpenCollection()
     {
+        StartAsNewPlayer();
+        Game.Call("HomeView.OnCollection");
+        Assert.True(Game.Until(() => Cards().Length > 0 && Decks.IsEditingDeck()), Game.Screen);
+    }
+
+    static void StartAsNewPlayer()
+    {
         Game.Start();
         // the card view names the card's Rift faction, from the Rift's data (therift.data, area 6): one faction here
         Game.Server.State.Rift["Factions"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"id\": 1, \"description\": \"Guardians\", \"bonuses\": []}]");
@@ -28,8 +35,6 @@ public class CollectionTests
         Assert.True(Game.Until(() => Game.Scene == "Login" && LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled));
         Game.Call("LoginScene.OnNewPlayer");
         Assert.True(Game.Until(() => Game.Scene == "Home" && PlayerMng.Instance.Player != null && Game.Shows(PlayerMng.Instance.Player.Name)));
-        Game.Call("HomeView.OnCollection");
-        Assert.True(Game.Until(() => Cards().Length > 0 && Decks.IsEditingDeck()), Game.Screen);
     }
 
     static void Pick(string option) // an option of the selector popup the filters open
@@ -186,5 +191,111 @@ public class CollectionTests
         Game.Call("DeckbuilderUI.OnDeleteDeck");
         Assert.True(Game.Until(() => Me.Decks(Game.Server.State).Count == 1 && Game.Shows("1<size=28>/10 decks </size>")), Game.Screen);
         Assert.Null(DeckLine("Starter deck"));
+    }
+
+    static TMPro.TMP_Text Text(string text) => Object.FindObjectsOfType<TMPro.TMP_Text>().FirstOrDefault(t => t.text == text);
+
+    [Fact]
+    public void FormatsCycleAndShowBrokenRulesInRed()
+    {
+        OpenCollection();
+        Game.Call("CollectionView.OnClickOnFormat");
+        Assert.True(Game.Until(() => Game.Shows("No rules")), Game.Screen); // "None" first
+        Game.Call("FormatsUI.OnNextFormat");
+        Assert.True(Game.Until(() => Text("At least 8 characters") != null), Game.Screen);
+        Assert.Equal(Color.white, Text("At least 8 characters").color); // the starter deck: 8 different characters
+        Game.Call("FormatsUI.OnNextFormat");
+        Assert.True(Game.Until(() => Text("Hollow Jack and Foreman Kruger are banned") != null), Game.Screen);
+        Assert.Equal(Color.red, Text("Hollow Jack and Foreman Kruger are banned").color);
+        Assert.Equal(Color.white, Text("No character twice").color);
+        Game.Call("FormatsUI.OnPinFormat");
+        Assert.True(Game.Until(() => Collection.PinnedFormatNameText.text == "8+ cards without duplicates, with a banlist" && Collection.PinnedFormatNameText.color == Color.red));
+        Assert.True(Game.Until(() => !Shown().Contains("Hollow Jack 3") && Shown().Contains("Wisp 1")), string.Join(",", Shown())); // banned cards leave the grid
+
+        PopupsMng.Instance.ShowFormatInfos(Collection.FormatsUI.CurrentDeckFormat);
+        var info = Object.FindObjectOfType<FormatInfosPopupView>();
+        Assert.Equal(new[] { "8+ cards without duplicates, with a banlist", "At least 8 characters", "No character twice", "Hollow Jack and Foreman Kruger are banned" },
+            info.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Where(t => t != ""));
+    }
+
+    [Fact]
+    public void AutoDeckFillsTheEditedDeckWithTheChosenClans()
+    {
+        OpenCollection();
+        if (!Game.Server.Calls.ContainsKey("rooms.list")) // the rooms are area 4's: one room here
+            Game.Server.Calls["rooms.list"] = c => new System.Text.Json.Nodes.JsonObject { ["rooms"] = System.Text.Json.Nodes.JsonNode.Parse(
+                "[{\"id\": 1, \"name\": \"Free Fight\", \"id_battle_rule\": 1, \"id_deck_format\": 1, \"min_level\": 1, \"available\": true, \"pictureURL\": \"\", \"description\": \"\", \"deckFormat\": {\"id\": 1, \"name\": \"Free\"}}]") };
+        Game.Call("CollectionView.OnAutoDeck");
+        Assert.True(Game.Until(() => Game.Shows("Select a room")), Game.Screen);
+        Game.Call("AutoDeckPopupView.OnRoomSelected 1");
+        Assert.True(Game.Until(() => Object.FindObjectsOfType<ClanSelectorWithInfosPrefab>().Length == 3), Game.Screen);
+        foreach (var s in Object.FindObjectsOfType<ClanSelectorWithInfosPrefab>().Where(s => s.Clan.Name != "Ironclad")) s.OnClick();
+        Game.Call("AutoDeckPopupView.OnGenerate");
+        Assert.True(Game.Until(() => Game.Shows("Ghostown, Riverside") || Game.Shows("Riverside, Ghostown")), Game.Screen);
+        Assert.Equal(6, Object.FindObjectsOfType<CardUIPrefab>().Count(c => c.isActiveAndEnabled));
+        Game.Call("AutoDeckPopupView.OnSaveDeck");
+        Assert.True(Game.Until(() => Decks.GetEditingDeck().IsEdited() && Game.Shows("6</color>/50")), Game.Screen);
+        Game.Call("DeckbuilderUI.OnSaveDeck");
+        Assert.True(Game.Until(() => Me.Decks(Game.Server.State)[0].Cards.Count == 6));
+        Assert.DoesNotContain(Me.Decks(Game.Server.State)[0].Cards, o => o.CharacterId / 100 == 2);
+    }
+
+    [Fact]
+    public void ClansMapOpensEachClansPopup()
+    {
+        StartAsNewPlayer();
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Game.Call("ProfileView.OnClintCityMap") == "ok"), Game.Screen);
+        Assert.True(Game.Until(() => ClintCityMapView.Instance.isActiveAndEnabled && Game.Shows("All")));
+        Game.Call("ClintCityMapView.OnNextClanPin"); // "None", then the clans by name
+        Game.Call("ClintCityMapView.OnNextClanPin");
+        Assert.True(Game.Until(() => Game.Shows("Ghostown")), Game.Screen);
+        Game.Call("ClintCityMapView.OnClanMapPinClick 2");
+        Assert.True(Game.Until(() => ClanPopupView.Instance.isActiveAndEnabled && Game.Shows("Factory workers with heavy fists.")), Game.Screen);
+        Assert.True(Game.Shows("66% completed") && Game.Shows("Attack +8") && Game.Shows("Game difficulty : Medium"), Game.Screen);
+        Game.Call("ClanPopupView.OnNextClan");
+        Assert.True(Game.Until(() => Game.Shows("Dock gangs of the harbour.") && Game.Shows("100% completed")), Game.Screen);
+        Game.Call("ClanPopupView.OnPreviousClan");
+        Game.Call("ClanPopupView.OnPreviousClan");
+        Assert.True(Game.Until(() => Game.Shows("Spirits of the old quarter.")), Game.Screen);
+    }
+
+    [Fact]
+    public void CardsShowNameStatsStarsAndAbility()
+    {
+        OpenCollection();
+        var wisp = Card("Wisp", 1).SpawnedCard;
+        var texts = wisp.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToList();
+        Assert.Contains("Wisp", texts);
+        Assert.Contains("3", texts); // power at level 1
+        Assert.Contains("2", texts); // damage
+        Assert.Contains("Attack +6", texts);
+        Assert.Contains(ClansMng.Instance.GetClan(1).GetCurrentBonus().Description, texts); // Ghostown's bonus (by day or night)
+
+        var line = Object.FindObjectsOfType<CardLineInDeckPrefab>().First(l => l.Card.Name == "Hollow Jack");
+        Assert.Contains("3", line.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)); // level 3 in the starter deck
+    }
+
+    [Fact]
+    public void DeckMistakesShowAWaitPopup()
+    {
+        OpenCollection();
+        Me.Extra["maxDecks"] = 2;
+        PlayerMng.Instance.LoadPlayer(PlayerMng.Instance.gameObject); // the player's data as the server now has it
+        Assert.True(Game.Until(() => PlayerMng.Instance.Player.MaxDecks == 2));
+        Game.Call("DeckbuilderUI.OnNewDeckClicked");
+        Assert.True(Game.Until(() => Game.Shows("New deck*")), Game.Screen);
+        Game.Call("DeckbuilderUI.OnDeckCardsBack");
+        Assert.True(Game.Until(() => DeckLine("") != null), Game.Screen);
+        DeckLine("").OnClick(); // an unsaved deck can't be the current one
+        Assert.True(Game.Until(() => Game.Shows("Save this deck before you can select it as your current deck")), Game.Screen);
+        Game.Run(1);
+        Assert.DoesNotContain("collections.setCurrentDeckID", Game.Server.Log);
+        Assert.True(DeckLine("Starter deck").Deck.IsCurrent);
+        Game.Call("GenericPopupView.OnBack");
+
+        Game.Call("DeckbuilderUI.OnNewDeckClicked"); // a third deck
+        Assert.True(Game.Until(() => Game.Shows("You already have 2 or more decks")), Game.Screen);
+        Assert.Single(Me.Decks(Game.Server.State));
     }
 }

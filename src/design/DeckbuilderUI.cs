@@ -173,7 +173,7 @@ public class DeckbuilderUI : MonoBehaviour
     void OnDeckEdit(Deck deck)
     {
         selectedDeckIndex = loadedDecks.FirstOrDefault(d => d.Value.ID == deck.ID).Key;
-        HomeScene.Instance.CollectionView.FormatsUI.ReloadDecksFormats();
+        HomeScene.Instance.CollectionView.FiltersUI.FormatsUI.ReloadDecksFormats();
         RefreshDeckCards();
     }
 

@@ -30,11 +30,32 @@ namespace ServerStub
         static List<OwnedCard> Copies(ServerPlayer p, int id, int level, string state) =>
             p.Collection.Where(o => o.CharacterId == id && o.Level == level && o.State == state).ToList();
 
+        // Whether a deck meets a format's criteria (those the seeded formats use).
+        static bool FollowsFormat(ServerState s, ServerDeck d, JsonNode format) => format["criteria"].AsArray().All(k =>
+        {
+            var v = k["value"];
+            switch ((string)k["name"])
+            {
+                case "min_characters": return d.Cards.Count >= (int)v;
+                case "max_characters": return d.Cards.Count <= (int)v;
+                case "max_stars": return d.Cards.Sum(o => o.Level) <= (int)v;
+                case "no_doubles": return d.Cards.Select(o => o.CharacterId).Distinct().Count() == d.Cards.Count;
+                case "forbidden_character_list": return !d.Cards.Any(o => v.AsArray().Any(n => (int)n == o.CharacterId));
+                case "forbidden_clan_list": return !d.Cards.Any(o => v.AsArray().Any(n => (int)n == (int)s.Character(o.CharacterId)["clanID"]));
+                default: return true;
+            }
+        });
+
         partial void RegisterCollectionCalls()
         {
-            Calls["collections.decks"] = c => new JsonObject
+            Calls["collections.decks"] = c =>
             {
-                ["Decks"] = new JsonArray(c.Player.Decks(c.State).Select(d => (JsonNode)DeckJson(c.State, c.Player, d)).ToArray()),
+                var format = c.State.DeckFormats.FirstOrDefault(f => (long)f["id"] == c.Long("deckFormatID", -1));
+                return new JsonObject
+                {
+                    ["Decks"] = new JsonArray(c.Player.Decks(c.State).Where(d => format == null || FollowsFormat(c.State, d, format))
+                        .Select(d => (JsonNode)DeckJson(c.State, c.Player, d)).ToArray()),
+                };
             };
             Calls["collections.deck"] = c => new JsonObject { ["Deck"] = DeckJson(c.State, c.Player, FindDeck(c)) };
             Calls["collections.setCurrentDeckID"] = c => { c.Player.CurrentDeckId = FindDeck(c).Id; return new JsonObject(); };

@@ -132,7 +132,7 @@ public class CollectionView : View
 
         HomeScene.Instance.HideBackground();
         SoundMng.Instance.PlayMusic(SOUNDS.music_home_loop.ToString());
-        FormatsUI.ResetFilterButton();
+        filtersUI.FormatsUI.ResetFilterButton();
         
         cardsLoader.SetActive(true);
 		CollectionHandler.RefreshCardsOwned(SetFirstClan);
