@@ -15,7 +15,7 @@ public class CollectionTests
     static CollectionCardHandlerPrefab[] Cards() => Collection.CardsLayout.GetComponentsInChildren<CollectionCardHandlerPrefab>()
         .Where(c => c.SpawnedCard != null).ToArray();
     static string[] Shown() => Cards().Select(c => c.CardInCollection.Card.Name + " " + c.CardInCollection.Level + c.CardInCollection.State).ToArray();
-    static CollectionCardHandlerPrefab Card(string name, int level) => Cards().First(c => c.CardInCollection.Card.Name == name && c.CardInCollection.Level == level);
+    static CollectionCardHandlerPrefab Card(string name, int level, string state = "") => Cards().First(c => c.CardInCollection.Card.Name == name && c.CardInCollection.Level == level && c.CardInCollection.State == state);
     static DeckLinePrefab DeckLine(string name) => Decks.DeckSelectionLayout.GetComponentsInChildren<DeckLinePrefab>().FirstOrDefault(l => l.Deck.Name == name);
 
     static void OpenCollection()
@@ -66,6 +66,12 @@ public class CollectionTests
         Assert.Equal("Ironclad", ClansMng.Instance.GetClan(2).Name);
         Game.Call("HomeView.OnCollection");
         Assert.True(Game.Until(() => Game.Shows("Will-o-Wisp")), Game.Screen);
+
+        Game.Server.State.Clans[2]["name"] = "Harbour";
+        Game.Server.State.Clans[2]["timestampLastUpdate"] = ServerState.Now + 120;
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        Game.Server.PushToPlayer(PlayerMng.Instance.Player.ID, "36:"); // clans changed
+        Assert.True(Game.Until(() => ClansMng.Instance.GetClan(3).Name == "Harbour"));
 
         Directory.Delete(Path.Combine(Application.persistentDataPath, "Clans"), true); // the next tests' servers start from the seed again
         Directory.Delete(Path.Combine(Application.persistentDataPath, "Cards"), true);
@@ -297,5 +303,51 @@ public class CollectionTests
         Game.Call("DeckbuilderUI.OnNewDeckClicked"); // a third deck
         Assert.True(Game.Until(() => Game.Shows("You already have 2 or more decks")), Game.Screen);
         Assert.Single(Me.Decks(Game.Server.State));
+    }
+
+    [Fact]
+    public void ImmortalCopiesDevolveForFree()
+    {
+        StartAsNewPlayer();
+        Me.Collection.Add(new OwnedCard { Id = 1, CharacterId = 103, Level = 5, State = "i" });
+        Game.Call("HomeView.OnCollection");
+        Assert.True(Game.Until(() => Shown().Contains("Hollow Jack 5i")), string.Join(",", Shown()));
+        Card("Hollow Jack", 5, "i").SpawnedCard.OnClick();
+        Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled));
+        Game.Call("InfoCardView.OnEvolvePanel 5 i");
+        Game.Call("InfoCardView.OnSwapEvolve");
+        Game.Call("InfoCardView.OnDevolve");
+        Assert.True(Game.Until(() => Me.Collection.Single(o => o.State == "i").Level == 4), Game.Screen);
+        Assert.Equal(500, Me.Valleno);
+        Assert.True(Game.Until(() => Shown().Contains("Hollow Jack 4i") && !Shown().Contains("Hollow Jack 5i")), string.Join(",", Shown()));
+    }
+
+    [Fact]
+    public void EvolvingWithoutEnoughVallenoChangesNothing()
+    {
+        OpenCollection();
+        Me.Valleno = 50;
+        Card("Wisp", 1).SpawnedCard.OnClick();
+        Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled));
+        Game.Call("InfoCardView.OnEvolvePanel 1");
+        Game.Call("InfoCardView.OnEvolve");
+        Assert.True(Game.Until(() => Game.Shows("Evolving will cost 100 valleno, continue?")), Game.Screen);
+        Game.Call("GenericPopupView.OnYes");
+        Assert.True(Game.Until(() => Game.Shows("You don't have enough Valleno")), Game.Screen);
+        Assert.Equal(50, Me.Valleno);
+        Assert.Contains(Me.Collection, o => o.CharacterId == 101 && o.Level == 1);
+        Assert.Contains("Wisp 1", Shown());
+    }
+
+    [Fact]
+    public void DeletingANeverSavedDeckIsRefusedByTheServer()
+    {
+        OpenCollection();
+        Game.Call("DeckbuilderUI.OnNewDeckClicked");
+        Assert.True(Game.Until(() => Game.Shows("New deck*")));
+        Game.Call("DeckbuilderUI.OnDeleteDeck"); // sends the deck's ID 0
+        Assert.True(Game.Until(() => Game.Shows("This deck doesn't exist")), Game.Screen);
+        Assert.Single(Me.Decks(Game.Server.State));
+        Assert.True(Game.Shows("New deck*"));
     }
 }
