@@ -154,6 +154,7 @@ public class CollectionTests
         Game.Call("GenericPopupView.OnYes");
         Assert.True(Game.Until(() => Me.Collection.Any(o => o.CharacterId == 101 && o.Level == 2)), Game.Screen);
         Assert.Equal(400, Me.Valleno);
+        Assert.Contains(Me.Decks(Game.Server.State)[0].Cards, o => o.CharacterId == 101 && o.Level == 2); // the starter deck's copy too
         Assert.True(Game.Until(() => Shown().Contains("Wisp 2") && !Shown().Contains("Wisp 1")), string.Join(",", Shown()));
         Assert.True(Game.Shows("400"), Game.Screen);
     }

@@ -105,6 +105,9 @@ namespace ServerStub
                     if (xp > 0) c.Player.Extra["XPReserve"] = new JsonObject { ["currentXP"] = c.Player.XpReserve - xp, ["maxXP"] = 1000 };
                 }
                 foreach (var o in copies.Take(quantity)) o.Level += step;
+                foreach (var d in c.Player.Decks(c.State)) // a deck keeps no more of the old level than remain owned
+                    foreach (var o in d.Cards.Where(k => k.CharacterId == (int)ch["id"] && k.Level == level && k.State == state).Skip(copies.Count - quantity).ToList())
+                        o.Level += step;
                 return new JsonObject { ["Player"] = c.Player.ToClient(), ["CollectionCharacter"] = CollectionEntry(c.Player, ch) };
             };
             Calls["collections.evolve"] = c => evolve(c, 1);
