@@ -125,6 +125,7 @@ public class DeckbuilderUI : MonoBehaviour
         if (deck.IsEdited())
         {
             GenericPopupView.Instance.Show(T._("Wait"), T._("Save this deck before you can select it as your current deck"));
+            return;
         }
         CollectionHandler.SelectDeck(deck, () =>
         {
