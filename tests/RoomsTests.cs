@@ -22,7 +22,7 @@ public class RoomsTests
     {
         Game.StartAsNewPlayer();
         Game.Call("HomeView.OnPlay");
-        Assert.True(Game.Until(() => Tiles().Length == 6), Game.Screen);
+        Assert.True(Game.Until(() => Tiles().Length == 7), Game.Screen);
     }
 
     /// <summary>From the Play view into the first room of a mode, its players listed.</summary>
@@ -255,7 +255,7 @@ public class RoomsTests
         Game.Call("PlayView.OnBack");
         Assert.True(Game.Until(() => HomeScene.Instance.HomeView.isActiveAndEnabled));
         Game.Call("HomeView.OnPlay");
-        Assert.True(Game.Until(() => Tiles().Length == 6 && !rules.HasDoneFiveTutorials()), Game.Screen);
+        Assert.True(Game.Until(() => Tiles().Length == 7 && !rules.HasDoneFiveTutorials()), Game.Screen);
         Tile(ModesConfig.FREE_FIGHT).OnClick();
         Assert.True(Game.Shows("Finish the base five tutorials first"), Game.Screen);
         EnterRoom(ModesConfig.TRAINING);

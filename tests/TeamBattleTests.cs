@@ -22,11 +22,15 @@ public class TeamBattleTests
                 Player = Game.Server.State.Players[playerId], Params = parameters ?? new JsonObject() });
     }
 
-    /// <summary>Home, then RoomView.OnTeamWithAI / OnMyTeam's path: a new team, with the AI as teammate or not.</summary>
+    /// <summary>Home, Play, the team draft room, then a new team, with the AI as teammate or not.</summary>
     static void NewTeam(bool withAI)
     {
         Game.StartAsNewPlayer();
-        TeamBattleHandler.CreateNewTeam(() => { if (withAI) TeamBattleInviteView.Instance.OnInviteAI(); else TeamBattleMng.Instance.GetTeamBattleStatus(); });
+        Game.Call("HomeView.OnPlay");
+        Assert.True(Game.Until(() => Object.FindObjectsOfType<ModePrefab>().Any(m => m.Mode?.ID == ModesConfig.TEAM_DRAFT)), Game.Screen);
+        Object.FindObjectsOfType<ModePrefab>().First(m => m.Mode?.ID == ModesConfig.TEAM_DRAFT).OnClick();
+        Assert.True(Game.Until(() => HomeScene.Instance.RoomView.isActiveAndEnabled), Game.Screen);
+        Game.Call(withAI ? "RoomView.OnTeamWithAI" : "RoomView.OnMyTeam");
         Assert.True(Game.Until(() => Shown(TeamBattleMatchmakingView.Instance) && MyTeam.Players.Count == (withAI ? 2 : 1)), Game.Screen);
     }
 
