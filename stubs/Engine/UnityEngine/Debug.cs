@@ -10,6 +10,8 @@ namespace UnityEngine
         public static bool Quiet;
         static void Write(string level, object message)
         {
+            Application.RaiseLog(message is Exception e ? e.GetType().Name + ": " + e.Message : message?.ToString(), (message as Exception)?.StackTrace ?? "",
+                level == "Error: " ? LogType.Error : level == "Exception: " ? LogType.Exception : level == "Warning: " ? LogType.Warning : level == "Assert: " ? LogType.Assert : LogType.Log);
             var line = level + message;
             Lines.Enqueue(line);
             while (Lines.Count > 2000) Lines.TryDequeue(out _);

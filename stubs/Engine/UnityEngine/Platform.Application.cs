@@ -12,6 +12,7 @@ namespace UnityEngine
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
     public enum SystemLanguage { ChineseSimplified, ChineseTraditional, Dutch, English, French, German, Italian, Japanese, Korean, Polish, Portuguese, Russian, Spanish, Unknown }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Application
     {
@@ -76,7 +77,11 @@ namespace UnityEngine
             quitting?.Invoke();
         }
 
-        static Application() => Runtime.OnReset += () => { IsQuitting = false; isFocused = true; OpenedURLs.Clear(); };
+        static Application() => Runtime.OnReset += () => { IsQuitting = false; isFocused = true; OpenedURLs.Clear(); logMessageReceived = null; };
+        /// <summary>Every message that Debug logs (condition, stack trace, type), as Unity raises it.</summary>
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
     }
 
     /// <summary>Key/value store kept as lines "type\tkey\tvalue" in persistentDataPath/PlayerPrefs.txt, loaded on first use.</summary>

@@ -25,6 +25,7 @@ public class BugReportView : MonoBehaviour
     {
         Instance = this;
         logList = new List<string>();
+        Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Error || type == LogType.Exception) AddLog(condition); };
     }
     
     /// <summary>
