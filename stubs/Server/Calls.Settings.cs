@@ -7,11 +7,12 @@ namespace ServerStub
     {
         partial void RegisterSettingsCalls()
         {
+            NoToken.Add("general.setLocale"); // the game sends it from its start, before logging in
             Calls["general.setLocale"] = c =>
             {
                 string locale = c.Str("locale");
                 if (!c.State.Locales.Contains(locale)) throw new ServerError(20, "Unknown locale " + locale);
-                c.Player.Locale = locale;
+                if (c.Player != null) c.Player.Locale = locale;
                 return new JsonObject();
             };
             Calls["general.reportBug"] = c =>

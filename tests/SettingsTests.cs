@@ -1,0 +1,172 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Settings, sound, help, bug report and shared visuals (area 11), from the start against the server stand-in.
+public class SettingsTests
+{
+    // The settings popup that Home's settings button opens (PopupsMng's).
+    static SettingsView OpenSettings()
+    {
+        Assert.True(Game.Until(() => SettingsButtonsView.Instance.isActiveAndEnabled)); // shown a second after Home
+        Assert.Equal("ok", Game.Call("SettingsButtonsView.OnSettings"));
+        return PopupsMng.Instance.GetComponentInChildren<SettingsView>();
+    }
+
+    static T Part<T>(Component view, string field) where T : Component =>
+        view.GetComponentsInChildren<T>(true).First(c => c.name == field);
+
+    static AudioSource Source(string field) => Part<AudioSource>(SoundMng.Instance, field);
+
+    [Fact]
+    public void SettingsAreSavedAppliedAndKeptAtTheNextStart()
+    {
+        Game.StartAsNewPlayer();
+        var player = Game.Server.State.Players[PlayerMng.Instance.Player.ID];
+        var view = OpenSettings();
+        Assert.True(Game.Shows("Version " + GameConfig.GAME_VERSION), Game.Screen);
+        Assert.True(Game.Shows("English") && Game.Shows("50%"), Game.Screen);
+
+        view.OnLanguagesChanged(1);
+        Assert.True(Game.Until(() => player.Locale == "fr"));
+        view.OnFPSChanged(0);
+        Assert.Equal(30, Application.targetFrameRate);
+        Part<AcuteToggle>(view, "enableKOToggle").OnToggle(); // the toggle's event calls OnEnableKOChanged
+        view.OnEnableKOChanged();
+        var slider = Part<Slider>(view, "musicVolumeSlider");
+        slider.maxValue = 100; // as the scene sets it
+        slider.value = 20;
+        view.OnMusicVolumeSliderChanged();
+        Assert.True(Game.Shows("20%"), Game.Screen);
+        SoundMng.Instance.PlayMusic("music_rooms", false);
+        Assert.Equal(0.2f, Source("musicsSource").volume, 3);
+
+        Game.Run(1.5f); // the save is written once a second
+        Game.Start(keepSession: true);
+        Assert.True(Game.Until(() => Game.Scene == "Home" && Game.Shows(player.Name)), Game.Screen);
+        Assert.Equal(30, Application.targetFrameRate);
+        SoundMng.Instance.PlayMusic("music_workshop", false);
+        Assert.Equal(0.2f, Source("musicsSource").volume, 3);
+        Assert.False(SettingsMng.Instance.CurrentEnableKOAnimations);
+        OpenSettings();
+        Assert.True(Game.Shows("Français") && Game.Shows("20%"), Game.Screen);
+    }
+
+    [Fact]
+    public void SettingsPopupActions()
+    {
+        Game.StartAsNewPlayer();
+        var view = OpenSettings();
+        Assert.False(Part<Transform>(view, "forfeitButton").gameObject.activeSelf); // no fight going on
+        Assert.False(Part<Transform>(view, "forfeitRiftButton").gameObject.activeSelf);
+
+        view.OnSupport();
+        Assert.Contains("/game/rules/", Application.OpenedURLs.Last());
+        Assert.Contains("oauth_token=", Application.OpenedURLs.Last());
+        view.OnPrivacyPolicy();
+        Assert.Contains("privacy_policy", Application.OpenedURLs.Last());
+        view.OnDeleteAccount();
+        Assert.EndsWith("#contact-form", Application.OpenedURLs.Last());
+
+        view.OnBackToHome();
+        Assert.True(Game.Until(() => Game.Scene == "Home"));
+        view.OnCloseGame();
+        Assert.True(Game.Shows("Do you really want to close the Game?"), Game.Screen);
+        GenericPopupView.Instance.OnYes();
+        Assert.True(Application.IsQuitting);
+    }
+
+    [Fact]
+    public void SoundsAndMusicsPlayFromTheSoundDB()
+    {
+        Game.StartAsNewPlayer();
+        SoundMng.Instance.PlaySFX("card_hit_*");
+        Assert.StartsWith("card_hit_", Source("sfxSource").LastOneShot.name);
+        SoundMng.Instance.PlayAmbience("rift_ambient_default", false);
+        Assert.Equal("rift_ambient_default", Source("ambiencesSource").clip.name);
+        Assert.True(Source("ambiencesSource").isPlaying);
+
+        Game.Run(4); // Home's views settle (hiding some stops the music)
+        SoundMng.Instance.PlayMusic("rift_music_random_*");
+        Assert.StartsWith("rift_music_random_", Source("musicsSource").clip.name);
+        Assert.True(Source("musicsSource").isPlaying);
+        SoundMng.Instance.PlayMusic("music_home", true, false);
+        Assert.Equal("music_home", Source("musicsSource").clip.name);
+        Assert.True(Game.Until(() => Source("musicsSource").clip.name == "music_home_loop", 10)); // the intro, then the loop
+        Assert.True(Source("musicsSource").loop);
+    }
+
+    [Fact]
+    public void BugReportSendsTheTypedDescriptionWithTheErrors()
+    {
+        Game.StartAsNewPlayer();
+        Debug.LogError("Card 12 has no picture");
+        var view = OpenSettings();
+        view.OnReport();
+        Assert.True(Game.Shows("Card 12 has no picture"), Game.Screen);
+
+        BugReportView.Instance.GetComponentInChildren<TMPro.TMP_InputField>().text = "The shop button does nothing";
+        Game.Call("BugReportView.SendLog");
+        Assert.True(Game.Until(() => Game.Server.State.BugReports.Count == 1));
+        var report = Game.Server.State.BugReports[0];
+        Assert.Equal(PlayerMng.Instance.Player.ID, report.PlayerId);
+        Assert.Contains("[BUG DESCRIPTION]: The shop button does nothing", report.Text);
+        Assert.Contains("[VERSION]: " + GameConfig.GAME_VERSION, report.Text);
+        Assert.Contains("Card 12 has no picture", report.Text);
+        Assert.True(Game.Shows("No errors to send"), Game.Screen); // the errors sent are cleared
+    }
+
+    [Fact]
+    public void HelpShowsToolTipsFaqAndTutorialLines()
+    {
+        Game.StartAsNewPlayer();
+        GenericToolTipView.Instance.ShowFAQ(90);
+        Assert.True(Game.Until(() => Game.Shows("Players sell their cards on the market")), Game.Screen);
+        Assert.True(Game.Shows("The market"));
+
+        TutorialView.Instance.StartTutorial(new List<TutorialLine>
+        {
+            new TutorialLine(1, "Then pick a deck", TutorialConfig.NPC.QUBIK, TutorialConfig.POSITION.BOTTOM_LEFT),
+            new TutorialLine(0, "Welcome to Clint City!", TutorialConfig.NPC.KATE),
+        });
+        Assert.True(Game.Shows("Welcome to Clint City!") && !Game.Shows("Then pick a deck"), Game.Screen);
+        Assert.True(Part<Transform>(TutorialView.Instance, "kateNpcRightImg").gameObject.activeSelf);
+        Game.Call("TutorialView.OnTutorialLineAction");
+        Assert.True(Game.Shows("Then pick a deck") && !Game.Shows("Welcome to Clint City!"), Game.Screen);
+        Assert.True(Part<Transform>(TutorialView.Instance, "qubikNpcLeftImg").gameObject.activeSelf);
+        Game.Call("TutorialView.OnTutorialLineAction");
+        Assert.False(TutorialView.Instance.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DebugViewShowsPerformanceWhenSet()
+    {
+        Game.StartAsNewPlayer();
+        Assert.False(DebugView.Instance.gameObject.activeSelf);
+        var view = OpenSettings();
+        Part<AcuteToggle>(view, "debugViewSettingToggle").OnToggle();
+        view.OnDebugViewToggleChanged();
+        Assert.True(DebugView.Instance.gameObject.activeSelf);
+        Assert.True(Game.Until(() => Game.Screen.Contains(" fps") && Game.Shows("Memory : ")), Game.Screen);
+    }
+
+    [Fact]
+    public void KeyboardShortcutClosesSettings()
+    {
+        Game.StartAsNewPlayer();
+        var view = OpenSettings();
+        var popup = Part<Transform>(view, "popupGroup").gameObject;
+        Assert.True(popup.activeSelf);
+        var go = new GameObject("Escape shortcut"); // as in the scene: Escape -> SettingsView.OnOpenByKeyboard
+        go.SetActive(false);
+        var action = go.AddComponent<KeyboardAction>();
+        typeof(KeyboardAction).GetField("key", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(action, KeyCode.Escape);
+        action.Actions.AddListener(view.OnOpenByKeyboard);
+        go.SetActive(true); // registers with KeyboardMng
+
+        Input.SetKey(KeyCode.Escape, true);
+        Assert.True(Game.Until(() => !popup.activeSelf));
+    }
+}
