@@ -169,4 +169,90 @@ public class SettingsTests
         Input.SetKey(KeyCode.Escape, true);
         Assert.True(Game.Until(() => !popup.activeSelf));
     }
+
+    [Fact]
+    public void PickOptionsInSelectorsModalsAndToggles()
+    {
+        Game.StartAsNewPlayer();
+        string phone = null;
+        PhoneNumberInputView.Instance.Show(p => phone = p, null);
+        Game.Call("PhoneNumberInputView.OnSelectCountry");
+        var popup = Part<Transform>(GenericScrollableSelectorPopup.Instance, "popupGroup").gameObject;
+        Assert.True(popup.activeSelf);
+        var items = GenericScrollableSelectorPopup.Instance.GetComponentsInChildren<SelectorItemPrefab>().Where(i => i.GetComponentInChildren<TMPro.TMP_Text>().text != "").ToList();
+        Assert.Equal(PhoneCountryCodes.PhoneCountries.Count, items.Count);
+        items.First(i => i.GetComponentInChildren<TMPro.TMP_Text>().text == "France (+33)").OnClick();
+        Assert.True(Game.Shows("(+33)"), Game.Screen);
+        Assert.True(Game.Until(() => !popup.activeSelf));
+        PhoneNumberInputView.Instance.GetComponentInChildren<TMPro.TMP_InputField>().text = "612345678";
+        PhoneNumberInputView.Instance.OnOk();
+        Assert.Equal("+33612345678", phone);
+
+        var view = OpenSettings();
+        var languages = Part<ModalUI>(view, "languagesModal");
+        languages.OnValueChanged.AddListener(view.OnLanguagesChanged); // as wired in the scene
+        languages.OnPointerClick(null);
+        var choices = PopupsMng.Instance.GetModalPopup().GetComponentsInChildren<ModalItem>().Where(i => i.Value != "").ToList();
+        Assert.Equal(GameConfig.LANGUAGES_SETTINGS_DISPLAYED, choices.Select(i => i.Value));
+        choices.First(i => i.Value == "Español").OnPointerClick(null);
+        Assert.Equal(2, SettingsMng.Instance.CurrentLanguageIndex);
+        Assert.Equal("Español", Part<TMPro.TMP_Text>(languages, "captionTxt").text);
+        Assert.False(PopupsMng.Instance.GetModalPopup().gameObject.activeSelf);
+
+        var chat = Part<AcuteToggle>(view, "chatNotificationSoundSettingToggle");
+        Assert.True(chat.IsOn && Part<Transform>(chat, "onButton").gameObject.activeSelf);
+        chat.OnToggle();
+        view.OnChatNotificationSoundToggleChanged();
+        Assert.True(Part<Transform>(chat, "offButton").gameObject.activeSelf && !Part<Transform>(chat, "onButton").gameObject.activeSelf);
+        Assert.False(SettingsMng.Instance.CurrentChatNotifications);
+    }
+
+    [Fact]
+    public void SharedVisualsRunOnTheFrameLoop()
+    {
+        Game.StartAsNewPlayer();
+        Game.Run(2);
+        int errors = Debug.Lines.Count(l => l.StartsWith("Exception: "));
+        bool levelUp = false, rankUp = false;
+        GenericFXsUI.Instance.ShowLevelUpAnim(3, 4, () => levelUp = true);
+        GenericFXsUI.Instance.ShowRankUpAnim(1, 0, () => rankUp = true);
+        GenericFXsUI.Instance.SpawnFadingText("+250", true, GenericFXsUI.TEXT_COLOR.INCREASE, Vector3.zero, 0.5f);
+        GenericFXsUI.Instance.SpawnSlash(Vector3.zero, 0.5f);
+        GenericFXsUI.Instance.ShowConfettisParticles();
+        Assert.True(Game.Shows("+250"), Game.Screen);
+        new GameObject("Effects", typeof(Pulse), typeof(ShakeThis), typeof(FloatingObject), typeof(TranslateAndRotate), typeof(BounceThis), typeof(MoveLoopThis));
+        Assert.True(Game.Until(() => levelUp && rankUp, 15));
+        Assert.False(Game.Shows("+250")); // the floating text has faded away
+        Assert.Equal(errors, Debug.Lines.Count(l => l.StartsWith("Exception: ")));
+    }
+
+    [Fact]
+    public void BugReportIsRefusedWithoutDescriptionOrErrors()
+    {
+        Game.StartAsNewPlayer();
+        Debug.LogError("Deck 3 can't be saved");
+        OpenSettings().OnReport();
+        Game.Call("BugReportView.SendLog"); // the description left empty
+        Assert.True(Game.Shows("Please describe the bug before sending the report"), Game.Screen);
+        Game.Run(1);
+        Assert.Empty(Game.Server.State.BugReports);
+        Assert.True(Game.Shows("Deck 3 can't be saved")); // the errors are kept for the next try
+
+        BugReportView.Instance.GetComponentInChildren<TMPro.TMP_InputField>().text = "Deck not saved";
+        Game.Call("BugReportView.SendLog");
+        Assert.True(Game.Until(() => Game.Server.State.BugReports.Count == 1));
+        Game.Call("BugReportView.SendLog"); // nothing new to send
+        Assert.True(Game.Shows("There is no bug report to send"), Game.Screen);
+        Game.Run(1);
+        Assert.Single(Game.Server.State.BugReports);
+    }
+
+    [Fact]
+    public void UnknownFaqQuestionShowsTheServerError()
+    {
+        Game.StartAsNewPlayer();
+        Game.Call("GenericToolTipView.ShowFAQ 12345");
+        Assert.True(Game.Until(() => Game.Shows("Unknown FAQ question")), Game.Screen);
+        Assert.True(Game.Until(() => !Part<Transform>(GenericToolTipView.Instance, "popupGroup").gameObject.activeSelf));
+    }
 }
