@@ -255,4 +255,22 @@ public class SettingsTests
         Assert.True(Game.Until(() => Game.Shows("Unknown FAQ question")), Game.Screen);
         Assert.True(Game.Until(() => !Part<Transform>(GenericToolTipView.Instance, "popupGroup").gameObject.activeSelf));
     }
+
+    [Fact]
+    public void ClubChatOpensOnlyOnceTheServerSaysItIsAvailable()
+    {
+        Game.StartAsNewPlayer();
+        int id = PlayerMng.Instance.Player.ID;
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(id) && SettingsButtonsView.Instance.isActiveAndEnabled));
+        Game.Call("SettingsButtonsView.OnChat");
+        Assert.True(Game.Shows("Club chat unavailable, did you join a club?"), Game.Screen);
+        GenericPopupView.Instance.Hide();
+
+        Game.Server.PushToPlayer(id, "21:");
+        Assert.True(Game.Until(() => SettingsButtonsView.Instance.ClubChatAvailable));
+        Game.Call("SettingsButtonsView.OnChat");
+        Assert.False(Game.Shows("Club chat unavailable, did you join a club?"), Game.Screen);
+        Game.Server.PushToPlayer(id, "22:");
+        Assert.True(Game.Until(() => !SettingsButtonsView.Instance.ClubChatAvailable));
+    }
 }
