@@ -39,7 +39,7 @@ public static class Program
         }
     }
 
-    /// <summary>Invokes a public method on the active component of that type, as a click on a button wired to it.</summary>
+    /// <summary>Invokes a public method on the active component of that type (else on a hidden one), as a click on a button wired to it.</summary>
     public static string Call(string spec)
     {
         var words = spec.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -47,8 +47,8 @@ public static class Program
         if (dot < 0) return "call Type.Method args";
         var type = typeof(GameStart).Assembly.GetType(words[0].Substring(0, dot));
         if (type == null) return "no type " + words[0].Substring(0, dot);
-        var target = UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
-        if (target == null) return "no active " + type.Name;
+        var target = UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault() ?? UnityEngine.Object.FindObjectsOfType(type, true).FirstOrDefault(); // else a hidden one, as a button elsewhere wired to it
+        if (target == null) return "no " + type.Name;
         var args = words.Length > 1 ? words[1].Split(' ') : new string[0];
         var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
             .FirstOrDefault(m => m.Name == words[0].Substring(dot + 1) && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);

@@ -56,10 +56,12 @@ public class StartTests
         Assert.True(Game.Until(() => Game.Shows("You are not logged in")), Game.Screen);
         Assert.True(Game.Until(() => OnLogin() && Game.Server.Log.Count(c => c == "auth.getRequestToken") == 2)); // logged out: a new request token
 
-        Game.Call("LoginScene.OnWebLogin");
-        var page = Application.OpenedURLs.Last();
-        var answer = new HttpClient().PostAsync(page, new FormUrlEncodedContent(new Dictionary<string, string> { { "login", "alice" }, { "password", "secret" } })).Result;
-        Assert.True(answer.IsSuccessStatusCode);
+        Assert.True(Game.Until(() => // once the client holds its new request token, the page opened for it accepts the login
+        {
+            Game.Call("LoginScene.OnWebLogin");
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "login", "alice" }, { "password", "secret" } });
+            return new HttpClient().PostAsync(Application.OpenedURLs.Last(), form).Result.IsSuccessStatusCode;
+        }));
         Application.SetFocus(false);
         Application.SetFocus(true);
         Assert.True(Game.Until(() => Game.Scene == "Home" && Game.Shows("alice")), Game.Screen);
