@@ -140,11 +140,11 @@ public class PrivateSalePrefab : MonoBehaviour
                         //Success + destroy
                         SoundMng.Instance.PlaySFX("slotmachine_bet_plus");
                         GenericPopupView.Instance.Show(T._("Success!"), T._("You bought {0} for {1} valleno", offer.Card.Name, offer.Price));
-                        Destroy(this.gameObject);
 
                         PlayerMng.Instance.LoadPlayer(this.gameObject,
                             () =>
                             {
+                                Destroy(this.gameObject);
                                 if (HomeScene.Instance != null && HomeScene.Instance.MarketView != null)
                                 {
                                     HomeScene.Instance.MarketView.RefreshCardsWithID(offer.Card.ID);

@@ -1,0 +1,180 @@
+using System.Linq;
+using System.Reflection;
+using ServerStub;
+using Xunit;
+
+// The market (area 8): browse, filter, buy, sell, my sales, private sales, history, against the server stand-in.
+public class MarketTests
+{
+    static MarketView Market => HomeScene.Instance.MarketView;
+    static ServerPlayer Me => Game.Server.State.Players[PlayerMng.Instance.Player.ID];
+    // The names of the cards in the market's grid, in order.
+    static string[] Grid => Market.CardsOffersLayout.GetComponentsInChildren<MarketCardOffersPrefab>()
+        .Select(p => p.GetComponentInChildren<CardPrefab>().Card.Name).ToArray();
+
+    static void OpenMarket()
+    {
+        Game.StartAsNewPlayer();
+        Game.Call("HomeView.OnMarket");
+        Assert.True(Game.Until(() => Market.isActiveAndEnabled && Grid.Length == 9 && Game.Shows("Sold by carol")), Game.Screen);
+    }
+
+    static void Confirm(string shown)
+    {
+        Assert.True(Game.Until(() => Game.Shows(shown)), Game.Screen);
+        Game.Call("GenericPopupView.OnYes");
+    }
+
+    static void Sell(int characterId, int sellType, string price, string to = "")
+    {
+        var card = CardsDB.Instance.CollectionCards[characterId];
+        try { InfoCardView.Instance.ShowCardInfos(card, "#owned"); }
+        catch (System.NullReferenceException) { } // its infos panel needs the Rift's factions (seeded by the rift area); the card is set before
+        InfoCardView.Instance.OnSellPanel(card.LevelMin, "");
+        while ((int)typeof(InfoCardView).GetField("sellType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(InfoCardView.Instance) != sellType)
+            Game.Call("InfoCardView.OnNextSellType"); // public, to a player, to Kate
+        Input("sellPriceInput").text = price;
+        Input("sellToInput").text = to;
+        Game.Call("InfoCardView.OnSell");
+        Game.Call("GenericPopupView.OnYes");
+    }
+
+    static void Pick(int option) // an option of the selector popup
+    {
+        Game.Run(0.5f);
+        GenericSelectorPopup.Instance.GetComponentsInChildren<SelectorItemPrefab>()[option].OnClick();
+    }
+
+    static void Search(string text) // typed in the search bar
+    {
+        Market.FiltersUI.SearchInputField.text = text;
+        Assert.Equal("ok", Game.Call("MarketView.OnSearchByText " + text));
+    }
+
+    static TMPro.TMP_InputField Input(string field) =>
+        (TMPro.TMP_InputField)typeof(InfoCardView).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(InfoCardView.Instance);
+
+    [Fact]
+    public void BrowseShowsEveryCardWithItsCheapestOffersAndSearches()
+    {
+        OpenMarket();
+        Assert.Equal("Rivet", Grid[0]); // cheapest first
+        Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(2500)) && Game.Shows(BradaRio.GetCleanNumber(9000)) && Game.Shows("Sold by bob")), Game.Screen);
+
+        Search("Kruger");
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" })), string.Join(",", Grid));
+    }
+
+    [Fact]
+    public void FiltersSortAndKeepOwnedOrMissing()
+    {
+        OpenMarket();
+        Game.Call("MarketFiltersUI.OnSortByArrow");
+        // dearest first, cards without offers (no price) before them
+        Assert.True(Game.Until(() => Grid.Length == 9 && Grid.Take(4).SequenceEqual(new[] { "Anvil", "Dockhand Lou", "Foreman Kruger", "Captain Rook" })), string.Join(",", Grid));
+        Game.Call("MarketFiltersUI.OnOwned");
+        Pick(1); // owned
+        Assert.True(Game.Until(() => Grid.Length == 8 && !Grid.Contains("Foreman Kruger")), string.Join(",", Grid));
+        Game.Call("MarketFiltersUI.OnOwned");
+        Pick(2); // missing
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" })), string.Join(",", Grid));
+    }
+
+    [Fact]
+    public void BuyingAnOfferPaysTheSellerAndAddsTheCard()
+    {
+        OpenMarket();
+        var offer = Game.Server.State.MarketSales.Where(s => s.CharacterId == 201).Single();
+        long carol = Game.Server.State.Players[offer.SellerId].Valleno;
+        Game.Call("OfferInMarketPrefab.OnClick"); // the cheapest: Rivet for 30
+        Confirm("Do you really want to buy <font=\"KOMIKAX_\">Rivet</font> for 30 valleno?");
+        Assert.True(Game.Until(() => Game.Shows("You bought Rivet for 30 valleno")), Game.Screen);
+        Assert.Equal(470, Me.Valleno);
+        Assert.Equal(carol + 30, Game.Server.State.Players[offer.SellerId].Valleno);
+        Assert.Equal(2, Me.Collection.Count(o => o.CharacterId == 201));
+        Assert.DoesNotContain(offer, Game.Server.State.MarketSales);
+        Assert.True(Game.Until(() => PlayerMng.Instance.Player.Valleno == 470 && Game.Shows("470")), Game.Screen);
+    }
+
+    [Fact]
+    public void BuyingWithTooFewVallenoShowsTheServerError()
+    {
+        OpenMarket();
+        Search("Kruger");
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(2500))));
+        Game.Call("OfferInMarketPrefab.OnClick"); // Foreman Kruger for 2 500
+        Confirm("Buy Foreman Kruger?");
+        Assert.True(Game.Until(() => Game.Shows("You don't have enough Valleno to buy this card")), Game.Screen);
+        Assert.Equal(500, Me.Valleno);
+        Assert.Equal(10, Game.Server.State.MarketSales.Count);
+    }
+
+    [Fact]
+    public void SellingPutsTheCardOnTheMarketToAPlayerOrToKate()
+    {
+        OpenMarket();
+        Sell(101, 0, "75");
+        Assert.True(Game.Until(() => Game.Server.State.MarketSales.Any(s => s.SellerId == Me.Id && s.Price == 75)));
+        Assert.Equal(0, Me.Collection.Count(o => o.CharacterId == 101));
+        Assert.True(Game.Until(() => CardsDB.Instance.CollectionCards[101].CollectionData.TotalOwned == 0));
+
+        Sell(102, 1, "90", "alice");
+        Assert.True(Game.Until(() => Game.Server.State.MarketSales.Any(s => s.RecipientId == 1001 && s.CharacterId == 102 && s.Price == 90)));
+
+        Sell(301, 2, "");
+        Assert.True(Game.Until(() => Me.Collection.All(o => o.CharacterId != 301) && PlayerMng.Instance.Player.Valleno == 500 + Game.Server.State.BankPrice(301, "")));
+
+        Sell(302, 1, "90", "nobody");
+        Assert.True(Game.Until(() => Game.Shows("This player doesn't exist")), Game.Screen);
+        Assert.Equal(1, Me.Collection.Count(o => o.CharacterId == 302));
+    }
+
+    [Fact]
+    public void MySalesListsTheOffersAndCancellingReturnsTheCard()
+    {
+        OpenMarket();
+        Sell(101, 0, "75");
+        Assert.True(Game.Until(() => Me.Collection.All(o => o.CharacterId != 101)));
+        Game.Call("MarketView.OnMySales");
+        Assert.True(Game.Until(() => Game.Shows("My sales") && Game.Shows("75")), Game.Screen);
+        Game.Call("MySalePrefab.OnCancelOffer");
+        Assert.True(Game.Until(() => Me.Collection.Any(o => o.CharacterId == 101)));
+        Assert.DoesNotContain(Game.Server.State.MarketSales, s => s.SellerId == Me.Id);
+        Assert.True(Game.Until(() => UnityEngine.Object.FindObjectOfType<MySalePrefab>() == null), Game.Screen);
+    }
+
+    [Fact]
+    public void APrivateSaleOfferedToMeCanBeBought()
+    {
+        OpenMarket();
+        Game.Server.State.MarketSales.Add(new MarketSale { Id = 77, SellerId = 1002, RecipientId = Me.Id, CharacterId = 303, Level = 3, Price = 200 });
+        Game.Call("MarketView.OnPrivateSales");
+        Assert.True(Game.Until(() => Game.Shows("Private sales") && Game.Shows("Captain Rook") && Game.Shows("bob")), Game.Screen);
+        Game.Call("PrivateSalePrefab.OnBuyOffer");
+        Confirm("Buy Captain Rook?");
+        Assert.True(Game.Until(() => Game.Shows("You bought Captain Rook for 200 valleno")), Game.Screen);
+        Assert.Equal(300, Me.Valleno);
+        Assert.Equal(2, Me.Collection.Count(o => o.CharacterId == 303));
+        Assert.True(Game.Until(() => Game.Shows("300") && UnityEngine.Object.FindObjectOfType<PrivateSalePrefab>() == null), Game.Screen); // the market's valleno, the row gone
+    }
+
+    [Fact]
+    public void HistoryListsMyPurchasesAndMySales()
+    {
+        OpenMarket();
+        Game.Call("OfferInMarketPrefab.OnClick");
+        Confirm("Buy Rivet?");
+        Assert.True(Game.Until(() => Game.Shows("You bought Rivet")));
+        Sell(302, 0, "95");
+        Assert.True(Game.Until(() => Game.Server.State.MarketSales.Any(s => s.SellerId == Me.Id)));
+        Game.Server.State.AccessTokens["bob-token"] = 1002; // bob buys it
+        int sale = Game.Server.State.MarketSales.Single(s => s.SellerId == Me.Id).Id;
+        Game.Server.Api("[{\"call\":\"market.purchase\",\"params\":{\"id\":" + sale + "}}]", "OAuth oauth_token=\"bob-token\"", "en", false);
+
+        Game.Call("MarketView.OnPurchaseHistory");
+        Assert.True(Game.Until(() => Game.Shows("Purchases history") && Game.Shows("Rivet") && Game.Shows("carol")), Game.Screen);
+        Game.Call("MarketView.OnSalesHistory");
+        Assert.True(Game.Until(() => Game.Shows("Sales history") && Game.Shows("Marina") && Game.Shows("bob")), Game.Screen);
+        Assert.Equal(500 - 30 + 95, Me.Valleno);
+    }
+}
