@@ -45,7 +45,7 @@ public static class Scenes
             foreach (var type in bootViews) UnityEngine.Object.DontDestroyOnLoad(Root(type));
             Root(typeof(GameStart));
         });
-        SceneManager.sceneLoaded += (s, m) => { if (s.name == "Home") typeof(MarketFiltersUI).GetField("marketView", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(HomeScene.Instance.MarketView.FiltersUI, HomeScene.Instance.MarketView); }; // Home's scene links the market filters to its market view
+        SceneManager.sceneLoaded += (s, m) => { if (s.name == "Home") MarketShopScenery.Home(); };
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));
         SceneManager.RegisterScene("Home", () => Root(typeof(HomeScene)));
         SceneManager.RegisterScene("Fight", () =>

@@ -84,7 +84,7 @@ namespace ServerStub
                 c.State.MarketSales.Remove(s);
                 s.BuyerId = c.Player.Id; s.SoldTime = ServerState.Now;
                 c.State.MarketHistory.Add(s);
-                return new JsonObject();
+                return new JsonObject { ["Player"] = c.Player.ToClient() };
             };
             Calls["market.sell"] = c =>
             {

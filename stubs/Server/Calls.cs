@@ -132,7 +132,6 @@ namespace ServerStub
             Calls["battles.ongoingBattleID"] = c => new JsonObject(); // no "Battle": no battle going on
             Calls["battles.status"] = c => new JsonObject();
             Calls["missions.seasonData"] = c => new JsonObject();
-            Calls["shop.hasPromoGauge"] = c => new JsonObject { ["hasPromoGauge"] = false };
             Calls["craft.get"] = c => new JsonObject();            // no "Craft": nothing brewing
             Calls["news.get"] = c => new JsonObject { ["News"] = c.State.News.DeepClone() };
             Calls["news.live"] = c => new JsonObject { ["LiveNews"] = new JsonArray() };

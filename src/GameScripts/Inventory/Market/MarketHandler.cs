@@ -238,6 +238,7 @@ public class MarketHandler : MonoBehaviour
                 return;
             }
 
+            PlayerMng.Instance.Player.SetData(data.GetData("Player"));
             CardsDB.Instance.CollectionCards[mO.Card.ID].CollectionData.AddOwned(mO.Level, mO.State, 1);
             FirebaseMng.Instance.LogEvent("spend_valleno", new Dictionary<string, object>
             {
