@@ -41,6 +41,7 @@ public class LegendaryOfferInShopPrefab : MonoBehaviour
 			delegate (List<Reward> rewards)
 			{
 				RewardsView.Instance.ShowRewards(rewards);
+				HomeScene.Instance.ShopView.RefreshMoney();
 
 				RefreshBuyBtn();
 			},

@@ -97,6 +97,22 @@ public class MarketTests
     }
 
     [Fact]
+    public void BuyingFromTheAllOffersPopupTakesTheRowAway()
+    {
+        OpenMarket();
+        Search("Hollow");
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Hollow Jack" })));
+        Game.Call("MarketCardOffersPrefab.OnOffersBtn");
+        System.Func<OfferInMarketPrefab[]> rows = () => SalesPopupView.Instance.GetComponentsInChildren<OfferInMarketPrefab>();
+        Assert.True(Game.Until(() => SalesPopupView.Instance.isActiveAndEnabled && rows().Length == 2), Game.Screen);
+        Game.Run(1); // the first 20 offers, then all of them
+        rows()[0].OnClick(); // the cheapest: 380
+        Confirm("Buy Hollow Jack?");
+        Assert.True(Game.Until(() => Game.Shows("You bought Hollow Jack for 380 valleno") && !UnityEngine.UI.ScreenText.ActiveTexts().Contains("380")), Game.Screen);
+        Assert.Equal(120, Me.Valleno);
+    }
+
+    [Fact]
     public void BuyingWithTooFewVallenoShowsTheServerError()
     {
         OpenMarket();

@@ -94,7 +94,7 @@ public class ShopTests
         var offer = Shown<LegendaryOfferInShopPrefab>().First(o => o.GetComponentInChildren<CardUIPrefab>().Card.Name == "Foreman Kruger");
         offer.OnBuy();
         Game.Call("GenericPopupView.OnYes");
-        Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && Me.Credits == 140), Game.Screen);
+        Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && Me.Credits == 140 && Shop.CreditsText.text == "140"), Game.Screen);
         Assert.Contains(Me.Collection, o => o.CharacterId == 203 && o.Level == 4);
         Assert.Contains(203, ShopMng.Instance.AlreadyBoughtLDs);
         Game.Call("RewardsView.Hide");
@@ -128,6 +128,9 @@ public class ShopTests
         Game.Call("RewardsView.OnSkipOpening");
         Assert.True(Game.Until(() => Shown<CardInSummaryPrefab>().Length == names.Count), Game.Screen);
         Assert.All(names, n => Assert.True(Game.Shows(n)));
+        for (int i = 0; i < 4; i++) Game.Call("RewardsView.OnTouch"); // the last cards flipped after skipping: the summary stays as it is
+        Game.Run(1);
+        Assert.Equal(names.Count, Shown<CardInSummaryPrefab>().Length);
         Game.Call("RewardsView.Hide");
         Assert.False(RewardsView.Instance.isActiveAndEnabled);
 
@@ -138,5 +141,24 @@ public class ShopTests
 
         LightRewardsView.Instance.ShowRewards(new List<Reward> { new Reward(new Data(new Dictionary<string, object> { { "type", "credits" }, { "value", 50L } })) });
         Assert.True(Game.Until(() => Game.Shows("x50")), Game.Screen);
+    }
+
+    [Fact]
+    public void TheStoreAnswersUnpaidUnlessATestPaysThenTheCreditsIncreaseShows()
+    {
+        OpenShop(0);
+        Game.Call("ShopMng.InitPurchaseManager");
+        Assert.Empty(Shown<CreditsOfferInShopPrefab>()); // no store products: no credits offer
+        System.Action<string> validate = receipt => API.DoSingleApiCall(new APICall("shop.validatePurchase",
+            new Dictionary<string, object> { { "productID", "credits_500" }, { "receipt", receipt } },
+            (data, errors) => ShopMng.Instance.ValidatePurchaseSuccess(data, errors, new UnityEngine.Purchasing.Product())));
+
+        validate(""); // the store stand-in's answer: unpaid, no receipt
+        Assert.True(Game.Until(() => Game.Shows("The store did not confirm the payment")), Game.Screen);
+        Assert.Equal(0, Me.Credits);
+
+        validate("test-receipt"); // this test's own call: paid
+        Assert.True(Game.Until(() => Shop.CreditsText.text == "500" && PlayerMng.Instance.Player.Credits == 500), Shop.CreditsText.text);
+        Assert.Equal(500, Me.Credits);
     }
 }

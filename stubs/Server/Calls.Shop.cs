@@ -139,6 +139,18 @@ namespace ServerStub
                     ["Player"] = c.Player.ToClient(),
                 };
             };
+            // A store purchase (Unity IAP, Steam, Tapjoy) checked by the server: credits only for a receipt the store gave, i.e.
+            // never from the store stand-in, which answers unpaid (its caller in the game is not in src; a test passes one).
+            Calls["shop.validatePurchase"] = c =>
+            {
+                var offer = c.State.Shop["creditOffers"].AsArray().FirstOrDefault(o => (string)o["productID"] == c.Str("productID")) ?? throw new ServerError(38, "Unknown product");
+                if (c.Str("receipt") == "") throw new ServerError(39, "The store did not confirm the payment");
+                c.Player.Credits += (long)offer["credits"];
+                return new JsonObject
+                {
+                    ["Rewards"] = new JsonArray(new JsonObject { ["type"] = "credits", ["value"] = (long)offer["credits"] }), ["Player"] = c.Player.ToClient(),
+                };
+            };
             // The day's market picks: the cheapest public offers of other players, each with its whole character.
             Calls["market.dailyShopSales"] = c =>
             {

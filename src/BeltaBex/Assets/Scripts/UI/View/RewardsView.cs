@@ -223,6 +223,7 @@ public class RewardsView : MonoBehaviour
 
 	void ShowRewardsSummary()
 	{
+		if (summaryLayout.childCount > 0) return; // already shown (skipped, then the last cards flipped)
 		BuildSummary();
 		summaryGroup.SetActive(true);
 

@@ -101,7 +101,7 @@ public class SalesPopupView : MonoBehaviour
 						HomeScene.Instance.MarketView.RefreshMoney();
 					}
 				}, false);
-				Destroy(offer);
+				Destroy(offer.gameObject);
 			}, null);
 		});
 	}
