@@ -61,6 +61,10 @@ public class MarketTests
         Assert.Equal("Rivet", Grid[0]); // cheapest first
         Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(2500)) && Game.Shows(BradaRio.GetCleanNumber(9000)) && Game.Shows("Sold by bob")), Game.Screen);
 
+        Game.Call("MarketView.OnClickOnClans");
+        Market.GetComponentsInChildren<ClanSelectorPrefab>()[2].OnClick(); // all clans, Ghostown, Ironclad, Riverside
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Rivet", "Foreman Kruger", "Anvil" }) && Market.ClanNameText.text == "Ironclad"), string.Join(",", Grid));
+
         Search("Kruger");
         Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" })), string.Join(",", Grid));
     }
@@ -77,7 +81,10 @@ public class MarketTests
         Assert.True(Game.Until(() => Grid.Length == 8 && !Grid.Contains("Foreman Kruger")), string.Join(",", Grid));
         Game.Call("MarketFiltersUI.OnOwned");
         Pick(2); // missing
-        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" })), string.Join(",", Grid));
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(2500))), string.Join(",", Grid));
+        Game.Call("MarketFiltersUI.OnEdition");
+        Pick(2); // prismatic: the market asked again for that edition only
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(9000)) && !Game.Shows(BradaRio.GetCleanNumber(2500))), Game.Screen);
     }
 
     [Fact]
