@@ -33,8 +33,8 @@ public class MarketTests
         InfoCardView.Instance.OnSellPanel(card.LevelMin, "");
         while ((int)typeof(InfoCardView).GetField("sellType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(InfoCardView.Instance) != sellType)
             Game.Call("InfoCardView.OnNextSellType"); // public, to a player, to Kate
-        Input("sellPriceInput").text = price;
-        Input("sellToInput").text = to;
+        CardView<TMPro.TMP_InputField>("sellPriceInput").text = price;
+        CardView<TMPro.TMP_InputField>("sellToInput").text = to;
         Game.Call("InfoCardView.OnSell");
         Game.Call("GenericPopupView.OnYes");
     }
@@ -51,8 +51,7 @@ public class MarketTests
         Assert.Equal("ok", Game.Call("MarketView.OnSearchByText " + text));
     }
 
-    static TMPro.TMP_InputField Input(string field) =>
-        (TMPro.TMP_InputField)typeof(InfoCardView).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(InfoCardView.Instance);
+    static T CardView<T>(string field) => (T)typeof(InfoCardView).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(InfoCardView.Instance);
 
     [Fact]
     public void BrowseShowsEveryCardWithItsCheapestOffersAndSearches()
@@ -117,6 +116,21 @@ public class MarketTests
         Confirm("Buy Hollow Jack?");
         Assert.True(Game.Until(() => Game.Shows("You bought Hollow Jack for 380 valleno") && !UnityEngine.UI.ScreenText.ActiveTexts().Contains("380")), Game.Screen);
         Assert.Equal(120, Me.Valleno);
+    }
+
+    [Fact]
+    public void BuyingFromTheCardViewRefreshesItsValleno()
+    {
+        OpenMarket();
+        try { InfoCardView.Instance.ShowCardInfos(CardsDB.Instance.CollectionCards[102]); }
+        catch (System.NullReferenceException) { } // its infos panel needs the Rift's factions (seeded by the rift area)
+        Game.Call("InfoCardView.OnMarket");
+        Assert.True(Game.Until(() => UnityEngine.Object.FindObjectOfType<OfferInInfosPrefab>() != null), Game.Screen);
+        Game.Call("OfferInInfosPrefab.OnBuy");
+        Confirm("Do you really want to buy <font=\"KOMIKAX_\">Moira</font> for 120 valleno?");
+        Assert.True(Game.Until(() => Game.Shows("You bought Moira for 120 valleno") && UnityEngine.Object.FindObjectOfType<OfferInInfosPrefab>() == null), Game.Screen);
+        Assert.Equal(380, Me.Valleno);
+        Assert.True(Game.Until(() => CardView<TMPro.TextMeshProUGUI>("vallenoText").text == "380"), CardView<TMPro.TextMeshProUGUI>("vallenoText").text);
     }
 
     [Fact]

@@ -60,7 +60,7 @@ public class OfferInInfosPrefab : MonoBehaviour
                     SoundMng.Instance.PlaySFX("slotmachine_bet_plus");
                     GenericPopupView.Instance.Show(T._("Success!"), T._("You bought {0} for {1} valleno", new object[] { offer.Card.Name, offer.Price }));
                     InfoCardView.Instance.RefreshMissingEffect();
-                    PlayerMng.Instance.LoadPlayer(gameObject, delegate
+                    PlayerMng.Instance.LoadPlayer(InfoCardView.Instance.gameObject, delegate
                     {
                         InfoCardView.Instance.RefreshCurrencies();
                     });
