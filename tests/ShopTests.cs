@@ -45,6 +45,12 @@ public class ShopTests
     public void BuyingPacksSpendsCreditsAndAddsTheCards()
     {
         OpenShop(200);
+        Shown<CardsPackPrefab>()[2].OnClick(); // the legends pack: its potential and excluded characters
+        Assert.True(Game.Until(() => Shown<PotentialCharacterPrefab>().Length == 3 && Game.Shows("Immortal editions may drop")), Game.Screen);
+        Game.Call("ShopView.OnShowExcludedCharacters");
+        Assert.True(Game.Until(() => Shown<PotentialCharacterPrefab>().Any(p => p.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == "Wisp"))), Game.Screen);
+        Game.Call("ShopView.HideBuyPopup");
+
         int owned = Me.Collection.Count;
         BuyPack(1, 2, 0, 2); // 2 clans packs of Ghostown and Riverside
         Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && RewardsView.Instance.GetComponentsInChildren<RewardCardHandlerPrefab>().Length == 8), Game.Screen);
