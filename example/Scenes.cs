@@ -45,6 +45,7 @@ public static class Scenes
             foreach (var type in bootViews) UnityEngine.Object.DontDestroyOnLoad(Root(type));
             Root(typeof(GameStart));
         });
+        SceneManager.sceneLoaded += (s, m) => { if (s.name == "Home") MarketShopScenery.Home(); };
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));
         SceneManager.RegisterScene("Home", () => CollectionLinks.Link(Root(typeof(HomeScene))));
         SceneManager.RegisterScene("Fight", () =>
