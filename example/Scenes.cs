@@ -43,6 +43,7 @@ public static class Scenes
             UnityEngine.Object.DontDestroyOnLoad(camera);
             foreach (var type in bootManagers) UnityEngine.Object.DontDestroyOnLoad(Root(type));
             foreach (var type in bootViews) UnityEngine.Object.DontDestroyOnLoad(Root(type));
+            AdvancedNotificationsView.Instance.gameObject.SetActive(true); AdvancedNotificationsView.Instance.GetComponentInChildren<AdvancedNotificationUI>().gameObject.SetActive(false); // the toasts' overlay is on, its toast hidden until one comes
             Root(typeof(GameStart));
         });
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));

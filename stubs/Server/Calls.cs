@@ -114,7 +114,7 @@ namespace ServerStub
                 List<SocketSession> l;
                 lock (Sockets) l = Sockets.Where(s => s.PlayerId == c.Player.Id && !s.Valid).ToList();
                 if (l.Count == 0) throw new ServerError(6, "No socket connection to validate");
-                foreach (var s in l) { s.Valid = true; s.SendText("20:"); }
+                foreach (var s in l) { s.Valid = true; s.SendText("20:"); s.SendText(ClubChatState(c)); }
                 return new JsonObject();
             };
             Calls["clans.get"] = c => Page(c.State.Clans.Where(k => (long)k["timestampLastUpdate"] > c.Long("timestampLastUpdate")), c.Int("page"), 50, "Clans");
@@ -136,8 +136,6 @@ namespace ServerStub
             Calls["craft.get"] = c => new JsonObject();            // no "Craft": nothing brewing
             Calls["news.get"] = c => new JsonObject { ["News"] = c.State.News.DeepClone() };
             Calls["news.live"] = c => new JsonObject { ["LiveNews"] = new JsonArray() };
-            Calls["messaging.unreadCount"] = c => new JsonObject { ["nbUnread"] = 0 };
-            Calls["notifications.unreadCount"] = c => new JsonObject { ["nbUnread"] = 0 };
         }
     }
 }

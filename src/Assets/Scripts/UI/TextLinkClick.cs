@@ -46,7 +46,7 @@ public class TextLinkClick : MonoBehaviour, IPointerClickHandler
             }
             else if (linkInfo.GetLinkID().Contains("URL:"))
             {
-                string[] split = linkInfo.GetLinkID().Split(":");
+                string[] split = linkInfo.GetLinkID().Split(':', 2);
                 if (split[1].Contains("game-portal"))
                 {
                     Application.OpenURL(linkInfo.GetLinkID().Replace("URL:", "") + LinkURL.GetWebLoginParams());

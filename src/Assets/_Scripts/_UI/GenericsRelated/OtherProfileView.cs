@@ -102,12 +102,12 @@ public class OtherProfileView : MonoBehaviour
         playerName.text = player.Name;
         playerRank.text = player.Grade;
 
-        playerStatusImg.gameObject.SetActive(PlayerMng.Instance.Player.CertificationLevel >= 3);
-        if (PlayerMng.Instance.Player.CertificationLevel >= 3)
+        playerStatusImg.gameObject.SetActive(player.CertificationLevel >= 3);
+        if (player.CertificationLevel >= 3)
         {
-            playerStatusImg.sprite = Resources.Load<Sprite>("Certifications/" + PlayerMng.Instance.Player.CertificationLevel.ToString());
+            playerStatusImg.sprite = Resources.Load<Sprite>("Certifications/" + player.CertificationLevel.ToString());
         }
-        playerCertificationImg.gameObject.SetActive(PlayerMng.Instance.Player.CertificationLevel >= 2);
+        playerCertificationImg.gameObject.SetActive(player.CertificationLevel >= 2);
 
         if (player.Club != null)
         {

@@ -198,6 +198,7 @@ public class ClubChatView : MonoBehaviour
         {
             Destroy( child.gameObject );
         }
+        bubblesCount = 0;
     }
 
     private void DestroyFirstBubble()
