@@ -44,6 +44,8 @@ public static class Scenes
             foreach (var type in bootManagers) UnityEngine.Object.DontDestroyOnLoad(Root(type));
             foreach (var type in bootViews) UnityEngine.Object.DontDestroyOnLoad(Root(type));
             AdvancedNotificationsView.Instance.gameObject.SetActive(true); AdvancedNotificationsView.Instance.GetComponentInChildren<AdvancedNotificationUI>().gameObject.SetActive(false); // the toasts' overlay is on, its toast hidden until one comes
+            { var chat = ClubChatView.Instance; var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic; typeof(MotionPopup).GetField("popupGroup", flags).SetValue(typeof(ClubChatView).GetField("motionPopup", flags).GetValue(chat), chat.gameObject); chat.gameObject.SetActive(false); } // the club chat is the group its MotionPopup shows and hides
+            OtherProfileView.Instance.gameObject.AddComponent<UnityEngine.UI.Image>(); // the follow button's image: the follow text's parent (the view, here)
             Root(typeof(GameStart));
         });
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));

@@ -31,7 +31,7 @@ namespace ServerStub
         {
             int id = (int)ch["id"];
             var e = new JsonObject { ["id"] = id, ["clanID"] = (int)ch["clanID"] };
-            for (int l = (int)ch["levelMin"]; l <= (int)ch["levelMax"]; l++) e["lvl_" + l] = 0;
+            for (int l = 1; l <= 5; l++) e["lvl_" + l] = 0; // every level: CollectionData.GetOwnedForState reads lvl_1..lvl_5
             foreach (var g in p.Collection.Where(o => o.CharacterId == id).GroupBy(o => "lvl_" + o.Level + (o.State == "" ? "" : "_" + o.State)))
                 e[g.Key] = g.Count();
             return e;
