@@ -248,7 +248,7 @@ public class HomeTests
     public void ClubChatLoadsSendsAndReceives()
     {
         Home();
-        Assert.True(Game.Until(() => SettingsButtonsView.Instance.ClubChatAvailable)); // the socket's 21
+        Assert.True(Game.Until(() => SettingsButtonsView.Instance.ClubChatAvailable && Active<SettingsButtonsView>())); // the socket's 21
         Game.Call("SettingsButtonsView.OnChat");
         Assert.True(Game.Until(() => Game.Shows("Hi all, anyone up for a fight?") && Game.Shows("Later tonight!") && Game.Shows("bob joined the club")), Game.Screen);
 
