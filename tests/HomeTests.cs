@@ -265,22 +265,24 @@ public class HomeTests
     public void CurrencyTooltipsShowAndGoWhereTheySay()
     {
         Home();
-        Game.Call("HomeView.OnMarket");
-        Assert.True(Game.Until(() => !Active<HomeView>()));
-        Game.Call("HomeScene.OnHome"); // the market page is hidden again
-        Assert.True(Game.Until(() => Active<HomeView>() && !HomeScene.Instance.MarketView.gameObject.activeSelf));
         Game.Call("HomeView.OnValleno");
-        Assert.True(Game.Until(() => Game.Shows("Open the market")), Game.Screen);
+        Assert.True(Game.Until(() => Game.Shows("Open the market") && VallenoToolTipView.Instance.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text == Me.Valleno.GetCleanNumber())), Game.Screen);
         Game.Call("VallenoToolTipView.OnAction");
-        Assert.True(Game.Until(() => HomeScene.Instance.MarketView.gameObject.activeSelf && !Active<HomeView>()));
+        Assert.True(Game.Until(() => HomeScene.Instance.MarketView.isActiveAndEnabled && !Active<HomeView>() && !Active<VallenoToolTipView>()));
 
         Game.Call("HomeScene.OnHome");
         Assert.True(Game.Until(() => Active<HomeView>()));
         Game.Call("HomeView.OnCredits");
-        Assert.True(Game.Until(() => CreditsToolTipView.Instance.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text == "Credits offers" || t.text == "Open the shop")));
+        Assert.True(Game.Until(() => Game.Shows("Open the shop")), Game.Screen);
+        Game.Call("CreditsToolTipView.OnAction");
+        Assert.True(Game.Until(() => HomeScene.Instance.ShopView.isActiveAndEnabled && !Active<HomeView>()));
+
+        Game.Call("HomeScene.OnHome");
+        Assert.True(Game.Until(() => Active<HomeView>()));
         Game.Call("HomeView.OnXPCurrency");
         Game.Call("HomeView.OnXPBar");
-        Assert.True(XPToolTipView.Instance.isActiveAndEnabled && BattlePointsToolTipView.Instance.isActiveAndEnabled);
+        Assert.True(Active<XPToolTipView>() && Active<BattlePointsToolTipView>());
+        Assert.True(Game.Shows("0<size=36> / " + BradaRio.GetCleanNumber(1000L) + "</size>"), Game.Screen); // the XP reserve: current / max
     }
 
     [Fact]
