@@ -316,6 +316,16 @@ public class HomeTests
     // --- rules and error paths ---
 
     [Fact]
+    public void APlayerRefreshThatCannotReachTheServerLogsOut()
+    {
+        Home();
+        Game.Server.Stop();
+        PlayerMng.Instance.LoadPlayer(null);
+        Assert.True(Game.Until(() => PlayerMng.Instance.Player == null && Game.Shows("Connection error")), Game.Screen);
+        Assert.False(SaveHandler.HasValue("ACCESS_TOKEN"));
+    }
+
+    [Fact]
     public void AMessageWithAnEmptyFieldIsRefused()
     {
         OpenCommunity();
