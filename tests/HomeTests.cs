@@ -80,6 +80,7 @@ public class HomeTests
         Assert.True(Game.Until(() => Game.Shows("1. Enter a valid Email address") && Game.Shows("%")), Game.Screen);
 
         Game.Call("ProfileView.OnEditBiography");
+        Assert.True(Game.Shows("Change biography"), Game.Screen);
         Type(GenericPopupView.Instance, "Ghostown forever");
         Game.Call("GenericPopupView.OnYes");
         Assert.True(Game.Until(() => Game.Shows("Biography changed!")));

@@ -330,7 +330,7 @@ public class ProfileView : MonoBehaviour
 
     public void OnEditBiography()
     {
-        GenericPopupView.Instance.Show(T._("Change Email"), T._("Enter your new biography"),
+        GenericPopupView.Instance.Show(T._("Change biography"), T._("Enter your new biography"),
             PlayerMng.Instance.Player.Bio,
             (string newBio) =>
             {
