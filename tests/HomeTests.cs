@@ -32,14 +32,16 @@ public class HomeTests
         var p = Me;
         foreach (var text in new[] { p.Name, "novice", BradaRio.GetMoneyNumber(p.Valleno), "Welcome to Clint City", "The new season has begun" })
             Assert.True(Game.Shows(text), text + " | " + Game.Screen);
-        Game.Call("HomeView.OnMarket");
-        Assert.True(Game.Until(() => !Active<HomeView>() && HomeScene.Instance.MarketView.isActiveAndEnabled));
-        Game.Call("HomeScene.OnHome");
-        Assert.True(Game.Until(() => Active<HomeView>() && !HomeScene.Instance.MarketView.gameObject.activeSelf));
-        Game.Call("HomeView.OnCommunity");
-        Assert.True(Game.Until(() => !Active<HomeView>() && Active<CommunityView>()));
-        Game.Call("CommunityView.OnBack");
-        Assert.True(Game.Until(() => Active<HomeView>()));
+        var h = HomeScene.Instance;
+        foreach (var (button, page) in new (string, Component)[] { ("OnPlay", h.PlayView), ("OnCollection", h.CollectionView), ("OnMarket", h.MarketView), ("OnMissions", h.MissionsView), ("OnCommunity", h.CommunityView) })
+        {
+            Game.Call("HomeView." + button);
+            Assert.True(Game.Until(() => page.gameObject.activeInHierarchy && !Active<HomeView>()), button);
+            Game.Call("HomeScene.OnHome");
+            Assert.True(Game.Until(() => Active<HomeView>() && !page.gameObject.activeSelf), button);
+        }
+        Game.Call("HomeView.OnOptions");
+        Assert.True(Game.Until(() => Active<SettingsView>()));
         Game.Call("HomeView.OnProfile");
         Assert.True(Game.Until(() => Active<ProfileView>() && Game.Shows("#" + p.Id)), Game.Screen);
     }
