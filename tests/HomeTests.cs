@@ -139,7 +139,7 @@ public class HomeTests
     public void AnotherPlayersProfileFollowsAndWritesToThem()
     {
         Home();
-        OtherProfileView.Instance.ShowPlayerProfile(new Player(1002, "bob"), false);
+        OtherProfileView.Instance.ShowPlayerProfile(new Player(1002, "bob"), true);
         Assert.True(Game.Until(() => Game.Shows("Ghostown collector since day one.")), Game.Screen);
         Assert.True(Game.Shows("veteran") && Game.Shows("Clint City Rookies") && Game.Shows("ID #1002") && Game.Shows(BradaRio.GetCleanNumber(1250L) + " <size=24>pts</size>"), Game.Screen);
 
@@ -149,6 +149,13 @@ public class HomeTests
         Game.Call("OtherProfileView.OnFollowUnfollow");
         Assert.True(Game.Until(() => !Game.Server.State.Home.Follows.Contains((Me.Id, 1002)) && !Game.Shows("Unfollow")));
 
+        Game.Call("OtherProfileView.OnChallenge");
+        Assert.True(Game.Shows("Challenge bob") && Game.Shows("Add a message to your challenge"), Game.Screen);
+        Game.Call("GenericPopupView.OnYes");
+        Assert.True(Game.Until(() => Game.Server.Log.Contains("battles.challenge"))); // the rooms' rules answer it
+
+        OtherProfileView.Instance.ShowPlayerProfile(new Player(1002, "bob"), false);
+        Assert.True(Game.Until(() => Active<OtherProfileView>() && Game.Shows("ID #1002")));
         Game.Call("OtherProfileView.OnSendMP");
         var popup = Object.FindObjectOfType<NewMessagePopupView>();
         var fields = popup.GetComponentsInChildren<TMP_InputField>();
