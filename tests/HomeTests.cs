@@ -386,6 +386,33 @@ public class HomeTests
     }
 
     [Fact]
+    public void TwoFactorCodesGuardTheAccount()
+    {
+        Home();
+        lock (Game.Server.State) { Me.Email = "rookie@example.com"; Me.Password = "s3cret!"; }
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Game.Shows("Not set") && PlayerMng.Instance.Player.IsPasswordSet), Game.Screen);
+        Game.Call("ProfileView.On2FA");
+        Type(PhoneNumberInputView.Instance, "612345678");
+        Game.Call("PhoneNumberInputView.OnOk");
+        Game.Call("TWOFACodeInputView.OnSendCode");
+        Assert.True(Game.Until(() => Me.Pending2FACode != null));
+        Type(TWOFACodeInputView.Instance, Me.Pending2FACode);
+        Game.Call("TWOFACodeInputView.OnOk");
+        Assert.True(Game.Until(() => Game.Shows("Succesfully enabled 2FA for this account") && Game.Shows("******5678")), Game.Screen);
+        Assert.EndsWith("612345678", Me.Number);
+
+        Game.Call("ProfileView.OnEditMail");
+        Type(GenericPopupView.Instance, "other@example.com");
+        Game.Call("GenericPopupView.OnYes");
+        Assert.True(Active<TWOFACodeInputView>()); // asked for a code now
+        Type(TWOFACodeInputView.Instance, "000000");
+        Game.Call("TWOFACodeInputView.OnOk");
+        Assert.True(Game.Until(() => Game.Shows("Wrong 2FA code")), Game.Screen);
+        Assert.Equal("rookie@example.com", Me.Email);
+    }
+
+    [Fact]
     public void ReadingAConversationLowersTheUnreadCountAndRewardsAreClaimedOnce()
     {
         OpenCommunity();

@@ -72,8 +72,8 @@ namespace ServerStub
             if (p.Number == "") return;
             string code = c.Str("2FACode");
             if (code == "") throw new ServerError(21, "A 2FA code is required");
-            if (code != (string)p.Extra["pending2FACode"]) throw new ServerError(22, "Wrong 2FA code");
-            p.Extra.Remove("pending2FACode");
+            if (code != p.Pending2FACode) throw new ServerError(22, "Wrong 2FA code");
+            p.Pending2FACode = null;
         }
 
         partial void RegisterHomeCalls()
@@ -137,7 +137,7 @@ namespace ServerStub
             Calls["general.send2FACode"] = c =>
             {
                 var p = Me(c);
-                p.Extra["pending2FACode"] = new Random().Next(100000, 1000000).ToString();
+                p.Pending2FACode = new Random().Next(100000, 1000000).ToString();
                 return new JsonObject { ["endDelayTimestamp"] = ServerState.Now + 60 };
             };
             Calls["general.setNumber"] = c =>
@@ -145,8 +145,8 @@ namespace ServerStub
                 var p = Me(c);
                 string number = c.Str("number");
                 if (number.Length < 6) throw new ServerError(31, "This phone number is not valid");
-                if (c.Str("2FACode") != (string)p.Extra["pending2FACode"]) throw new ServerError(22, "Wrong 2FA code");
-                p.Extra.Remove("pending2FACode");
+                if (p.Pending2FACode == null || c.Str("2FACode") != p.Pending2FACode) throw new ServerError(22, "Wrong 2FA code");
+                p.Pending2FACode = null;
                 p.Number = number;
                 p.Extra["number"] = "******" + number.Substring(number.Length - 4);
                 return new JsonObject();

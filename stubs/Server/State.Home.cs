@@ -11,6 +11,7 @@ namespace ServerStub
         public int ClubId;          // 0: no club
         public bool HomeWelcomed;   // the seed's welcome (followers, messages, notifications) given
         public string Number = "";  // phone number of 2FA
+        public string Pending2FACode; // the last code "sent" by general.send2FACode
     }
 
     public class ServerMessage
