@@ -31,7 +31,8 @@ namespace ServerStub
         {
             int id = (int)ch["id"];
             var e = new JsonObject { ["id"] = id, ["clanID"] = (int)ch["clanID"] };
-            for (int l = 1; l <= 5; l++) e["lvl_" + l] = 0; // every level: CollectionData.GetOwnedForState reads lvl_1..lvl_5
+            foreach (var st in p.Collection.Where(o => o.CharacterId == id).Select(o => o.State).Append("").Distinct())
+                for (int l = 1; l <= 5; l++) e["lvl_" + l + (st == "" ? "" : "_" + st)] = 0; // the client reads lvl_1..lvl_5 of each state
             foreach (var g in p.Collection.Where(o => o.CharacterId == id).GroupBy(o => "lvl_" + o.Level + (o.State == "" ? "" : "_" + o.State)))
                 e[g.Key] = g.Count();
             return e;
@@ -128,8 +129,6 @@ namespace ServerStub
 
             // --- what Home asks on entering, answered with "nothing going on" ---
             Calls["slotmachine.uniqueReward"] = c => new JsonObject { ["nbBonusToWin"] = 0, ["nbBonusAccumulated"] = 0, ["descriptionData"] = new JsonArray() };
-            Calls["teambattles.clans"] = c => new JsonObject { ["clanIDs"] = new JsonArray(c.State.Clans.Select(k => (JsonNode)(int)k["id"]).ToArray()) };
-            Calls["teams.get"] = c => new JsonObject();           // no "Team": not in a team
             Calls["battles.ongoingBattleID"] = c => new JsonObject(); // no "Battle": no battle going on
             Calls["battles.status"] = c => new JsonObject();
             Calls["missions.seasonData"] = c => new JsonObject();
