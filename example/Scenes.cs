@@ -43,6 +43,9 @@ public static class Scenes
             UnityEngine.Object.DontDestroyOnLoad(camera);
             foreach (var type in bootManagers) UnityEngine.Object.DontDestroyOnLoad(Root(type));
             foreach (var type in bootViews) UnityEngine.Object.DontDestroyOnLoad(Root(type));
+            AdvancedNotificationsView.Instance.gameObject.SetActive(true); AdvancedNotificationsView.Instance.GetComponentInChildren<AdvancedNotificationUI>().gameObject.SetActive(false); // the toasts' overlay is on, its toast hidden until one comes
+            { var chat = ClubChatView.Instance; var scroll = new GameObject("Scroll", typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)); scroll.transform.SetParent(chat.transform, false); var viewport = new GameObject("Viewport", typeof(RectTransform)); viewport.transform.SetParent(scroll.transform, false); ((Transform)typeof(ClubChatView).GetField("chatLayout", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(chat)).SetParent(viewport.transform, false); } // the club chat's messages sit in a scroll view
+            OtherProfileView.Instance.gameObject.AddComponent<UnityEngine.UI.Image>(); // the follow button's image: the follow text's parent (the view, here)
             Root(typeof(GameStart));
         });
         SceneManager.sceneLoaded += (s, m) => { if (s.name == "Home") MarketShopScenery.Home(); };
