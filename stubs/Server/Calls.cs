@@ -95,7 +95,7 @@ namespace ServerStub
                 var o = (JsonObject)c.State.Config.DeepClone();
                 long now = ServerState.Now;
                 o["timestampNextMissionReset"] = now + 86400 - now % 86400;
-                o["missionSeasonEndTime"] = now + 30 * 86400;
+                o["missionSeasonEndTime"] = c.State.MissionSeasonEnd;
                 o["EFCSeasonEndTime"] = now + 30 * 86400;
                 o["timestampNextDailyRefresh"] = now + 300 - now % 300;
                 return o;
@@ -103,7 +103,7 @@ namespace ServerStub
             Func<CallContext, JsonObject> player = c => new JsonObject
             {
                 ["Player"] = c.Player.ToClient(), ["Onboarding"] = c.Player.Onboarding.DeepClone(),
-                ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = false, ["showNewEFCSeasonPopup"] = false,
+                ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = c.State.TellNewMissionSeason(c.Player), ["showNewEFCSeasonPopup"] = false,
                 ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = false,
             };
             Calls["general.initPlayer"] = player;
@@ -126,14 +126,11 @@ namespace ServerStub
             Calls["therift.data"] = c => (JsonObject)c.State.Rift.DeepClone();
 
             // --- what Home asks on entering, answered with "nothing going on" ---
-            Calls["slotmachine.uniqueReward"] = c => new JsonObject { ["nbBonusToWin"] = 0, ["nbBonusAccumulated"] = 0, ["descriptionData"] = new JsonArray() };
             Calls["teambattles.clans"] = c => new JsonObject { ["clanIDs"] = new JsonArray(c.State.Clans.Select(k => (JsonNode)(int)k["id"]).ToArray()) };
             Calls["teams.get"] = c => new JsonObject();           // no "Team": not in a team
             Calls["battles.ongoingBattleID"] = c => new JsonObject(); // no "Battle": no battle going on
             Calls["battles.status"] = c => new JsonObject();
-            Calls["missions.seasonData"] = c => new JsonObject();
             Calls["shop.hasPromoGauge"] = c => new JsonObject { ["hasPromoGauge"] = false };
-            Calls["craft.get"] = c => new JsonObject();            // no "Craft": nothing brewing
             Calls["news.get"] = c => new JsonObject { ["News"] = c.State.News.DeepClone() };
             Calls["news.live"] = c => new JsonObject { ["LiveNews"] = new JsonArray() };
             Calls["messaging.unreadCount"] = c => new JsonObject { ["nbUnread"] = 0 };

@@ -147,7 +147,12 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Runtime.InChildren(this, type, includeInactive).ToArray();
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => (T)(object)Runtime.InParent(this, typeof(T), includeInactive).FirstOrDefault();
+        public T GetComponentInParent<T>(bool includeInactive)
+        {
+            var found = Runtime.InParent(this, typeof(T), includeInactive).FirstOrDefault();
+            if (found == null && Runtime.IsPlaceholder(this) && transform.parent != null) return (T)(object)Runtime.AddMissing(transform.parent.gameObject, typeof(T));
+            return (T)(object)found;
+        }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => Runtime.InParent(this, typeof(T), includeInactive).Cast<T>().ToArray();
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
