@@ -43,6 +43,7 @@ public static class Scenes
             UnityEngine.Object.DontDestroyOnLoad(camera);
             foreach (var type in bootManagers) UnityEngine.Object.DontDestroyOnLoad(Root(type));
             foreach (var type in bootViews) UnityEngine.Object.DontDestroyOnLoad(Root(type));
+            ProgressionScenery.Fill();
             Root(typeof(GameStart));
         });
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));

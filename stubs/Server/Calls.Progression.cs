@@ -322,11 +322,10 @@ namespace ServerStub
                     used.Add(card);
                 }
                 if ((string)c.State.Character(characterId)["rarity"] != (string)r["rarity"]) throw new ServerError(63, "These cards don't fit the recipe");
-                long cost = (long)r["costInKraftz"];
+                long cost = (long)r["costInKraftz"], duration = (long)c.State.ProgressionSeed["workshop"]["craftSeconds"];
                 if (c.Player.Valleno < cost) throw new ServerError(65, "Not enough Valleno");
                 c.Player.Valleno -= cost;
                 foreach (var card in used) c.Player.Collection.Remove(card);
-                long duration = (long)c.State.ProgressionSeed["workshop"]["craftSeconds"];
                 pr.Craft = new JsonObject
                 {
                     ["id_recipe"] = (int)r["id"], ["time_start"] = ServerState.Now, ["id_crafted_character"] = characterId,
