@@ -180,6 +180,21 @@ public class ProgressionTests
     }
 
     [Fact]
+    public void ASpinTheServerRefusesLeavesTheMachineUsable()
+    {
+        Game.StartAsNewPlayer();
+        Game.Call("HomeView.OnSlotMachine");
+        var betText = Field<TMPro.TextMeshProUGUI>(SlotMachinePopupView.Instance, "betText");
+        Assert.True(Game.Until(() => betText.text == "10"));
+        lock (Game.Server.State) Me.Valleno = 5; // spent elsewhere meanwhile
+        Game.Call("SlotMachinePopupView.OnAutoSpin");
+        Assert.True(Game.Until(() => Game.Shows("Not enough Valleno")), Game.Screen);
+        Assert.True(Game.Until(() => Field<UnityEngine.UI.Button>(SlotMachinePopupView.Instance, "spinBtn").interactable && Game.Shows("Spin")));
+        Assert.Equal(5, Me.Valleno);
+        Assert.True(Game.Shows("Spins : <color=white>0</color>"));
+    }
+
+    [Fact]
     public void CraftInTheWorkshop()
     {
         Game.StartAsNewPlayer();
