@@ -120,6 +120,7 @@ public class ProgressionTests
     {
         Game.StartAsNewPlayer();
         long valleno = Me.Valleno;
+        Assert.True(PlayerMng.Instance.HasAdventUnclaimedRewards); // Home's calendar badge
         Game.Call("HomeView.OnAdventCalendar");
         Assert.True(Game.Until(() => Active<RewardsCalendarDayPrefab>().Length == 7 && Game.Shows("Next reward available in")), Game.Screen);
         var days = Active<RewardsCalendarDayPrefab>().Where(d => Field<RewardsCalendarDay>(d, "day") != null).ToDictionary(d => Field<RewardsCalendarDay>(d, "day")?.ID);

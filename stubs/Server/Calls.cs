@@ -104,7 +104,7 @@ namespace ServerStub
             {
                 ["Player"] = c.Player.ToClient(), ["Onboarding"] = c.Player.Onboarding.DeepClone(),
                 ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = c.State.TellNewMissionSeason(c.Player), ["showNewEFCSeasonPopup"] = false,
-                ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = false,
+                ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = c.State.HasAdventUnclaimed(c.Player),
             };
             Calls["general.initPlayer"] = player;
             Calls["general.refreshPlayer"] = player;

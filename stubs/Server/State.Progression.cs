@@ -55,9 +55,11 @@ namespace ServerStub
             }
         }
 
-        /// <summary>Tells once that a mission season started since the player was last told (general.initPlayer).</summary>
+        /// <summary>Tells once that a mission season started since the player was last told (general.initPlayer);
+        /// a season past its end gives way to a new one.</summary>
         public bool TellNewMissionSeason(ServerPlayer p)
         {
+            if (Now >= MissionSeasonEnd) NewMissionSeason();
             if (p.Progression.SeasonSeenAt >= MissionSeasonStart) return false;
             p.Progression.SeasonSeenAt = MissionSeasonStart;
             return true;
@@ -73,6 +75,10 @@ namespace ServerStub
 
         /// <summary>The calendar's days: from a few days before the server's start day, one per reward.</summary>
         public DateTime AdventFirstDay => DateTimeOffset.FromUnixTimeSeconds(StartTime).UtcDateTime.Date.AddDays(-(int)ProgressionSeed["advent"]["daysBeforeToday"]);
+
+        /// <summary>A calendar day available today or before and not claimed yet (general.initPlayer).</summary>
+        public bool HasAdventUnclaimed(ServerPlayer p) => Enumerable.Range(0, ProgressionSeed["advent"]["rewards"].AsArray().Count)
+            .Select(i => AdventFirstDay.AddDays(i)).Any(d => d <= DateTime.UtcNow.Date && !p.Progression.AdventClaimed.Contains(d.ToString("yyyy-MM-dd")));
 
         Random slotRandom;
         public Random SlotRandom => slotRandom ??= new Random((int)ProgressionSeed["slotMachine"]["seed"]);
