@@ -97,6 +97,21 @@ public class ProgressionTests
     }
 
     [Fact]
+    public void AtTheLastLevelTheClaimShowsThatLevelsPrizes()
+    {
+        Game.StartAsNewPlayer();
+        Me.Level = 10; // no level after it: two levels listed, the one before and this one
+        Game.Start(keepSession: true);
+        Assert.True(Game.Until(() => Game.Scene == "Home" && PlayerMng.Instance.Player != null && PlayerMng.Instance.Player.LevelNumber == 10));
+        Game.Run(2);
+        Game.Call("LevelPopupView.Hide");
+        PopupsMng.Instance.ShowLevelPopup(false);
+        Assert.True(Game.Until(() => Game.Shows("Level 8") && Game.Shows("Level 10")), Game.Screen);
+        Game.Call("LevelPopupView.OnClaim");
+        Assert.True(Game.Until(() => LightRewardsView.Instance.isActiveAndEnabled && Game.Shows("x1000")), Game.Screen);
+    }
+
+    [Fact]
     public void NewSeasonIsAnnouncedOnce()
     {
         Game.StartAsNewPlayer();

@@ -160,7 +160,7 @@ public class LevelPopupView : View
     {
         if (root.childCount > 1)
         {
-            LightRewardsView.Instance.ShowRewards(root.GetChild(1).GetComponent<LevelMissionPrefab>().PlayerMission.MissionPrizes);
+            LightRewardsView.Instance.ShowRewards(root.GetChild(root.childCount - 2).GetComponent<LevelMissionPrefab>().PlayerMission.MissionPrizes);
         }
         claimBtn.SetActive(false);
     }
