@@ -120,8 +120,12 @@ public class ProgressionTests
         lock (Game.Server.State) Game.Server.State.NewMissionSeason();
         Game.Start(keepSession: true);
         Assert.True(Game.Until(() => Game.Shows("A new season of MISSIONS has started!")), Game.Screen);
+        string end = System.DateTimeOffset.FromUnixTimeSeconds(Game.Server.State.MissionSeasonEnd).DateTime.ToLocalTime().ToString("d", System.Globalization.CultureInfo.CurrentCulture);
+        Assert.True(Game.Shows("The season ends on  " + end), Game.Screen);
         Game.Call("NewSeasonPopupView.OnDiscord");
+        Game.Call("NewSeasonPopupView.OnEFCDetails");
         Assert.Contains(Application.OpenedURLs, u => u.Contains("discord"));
+        Assert.Contains(Application.OpenedURLs, u => u.Contains("gamemode=efc"));
         Game.Call("NewSeasonPopupView.OnClose");
         Assert.True(Game.Until(() => !Game.Shows("A new season of MISSIONS has started!")));
         Game.Start(keepSession: true);
