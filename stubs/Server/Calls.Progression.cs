@@ -22,8 +22,8 @@ namespace ServerStub
                 int id = (int)m["id"], qty = (int)m["quantity"];
                 int before = pr.MissionQuantity.GetValueOrDefault(id);
                 if (before >= qty) continue;
-                int before2 = m["missionBeforeID"] is JsonNode b ? (int)b : 0;
-                if (before2 != 0 && !MissionDone(p, State.Missions.First(x => (int)x["id"] == before2))) continue; // locked
+                int beforeId = m["missionBeforeID"] is JsonNode b ? (int)b : 0;
+                if (beforeId != 0 && !MissionDone(p, State.Missions.First(x => (int)x["id"] == beforeId))) continue; // locked until the mission before is done
                 int now = Math.Min(qty, before + n);
                 pr.MissionQuantity[id] = now;
                 pr.MissionLastProgress[id] = now - before;
