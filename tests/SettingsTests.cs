@@ -268,6 +268,8 @@ public class SettingsTests
         Game.StartAsNewPlayer();
         int id = PlayerMng.Instance.Player.ID;
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(id) && SettingsButtonsView.Instance.isActiveAndEnabled));
+        Game.Server.PushToPlayer(id, "22:"); // not in a club
+        Assert.True(Game.Until(() => !SettingsButtonsView.Instance.ClubChatAvailable));
         Game.Call("SettingsButtonsView.OnChat");
         Assert.True(Game.Shows("Club chat unavailable, did you join a club?"), Game.Screen);
         GenericPopupView.Instance.Hide();
@@ -276,7 +278,5 @@ public class SettingsTests
         Assert.True(Game.Until(() => SettingsButtonsView.Instance.ClubChatAvailable));
         Game.Call("SettingsButtonsView.OnChat");
         Assert.False(Game.Shows("Club chat unavailable, did you join a club?"), Game.Screen);
-        Game.Server.PushToPlayer(id, "22:");
-        Assert.True(Game.Until(() => !SettingsButtonsView.Instance.ClubChatAvailable));
     }
 }

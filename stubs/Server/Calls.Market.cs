@@ -26,8 +26,6 @@ namespace ServerStub
 
         partial void RegisterMarketCalls()
         {
-            if (!Calls.ContainsKey("market.characterBankData")) // the collection area's call, when it has none: what Kate pays per state
-                Calls["market.characterBankData"] = c => new JsonObject { ["bankData"] = new JsonObject { [""] = c.State.BankPrice(c.Int("id"), ""), ["p"] = c.State.BankPrice(c.Int("id"), "p") } };
             Calls["market.characters"] = c =>
             {
                 string only = c.Str("onlyState", "all");

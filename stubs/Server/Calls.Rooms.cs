@@ -47,22 +47,6 @@ namespace ServerStub
             return id;
         }
 
-        // The fallback decks: a starter deck of the player's cards (one of each character), when the collection area serves none.
-        static List<RoomsDeck> Decks(ServerState s, ServerPlayer p)
-        {
-            if (p.RoomsDecks != null) return p.RoomsDecks;
-            var starter = new RoomsDeck { Id = s.NextId++, Name = "Starter deck" };
-            starter.Cards.AddRange(p.Collection.GroupBy(o => o.CharacterId).Select(g => g.First()).Take(8));
-            p.RoomsCurrentDeckId = starter.Id;
-            return p.RoomsDecks = new List<RoomsDeck> { starter };
-        }
-
-        static JsonObject DeckToClient(ServerPlayer p, RoomsDeck d) => new JsonObject
-        {
-            ["id"] = d.Id, ["name"] = d.Name, ["isCurrent"] = d.Id == p.RoomsCurrentDeckId,
-            ["Characters"] = new JsonArray(d.Cards.Select(o => (JsonNode)new JsonObject { ["id"] = o.CharacterId, ["level"] = o.Level, ["state"] = o.State }).ToArray()),
-        };
-
         partial void RegisterRoomsCalls()
         {
             // --- modes and rooms ---
@@ -192,26 +176,6 @@ namespace ServerStub
                 if (!c.State.Npcs(c.Player.RoomID).Any(n => (int)n["id"] == c.Int("playerID"))) throw new ServerError(53, "This opponent is not in your room");
                 return new JsonObject { ["Battle"] = new JsonObject { ["id"] = NewBattle(c.Player) } };
             };
-
-            // --- fallback decks (only when the collection area registers none): a starter deck; with a format, the decks that fit it ---
-            if (!Calls.ContainsKey("collections.decks"))
-                Calls["collections.decks"] = c =>
-                {
-                    var format = c.Long("deckFormatID", -1) == -1 ? null : c.State.DeckFormat(c.Long("deckFormatID"));
-                    return new JsonObject
-                    {
-                        ["Decks"] = new JsonArray(Decks(c.State, c.Player).Where(d => format == null || c.State.FormatError(d.Cards.Select(o => o.CharacterId), format) == "")
-                            .Select(d => (JsonNode)DeckToClient(c.Player, d)).ToArray()),
-                    };
-                };
-            if (!Calls.ContainsKey("collections.deck"))
-                Calls["collections.deck"] = c => new JsonObject { ["Deck"] = DeckToClient(c.Player, Decks(c.State, c.Player).FirstOrDefault(d => d.Id == c.Int("id")) ?? throw new ServerError(54, "Unknown deck")) };
-            if (!Calls.ContainsKey("collections.setCurrentDeckID"))
-                Calls["collections.setCurrentDeckID"] = c =>
-                {
-                    c.Player.RoomsCurrentDeckId = (Decks(c.State, c.Player).FirstOrDefault(d => d.Id == c.Int("id")) ?? throw new ServerError(54, "Unknown deck")).Id;
-                    return new JsonObject();
-                };
         }
     }
 }

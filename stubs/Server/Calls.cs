@@ -96,7 +96,7 @@ namespace ServerStub
                 var o = (JsonObject)c.State.Config.DeepClone();
                 long now = ServerState.Now;
                 o["timestampNextMissionReset"] = now + 86400 - now % 86400;
-                o["missionSeasonEndTime"] = now + 30 * 86400;
+                o["missionSeasonEndTime"] = c.State.MissionSeasonEnd;
                 o["EFCSeasonEndTime"] = now + 30 * 86400;
                 o["timestampNextDailyRefresh"] = now + 300 - now % 300;
                 o["Tourney"] = c.State.TourneyPlanning(); // tourney periods (rooms area)
@@ -105,8 +105,8 @@ namespace ServerStub
             Func<CallContext, JsonObject> player = c => new JsonObject
             {
                 ["Player"] = c.Player.ToClient(), ["Onboarding"] = c.Player.Onboarding.DeepClone(),
-                ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = false, ["showNewEFCSeasonPopup"] = false,
-                ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = false,
+                ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = c.State.TellNewMissionSeason(c.Player), ["showNewEFCSeasonPopup"] = false,
+                ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = c.State.HasAdventUnclaimed(c.Player),
             };
             Calls["general.initPlayer"] = player;
             Calls["general.refreshPlayer"] = player;
@@ -128,11 +128,8 @@ namespace ServerStub
             Calls["therift.data"] = c => (JsonObject)c.State.Rift.DeepClone();
 
             // --- what Home asks on entering, answered with "nothing going on" ---
-            Calls["slotmachine.uniqueReward"] = c => new JsonObject { ["nbBonusToWin"] = 0, ["nbBonusAccumulated"] = 0, ["descriptionData"] = new JsonArray() };
             Calls["battles.ongoingBattleID"] = c => new JsonObject(); // no "Battle": no battle going on
             Calls["battles.status"] = c => new JsonObject();
-            Calls["missions.seasonData"] = c => new JsonObject();
-            Calls["craft.get"] = c => new JsonObject();            // no "Craft": nothing brewing
             Calls["news.get"] = c => new JsonObject { ["News"] = c.State.News.DeepClone() };
             Calls["news.live"] = c => new JsonObject { ["LiveNews"] = new JsonArray() };
         }

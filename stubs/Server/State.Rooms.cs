@@ -13,13 +13,6 @@ namespace ServerStub
         public long OpenedUntil; // 0 while not opened today; else when it can be opened again
     }
 
-    public class RoomsDeck // a deck of the fallback collections.decks (used only when the collection area serves none)
-    {
-        public int Id;
-        public string Name;
-        public List<OwnedCard> Cards = new List<OwnedCard>();
-    }
-
     public partial class ServerPlayer
     {
         public long RoomID; // the room the player is in (0: none)
@@ -29,8 +22,6 @@ namespace ServerStub
         public bool MatchAcked;
         public int ChallengedBy; // player whose challenge (socket 29) waits for an answer
         public long BattleID; // last battle created by matchmaking or a challenge
-        public List<RoomsDeck> RoomsDecks; // fallback decks
-        public int RoomsCurrentDeckId;
     }
 
     public partial class ServerState
@@ -60,16 +51,6 @@ namespace ServerStub
                     ["startUnixtime"] = start + k * every, ["endUnixtime"] = start + k * every + length,
                 }).ToArray()),
             };
-        }
-
-        /// <summary>Why a deck breaks a format ("" when it fits): too few cards, a duplicate, a banned character.</summary>
-        public string FormatError(IEnumerable<int> characterIds, JsonObject format)
-        {
-            var ids = characterIds.ToList();
-            if (ids.Count < (int)format["minCards"]) return "Not enough cards";
-            if (ids.Distinct().Count() < ids.Count) return "Duplicates";
-            if (format["banned"].AsArray().Any(b => ids.Contains((int)b))) return "Banned character";
-            return "";
         }
     }
 }
