@@ -32,7 +32,7 @@ public static class Scenes
         typeof(SeasonLevelPopupView), typeof(SlotMachinePopupView), typeof(SkillPopupView), typeof(CauldronView),
         typeof(TeamBattleDeckBuilderView), typeof(TeamBattleForfeitView), typeof(TeamBattleFoundView),
         typeof(TeamBattleInviteView), typeof(TeamBattleMatchmakingView), typeof(TeamBattlePicksAndBansView),
-        typeof(TeamBattleResultView), typeof(TrainingLoadingView), typeof(WelcomeBackPopupView), typeof(YearlyRecapView),
+        typeof(TeamBattleResultView), typeof(TrainingLoadingView), typeof(WelcomeBackPopupView), typeof(YearlyRecapView), typeof(RiftObjectivesView),
     };
 
     public static void Register()
@@ -46,21 +46,14 @@ public static class Scenes
             Root(typeof(GameStart));
         });
         SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));
-        SceneManager.RegisterScene("Home", () => Root(typeof(HomeScene)));
+        SceneManager.RegisterScene("Home", () => RiftContent.Scene(typeof(HomeScene)));
         SceneManager.RegisterScene("Fight", () =>
         {
             Root(typeof(BattleScene));
             Root(typeof(BattleLogUI));
             Root(typeof(FightFXsUI));
         });
-        SceneManager.RegisterScene("Rift", () =>
-        {
-            Root(typeof(RiftScene));
-            Root(typeof(RiftEnvironmentsMng));
-            Root(typeof(RiftFXsUI));
-            Root(typeof(RiftObjectivesView));
-            Root(typeof(ExitRiftPopupView));
-        });
+        SceneManager.RegisterScene("Rift", () => RiftContent.Scene(typeof(RiftScene), typeof(RiftEnvironmentsMng), typeof(RiftFXsUI), typeof(ExitRiftPopupView)));
     }
 
     static GameObject Root(Type type)
