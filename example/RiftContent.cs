@@ -77,7 +77,7 @@ public static class RiftContent
     }
 
     // The prefabs' lists, as long as the ids that index them: perks (PERK_TYPE, rarities and their prismatic
-    // variants), cards (rarities, leader, oculus; 5 stars), factions (FACTION), map stations (difficulties 0-4, stage types, weathers), winrate bubbles (7 duels);
+    // variants), cards (rarities, leader, oculus; 5 stars), factions (FACTION), map stations (difficulties 0-4, stage types, weathers), winrate bubbles (7 duels), end of run rewards (reward types);
     // and the groups that the code reaches through a parent (a card's bonus bubble, the fight button).
     static void Prefabs(RiftScene scene)
     {
@@ -100,6 +100,7 @@ public static class RiftContent
         Grow(path, "stageTypeSprites", 3);
         Grow(path, "weatherSprites", 11);
         Grow(Get(scene, "middleInfosInRiftUI"), "winrates", 7);
+        Grow(Prefab<RewardResultPrefab>(Get(scene, "resultInRiftUI"), "rewardResultPrefab"), "bgSprites", 7);
         Nest(((Component)Get(scene, "fightBtnText")).transform, "FightButton").gameObject.AddComponent<Button>();
     }
 

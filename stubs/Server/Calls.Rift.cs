@@ -47,7 +47,7 @@ namespace ServerStub
                 var p = c.State.RiftPlayer(c.Player);
                 if (p.Rift != null) throw new ServerError(74, "You can't reset your skills while you have an ongoing rift run");
                 if (p.RiftSkills.Count == 0) throw new ServerError(75, "You have no skill to reset");
-                long cost = (int)c.State.Rift["resetVallenoPerSkill"] * p.RiftSkills.Count;
+                long cost = (int)c.State.Rift["resetVallenoPerSkill"] * (p.RiftSkills.Count + 1); // as the client counts: the tree's base (0) and each skill
                 if (p.Valleno < cost) throw new ServerError(76, "You don't have enough valleno");
                 p.Valleno -= cost;
                 p.RiftSkillPoints += p.RiftSkills.Count;
@@ -145,11 +145,8 @@ namespace ServerStub
                 if ((int)r["ai_lives"] <= 0)
                 {
                     var seed = c.State.RiftSeed["run"];
-                    var rewards = new JsonArray(
-                        new JsonObject { ["type"] = "theriftxp", ["value"] = (int)seed["stationXp"] },
-                        new JsonObject { ["type"] = "valleno", ["value"] = (int)seed["stationValleno"] });
+                    var rewards = new JsonArray(new JsonObject { ["type"] = "theriftxp", ["value"] = (int)seed["stationXp"] });
                     AddRiftXp(c.Player, (int)seed["stationXp"]);
-                    c.Player.Valleno += (int)seed["stationValleno"];
                     r["nb_rewards"] = (int)r["nb_rewards"] + rewards.Count;
                     EnterMap(c, r, rewards);
                 }
@@ -243,7 +240,7 @@ namespace ServerStub
             ["stage_variables_sets"] = new JsonArray(sets.Select(s => (JsonNode)new JsonObject
             {
                 ["id"] = (int)s[0],
-                ["stage_variables"] = new JsonArray(new JsonObject { ["id"] = (int)s[0], ["id_affects"] = 0, ["id_affects_position"] = 0, ["affects_player"] = true, ["value"] = (int)s[1] }),
+                ["stage_variables"] = new JsonArray(new JsonObject { ["id"] = (int)s[0], ["id_affects"] = 0, ["id_affects_position"] = -1, ["affects_player"] = true, ["value"] = (int)s[1] }),
             }).ToArray()),
         };
 

@@ -573,7 +573,7 @@ public class RiftMapUI : MonoBehaviour
 
             string toAdd = RiftWeathersMng.Instance.GetWeather(RiftMng.Instance.CurrentRift.Stage).WeatherVisibilityDescription;
 
-            visiblityTranslatable.X_Start(toAdd, new List<object> { "<color=red>", "</color>" });
+            visiblityTranslatable.X_Start(toAdd, new List<object> { "<color=red>", "</color>" }).Translate();
         });
 
         vignetteEffectImg.color = new Color(0f, 0f, 0f, 0f);
