@@ -201,7 +201,11 @@ namespace ServerStub
             };
         }
 
-        static JsonObject Run(ServerPlayer p) => new JsonObject { ["TheRift"] = p.Rift.DeepClone() };
+        JsonObject Run(ServerPlayer p)
+        {
+            if (p.Rift["map"] is JsonObject map) map["player"] = RiftPlayerJson(State, p); // the map's Rift player as it is now
+            return new JsonObject { ["TheRift"] = p.Rift.DeepClone() };
+        }
 
         static JsonObject RunAt(CallContext c, int step)
         {
