@@ -16,6 +16,7 @@ public class RiftTests
     static RiftPathPrefab[] Stations => UnityEngine.Object.FindObjectsOfType<RiftPathPrefab>().Where(p => p.OnStageClicked != null).ToArray();
     static RiftSkillPrefab Skill(int id) => UnityEngine.Object.FindObjectsOfType<RiftSkillPrefab>().First(s => s.SkillID == id);
     static int Calls(string name) => Game.Server.Log.Count(c => c == name);
+    static bool Active(object o, string field) => ((GameObject)o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o)).activeInHierarchy;
 
     /// <summary>A new player in the Rift home; with skills already unlocked (no tutorial) when given.</summary>
     static void EnterRiftHome(params int[] skills)
@@ -34,9 +35,7 @@ public class RiftTests
 
     static void Until(RiftConfig.STEP step, string shows)
     {
-        bool ok = Game.Until(() => RiftMng.Instance.CurrentRift != null && Step == step && Game.Shows(shows));
-        if (!ok) foreach (var l in Debug.Lines.Where(l => l.Contains("Exception") && l.Contains("Rift"))) Console.WriteLine("DBGX " + l.Substring(0, Math.Min(l.Length, 900)));
-        Assert.True(ok, step + ": " + Step + Game.Screen);
+        Assert.True(Game.Until(() => RiftMng.Instance.CurrentRift != null && Step == step && Game.Shows(shows)), step + ": " + Game.Screen);
         Game.Run(2); // cards, perks and stations come in
     }
 
@@ -80,7 +79,7 @@ public class RiftTests
         Skill(2).OnClick();
         Game.Call("SkillPopupView.OnUnlock");
         Assert.True(Game.Until(() => Skill(2).IsUnlocked));
-        Assert.True(Game.Shows("0"));
+        Assert.Equal(0, Me.RiftSkillPoints);
 
         long valleno = Me.Valleno;
         Game.Call("RiftView.OnResetSkillsClick");
@@ -99,7 +98,7 @@ public class RiftTests
         Play();
         Assert.Equal(RiftConfig.STEP.PLAY, Step);
         Assert.True(Game.Shows("place your cards and fight") && Game.Shows("30<size=22>/30</size>") && Game.Shows("20<size=22>/20</size>"), Game.Screen);
-        Assert.True(Game.Shows("Clint City streets") || Game.Shows("Sunny day, starry night, chill here"), Game.Screen);
+        Assert.True(Game.Shows("Sunny day, starry night, chill here"), Game.Screen);
         Assert.Equal(7, RiftScene.Instance.GetPlayerCards().Length);
         int id = (int)Run["id"];
 
@@ -164,6 +163,7 @@ public class RiftTests
         var rates = RiftMng.Instance.CurrentRift.Winrates.ToList();
         Assert.Contains(rates[0] + "<b>", Game.Screen);
         Game.Call("RiftScene.OnFightButton");
+        Assert.True(Game.Until(() => UnityEngine.Object.FindObjectsOfType<MiddleWinratePrefab>().Count(w => Active(w, "wonIcon")) == 7), Game.Screen);
         Assert.True(Game.Until(() => Game.Shows("WIN 14")), Game.Screen);
         Until(RiftConfig.STEP.PICK, "Pick a card or skip");
         Assert.True(Game.Shows("6<size=22>/20</size>"), Game.Screen);
@@ -175,6 +175,7 @@ public class RiftTests
         RiftScene.Instance.OnPerkClicked(Perks.First(p => !p.Perk.Targetable));
         Until(RiftConfig.STEP.PLAY, "place your cards and fight");
         Game.Call("RiftScene.OnFightButton");
+        Assert.True(Game.Until(() => Active(RiftScene.Instance, "fightKoBorderImg")), Game.Screen); // KO
         Until(RiftConfig.STEP.MAP, "+60 skills experience points");
         Assert.Equal(0, (int)Run["ai_lives"]);
         Assert.Equal(60, Me.RiftXp);

@@ -373,9 +373,10 @@ namespace ServerStub
                 p.RiftAchievements.Add(achievement);
                 done = achievement;
                 discovered = c.State.RiftDiscoveredAchievements.Add(achievement);
-                if (discovered)
+                int rarity = (int?)c.State.Rift["Achievements"].AsArray().FirstOrDefault(a => (int)a["id"] == achievement)?["rarity"] ?? 0;
+                if (discovered) // the other players hear of the path found
                     foreach (var other in c.State.Players.Keys.Where(id => id != p.Id).ToList())
-                        PushToPlayer(other, "34:" + Convert.ToBase64String(Encoding.UTF8.GetBytes(p.Name)) + ":1");
+                        PushToPlayer(other, "34:" + Convert.ToBase64String(Encoding.UTF8.GetBytes(p.Name)) + ":" + rarity);
             }
             var stations = c.State.RiftSeed["stations"].AsArray();
             var choices = stations[(nb - 1) % stations.Count].AsArray().Select(st =>
