@@ -7,7 +7,9 @@ using UnityEngine.UI;
 /// <summary>What the Rift's scene, prefab and asset files would hold (they are not here), set on a scene's roots
 /// before the roots are activated, as Unity deserializes a whole scene before any Awake / OnEnable:
 /// the skill tree of RiftView (a RiftSkillPrefab per skill of the tree and the links between them, in a scroll view),
-/// the stage environments of the RiftEnvironmentsDB asset, and the sizes of the prefabs' sprite / material lists.</summary>
+/// the stage environments of the RiftEnvironmentsDB asset, and in the Rift scene its prefabs as assets (not scene
+/// objects) with their sprite / material lists as long as the ids that index them, and the groups that hold some of
+/// their parts (reached through a parent by the code).</summary>
 public static class RiftContent
 {
     // The skill tree as laid out in the Home scene: (skill, the skill before it).
