@@ -152,6 +152,16 @@ public class RiftTests
         RiftScene.Instance.OnCardClicked(Hand(4));
         Assert.True(Game.Until(() => Hand(3).Card.Name == second && Hand(4).Card.Name == first), Game.Screen);
         Assert.Equal(second, (string)Run["player_hand"][3]["name"]);
+
+        Run["stage"]["nb"] = 4; // further on: the next stations are a Ghostown stage or an Oculus sanctuary
+        WinStation();
+        Stations.Single(s => s.Path.Stage.GetStageType() == RiftConfig.STAGE.OCULUS).OnClick();
+        Until(RiftConfig.STEP.PICK_OCULUS, "Pick an Oculus or skip");
+        RiftScene.Instance.OnCardClicked(Picks.Single(p => p.Card.IsOculus));
+        RiftScene.Instance.OnCardClicked(Hand(6));
+        Until(RiftConfig.STEP.MAP, "Oculus sanctuary");
+        Assert.Equal("Oculus of Dawn", (string)Run["player_hand"][6]["name"]);
+        Assert.True(Hand(6).Card.IsOculus);
     }
 
     [Fact]
