@@ -251,7 +251,7 @@ public class ProgressionTests
         Assert.Equal(0, Me.Collection.Count(o => o.CharacterId == 101));
 
         Game.Call("CauldronView.OnClaim");
-        Assert.True(Game.Until(() => Game.Shows("Awesome!") && InfoCardView.Instance.isActiveAndEnabled, 20), Game.Screen); // the crafted card revealed, then its infos
+        Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled && Game.Shows((string)Game.Server.State.Character(101)["name"]), 20), Game.Screen); // the crafted card revealed, then its infos
         Assert.Single(Me.Collection, o => o.CharacterId == 101 && o.State == "p");
         Assert.Null(Me.Progression.Craft);
     }
