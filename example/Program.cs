@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>The host: loads the boot scene, runs the frame loop and reads commands on standard input:
-/// `call Type.Method args` (a click on a button wired to that method), `wait SECONDS`, `show`, `quit`.</summary>
+/// `call Type.Method args` (a click on a button wired to that method; `Type[N].Method` for the N-th active one), `wait SECONDS`, `show`, `quit`.</summary>
 public static class Program
 {
     public static void Main()
@@ -45,9 +45,10 @@ public static class Program
         var words = spec.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         var dot = words.Length > 0 ? words[0].LastIndexOf('.') : -1;
         if (dot < 0) return "call Type.Method args";
-        var type = typeof(GameStart).Assembly.GetType(words[0].Substring(0, dot));
-        if (type == null) return "no type " + words[0].Substring(0, dot);
-        var target = UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
+        var typeName = words[0].Substring(0, dot).Split('[', ']'); // Type[N]: the N-th active component of that type (0 the first)
+        var type = typeof(GameStart).Assembly.GetType(typeName[0]);
+        if (type == null) return "no type " + typeName[0];
+        var target = UnityEngine.Object.FindObjectsOfType(type).Skip(typeName.Length > 1 ? int.Parse(typeName[1]) : 0).FirstOrDefault();
         if (target == null) return "no active " + type.Name;
         var args = words.Length > 1 ? words[1].Split(' ') : new string[0];
         var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -49,9 +50,9 @@ public static class Scenes
         SceneManager.RegisterScene("Home", () => Root(typeof(HomeScene)));
         SceneManager.RegisterScene("Fight", () =>
         {
-            Root(typeof(BattleScene));
-            Root(typeof(BattleLogUI));
             Root(typeof(FightFXsUI));
+            Root(typeof(BattleLogUI));
+            FourCardsASide(Root(typeof(BattleScene), false).GetComponent<BattleScene>());
         });
         SceneManager.RegisterScene("Rift", () =>
         {
@@ -63,11 +64,25 @@ public static class Scenes
         });
     }
 
-    static GameObject Root(Type type)
+    static GameObject Root(Type type, bool active = true)
     {
         var go = new GameObject(type.Name);
-        go.SetActive(!Runtime.StartsHidden(type));
+        go.SetActive(active && !Runtime.StartsHidden(type));
         go.AddComponent(type);
         return go;
+    }
+
+    // The fight scene has 4 card slots a side and their 4 tips (placeholder arrays have 2): two more of each before it starts.
+    static void FourCardsASide(BattleScene scene)
+    {
+        foreach (var name in new[] { "playerCards", "opponentCards", "battleTips" })
+        {
+            var field = typeof(BattleScene).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var slots = (Component[])field.GetValue(scene);
+            var four = Array.CreateInstance(field.FieldType.GetElementType(), 4);
+            slots.Concat(slots.Select(c => UnityEngine.Object.Instantiate(c, c.transform.parent))).ToArray().CopyTo(four, 0);
+            field.SetValue(scene, four);
+        }
+        scene.gameObject.SetActive(true);
     }
 }

@@ -129,8 +129,6 @@ namespace ServerStub
             Calls["slotmachine.uniqueReward"] = c => new JsonObject { ["nbBonusToWin"] = 0, ["nbBonusAccumulated"] = 0, ["descriptionData"] = new JsonArray() };
             Calls["teambattles.clans"] = c => new JsonObject { ["clanIDs"] = new JsonArray(c.State.Clans.Select(k => (JsonNode)(int)k["id"]).ToArray()) };
             Calls["teams.get"] = c => new JsonObject();           // no "Team": not in a team
-            Calls["battles.ongoingBattleID"] = c => new JsonObject(); // no "Battle": no battle going on
-            Calls["battles.status"] = c => new JsonObject();
             Calls["missions.seasonData"] = c => new JsonObject();
             Calls["shop.hasPromoGauge"] = c => new JsonObject { ["hasPromoGauge"] = false };
             Calls["craft.get"] = c => new JsonObject();            // no "Craft": nothing brewing
