@@ -6,6 +6,8 @@ using Xunit;
 // Battles (area 5): enter, rounds, cards and pillz, fight feedback, emotes, KO, timer, forfeit, ranking, tutorials, result.
 public class BattleTests
 {
+    static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
     static ServerPlayer Me => Game.Server.State.Players[PlayerMng.Instance.Player.ID];
 
     // From the start to the first round of a battle against the training NPC (socket 17 → status → Fight scene).
@@ -19,17 +21,21 @@ public class BattleTests
         for (int i = 0; i < pillz; i++) box.OnPlusPillz();
         if (fury) box.OnFury();
         box.OnPlayCard();
-        Assert.True(Game.Until(() => BattleScene.Instance.CurrentStep == "result" || BattleMng.Instance.CurrentBattle.LocalRound > round && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        Assert.True(Until(() => BattleScene.Instance.CurrentStep == "result" || BattleMng.Instance.CurrentBattle.LocalRound > round && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
     }
+
+    static bool Until(System.Func<bool> condition, float seconds = 30) { bool ok = Game.Until(condition, seconds); if (!ok) Dump(); return ok; }
 
     static void Dump() { System.IO.File.WriteAllLines("/tmp/bt/dbg.txt", Debug.Lines); System.IO.File.WriteAllText("/tmp/bt/screen.txt", Game.Screen); }
 
     static ServerBattle EnterBattle(int ruleId = 2, int opponentId = 9003)
     {
         Game.StartAsNewPlayer();
-        Assert.True(Game.Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        Assert.True(Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
         var b = Game.Server.StartBattle(PlayerMng.Instance.Player.ID, ruleId, opponentId);
-        Assert.True(Game.Until(() => Game.Scene == "Fight" && BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        bool ok = Game.Until(() => Game.Scene == "Fight" && BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card");
+        Dump();
+        Assert.True(ok, Game.Screen);
         return b;
     }
 
@@ -60,12 +66,122 @@ public class BattleTests
     }
 
     [Fact]
-    public void PlayTheRoundsToTheResult()
+    public void PlayTheRounds()
     {
         var b = EnterBattle();
-        PlayRound(0, 3); PlayRound(1, 3); PlayRound(2, 3); PlayRound(3, 0);
-        Dump();
+        for (int i = 0; i < 4 && BattleScene.Instance.CurrentStep != "result"; i++)
+        {
+            PlayRound(i, 2);
+            Assert.Equal(b.Sides[0].Life.ToString(), BattleScene.Instance.PlayerInBattleUI.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).FirstOrDefault(t => t == b.Sides[0].Life.ToString()));
+        }
         Assert.Equal("done", b.Status);
-        Assert.True(Game.Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled), Game.Screen);
+        Assert.Equal(4, b.Sides.Sum(s => s.Cards.Count(k => k.RoundWon)) + (b.Ko ? 4 - b.Round : 0));
+        Assert.True(Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled), Game.Screen);
+    }
+
+    [Fact]
+    public void FollowWhatHappens()
+    {
+        var b = EnterBattle();
+        PlayRound(0, 3); PlayRound(1, 3);
+        var log = Object.FindObjectOfType<BattleLogUI>();
+        Assert.Equal(2, UnityEngine.UI.ScreenText.ActiveTexts().Count(t => t.Contains("won the round against")) / 2);
+        Dump();
+    }
+
+    [Fact]
+    public void Emotes()
+    {
+        EnterBattle();
+        var mine = BattleScene.Instance.PlayerInBattleUI.EmotesUI;
+        mine.OnEmotesLayout();
+        Assert.True(Until(() => Object.FindObjectsOfType<EmoteButtonPrefab>().Length >= 26));
+        Object.FindObjectsOfType<EmoteButtonPrefab>().Last().OnClick();
+        Assert.True(Field<GameObject>(mine, "emoteBubble").activeSelf);
+        Assert.True(Field<bool>(mine, "isEmoteOnCooldown"));
+        Game.Run(1);
+        mine.OnEmotesLayout(); // on cooldown: the emotes stay closed
+        Assert.False(Field<Transform>(mine, "emotesLayout").gameObject.activeSelf);
+
+        var theirs = BattleScene.Instance.OpponentInBattleUI.EmotesUI;
+        Game.Server.PushToPlayer(PlayerMng.Instance.Player.ID, "2:3");
+        Assert.True(Until(() => Field<GameObject>(theirs, "emoteBubble").activeSelf));
+        Assert.True(Until(() => !Field<GameObject>(theirs, "emoteBubble").activeSelf));
+        theirs.OnMute();
+        Game.Server.PushToPlayer(PlayerMng.Instance.Player.ID, "2:4");
+        Game.Run(1);
+        Assert.False(Field<GameObject>(theirs, "emoteBubble").activeSelf);
+    }
+
+    [Fact]
+    public void KOWinShowsTheClansKOEffect()
+    {
+        var b = EnterBattle();
+        b.Sides[1].Life = 1; // the opponent is one hit from KO
+        PlayRound(0, 8); // Wisp (Ghostown) wins
+        Assert.True(b.Ko && b.WinnerId == PlayerMng.Instance.Player.ID);
+        Dump();
+        Assert.True(Until(() => Object.FindObjectOfType<GhostownKOEffect>() != null), Game.Screen);
+    }
+
+    [Fact]
+    public void TurnClock()
+    {
+        var b = EnterBattle();
+        b.RoundStart = ServerState.Now - 86; // 4 s left
+        StatusHandler.GetStatusNow();
+        Assert.True(Until(() => Game.Shows("00:02")), Game.Screen);
+        Assert.True(Until(() => Game.Shows("You didn't play on time")), Game.Screen);
+        Assert.Equal("timeout", b.Status);
+    }
+
+    [Fact]
+    public void Forfeit()
+    {
+        var b = EnterBattle();
+        BattleScene.Instance.OnForfeitFight();
+        Assert.True(Game.Shows("Do you really want to forfeit this fight?"));
+        GenericPopupView.Instance.OnYes();
+        Assert.True(Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled), Game.Screen);
+        Assert.Equal(("left", 9003), (b.Status, b.WinnerId));
+    }
+
+    [Fact]
+    public void LiveRankingPanel()
+    {
+        Game.StartAsNewPlayer();
+        var alice = Game.Server.State.FindPlayer("alice");
+        alice.TourneyScore = 30; alice.NbTourneyFights = 3;
+        Assert.True(Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        Game.Server.StartBattle(PlayerMng.Instance.Player.ID, 10);
+        Assert.True(Until(() => Game.Scene == "Fight" && Game.Shows("Tourney ranking") && Game.Shows("alice") && Game.Shows("30 pts")), Game.Screen);
+        BattleScene.Instance.OnFoldUnfoldLeftRankingPanel();
+    }
+
+    [Fact]
+    public void FightTutorialAndDialogs()
+    {
+        Game.Start();
+        Game.Server.State.NewPlayer["onboarding"] = new System.Text.Json.Nodes.JsonObject { ["isFightDone"] = false, ["tutorialNPCID"] = 9001 };
+        Assert.True(Until(() => LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled && Game.Scene == "Login"));
+        Game.Call("LoginScene.OnNewPlayer");
+        Assert.True(Until(() => Game.Scene == "Fight" && Game.Shows("To play, you must have a deck")), Game.Screen);
+        TutorialView.Instance.OnTutorialLineAction();
+        Assert.True(Until(() => Game.Shows("A deck is like a bus")), Game.Screen);
+        Dump();
+    }
+
+    [Fact]
+    public void SeeTheResultThenHome()
+    {
+        var b = EnterBattle();
+        Me.Xp = Me.XpMax - 5;
+        BattleScene.Instance.OnForfeitFight();
+        GenericPopupView.Instance.OnYes();
+        Assert.True(Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled && Game.Shows("Level up")), Game.Screen);
+        Assert.Equal(2, Me.Level);
+        Dump();
+        BattleScene.Instance.ResultUI.OnMenu(false);
+        Assert.True(Until(() => Game.Scene == "Home"), Game.Screen);
     }
 }
