@@ -168,7 +168,13 @@ public class BattleTests
         Assert.True(Until(() => Game.Scene == "Fight" && Game.Shows("To play, you must have a deck")), Game.Screen);
         TutorialView.Instance.OnTutorialLineAction();
         Assert.True(Until(() => Game.Shows("A deck is like a bus")), Game.Screen);
-        Dump();
+    }
+
+    [Fact]
+    public void FightDialogsPlayInTheRounds()
+    {
+        EnterBattle(); // the player's Wisp has a line in the seed
+        Assert.True(Until(() => Game.Shows("Boo! The old quarter is mine.")), Game.Screen);
     }
 
     [Fact]

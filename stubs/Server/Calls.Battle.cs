@@ -116,7 +116,8 @@ namespace ServerStub
         {
             var o = new JsonObject
             {
-                ["id"] = b.Id, ["round"] = b.Round, ["turnPlayerID"] = b.Sides.FirstOrDefault(s => s.Played(b.Round) == null && b.Other(s.PlayerId).Played(b.Round) != null)?.PlayerId ?? b.TurnPlayerId, // whose turn it is now ["battleRuleID"] = b.RuleId, ["creationTime"] = b.CreationTime,
+                ["id"] = b.Id, ["round"] = b.Round, ["turnPlayerID"] = b.Sides.FirstOrDefault(s => s.Played(b.Round) == null && b.Other(s.PlayerId).Played(b.Round) != null)?.PlayerId ?? b.TurnPlayerId, // whose turn it is now
+                ["battleRuleID"] = b.RuleId, ["creationTime"] = b.CreationTime,
                 ["roundTotalTime"] = (int)st.BattleSeed["roundTime"], ["roundElapsedTime"] = (int)Math.Min(ServerState.Now - b.RoundStart, (int)st.BattleSeed["roundTime"]),
                 ["status"] = b.Status, ["Player0"] = SideJson(st, b, b.Sides[0], viewerId), ["Player1"] = SideJson(st, b, b.Sides[1], viewerId),
             };
