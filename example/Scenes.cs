@@ -52,7 +52,7 @@ public static class Scenes
         {
             Root(typeof(FightFXsUI));
             Root(typeof(BattleLogUI));
-            FourCardsASide(Root(typeof(BattleScene), false).GetComponent<BattleScene>());
+            FightScene(Root(typeof(BattleScene), false).GetComponent<BattleScene>());
         });
         SceneManager.RegisterScene("Rift", () =>
         {
@@ -73,7 +73,7 @@ public static class Scenes
     }
 
     // The fight scene has 4 card slots a side and their 4 tips (placeholder arrays have 2): two more of each before it starts.
-    static void FourCardsASide(BattleScene scene)
+    static void FightScene(BattleScene scene)
     {
         foreach (var name in new[] { "playerCards", "opponentCards", "battleTips" })
         {
@@ -82,6 +82,14 @@ public static class Scenes
             var four = Array.CreateInstance(field.FieldType.GetElementType(), 4);
             slots.Concat(slots.Select(c => UnityEngine.Object.Instantiate(c, c.transform.parent))).ToArray().CopyTo(four, 0);
             field.SetValue(scene, four);
+        }
+        // The HUDs' emote bubbles lie deeper than placeholders are filled: a bubble made from there, as the scene has it.
+        var bubble = typeof(EmotesUI).GetField("emotePrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        foreach (var emotes in scene.GetComponentsInChildren<EmotesUI>(true))
+        {
+            var go = new GameObject("emotePrefab");
+            go.transform.SetParent(((EmotePrefab)bubble.GetValue(emotes)).transform.parent, false);
+            bubble.SetValue(emotes, go.AddComponent<EmotePrefab>());
         }
         scene.gameObject.SetActive(true);
     }

@@ -32,6 +32,7 @@ public class BattleTests
     {
         Game.StartAsNewPlayer();
         Assert.True(Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        Game.Run(3); // Home settles (its player refresh and transition) before the match is made
         var b = Game.Server.StartBattle(PlayerMng.Instance.Player.ID, ruleId, opponentId);
         bool ok = Game.Until(() => Game.Scene == "Fight" && BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card");
         Dump();
@@ -72,7 +73,9 @@ public class BattleTests
         for (int i = 0; i < 4 && BattleScene.Instance.CurrentStep != "result"; i++)
         {
             PlayRound(i, 2);
-            Assert.Equal(b.Sides[0].Life.ToString(), BattleScene.Instance.PlayerInBattleUI.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).FirstOrDefault(t => t == b.Sides[0].Life.ToString()));
+            if (BattleScene.Instance.CurrentStep != "result") // the HUDs show the lives of the server's state
+                Assert.Equal(new[] { b.Sides[0].Life, b.Sides[1].Life }, new[] { BattleScene.Instance.PlayerInBattleUI, BattleScene.Instance.OpponentInBattleUI }
+                    .Select(ui => ui.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => int.TryParse(t.text, out int v) ? v : -1).First(v => v >= 0)));
         }
         Assert.Equal("done", b.Status);
         Assert.Equal(4, b.Sides.Sum(s => s.Cards.Count(k => k.RoundWon)) + (b.Ko ? 4 - b.Round : 0));
@@ -94,12 +97,15 @@ public class BattleTests
     {
         EnterBattle();
         var mine = BattleScene.Instance.PlayerInBattleUI.EmotesUI;
+        mine.OnEmotesLayout(); // the stand-in's layout (a placeholder) starts open: this first click folds it
+        Game.Run(1);
         mine.OnEmotesLayout();
-        Assert.True(Until(() => Object.FindObjectsOfType<EmoteButtonPrefab>().Length >= 26));
-        Object.FindObjectsOfType<EmoteButtonPrefab>().Last().OnClick();
+        var layout = Field<Transform>(mine, "emotesLayout");
+        Assert.True(Until(() => layout.childCount >= 26 && !Field<bool>(mine, "isAnimatingEmotesLayout")));
+        layout.GetChild(3).GetComponent<EmoteButtonPrefab>().OnClick();
         Assert.True(Field<GameObject>(mine, "emoteBubble").activeSelf);
         Assert.True(Field<bool>(mine, "isEmoteOnCooldown"));
-        Game.Run(1);
+        Game.Run(0.4f); // the layout folds; the 3 s cooldown goes on
         mine.OnEmotesLayout(); // on cooldown: the emotes stay closed
         Assert.False(Field<Transform>(mine, "emotesLayout").gameObject.activeSelf);
 
@@ -153,6 +159,7 @@ public class BattleTests
         var alice = Game.Server.State.FindPlayer("alice");
         alice.TourneyScore = 30; alice.NbTourneyFights = 3;
         Assert.True(Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        Game.Run(3);
         Game.Server.StartBattle(PlayerMng.Instance.Player.ID, 10);
         Assert.True(Until(() => Game.Scene == "Fight" && Game.Shows("Tourney ranking") && Game.Shows("alice") && Game.Shows("30 pts")), Game.Screen);
         BattleScene.Instance.OnFoldUnfoldLeftRankingPanel();

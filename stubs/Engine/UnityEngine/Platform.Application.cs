@@ -1,5 +1,6 @@
 // Stand-in for Unity's player services: Application (paths on disk, quit, OpenURL), PlayerPrefs
-// (a small file under persistentDataPath), Resources (the game's data files under src/Assets/Resources),
+// (a small file under persistentDataPath), Resources (the game's data files under src/Assets/Resources; a prefab as a
+// text file "<name>.prefab" listing the type names of its components),
 // AssetBundle (blank bundles), SystemInfo, GUIUtility.systemCopyBuffer, Profiler, XR subsystems (none)
 // and the empty UnityEngine.Analytics.Analytics class that some files import with `using static`.
 using System;
@@ -194,10 +195,23 @@ namespace UnityEngine
             lock (loaded)
             {
                 if (loaded.TryGetValue((path, type), out var asset) && asset != null) return asset;
-                asset = Blank(type, Path.GetFileName(path));
+                var prefab = type == typeof(GameObject) ? FindFile(path) : null;
+                asset = prefab != null && prefab.EndsWith(".prefab") ? Prefab(prefab) : Blank(type, Path.GetFileName(path));
                 if (asset != null) loaded[(path, type)] = asset;
                 return asset;
             }
+        }
+
+        // A prefab in its plainest form: a text file "<name>.prefab" listing the type names of its root components.
+        static GameObject Prefab(string file)
+        {
+            var go = Runtime.NewAssetPlaceholder(Path.GetFileNameWithoutExtension(file));
+            foreach (var name in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l != ""))
+            {
+                var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+                if (type != null) go.AddComponent(type);
+            }
+            return go;
         }
 
         internal static Object Blank(Type type, string name)
