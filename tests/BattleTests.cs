@@ -21,12 +21,13 @@ public class BattleTests
         for (int i = 0; i < pillz; i++) box.OnPlusPillz();
         if (fury) box.OnFury();
         box.OnPlayCard();
-        Assert.True(Until(() => BattleScene.Instance.CurrentStep == "result" || BattleMng.Instance.CurrentBattle.LocalRound > round && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        Assert.True(Until(() => { Seen.UnionWith(UnityEngine.UI.ScreenText.ActiveTexts()); return BattleScene.Instance.CurrentStep == "result" || BattleMng.Instance.CurrentBattle.LocalRound > round && BattleScene.Instance.CurrentStep == "play_card"; }), Game.Screen);
     }
 
-    static bool Until(System.Func<bool> condition, float seconds = 30) { bool ok = Game.Until(condition, seconds); if (!ok) Dump(); return ok; }
+    static readonly System.Collections.Generic.HashSet<string> Seen = new System.Collections.Generic.HashSet<string>(); // texts shown while rounds are played
 
-    static void Dump() { System.IO.File.WriteAllLines("/tmp/bt/dbg.txt", Debug.Lines); System.IO.File.WriteAllText("/tmp/bt/screen.txt", Game.Screen); }
+    static bool Until(System.Func<bool> condition, float seconds = 30) => Game.Until(condition, seconds);
+
 
     static ServerBattle EnterBattle(int ruleId = 2, int opponentId = 9003)
     {
@@ -34,9 +35,7 @@ public class BattleTests
         Assert.True(Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
         Game.Run(3); // Home settles (its player refresh and transition) before the match is made
         var b = Game.Server.StartBattle(PlayerMng.Instance.Player.ID, ruleId, opponentId);
-        bool ok = Game.Until(() => Game.Scene == "Fight" && BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card");
-        Dump();
-        Assert.True(ok, Game.Screen);
+        Assert.True(Until(() => Game.Scene == "Fight" && BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
         return b;
     }
 
@@ -79,17 +78,19 @@ public class BattleTests
         }
         Assert.Equal("done", b.Status);
         Assert.Equal(4, b.Sides.Sum(s => s.Cards.Count(k => k.RoundWon)) + (b.Ko ? 4 - b.Round : 0));
-        Assert.True(Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled), Game.Screen);
+        Assert.True(Until(() => Game.Shows("Lvl 3")), Game.Screen); // the result shows the players (the NPC is level 3)
     }
 
     [Fact]
     public void FollowWhatHappens()
     {
         var b = EnterBattle();
+        Seen.Clear();
         PlayRound(0, 3); PlayRound(1, 3);
-        var log = Object.FindObjectOfType<BattleLogUI>();
-        Assert.Equal(2, UnityEngine.UI.ScreenText.ActiveTexts().Count(t => t.Contains("won the round against")) / 2);
-        Dump();
+        Assert.Contains("+6", Seen); // the player's Wisp: Attack +6
+        Assert.Contains("+1", Seen); // the opponent's Moira: Power +1
+        Assert.Contains(Seen, t => t.Contains("Opponent's Anvil (3 pillz) won the round against player's Moira (3 pillz)") && t.Contains("Opponent's Moira (3 pillz) won the round against player's Wisp (3 pillz)"));
+        Assert.Equal(b.Sides[1].Cards[1].Attack.ToString(), Seen.First(t => t == "38")); // 5 power x 4 + 10 ability + 8 clan bonus
     }
 
     [Fact]
@@ -126,7 +127,6 @@ public class BattleTests
         b.Sides[1].Life = 1; // the opponent is one hit from KO
         PlayRound(0, 8); // Wisp (Ghostown) wins
         Assert.True(b.Ko && b.WinnerId == PlayerMng.Instance.Player.ID);
-        Dump();
         Assert.True(Until(() => Object.FindObjectOfType<GhostownKOEffect>() != null), Game.Screen);
     }
 
@@ -148,7 +148,7 @@ public class BattleTests
         BattleScene.Instance.OnForfeitFight();
         Assert.True(Game.Shows("Do you really want to forfeit this fight?"));
         GenericPopupView.Instance.OnYes();
-        Assert.True(Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled), Game.Screen);
+        Assert.True(Until(() => Game.Shows("Lvl 3")), Game.Screen); // the result shows the players (the NPC is level 3)
         Assert.Equal(("left", 9003), (b.Status, b.WinnerId));
     }
 
@@ -191,10 +191,48 @@ public class BattleTests
         Me.Xp = Me.XpMax - 5;
         BattleScene.Instance.OnForfeitFight();
         GenericPopupView.Instance.OnYes();
-        Assert.True(Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled && Game.Shows("Level up")), Game.Screen);
+        Assert.True(Until(() => Game.Shows("Lvl 3") && Game.Shows("Level up")), Game.Screen);
         Assert.Equal(2, Me.Level);
-        Dump();
         BattleScene.Instance.ResultUI.OnMenu(false);
         Assert.True(Until(() => Game.Scene == "Home"), Game.Screen);
+    }
+
+    [Fact]
+    public void PillzStopAtWhatThePlayerHasAndTheServerRefusesWrongPlays()
+    {
+        var b = EnterBattle();
+        BattleScene.Instance.PlayerCards[0].OnClick();
+        Game.Run(1);
+        var box = Object.FindObjectOfType<PillzBoxUI>();
+        for (int i = 0; i < 20; i++) box.OnPlusPillz(); // the harmless mistake: more pillz than the player has
+        box.OnSlot(15);
+        Assert.Equal(12, Field<int>(box, "pillzPlayed"));
+        box.OnFury(); // fury takes 3 of the 12
+        Assert.Equal(9, Field<int>(box, "pillzPlayed"));
+        box.OnPlayCard();
+        Assert.True(Until(() => b.Round == 1), Game.Screen);
+        Assert.Equal((9, true, 0), (b.Sides[0].Cards[0].PillzUsed, b.Sides[0].Cards[0].Fury, b.Sides[0].Pillz));
+
+        string Play(long card, int pillz)
+        {
+            string error = null; bool done = false;
+            API.DoSingleApiCall(new APICall("battles.play", new System.Collections.Generic.Dictionary<string, object> { { "id", b.Id }, { "characterInBattleID", card }, { "pillz", pillz }, { "fury", false } },
+                (data, errors) => { error = errors != null && errors.HasErrors() ? errors.Errors[0].Message : ""; done = true; }));
+            Assert.True(Until(() => done));
+            return error;
+        }
+        Assert.Equal("This character has already fought", Play(b.Sides[0].Cards[0].InBattleId, 0));
+        Assert.Equal("You don't have enough pillz", Play(b.Sides[0].Cards[1].InBattleId, 1));
+        Assert.Equal("This character is not in your team", Play(b.Sides[1].Cards[1].InBattleId, 0));
+    }
+
+    [Fact]
+    public void AnInvalidBattleGoesBackHome()
+    {
+        var b = EnterBattle();
+        Game.Server.State.Battles.Remove(b.Id); // the server no longer knows this battle
+        StatusHandler.GetStatusNow();
+        Assert.True(Until(() => Game.Scene == "Home"), Game.Screen);
+        Assert.Null(BattleMng.Instance.CurrentBattle);
     }
 }
