@@ -91,6 +91,17 @@ public static class Scenes
             go.transform.SetParent(((EmotePrefab)bubble.GetValue(emotes)).transform.parent, false);
             bubble.SetValue(emotes, go.AddComponent<EmotePrefab>());
         }
+        // The arena shakes on hits (a ShakeThis above the arena layout); a reward's prefab has its 7 backgrounds.
+        scene.ArenaLayout.gameObject.AddComponent<ShakeThis>();
+        var reward = ((GameObject)typeof(ResultUI).GetField("rewardResultPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene.ResultUI)).GetComponent<RewardResultPrefab>();
+        typeof(RewardResultPrefab).GetField("bgSprites", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(reward, Enumerable.Range(0, 7).Select(i => Sprite.Create(null, default, default)).ToArray());
+        // The rewards lie in a scroll view: ScrollRect > viewport > rewards layout.
+        var rewards = (Transform)typeof(ResultUI).GetField("rewardsLayout", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene.ResultUI);
+        var scroll = new GameObject("rewardsScroll", typeof(UnityEngine.UI.ScrollRect));
+        scroll.transform.SetParent(rewards.parent, false);
+        var viewport = new GameObject("viewport");
+        viewport.transform.SetParent(scroll.transform, false);
+        rewards.SetParent(viewport.transform, false);
         scene.gameObject.SetActive(true);
     }
 }
