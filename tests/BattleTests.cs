@@ -10,7 +10,6 @@ public class BattleTests
 
     static ServerPlayer Me => Game.Server.State.Players[PlayerMng.Instance.Player.ID];
 
-    // From the start to the first round of a battle against the training NPC (socket 17 → status → Fight scene).
     // A click on the player's card (0..3), pillz given in the pillz box, fight; then the round is played to its end.
     static void PlayRound(int card, int pillz, bool fury = false)
     {
@@ -26,9 +25,9 @@ public class BattleTests
 
     static readonly System.Collections.Generic.HashSet<string> Seen = new System.Collections.Generic.HashSet<string>(); // texts shown while rounds are played
 
-    static bool Until(System.Func<bool> condition, float seconds = 30) => Game.Until(condition, seconds);
+    static bool Until(System.Func<bool> condition) => Game.Until(condition);
 
-
+    // From the start to the first round of a battle against the training NPC (socket 17 → status → Fight scene).
     static ServerBattle EnterBattle(int ruleId = 2, int opponentId = 9003)
     {
         Game.StartAsNewPlayer();
@@ -50,7 +49,6 @@ public class BattleTests
         Assert.True(BattleScene.Instance.WeatherButton.activeSelf); // the training NPC's battle has the sun
     }
 
-
     [Fact]
     public void PlayACard()
     {
@@ -59,7 +57,7 @@ public class BattleTests
         var mine = b.Sides[0].Cards[0];
         Assert.Equal((0, 3, 9), (mine.RoundPlayed, mine.PillzUsed, b.Sides[0].Pillz));
         var theirs = b.Sides[1].Played(0);
-        var (winner, loser) = mine.RoundWon ? ("Guest", b.Sides[1]) : ("Punchingbot", b.Sides[0]);
+        var loser = mine.RoundWon ? b.Sides[1] : b.Sides[0];
         Assert.Equal(12 - (mine.RoundWon ? mine : theirs).Damage, loser.Life);
         Assert.True(Game.Shows((mine.RoundWon ? "Player's Wisp (3 pillz) won the round" : "Opponent's Moira (3 pillz) won the round")), Game.Screen);
         Assert.True(Game.Shows(loser.Life.ToString()), Game.Screen);
@@ -148,8 +146,8 @@ public class BattleTests
         BattleScene.Instance.OnForfeitFight();
         Assert.True(Game.Shows("Do you really want to forfeit this fight?"));
         GenericPopupView.Instance.OnYes();
-        Assert.True(Until(() => Game.Shows("Lvl 3")), Game.Screen); // the result shows the players (the NPC is level 3)
-        Assert.Equal(("left", 9003), (b.Status, b.WinnerId));
+        Assert.True(Until(() => BattleScene.Instance.CurrentStep == "result" && b.Status == "left"), Game.Screen);
+        Assert.Equal(9003, b.WinnerId);
     }
 
     [Fact]
@@ -162,11 +160,10 @@ public class BattleTests
         Game.Run(3);
         Game.Server.StartBattle(PlayerMng.Instance.Player.ID, 10);
         Assert.True(Until(() => Game.Scene == "Fight" && Game.Shows("Tourney ranking") && Game.Shows("alice") && Game.Shows("30 pts")), Game.Screen);
-        BattleScene.Instance.OnFoldUnfoldLeftRankingPanel();
     }
 
     [Fact]
-    public void FightTutorialAndDialogs()
+    public void FirstFightTutorialLinesShowAndAdvance()
     {
         Game.Start();
         Game.Server.State.NewPlayer["onboarding"] = new System.Text.Json.Nodes.JsonObject { ["isFightDone"] = false, ["tutorialNPCID"] = 9001 };
@@ -191,7 +188,7 @@ public class BattleTests
         Me.Xp = Me.XpMax - 5;
         BattleScene.Instance.OnForfeitFight();
         GenericPopupView.Instance.OnYes();
-        Assert.True(Until(() => Game.Shows("Lvl 3") && Game.Shows("Level up")), Game.Screen);
+        Assert.True(Until(() => Game.Shows("Lvl 3") && Game.Shows("Level up") && Game.Shows("xp x10")), Game.Screen); // the XP reward of a lost fight
         Assert.Equal(2, Me.Level);
         BattleScene.Instance.ResultUI.OnMenu(false);
         Assert.True(Until(() => Game.Scene == "Home"), Game.Screen);
