@@ -72,19 +72,21 @@ public static class Scenes
         return go;
     }
 
+    const System.Reflection.BindingFlags Hidden = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
     // The fight scene has 4 card slots a side and their 4 tips (placeholder arrays have 2): two more of each before it starts.
     static void FightScene(BattleScene scene)
     {
         foreach (var name in new[] { "playerCards", "opponentCards", "battleTips" })
         {
-            var field = typeof(BattleScene).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var field = typeof(BattleScene).GetField(name, Hidden);
             var slots = (Component[])field.GetValue(scene);
             var four = Array.CreateInstance(field.FieldType.GetElementType(), 4);
             slots.Concat(slots.Select(c => UnityEngine.Object.Instantiate(c, c.transform.parent))).ToArray().CopyTo(four, 0);
             field.SetValue(scene, four);
         }
         // The HUDs' emote bubbles lie deeper than placeholders are filled: a bubble made from there, as the scene has it.
-        var bubble = typeof(EmotesUI).GetField("emotePrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        var bubble = typeof(EmotesUI).GetField("emotePrefab", Hidden);
         foreach (var emotes in scene.GetComponentsInChildren<EmotesUI>(true))
         {
             var go = new GameObject("emotePrefab");
@@ -93,10 +95,10 @@ public static class Scenes
         }
         // The arena shakes on hits (a ShakeThis above the arena layout); a reward's prefab has its 7 backgrounds.
         scene.ArenaLayout.gameObject.AddComponent<ShakeThis>();
-        var reward = ((GameObject)typeof(ResultUI).GetField("rewardResultPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene.ResultUI)).GetComponent<RewardResultPrefab>();
-        typeof(RewardResultPrefab).GetField("bgSprites", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(reward, Enumerable.Range(0, 7).Select(i => Sprite.Create(null, default, default)).ToArray());
+        var reward = ((GameObject)typeof(ResultUI).GetField("rewardResultPrefab", Hidden).GetValue(scene.ResultUI)).GetComponent<RewardResultPrefab>();
+        typeof(RewardResultPrefab).GetField("bgSprites", Hidden).SetValue(reward, Enumerable.Range(0, 7).Select(i => Sprite.Create(null, default, default)).ToArray());
         // The rewards lie in a scroll view: ScrollRect > viewport > rewards layout.
-        var rewards = (Transform)typeof(ResultUI).GetField("rewardsLayout", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene.ResultUI);
+        var rewards = (Transform)typeof(ResultUI).GetField("rewardsLayout", Hidden).GetValue(scene.ResultUI);
         var scroll = new GameObject("rewardsScroll", typeof(UnityEngine.UI.ScrollRect));
         scroll.transform.SetParent(rewards.parent, false);
         var viewport = new GameObject("viewport");
