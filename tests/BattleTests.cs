@@ -164,7 +164,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void FirstFightTutorialLinesShowAndAdvance()
+    public void FightTutorialLinesShowAndAdvance()
     {
         Game.Start();
         Game.Server.State.NewPlayer["onboarding"] = new System.Text.Json.Nodes.JsonObject { ["isFightDone"] = false, ["tutorialNPCID"] = 9001 };
@@ -173,6 +173,13 @@ public class BattleTests
         Assert.True(Until(() => Game.Scene == "Fight" && Game.Shows("To play, you must have a deck")), Game.Screen);
         TutorialView.Instance.OnTutorialLineAction();
         Assert.True(Until(() => Game.Shows("A deck is like a bus")), Game.Screen);
+
+        var first = BattleMng.Instance.CurrentBattle.ID; // once it is over, the result leads to the next tutorial NPC, whose battle has its own lines
+        BattleMng.Instance.Forfeit();
+        Assert.True(Until(() => Game.Shows("Lvl 1") && Field<Result>(BattleScene.Instance.ResultUI, "result") != null), Game.Screen);
+        BattleScene.Instance.ResultUI.OnMenu(true);
+        Assert.True(Until(() => BattleMng.Instance.CurrentBattle.ID != first && Game.Shows("Pick a character and give it pillz")), Game.Screen);
+        Assert.True(Me.Onboarding["isFightDone"].GetValue<bool>());
     }
 
     [Fact]
