@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>The host: loads the boot scene, runs the frame loop and reads commands on standard input:
-/// `call Type.Method args` (a click on a button wired to that method; `Type#N.Method` for the N-th one), `wait SECONDS`, `show`, `quit`.</summary>
+/// `call Type.Method args` (a click on a button wired to that method; `Type[N].Method` or `Type#N.Method` for the N-th active one), `wait SECONDS`, `show`, `quit`.</summary>
 public static class Program
 {
     public static void Main()
@@ -45,7 +45,7 @@ public static class Program
         var words = spec.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         var dot = words.Length > 0 ? words[0].LastIndexOf('.') : -1;
         if (dot < 0) return "call Type.Method args";
-        var typeName = words[0].Substring(0, dot).Split('#'); // Type#N: the N-th active component of that type (0 = the first)
+        var typeName = words[0].Substring(0, dot).Split('#', '[', ']'); // Type[N] or Type#N: the N-th active component of that type (0 = the first)
         var type = typeof(GameStart).Assembly.GetType(typeName[0]);
         if (type == null) return "no type " + typeName[0];
         var target = typeName.Length > 1 ? UnityEngine.Object.FindObjectsOfType(type).Skip(int.Parse(typeName[1])).FirstOrDefault()

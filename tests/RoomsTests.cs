@@ -113,7 +113,7 @@ public class RoomsTests
         Assert.True(Game.Until(() => DeckInMatchmakingView.Instance.GetComponentsInChildren<CardUIPrefab>().Length == 8), Game.Screen);
         CallAs(Alice, "battles.quickBattle", new JsonObject { ["battleRuleID"] = 1 }); // an opponent: 16, the game acks, then 17
         Assert.True(Game.Until(() => MatchmakingMng.Instance.BattleID != 0 && !MatchmakingMng.Instance.InQueue), Game.Screen);
-        Assert.Equal(Me.BattleID, MatchmakingMng.Instance.BattleID);
+        Assert.Equal(Game.Server.State.OngoingBattle(Me.Id).Id, MatchmakingMng.Instance.BattleID);
         Assert.Equal(Alice.BattleID, Me.BattleID);
         Assert.Null(Me.MatchmakingState);
     }
@@ -139,7 +139,7 @@ public class RoomsTests
         Assert.True(Game.Shows("rematch?"), Game.Screen);
         GenericPopupView.Instance.OnYes();
         Assert.True(Game.Until(() => MatchmakingMng.Instance.BattleID != 0), Game.Screen);
-        Assert.Equal(Me.BattleID, MatchmakingMng.Instance.BattleID);
+        Assert.Equal(Game.Server.State.OngoingBattle(Me.Id).Id, MatchmakingMng.Instance.BattleID);
         Assert.Equal(Alice.BattleID, Me.BattleID);
     }
 
@@ -178,7 +178,7 @@ public class RoomsTests
         InRoom("Punchingbot").OnChallenge();
         Assert.True(TrainingLoadingView.Instance.isActiveAndEnabled);
         Assert.True(Game.Until(() => MatchmakingMng.Instance.BattleID != 0), Game.Screen);
-        Assert.Equal(Me.BattleID, MatchmakingMng.Instance.BattleID);
+        Assert.Equal(Game.Server.State.OngoingBattle(Me.Id).Id, MatchmakingMng.Instance.BattleID);
 
         Game.Call("RoomView.OnBack"); // the NPC is no longer in the player's room: the loading hides, the error shows
         Assert.True(Game.Until(() => Me.RoomID == 0));

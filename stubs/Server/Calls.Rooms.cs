@@ -40,9 +40,11 @@ namespace ServerStub
         static ServerPlayer Other(CallContext c, string key = "playerID") =>
             c.State.Players.GetValueOrDefault(c.Int(key)) ?? throw new ServerError(40, "Unknown player");
 
-        long NewBattle(params ServerPlayer[] players)
+        long NewBattle(ServerPlayer player, ServerPlayer opponent) // the battle area's battle, by the rule of the player's room
         {
-            long id = State.NextId++;
+            var room = State.Room(player.RoomID);
+            long id = NewBattle(State, player, opponent.Id, room != null ? (int)room["id_battle_rule"] : 1).Id;
+            var players = new[] { player, opponent };
             foreach (var p in players) { p.BattleID = id; p.MatchmakingState = null; p.MatchOpponentId = 0; p.MatchAcked = false; }
             return id;
         }
@@ -170,11 +172,6 @@ namespace ServerStub
                     PushToPlayer(challenger.Id, "30:");
                 }
                 return new JsonObject();
-            };
-            Calls["battles.challengeNpc"] = c =>
-            {
-                if (!c.State.Npcs(c.Player.RoomID).Any(n => (int)n["id"] == c.Int("playerID"))) throw new ServerError(53, "This opponent is not in your room");
-                return new JsonObject { ["Battle"] = new JsonObject { ["id"] = NewBattle(c.Player) } };
             };
         }
     }

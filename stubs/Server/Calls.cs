@@ -128,8 +128,6 @@ namespace ServerStub
             Calls["therift.data"] = c => (JsonObject)c.State.Rift.DeepClone();
 
             // --- what Home asks on entering, answered with "nothing going on" ---
-            Calls["battles.ongoingBattleID"] = c => new JsonObject(); // no "Battle": no battle going on
-            Calls["battles.status"] = c => new JsonObject();
             Calls["news.get"] = c => new JsonObject { ["News"] = c.State.News.DeepClone() };
             Calls["news.live"] = c => new JsonObject { ["LiveNews"] = new JsonArray() };
         }

@@ -60,7 +60,8 @@ namespace ServerStub
         public string Url => "http://127.0.0.1:" + Port + "/";
         public readonly Dictionary<string, Func<CallContext, JsonObject>> Calls = new Dictionary<string, Func<CallContext, JsonObject>>();
         public readonly List<SocketSession> Sockets = new List<SocketSession>();
-        public readonly List<string> Log = new List<string>(); // call names received, in order
+        readonly List<string> log = new List<string>();
+        public List<string> Log { get { lock (State) return new List<string>(log); } } // call names received, in order (a copy)
         public readonly List<Action<SocketSession, ServerPlayer, string>> SocketCommands = new List<Action<SocketSession, ServerPlayer, string>>(); // further socket texts, by area
         static readonly HashSet<string> NoToken = new HashSet<string> { "auth.getRequestToken", "auth.register", "auth.authorizeToken", "auth.getAccessToken", "auth.forgottenPassword", "general.config", "clans.get", "characters.get", "characters.getOne" }; // public game data needs no player
         static readonly JsonSerializerOptions Out = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -188,7 +189,7 @@ namespace ServerStub
                 foreach (var item in list)
                 {
                     string name = (string)item["call"];
-                    Log.Add(name);
+                    log.Add(name);
                     JsonObject entry;
                     try
                     {
