@@ -315,7 +315,7 @@ public class HomeTests
         };
         click("player:1003:carol");
         Assert.True(Game.Until(() => Active<OtherProfileView>() && Game.Shows("ID #1003")), Game.Screen);
-        try { click("card:203"); } catch (System.NullReferenceException) { } // InfoCardView's faction text: no Rift factions are seeded (Rift area)
+        click("card:203");
         Assert.True(Game.Until(() => Active<InfoCardView>() && Game.Shows("Foreman Kruger")), Game.Screen);
         click("URL:https://www.game-portal.example/events/");
         Assert.StartsWith("https://www.game-portal.example/events/?consumer_key=", Application.OpenedURLs.Last());

@@ -28,8 +28,7 @@ public class MarketTests
     static void Sell(int characterId, int sellType, string price, string to = "")
     {
         var card = CardsDB.Instance.CollectionCards[characterId];
-        try { InfoCardView.Instance.ShowCardInfos(card, "#owned"); }
-        catch (System.NullReferenceException) { } // its infos panel needs the Rift's factions (seeded by the rift area); the card is set before
+        InfoCardView.Instance.ShowCardInfos(card, "#owned");
         InfoCardView.Instance.OnSellPanel(card.LevelMin, "");
         while ((int)typeof(InfoCardView).GetField("sellType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(InfoCardView.Instance) != sellType)
             Game.Call("InfoCardView.OnNextSellType"); // public, to a player, to Kate
@@ -122,8 +121,7 @@ public class MarketTests
     public void BuyingFromTheCardViewRefreshesItsValleno()
     {
         OpenMarket();
-        try { InfoCardView.Instance.ShowCardInfos(CardsDB.Instance.CollectionCards[102]); }
-        catch (System.NullReferenceException) { } // its infos panel needs the Rift's factions (seeded by the rift area)
+        InfoCardView.Instance.ShowCardInfos(CardsDB.Instance.CollectionCards[102]);
         Game.Call("InfoCardView.OnMarket");
         Assert.True(Game.Until(() => UnityEngine.Object.FindObjectOfType<OfferInInfosPrefab>() != null), Game.Screen);
         Game.Call("OfferInInfosPrefab.OnBuy");
