@@ -171,4 +171,59 @@ public class TeamBattleTests
         Game.Call("TeamBattleResultView.OnContinue");
         Assert.True(Game.Until(() => !Shown(TeamBattleResultView.Instance) && Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID) == null));
     }
+
+    static bool Playing(ServerBattle fight) { lock (Game.Server.State) return fight.Status == "playing"; }
+
+    static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
+    [Fact]
+    public void FightAlongsideTheTeammateThenTheTeamResult()
+    {
+        ToBans();
+        Game.Call("TeamBattlePicksAndBansView.OnSkipBanClan");
+        Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_PICKS && Battle.PlayerIDStepTurn == PlayerMng.Instance.Player.ID));
+        Game.Call("TeamBattlePicksAndBansView.OnRandomOrFinishPickClans");
+        Assert.True(Game.Until(() => Shown(TeamBattleDeckBuilderView.Instance)), Game.Screen);
+        List<CardInDeck> cards = null;
+        TeamBattleHandler.GetPickableCharacters(Battle.GetPlayerInTeamBattle().Picks, c => cards = c);
+        Assert.True(Game.Until(() => cards != null));
+        foreach (var card in cards.OrderBy(c => c.Level).Take(8)) TeamBattleDeckBuilderView.Instance.OnClickOnCard(card);
+        Game.Call("TeamBattleDeckBuilderView.OnConfirmDeck");
+
+        // step 5: the player's own fight, against the member at the same place in the other team, with the teammate's UI
+        int me = PlayerMng.Instance.Player.ID;
+        var team = Game.Server.State.TeamOf(me);
+        Assert.True(Game.Until(() => Game.Scene == "Fight" && BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        var mine = team.Battle.Fights.First(f => f.Side(me) != null);
+        Assert.Equal(mine.Id, BattleMng.Instance.CurrentBattle.ID);
+        Assert.Equal(team.Battle.Fights.Select(f => (int)f.Id), Battle.BattlesIDs);
+        Assert.True(Shown(BattleScene.Instance.TeamMateInBattleUI));
+        Assert.Equal(team.Members[1].PlayerId, Field<PlayerInTeamBattle>(BattleScene.Instance.TeamMateInBattleUI, "mate").ID);
+        Assert.Equal(team.Members[0].Deck.Take(4).Select(d => (int)d["id"]), mine.Side(me).Cards.Select(k => k.CharacterId));
+        BattleScene.Instance.TeamMateInBattleUI.OnNeedHelp();
+        Assert.True(Field<GameObject>(BattleScene.Instance.TeamMateInBattleUI, "askedMate").activeSelf);
+
+        var mates = team.Battle.Fights.First(f => f != mine); // the mate's fight, watched, then back to the player's own
+        BattleScene.Instance.TeamMateInBattleUI.OnWatchMateFight();
+        Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mates.Id && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        Assert.True(Game.Shows(team.Members[1].Name) && Game.Shows(mates.Sides[1].Npc["name"].ToString()), Game.Screen);
+        Assert.Equal(me, Field<PlayerInTeamBattle>(BattleScene.Instance.TeamMateInBattleUI, "mate").ID);
+        BattleScene.Instance.TeamMateInBattleUI.OnWatchMyFight();
+
+        for (int round = 0; Playing(mine); round++)
+        {
+            Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mine.Id && BattleScene.Instance.CurrentStep == "play_card" && BattleMng.Instance.CurrentBattle.LocalRound == round + 1 && !BattleScene.Instance.WaitingOtherBattleGroup.activeSelf), Game.Screen);
+            BattleScene.Instance.PlayerCards[round].OnClick();
+            Game.Run(1);
+            var box = Object.FindObjectOfType<PillzBoxUI>();
+            for (int i = 0; i < 2; i++) box.OnPlusPillz();
+            box.OnPlayCard();
+            Assert.True(Game.Until(() => mine.Round > round || mine.Status != "playing"), Game.Screen);
+        }
+        Assert.True(Game.Until(() => Game.Scene == "Home" && Shown(TeamBattleResultView.Instance)), Game.Screen);
+        var b = team.Battle;
+        Assert.Equal(6, b.Step);
+        Assert.Equal(b.Teams.Select(t => t.Members.Sum(m => b.Fights.Select(f => f.Side(m.PlayerId)).First(s => s != null).Life)), b.Teams.Select(t => b.Life[t.Id]));
+        Assert.Equal(b.Life[team.Id] > b.Life.Values.Min(), Battle.Result.HasWon());
+    }
 }

@@ -122,12 +122,13 @@ namespace ServerStub
                 ["status"] = b.Status, ["Player0"] = SideJson(st, b, b.Sides[0], viewerId), ["Player1"] = SideJson(st, b, b.Sides[1], viewerId),
             };
             if (b.Weather != null) o["BattleWeather"] = b.Weather.DeepClone();
+            if (b.TeamBattleId != 0) o["id_team_battle_manager"] = b.TeamBattleId;
             return o;
         }
 
-        static ServerBattle PlayersBattle(CallContext c, string key)
+        static ServerBattle PlayersBattle(CallContext c, string key, bool watch = false) // watch: a team battle's fight may be watched by its teams
         {
-            if (!c.State.Battles.TryGetValue(c.Long(key), out var b) || b.Side(c.Player.Id) == null) throw new ServerError(1, "Invalid battle");
+            if (!c.State.Battles.TryGetValue(c.Long(key), out var b) || b.Side(c.Player.Id) == null && !(watch && c.State.TeamBattleOf(b)?.Teams.Any(t => t.Members.Any(m => m.PlayerId == c.Player.Id)) == true)) throw new ServerError(1, "Invalid battle");
             return b;
         }
 
@@ -178,7 +179,7 @@ namespace ServerStub
             b.RoundStart = ServerState.Now;
             b.TurnPlayerId = second.PlayerId;
             if (b.Round >= 4 || loser.Life == 0) EndBattle(st, b, "done", loser.Life == 0 ? winner.PlayerId : 0);
-            else NpcPlays(b);
+            else { NpcPlays(b); TeamFightMoved(b); }
         }
 
         // The end: winner (by life unless given), XP / valleno / tourney points for the real players, their results.
@@ -217,6 +218,7 @@ namespace ServerStub
                     ["nextTutorialNPCID"] = other.Npc?["nextTutorialNPCID"] != null ? (int)other.Npc["nextTutorialNPCID"] : -1,
                 };
             }
+            TeamFightMoved(b);
         }
 
         // A round past its time: whoever has not played loses by timeout.
@@ -246,10 +248,10 @@ namespace ServerStub
             Calls["battles.status"] = c =>
             {
                 if (c.Long("id") == 0) return new JsonObject(); // no battle
-                var b = PlayersBattle(c, "id");
+                var b = PlayersBattle(c, "id", true);
                 CheckTimeout(c.State, b);
                 NpcPlays(b);
-                var o = new JsonObject { ["Battle"] = BattleJson(c.State, b, c.Player.Id) };
+                var o = new JsonObject { ["Battle"] = BattleJson(c.State, b, WatchedSide(c, b)?.PlayerId ?? c.Player.Id) }; // a team battle's fight: as the teammate sees it
                 if (b.Tutorial.Count > 0) o["Tutorial"] = new JsonObject { ["messages"] = new JsonArray(b.Tutorial.Select(m => (JsonNode)m).ToArray()) };
                 return o;
             };
@@ -289,8 +291,8 @@ namespace ServerStub
             };
             Calls["battles.result"] = c =>
             {
-                var b = PlayersBattle(c, "id");
-                if (!b.Results.TryGetValue(c.Player.Id, out var r)) throw new ServerError(10, "The battle is not over");
+                var b = PlayersBattle(c, "id", true);
+                if (!b.Results.TryGetValue(c.Player.Id, out var r) && (r = WatcherResult(c, b)) == null) throw new ServerError(10, "The battle is not over");
                 var o = new JsonObject { ["Battle"] = r.DeepClone() };
                 if (b.RuleId == 10) o["Ranking"] = ShortRanking(c.State, c.Player);
                 return o;
@@ -299,7 +301,7 @@ namespace ServerStub
             Calls["rankings.getShort"] = c => new JsonObject { ["Ranking"] = ShortRanking(c.State, c.Player) };
             Calls["characterdialogues.getForBattle"] = c =>
             {
-                var b = PlayersBattle(c, "id");
+                var b = PlayersBattle(c, "id", true);
                 var cards = b.Sides.SelectMany(s => s.Cards).ToList();
                 return new JsonObject
                 {

@@ -1,7 +1,9 @@
 // Stand-in for the game's server: 2v2 team battles. A team of two (a player may invite a friend or the AI),
 // team matchmaking (an AI team answers after a short wait), then the team battle's steps: 1 everyone ready,
 // 2 bans and 3 picks in turn (A1, B1, A2, B2), 4 decks (8 cards of the picked clans, 25 stars at most),
-// 5 battles (the fights themselves are the battle area's), 6 result (a team that forfeits loses).
+// 5 battles: member i of each team fights member i of the other (the battle area's fights, AI members played by the server),
+// one round in turn in each fight, the team's members watching the fight being played; 6 result: the team with the more
+// life left in its fights wins (a team that forfeits loses).
 // AI members play their turn at once (no ban, two clans picked). Every change is pushed to the human members (socket 48).
 using System;
 using System.Collections.Generic;
@@ -13,7 +15,7 @@ namespace ServerStub
 {
     public partial class GameServer
     {
-        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25;
+        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25, TeamAiRoundMs = 5000;
         const string ModeTeamDraft = "20";
         static readonly Random TeamRandom = new Random();
 
@@ -34,7 +36,7 @@ namespace ServerStub
             var o = new JsonObject
             {
                 ["id"] = t.Id, ["average_score"] = 1000, ["manual_team"] = t.Manual ? 1 : 0,
-                ["players"] = new JsonArray(t.Members.Select(m => (JsonNode)MemberJson(t, m, b != null && b.Step >= 5 ? b.Id * 10 + t.Members.IndexOf(m) : 0)).ToArray()),
+                ["players"] = new JsonArray(t.Members.Select(m => (JsonNode)MemberJson(t, m, b?.Fights.FirstOrDefault(f => f.Side(m.PlayerId) != null)?.Id ?? 0)).ToArray()),
             };
             if (!withBattle || b == null) return o;
             long now = ServerState.Now;
@@ -43,8 +45,8 @@ namespace ServerStub
                 ["id"] = b.Id, ["date_creation"] = b.Created, ["id_room"] = 0, ["step"] = b.Step,
                 ["id_player_step_turn"] = b.Step == 2 || b.Step == 3 ? b.TurnOrder[b.Turn].PlayerId : 0,
                 ["teams"] = new JsonArray(b.Teams.Select(x => (JsonNode)TeamJson(x, false)).ToArray()),
-                ["ids_battles"] = new JsonArray(b.Step >= 5 ? new JsonNode[] { b.Id * 10, b.Id * 10 + 1 } : new JsonNode[0]),
-                ["id_battle_turn"] = b.Step >= 5 ? b.Id * 10 : 0,
+                ["ids_battles"] = new JsonArray(b.Fights.Select(f => (JsonNode)f.Id).ToArray()),
+                ["id_battle_turn"] = b.Fights.Count > 0 ? b.Fights[b.FightTurn].Id : 0,
                 ["time_last_update"] = now, ["time_running"] = now - b.StepStart, ["time_step_max"] = TeamStepSeconds, ["timestamp_last_forfeit"] = b.LastForfeit,
             };
             if (b.Step == 6)
@@ -53,7 +55,7 @@ namespace ServerStub
                     ["winningTeamID"] = b.WinningTeamId,
                     ["teams"] = new JsonArray(b.Teams.Select(x => (JsonNode)new JsonObject
                     {
-                        ["id"] = x.Id, ["life"] = x.Id == b.WinningTeamId ? 12 : 0,
+                        ["id"] = x.Id, ["life"] = b.Life.TryGetValue(x.Id, out int life) ? life : x.Id == b.WinningTeamId ? 12 : 0,
                         ["players"] = new JsonArray(x.Members.Select(m => (JsonNode)new JsonObject
                         {
                             ["id"] = m.PlayerId, ["newScore"] = x.Id == b.WinningTeamId ? 1010 : 990,
@@ -127,9 +129,95 @@ namespace ServerStub
             foreach (var m in members.Where(m => b.Step == 4 && m.Ai && m.Deck.Count == 0))
                 foreach (var ch in State.Characters.Where(ch => m.Picks.Contains((int)ch["clanID"])).Take(8))
                     m.Deck.Add(new JsonObject { ["id"] = (int)ch["id"], ["level"] = (int)ch["levelMin"], ["state"] = "" });
-            if (b.Step == 4 && members.All(m => m.Deck.Count > 0)) b.Step = 5;
+            if (b.Step == 4 && members.All(m => m.Deck.Count > 0)) { b.Step = 5; StartTeamFights(b); }
             if (b.Step != step) b.StepStart = ServerState.Now;
             PushTeam(b.Teams[0], "48:");
+            if (b.Step == 5 && step != 5) foreach (var f in b.Fights) foreach (var s in f.Sides.Where(s => s.Npc == null)) PushToPlayer(s.PlayerId, "17:" + f.Id); // into the fight
+        }
+
+        // Step 5: the team battle's two fights, with the members' team decks (their first 4 cards); an AI member is an NPC side.
+        void StartTeamFights(ServerTeamBattle b)
+        {
+            var seed = State.BattleSeed;
+            for (int i = 0; i < 2; i++)
+            {
+                var f = new ServerBattle { Id = State.NextId++, RuleId = int.Parse(ModeTeamDraft), CreationTime = ServerState.Now, RoundStart = ServerState.Now, TurnPlayerId = b.Teams[0].Members[i].PlayerId, TeamBattleId = b.Id };
+                for (int s = 0; s < 2; s++)
+                {
+                    var m = b.Teams[s].Members[i];
+                    var side = new BattleSide { PlayerId = m.PlayerId, Npc = m.Ai ? new JsonObject { ["name"] = m.Name, ["level"] = 1 } : null, Life = (int)seed["life"], BaseLife = (int)seed["life"], Pillz = (int)seed["pillz"], BasePillz = (int)seed["pillz"] };
+                    foreach (var d in m.Deck.Take(4)) side.Cards.Add(new BattleCard { InBattleId = State.NextId++, CharacterId = (int)d["id"], Level = (int)d["level"], State = (string)d["state"] ?? "" });
+                    f.Sides[s] = side;
+                }
+                State.Battles[f.Id] = f;
+                b.Fights.Add(f);
+            }
+            b.FightTurn = b.Fights.FindIndex(f => f.Sides.Any(s => s.Npc == null));
+        }
+
+        // A fight of a team battle has moved on (a round played, or its end). The fights with a player take turns (the
+        // other one if it is still going on); a fight of two AI members plays its rounds a moment after theirs, and the
+        // rest of them at once when theirs are over. Once all are over, the result. The team battle's players are told (46).
+        void TeamFightMoved(ServerBattle f)
+        {
+            var b = State.TeamBattleOf(f);
+            if (b == null || b.Step != 5) return;
+            if (b.Fights.All(x => x.Status != "playing" || x.Sides.All(s => s.Npc != null))) // no player's fight left: the AI fights are played out
+                foreach (var ai in b.Fights.Where(x => x.Status == "playing")) while (ai.Status == "playing") AiRound(ai);
+            if (b.Fights.All(x => x.Status != "playing"))
+            {
+                foreach (var t in b.Teams) b.Life[t.Id] = t.Members.Sum(m => b.Fights.Select(x => x.Side(m.PlayerId)).First(s => s != null).Life);
+                int a = b.Life[b.Teams[0].Id], z = b.Life[b.Teams[1].Id];
+                b.WinningTeamId = a > z ? b.Teams[0].Id : z > a ? b.Teams[1].Id : 0; // 0: a draw
+                b.Step = 6; b.StepStart = ServerState.Now;
+            }
+            else
+            {
+                var playing = b.Fights.Where(x => x.Status == "playing").ToList();
+                var turn = playing.Where(x => x.Sides.Any(s => s.Npc == null)).OrderBy(x => x == f ? 1 : 0).FirstOrDefault() ?? playing[0];
+                if (b.Fights.IndexOf(turn) != b.FightTurn) { b.FightTurn = b.Fights.IndexOf(turn); turn.RoundStart = ServerState.Now; }
+                int played = b.Fights.Where(x => x.Sides.Any(s => s.Npc == null)).Max(x => x.Status == "playing" ? x.Round : 4);
+                foreach (var ai in playing.Where(x => x.Sides.All(s => s.Npc != null) && x.Round < played)) AiFightPlays(ai);
+            }
+            PushTeam(b.Teams[0], "46:");
+        }
+
+        // A round of a fight of two AI members, a moment later.
+        void AiFightPlays(ServerBattle f)
+        {
+            int round = f.Round;
+            Task.Delay(TeamAiRoundMs).ContinueWith(_ => { lock (State) if (f.Round == round && f.Status == "playing" && State.TeamBattleOf(f)?.Step == 5) AiRound(f); });
+        }
+
+        void AiRound(ServerBattle f)
+        {
+            foreach (var s in new[] { f.Side(f.TurnPlayerId), f.Other(f.TurnPlayerId) }.Where(s => s.Played(f.Round) == null))
+            {
+                var left = s.Cards.Where(k => k.RoundPlayed < 0).ToList();
+                Play(f, s, left[0], s.Pillz / left.Count, false);
+            }
+            ResolveRound(State, f);
+        }
+
+        // The side of a team battle's fight a team member sees it from: theirs, or their teammate's.
+        static BattleSide WatchedSide(CallContext c, ServerBattle f)
+        {
+            var team = c.State.TeamBattleOf(f)?.Teams.FirstOrDefault(t => t.Members.Any(m => m.PlayerId == c.Player.Id));
+            return f.Side(c.Player.Id) ?? f.Sides.FirstOrDefault(s => team != null && team.Members.Any(m => m.PlayerId == s.PlayerId));
+        }
+
+        // What battles.result answers a team member watching a fight of the team battle: the fight as their teammate's side had it.
+        JsonObject WatcherResult(CallContext c, ServerBattle f)
+        {
+            var mate = WatchedSide(c, f);
+            if (mate == null || f.Status == "playing") return null;
+            var sides = new[] { SideJson(c.State, f, mate, mate.PlayerId), SideJson(c.State, f, f.Other(mate.PlayerId), mate.PlayerId) };
+            foreach (var j in sides) { var pl = j["Player"].AsObject(); j.Remove("Player"); foreach (var kv in pl.ToList()) { pl.Remove(kv.Key); j[kv.Key] = kv.Value; } }
+            return new JsonObject
+            {
+                ["id"] = f.Id, ["result"] = f.WinnerId == 0 ? "draw" : f.WinnerId == mate.PlayerId ? "win" : "lose", ["score"] = "", ["scoreDiff"] = "0",
+                ["Rewards"] = new JsonArray(), ["Player"] = sides[0], ["Opponent"] = sides[1], ["nextTutorialNPCID"] = -1,
+            };
         }
 
         static void NextTurn(ServerTeamBattle b)
@@ -267,8 +355,12 @@ namespace ServerStub
                 if (b.Step != 5) throw new ServerError(40, "Too late");
                 if (t.Members.All(m => !m.Forfeit)) b.LastForfeit = ServerState.Now; // a forfeit vote starts
                 Me(t, c).Forfeit = true;
-                if (t.Members.All(m => m.Forfeit || m.Ai)) { b.Step = 6; b.WinningTeamId = b.Teams.First(x => x != t).Id; b.StepStart = ServerState.Now; }
-                PushTeam(t, "48:");
+                if (t.Members.All(m => m.Forfeit || m.Ai))
+                {
+                    b.Step = 6; b.WinningTeamId = b.Teams.First(x => x != t).Id; b.StepStart = ServerState.Now;
+                    foreach (var f in b.Fights.Where(f => f.Status == "playing")) EndBattle(c.State, f, "left", f.Sides.First(s => !t.Members.Any(m => m.PlayerId == s.PlayerId)).PlayerId);
+                }
+                PushTeam(t, b.Step == 6 ? "46:" : "48:");
                 return new JsonObject();
             };
             Calls["teambattles.end"] = c =>

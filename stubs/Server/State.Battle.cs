@@ -38,6 +38,7 @@ namespace ServerStub
         public BattleSide[] Sides = new BattleSide[2];
         public List<string> Tutorial = new List<string>();
         public JsonObject Weather;         // {"id", "value"} or null
+        public int TeamBattleId;           // a fight of a team battle (0: none)
         public Dictionary<int, JsonObject> Results = new Dictionary<int, JsonObject>(); // per player: what battles.result answers, set when the battle ends
         public BattleSide Side(int playerId) => Sides.FirstOrDefault(s => s.PlayerId == playerId);
         public BattleSide Other(int playerId) => Sides.First(s => s.PlayerId != playerId);

@@ -28,12 +28,16 @@ namespace ServerStub
         public long Created, StepStart, LastForfeit;
         public List<ServerTeam> Teams = new List<ServerTeam>();
         public int WinningTeamId = -1;
+        public List<ServerBattle> Fights = new List<ServerBattle>(); // step 5: member i of each team against each other; FightTurn: the fight being played
+        public int FightTurn;
+        public Dictionary<int, int> Life = new Dictionary<int, int>(); // step 6: per team, the life its members had left
         public List<TeamMember> TurnOrder => new[] { Teams[0].Members[0], Teams[1].Members[0], Teams[0].Members[1], Teams[1].Members[1] }.ToList();
     }
 
     public partial class ServerState
     {
         public readonly Dictionary<int, ServerTeam> Teams = new Dictionary<int, ServerTeam>();
+        public ServerTeamBattle TeamBattleOf(ServerBattle fight) => Teams.Values.Select(t => t.Battle).FirstOrDefault(b => b != null && b.Fights.Contains(fight));
         public ServerTeam TeamOf(int playerId) => Teams.Values.FirstOrDefault(t => t.Members.Any(m => !m.Ai && m.PlayerId == playerId));
     }
 }
