@@ -202,12 +202,16 @@ public class TeamBattleTests
         Assert.Equal(team.Members[0].Deck.Take(4).Select(d => (int)d["id"]), mine.Side(me).Cards.Select(k => k.CharacterId));
         BattleScene.Instance.TeamMateInBattleUI.OnNeedHelp();
         Assert.True(Field<GameObject>(BattleScene.Instance.TeamMateInBattleUI, "askedMate").activeSelf);
+        Game.Server.PushToPlayer(me, "49:"); // the mate asks for help (toclient:<id>:49, forwarded by the server)
+        Assert.True(Game.Until(() => Field<GameObject>(BattleScene.Instance.TeamMateInBattleUI, "helpBubbleGroup").activeSelf), Game.Screen);
 
         var mates = team.Battle.Fights.First(f => f != mine); // the mate's fight, watched, then back to the player's own
         BattleScene.Instance.TeamMateInBattleUI.OnWatchMateFight();
         Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mates.Id && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
         Assert.True(Game.Shows(team.Members[1].Name) && Game.Shows(mates.Sides[1].Npc["name"].ToString()), Game.Screen);
         Assert.Equal(me, Field<PlayerInTeamBattle>(BattleScene.Instance.TeamMateInBattleUI, "mate").ID);
+        var notMine = new JsonObject { ["id"] = mates.Id, ["characterInBattleID"] = mates.Sides[0].Cards[0].InBattleId, ["pillz"] = 0 };
+        Assert.Equal("Invalid battle", Assert.Throws<ServerError>(() => As(me, "battles.play", notMine)).Message); // watched, not played
         BattleScene.Instance.TeamMateInBattleUI.OnWatchMyFight();
 
         for (int round = 0; Playing(mine); round++)
@@ -223,6 +227,7 @@ public class TeamBattleTests
         Assert.True(Game.Until(() => Game.Scene == "Home" && Shown(TeamBattleResultView.Instance)), Game.Screen);
         var b = team.Battle;
         Assert.Equal(6, b.Step);
+        Assert.All(b.Fights, f => Assert.NotEqual("playing", f.Status));
         Assert.Equal(b.Teams.Select(t => t.Members.Sum(m => b.Fights.Select(f => f.Side(m.PlayerId)).First(s => s != null).Life)), b.Teams.Select(t => b.Life[t.Id]));
         Assert.Equal(b.Life[team.Id] > b.Life.Values.Min(), Battle.Result.HasWon());
     }
