@@ -67,6 +67,13 @@ public static class Game
     public static string Screen => string.Join(" | ", UnityEngine.UI.ScreenText.ActiveTexts());
     public static string Call(string spec) => Program.Call(spec);
 
+    /// <summary>Runs a call of the server stand-in as another player would, from their own device.</summary>
+    public static System.Text.Json.Nodes.JsonObject CallAs(ServerPlayer p, string call, System.Text.Json.Nodes.JsonObject parameters = null)
+    {
+        lock (Server.State)
+            return Server.Calls[call](new CallContext { Server = Server, State = Server.State, Name = call, Player = p, Params = parameters ?? new System.Text.Json.Nodes.JsonObject() });
+    }
+
     /// <summary>From the start to Home as a new player.</summary>
     public static void StartAsNewPlayer()
     {

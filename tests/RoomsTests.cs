@@ -32,13 +32,6 @@ public class RoomsTests
         Assert.True(Game.Until(() => RoomShown && (InRoom(PlayerMng.Instance.Player.Name) != null || InRoom("Punchingbot") != null)), Game.Screen);
     }
 
-    /// <summary>Runs a call of the server stand-in as another player would.</summary>
-    static JsonObject CallAs(ServerPlayer p, string call, JsonObject parameters)
-    {
-        lock (Game.Server.State)
-            return Game.Server.Calls[call](new CallContext { Server = Game.Server, State = Game.Server.State, Name = call, Player = p, Params = parameters });
-    }
-
     [Fact]
     public void PickAGameMode()
     {
@@ -111,7 +104,7 @@ public class RoomsTests
         Assert.True(Game.Until(() => MatchmakingMng.Instance.InQueue && Me.MatchmakingState != null));
         Game.Call("MatchmakingView.OnDeckMatchmaking");
         Assert.True(Game.Until(() => DeckInMatchmakingView.Instance.GetComponentsInChildren<CardUIPrefab>().Length == 8), Game.Screen);
-        CallAs(Alice, "battles.quickBattle", new JsonObject { ["battleRuleID"] = 1 }); // an opponent: 16, the game acks, then 17
+        Game.CallAs(Alice, "battles.quickBattle", new JsonObject { ["battleRuleID"] = 1 }); // an opponent: 16, the game acks, then 17
         Assert.True(Game.Until(() => MatchmakingMng.Instance.BattleID != 0 && !MatchmakingMng.Instance.InQueue), Game.Screen);
         Assert.Equal(Game.Server.State.OngoingBattle(Me.Id).Id, MatchmakingMng.Instance.BattleID);
         Assert.Equal(Alice.BattleID, Me.BattleID);
@@ -131,10 +124,10 @@ public class RoomsTests
         GenericPopupView.Instance.OnYes();
         Assert.True(Game.Until(() => Game.Shows("Waiting for alice to answer your challenge...")), Game.Screen);
         Assert.Equal(Me.Id, Alice.ChallengedBy);
-        CallAs(Alice, "battles.refuseChallenge", new JsonObject { ["playerID"] = Me.Id });
+        Game.CallAs(Alice, "battles.refuseChallenge", new JsonObject { ["playerID"] = Me.Id });
         Assert.True(Game.Until(() => Game.Shows("alice refused your challenge")), Game.Screen);
 
-        CallAs(Alice, "battles.challenge", new JsonObject { ["playerID"] = Me.Id, ["message"] = "rematch?" });
+        Game.CallAs(Alice, "battles.challenge", new JsonObject { ["playerID"] = Me.Id, ["message"] = "rematch?" });
         Assert.True(Game.Until(() => Game.Shows("alice challenges you!")), Game.Screen);
         Assert.True(Game.Shows("rematch?"), Game.Screen);
         GenericPopupView.Instance.OnYes();

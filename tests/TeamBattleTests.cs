@@ -11,16 +11,10 @@ public class TeamBattleTests
 {
     const int Alice = 1001; // seeded player: the teammate, playing on her own device (her calls go straight to the server)
 
+    static ServerPlayer AliceOnServer => Game.Server.State.Players[Alice];
     static Team MyTeam => TeamBattleMng.Instance.CurrentTeam;
     static TeamBattle Battle => MyTeam?.TeamBattle;
     static bool Shown(MonoBehaviour view) => view.gameObject.activeSelf;
-
-    static JsonObject As(int playerId, string call, JsonObject parameters = null)
-    {
-        lock (Game.Server.State)
-            return Game.Server.Calls[call](new CallContext { Server = Game.Server, State = Game.Server.State, Name = call,
-                Player = Game.Server.State.Players[playerId], Params = parameters ?? new JsonObject() });
-    }
 
     /// <summary>Home, Play, the team draft room, then a new team, with the AI as teammate or not.</summary>
     static void NewTeam(bool withAI)
@@ -58,7 +52,7 @@ public class TeamBattleTests
         TeamBattleInviteView.Instance.GetComponentsInChildren<FollowerPrefab>().First(f => f.Player.Name == "alice").OnFollow();
         Assert.True(Game.Until(() => Game.Shows("Team invitation sent to alice")), Game.Screen);
 
-        As(Alice, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID }); // alice accepts
+        Game.CallAs(AliceOnServer, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID }); // alice accepts
         Assert.True(Game.Until(() => MyTeam.Players.Count == 2 && Game.Shows("Waiting until everyone is ready...")), Game.Screen);
 
         Game.Call("TeamBattleMatchmakingView.LeaveTeam");
@@ -71,9 +65,9 @@ public class TeamBattleTests
     public void AnInvitationIsAnsweredByJoining()
     {
         Game.StartAsNewPlayer();
-        var team = As(Alice, "teams.create")["Team"];
+        var team = Game.CallAs(AliceOnServer, "teams.create")["Team"];
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
-        As(Alice, "teams.invite", new JsonObject { ["playerID"] = PlayerMng.Instance.Player.ID });
+        Game.CallAs(AliceOnServer, "teams.invite", new JsonObject { ["playerID"] = PlayerMng.Instance.Player.ID });
         Assert.True(Game.Until(() => Game.Shows("alice invited you to join their team.")), Game.Screen);
         Game.Call("GenericPopupView.OnYes");
         Assert.True(Game.Until(() => MyTeam != null && MyTeam.ID == (int)team["id"] && MyTeam.Players.Count == 2), Game.Screen);
@@ -154,7 +148,7 @@ public class TeamBattleTests
     public void TeamForfeitsWhenBothVoteAndSeesTheResult()
     {
         NewTeam(withAI: false);
-        As(Alice, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID });
+        Game.CallAs(AliceOnServer, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID });
         var server = Game.Server.State.TeamOf(Alice);
         var opponents = new ServerTeam { Id = 99 };
         opponents.Members.AddRange(new[] { new TeamMember { PlayerId = 98, Name = "AI 98", Ai = true }, new TeamMember { PlayerId = 97, Name = "AI 97", Ai = true } });
@@ -163,7 +157,7 @@ public class TeamBattleTests
             var battle = new ServerTeamBattle { Id = 50, Step = TeamBattleConfig.STEP_BATTLES, Teams = { server, opponents } };
             server.Battle = opponents.Battle = battle;
         }
-        As(Alice, "teambattles.forfeit", new JsonObject { ["teamBattleID"] = 50 }); // alice starts a forfeit vote
+        Game.CallAs(AliceOnServer, "teambattles.forfeit", new JsonObject { ["teamBattleID"] = 50 }); // alice starts a forfeit vote
         Assert.True(Game.Until(() => Shown(TeamBattleForfeitView.Instance)), Game.Screen);
         Game.Call("TeamBattleForfeitView.OnForfeit");
         Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_RESULT && Shown(TeamBattleResultView.Instance)), Game.Screen);
@@ -211,7 +205,7 @@ public class TeamBattleTests
         Assert.True(Game.Shows(team.Members[1].Name) && Game.Shows(mates.Sides[1].Npc["name"].ToString()), Game.Screen);
         Assert.Equal(me, Field<PlayerInTeamBattle>(BattleScene.Instance.TeamMateInBattleUI, "mate").ID);
         var notMine = new JsonObject { ["id"] = mates.Id, ["characterInBattleID"] = mates.Sides[0].Cards[0].InBattleId, ["pillz"] = 0 };
-        Assert.Equal("Invalid battle", Assert.Throws<ServerError>(() => As(me, "battles.play", notMine)).Message); // watched, not played
+        Assert.Equal("Invalid battle", Assert.Throws<ServerError>(() => Game.CallAs(Game.Server.State.Players[me], "battles.play", notMine)).Message); // watched, not played
         BattleScene.Instance.TeamMateInBattleUI.OnWatchMyFight();
 
         for (int round = 0; Playing(mine); round++)
