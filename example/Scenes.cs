@@ -48,6 +48,7 @@ public static class Scenes
             { var chat = ClubChatView.Instance; var scroll = new GameObject("Scroll", typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)); scroll.transform.SetParent(chat.transform, false); var viewport = new GameObject("Viewport", typeof(RectTransform)); viewport.transform.SetParent(scroll.transform, false); ((Transform)typeof(ClubChatView).GetField("chatLayout", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(chat)).SetParent(viewport.transform, false); } // the club chat's messages sit in a scroll view
             OtherProfileView.Instance.gameObject.AddComponent<UnityEngine.UI.Image>(); // the follow button's image: the follow text's parent (the view, here)
             ProgressionScenery.Fill();
+            TeamResultScenery(TeamBattleResultView.Instance);
             Root(typeof(GameStart));
         });
         SceneManager.sceneLoaded += (s, m) => { if (s.name == "Home") MarketShopScenery.Home(); };
@@ -93,15 +94,29 @@ public static class Scenes
         }
         // The arena shakes on hits (a ShakeThis above the arena layout); a reward's prefab has its 7 backgrounds.
         scene.ArenaLayout.gameObject.AddComponent<ShakeThis>();
+        scene.SmallResultUI.gameObject.SetActive(false); // a team battle's small result, shown once a fight is over
         var reward = ((GameObject)typeof(ResultUI).GetField("rewardResultPrefab", Hidden).GetValue(scene.ResultUI)).GetComponent<RewardResultPrefab>();
         typeof(RewardResultPrefab).GetField("bgSprites", Hidden).SetValue(reward, Enumerable.Range(0, 7).Select(i => Sprite.Create(null, default, default)).ToArray());
-        // The rewards lie in a scroll view: ScrollRect > viewport > rewards layout.
-        var rewards = (Transform)typeof(ResultUI).GetField("rewardsLayout", Hidden).GetValue(scene.ResultUI);
+        InScrollView((Transform)typeof(ResultUI).GetField("rewardsLayout", Hidden).GetValue(scene.ResultUI));
+        scene.gameObject.SetActive(true);
+    }
+
+    // The rewards lie in a scroll view: ScrollRect > viewport > rewards layout.
+    static void InScrollView(Transform rewards)
+    {
         var scroll = new GameObject("rewardsScroll", typeof(UnityEngine.UI.ScrollRect));
         scroll.transform.SetParent(rewards.parent, false);
         var viewport = new GameObject("viewport");
         viewport.transform.SetParent(scroll.transform, false);
         rewards.SetParent(viewport.transform, false);
-        scene.gameObject.SetActive(true);
+    }
+
+    // The team result shakes (a ShakeThis in it), its xp gauge lies on its bar, the score bounces, the rewards scroll.
+    static void TeamResultScenery(TeamBattleResultView view)
+    {
+        view.gameObject.AddComponent<ShakeThis>();
+        ((UnityEngine.UI.Image)typeof(TeamBattleResultView).GetField("xpGauge", Hidden).GetValue(view)).transform.parent.gameObject.AddComponent<UnityEngine.UI.Image>();
+        ((Component)typeof(TeamBattleResultView).GetField("scoreText", Hidden).GetValue(view)).gameObject.AddComponent<BounceEffect>();
+        InScrollView((Transform)typeof(TeamBattleResultView).GetField("rewardsLayout", Hidden).GetValue(view));
     }
 }

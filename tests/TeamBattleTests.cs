@@ -65,8 +65,17 @@ public class TeamBattleTests
     public void AnInvitationIsAnsweredByJoining()
     {
         Game.StartAsNewPlayer();
-        var team = Game.CallAs(AliceOnServer, "teams.create")["Team"];
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        Game.CallAs(AliceOnServer, "teams.create"); // a team that no longer exists when the invitation is answered
+        Game.CallAs(AliceOnServer, "teams.invite", new JsonObject { ["playerID"] = PlayerMng.Instance.Player.ID });
+        Assert.True(Game.Until(() => Game.Shows("alice invited you to join their team.")), Game.Screen);
+        Game.CallAs(AliceOnServer, "teams.kick", new JsonObject { ["playerID"] = Alice });
+        Game.Call("GenericPopupView.OnYes");
+        Assert.True(Game.Until(() => Game.Shows("This team doesn't exist anymore")), Game.Screen);
+        Game.Call("GenericPopupView.OnYes");
+        Assert.True(Game.Until(() => MyTeam == null && !Shown(TeamBattleMatchmakingView.Instance)), Game.Screen);
+
+        var team = Game.CallAs(AliceOnServer, "teams.create")["Team"];
         Game.CallAs(AliceOnServer, "teams.invite", new JsonObject { ["playerID"] = PlayerMng.Instance.Player.ID });
         Assert.True(Game.Until(() => Game.Shows("alice invited you to join their team.")), Game.Screen);
         Game.Call("GenericPopupView.OnYes");
@@ -138,10 +147,15 @@ public class TeamBattleTests
         Assert.Contains(UnityEngine.UI.ScreenText.ActiveTexts(), t => t.StartsWith("<color=#FF0600>") && t.EndsWith("(Max. 25)")); // over 25 stars: in red
 
         foreach (var card in cards.OrderByDescending(c => c.Level).Take(8)) TeamBattleDeckBuilderView.Instance.OnClickOnCard(card);
-        foreach (var card in cards.OrderBy(c => c.Level).Take(8)) TeamBattleDeckBuilderView.Instance.OnClickOnCard(card);
+        TeamBattleDeckBuilderView.Instance.GetComponentsInChildren<CollectionCardHandlerPrefab>().First().SpawnedCard.OnClick(); // a card of the grid goes in the deck
+        Assert.True(Game.Shows(">1</color>/8"), Game.Screen);
+        Game.Call("TeamBattleDeckBuilderView.OnAutoDeck"); // then a whole deck of the picked clans
+        Assert.True(Game.Until(() => Game.Shows("8</color>/8")), Game.Screen);
         Game.Call("TeamBattleDeckBuilderView.OnConfirmDeck");
         Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_BATTLES), Game.Screen);
-        Assert.Equal(8, Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID).Members[0].Deck.Count);
+        var deck = Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID).Members[0].Deck;
+        Assert.Equal(8, deck.Count);
+        Assert.InRange(deck.Sum(d => (int)d["level"]), 8, 25);
     }
 
     [Fact]
@@ -206,7 +220,14 @@ public class TeamBattleTests
         Assert.Equal(me, Field<PlayerInTeamBattle>(BattleScene.Instance.TeamMateInBattleUI, "mate").ID);
         var notMine = new JsonObject { ["id"] = mates.Id, ["characterInBattleID"] = mates.Sides[0].Cards[0].InBattleId, ["pillz"] = 0 };
         Assert.Equal("Invalid battle", Assert.Throws<ServerError>(() => Game.CallAs(Game.Server.State.Players[me], "battles.play", notMine)).Message); // watched, not played
+        BattleScene.Instance.CardInBattleZoomedUI.OpenZoom(BattleScene.Instance.PlayerCards[1]); // a tip for the mate's second card
+        BattleScene.Instance.CardInBattleZoomedUI.TeamBattleTipUI.OnNextPillz();
+        BattleScene.Instance.CardInBattleZoomedUI.TeamBattleTipUI.OnSendTip();
+        Assert.Contains("Play me on round", Field<TMPro.TextMeshPro>(BattleScene.Instance.BattleTips[1], "tipText").text);
         BattleScene.Instance.TeamMateInBattleUI.OnWatchMyFight();
+        Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mine.Id && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        Game.Server.PushToPlayer(me, "50:1_2_3_1"); // the mate's tip: the first card on round 3 with 2 pillz and fury
+        Assert.True(Game.Until(() => Field<TMPro.TextMeshPro>(BattleScene.Instance.BattleTips[0], "tipText").text?.Contains("fury") == true), Game.Screen);
 
         for (int round = 0; Playing(mine); round++)
         {
@@ -218,7 +239,10 @@ public class TeamBattleTests
             box.OnPlayCard();
             Assert.True(Game.Until(() => mine.Round > round || mine.Status != "playing"), Game.Screen);
         }
-        Assert.True(Game.Until(() => Game.Scene == "Home" && Shown(TeamBattleResultView.Instance)), Game.Screen);
+        Assert.True(Game.Until(() => BattleScene.Instance != null && Shown(BattleScene.Instance.SmallResultUI)), Game.Screen); // the mate's fight goes on
+        Assert.Equal(mine.Side(me).Life.ToString(), Field<TMPro.TextMeshProUGUI>(BattleScene.Instance.SmallResultUI, "playerHealthText").text);
+        Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mates.Id), Game.Screen); // then watched to its end
+        Assert.True(Game.Until(() => Game.Scene == "Home" && Shown(TeamBattleResultView.Instance), 60), Game.Screen); // an AI fight's round every 12 s
         var b = team.Battle;
         Assert.Equal(6, b.Step);
         Assert.All(b.Fights, f => Assert.NotEqual("playing", f.Status));

@@ -297,7 +297,7 @@ namespace ServerStub
                 if (b.RuleId == 10) o["Ranking"] = ShortRanking(c.State, c.Player);
                 return o;
             };
-            Calls["missions.progressedInBattle"] = c => { PlayersBattle(c, "battleID"); return new JsonObject { ["Missions"] = new JsonArray() }; };
+            Calls["missions.progressedInBattle"] = c => { PlayersBattle(c, "battleID", true); return new JsonObject { ["Missions"] = new JsonArray() }; };
             Calls["rankings.getShort"] = c => new JsonObject { ["Ranking"] = ShortRanking(c.State, c.Player) };
             Calls["characterdialogues.getForBattle"] = c =>
             {

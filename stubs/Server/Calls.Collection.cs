@@ -132,6 +132,8 @@ namespace ServerStub
             {
                 var seed = c.State.CollectionSeed["autodeck"];
                 var ids = c.Params["selectedClansIDs"]?.AsArray().Select(n => (int)n).ToList() ?? new List<int>();
+                if (c.State.Room(c.Long("roomID"))?["id_battle_rule"].ToString() == ModeTeamDraft) // a team deck, from all the cards of the picked clans
+                    return new JsonObject { ["Characters"] = new JsonArray(TeamDeck(c.State, ids).ToArray()) };
                 if (ids.Count == 0 || ids.Count > (int)seed["maxClansSelected"]) throw new ServerError(38, "Select between 1 and " + (int)seed["maxClansSelected"] + " clans");
                 var cards = c.Player.Collection.Where(o => ids.Contains((int)c.State.Character(o.CharacterId)["clanID"]))
                     .OrderByDescending(o => o.Level).Take((int)seed["deckSize"]).ToList();

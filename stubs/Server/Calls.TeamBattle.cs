@@ -15,7 +15,7 @@ namespace ServerStub
 {
     public partial class GameServer
     {
-        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25, TeamAiRoundMs = 5000;
+        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25, TeamAiRoundMs = 12000;
         const string ModeTeamDraft = "20";
         static readonly Random TeamRandom = new Random();
 
@@ -42,7 +42,7 @@ namespace ServerStub
             long now = ServerState.Now;
             var battle = new JsonObject
             {
-                ["id"] = b.Id, ["date_creation"] = b.Created, ["id_room"] = 0, ["step"] = b.Step,
+                ["id"] = b.Id, ["date_creation"] = b.Created, ["id_room"] = State.Rooms.FirstOrDefault(r => r["id_battle_rule"].ToString() == ModeTeamDraft)?["id"]?.DeepClone() ?? 0, ["step"] = b.Step,
                 ["id_player_step_turn"] = b.Step == 2 || b.Step == 3 ? b.TurnOrder[b.Turn].PlayerId : 0,
                 ["teams"] = new JsonArray(b.Teams.Select(x => (JsonNode)TeamJson(x, false)).ToArray()),
                 ["ids_battles"] = new JsonArray(b.Fights.Select(f => (JsonNode)f.Id).ToArray()),
@@ -127,12 +127,21 @@ namespace ServerStub
                 NextTurn(b);
             }
             foreach (var m in members.Where(m => b.Step == 4 && m.Ai && m.Deck.Count == 0))
-                foreach (var ch in State.Characters.Where(ch => m.Picks.Contains((int)ch["clanID"])).Take(8))
-                    m.Deck.Add(new JsonObject { ["id"] = (int)ch["id"], ["level"] = (int)ch["levelMin"], ["state"] = "" });
+                foreach (var card in TeamDeck(State, m.Picks)) m.Deck.Add(card);
             if (b.Step == 4 && members.All(m => m.Deck.Count > 0)) { b.Step = 5; StartTeamFights(b); }
             if (b.Step != step) b.StepStart = ServerState.Now;
             PushTeam(b.Teams[0], "48:");
             if (b.Step == 5 && step != 5) foreach (var f in b.Fights) foreach (var s in f.Sides.Where(s => s.Npc == null)) PushToPlayer(s.PlayerId, "17:" + f.Id); // into the fight
+        }
+
+        // A team deck (auto-deck, AI members): the cheapest cards of the clans, at most 8 and 25 stars.
+        static List<JsonObject> TeamDeck(ServerState s, IEnumerable<int> clans)
+        {
+            int stars = 0;
+            return s.Characters.Where(ch => clans.Contains((int)ch["clanID"]))
+                .SelectMany(ch => Enumerable.Range((int)ch["levelMin"], (int)ch["levelMax"] - (int)ch["levelMin"] + 1).Select(l => new { id = (int)ch["id"], l }))
+                .OrderBy(k => k.l).ThenBy(k => k.id).TakeWhile(k => (stars += k.l) <= TeamMaxStars).Take(8)
+                .Select(k => new JsonObject { ["id"] = k.id, ["level"] = k.l, ["state"] = "" }).ToList();
         }
 
         // Step 5: the team battle's two fights, with the members' team decks (their first 4 cards); an AI member is an NPC side.
@@ -156,14 +165,12 @@ namespace ServerStub
         }
 
         // A fight of a team battle has moved on (a round played, or its end). The fights with a player take turns (the
-        // other one if it is still going on); a fight of two AI members plays its rounds a moment after theirs, and the
-        // rest of them at once when theirs are over. Once all are over, the result. The team battle's players are told (46).
+        // other one if it is still going on); a fight of two AI members plays its rounds a moment after theirs, and on
+        // its own when theirs are over. Once all are over, the result. The team battle's players are told (46).
         void TeamFightMoved(ServerBattle f)
         {
             var b = State.TeamBattleOf(f);
             if (b == null || b.Step != 5) return;
-            if (b.Fights.All(x => x.Status != "playing" || x.Sides.All(s => s.Npc != null))) // no player's fight left: the AI fights are played out
-                foreach (var ai in b.Fights.Where(x => x.Status == "playing")) while (ai.Status == "playing") AiRound(ai);
             if (b.Fights.All(x => x.Status != "playing"))
             {
                 foreach (var t in b.Teams) b.Life[t.Id] = t.Members.Sum(m => b.Fights.Select(x => x.Side(m.PlayerId)).First(s => s != null).Life);

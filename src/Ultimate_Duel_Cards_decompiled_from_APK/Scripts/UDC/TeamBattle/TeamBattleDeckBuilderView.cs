@@ -332,7 +332,7 @@ public class TeamBattleDeckBuilderView : MonoBehaviour
         {
             CollectionCardHandlerPrefab component = UnityEngine.Object.Instantiate<GameObject>(this.cardPrefab, this.cardsLayout.transform, false).GetComponent<CollectionCardHandlerPrefab>();
             this.collectionCardsPool.Add(component);
-            component.SetCard(c);
+            component.SetCard(c, true);
             component.gameObject.SetActive(true);
         }
         else
@@ -342,7 +342,7 @@ public class TeamBattleDeckBuilderView : MonoBehaviour
                 CollectionCardHandlerPrefab item = this.collectionCardsPool.Last<CollectionCardHandlerPrefab>();
                 item.gameObject.SetActive(false);
                 this.collectionCardsPool.RemoveAt(this.collectionCardsPool.Count - 1);
-                item.SetCard(c);
+                item.SetCard(c, true);
                 this.collectionCardsPool = this.collectionCardsPool.Prepend(item).ToList<CollectionCardHandlerPrefab>();
                 item.gameObject.SetActive(true);
                 item.transform.SetAsFirstSibling();
@@ -352,7 +352,7 @@ public class TeamBattleDeckBuilderView : MonoBehaviour
                 CollectionCardHandlerPrefab item2 = this.collectionCardsPool.First<CollectionCardHandlerPrefab>();
                 item2.gameObject.SetActive(false);
                 this.collectionCardsPool.RemoveAt(0);
-                item2.SetCard(c);
+                item2.SetCard(c, true);
                 this.collectionCardsPool.Add(item2);
                 item2.gameObject.SetActive(true);
                 item2.transform.SetAsLastSibling();
