@@ -79,7 +79,7 @@ public class TeamBattleTests
         Game.CallAs(AliceOnServer, "teams.invite", new JsonObject { ["playerID"] = PlayerMng.Instance.Player.ID });
         Assert.True(Game.Until(() => Game.Shows("alice invited you to join their team.")), Game.Screen);
         Game.Call("GenericPopupView.OnYes");
-        Assert.True(Game.Until(() => MyTeam != null && MyTeam.ID == (int)team["id"] && MyTeam.Players.Count == 2), Game.Screen);
+        Assert.True(Game.Until(() => MyTeam != null && MyTeam.ID == (int)team["id"] && MyTeam.Players.Count == 2 && Shown(TeamBattleMatchmakingView.Instance)), Game.Screen);
     }
 
     [Fact]

@@ -69,10 +69,10 @@ namespace ServerStub
 
         JsonObject TeamAnswer(ServerTeam t) => new JsonObject { ["Team"] = TeamJson(t) };
 
-        void PushTeam(ServerTeam t, string line, int except = 0)
+        void PushTeam(ServerTeam t, string line)
         {
             foreach (var m in (t.Battle?.Teams ?? new List<ServerTeam> { t }).SelectMany(x => x.Members))
-                if (!m.Ai && m.PlayerId != except) PushToPlayer(m.PlayerId, line);
+                if (!m.Ai) PushToPlayer(m.PlayerId, line);
         }
 
         ServerTeam NewTeam(params TeamMember[] members)
@@ -264,7 +264,7 @@ namespace ServerStub
                 if (t.Members.Count >= 2) throw new ServerError(33, "This team is full");
                 if (c.State.TeamOf(c.Player.Id) is ServerTeam old) LeaveTeam(old, c.Player.Id);
                 t.Members.Add(new TeamMember { PlayerId = c.Player.Id, Name = c.Player.Name });
-                PushTeam(t, "48:", c.Player.Id);
+                PushTeam(t, "48:"); // the one who joined too: their team view opens
                 return TeamAnswer(t);
             };
             Calls["teams.kick"] = c =>
