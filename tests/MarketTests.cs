@@ -149,15 +149,15 @@ public class MarketTests
     {
         OpenMarket();
         Sell(101, 0, "75");
-        Assert.True(Game.Until(() => Game.Server.State.MarketSales.Any(s => s.SellerId == Me.Id && s.Price == 75)));
+        Assert.True(Game.Until(() => { lock (Game.Server.State) return Game.Server.State.MarketSales.Any(s => s.SellerId == Me.Id && s.Price == 75); }));
         Assert.Equal(0, Me.Collection.Count(o => o.CharacterId == 101));
         Assert.True(Game.Until(() => CardsDB.Instance.CollectionCards[101].CollectionData.TotalOwned == 0));
 
         Sell(102, 1, "90", "alice");
-        Assert.True(Game.Until(() => Game.Server.State.MarketSales.Any(s => s.RecipientId == 1001 && s.CharacterId == 102 && s.Price == 90)));
+        Assert.True(Game.Until(() => { lock (Game.Server.State) return Game.Server.State.MarketSales.Any(s => s.RecipientId == 1001 && s.CharacterId == 102 && s.Price == 90); }));
 
         Sell(301, 2, "");
-        Assert.True(Game.Until(() => Me.Collection.All(o => o.CharacterId != 301) && PlayerMng.Instance.Player.Valleno == 500 + Game.Server.State.BankPrice(301, "")));
+        Assert.True(Game.Until(() => { lock (Game.Server.State) return Me.Collection.All(o => o.CharacterId != 301) && PlayerMng.Instance.Player.Valleno == 500 + Game.Server.State.BankPrice(301, ""); })); // read while the server sells
 
         Sell(302, 1, "90", "nobody");
         Assert.True(Game.Until(() => Game.Shows("This player doesn't exist")), Game.Screen);
