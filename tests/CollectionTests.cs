@@ -142,16 +142,22 @@ public class CollectionTests
         Assert.True(Game.Until(() => Object.FindObjectsOfType<OwnedCardLinePrefab>().Length == 1), Game.Screen);
     }
 
-    [Fact]
-    public void EvolveRaisesTheCardsLevelAndCostsValleno()
+    /// <summary>The level-1 Wisp's info, its evolve panel, evolve, then yes to the cost.</summary>
+    static void EvolveWispAgreeingToTheCost()
     {
-        OpenCollection();
         Card("Wisp", 1).SpawnedCard.OnClick();
         Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled));
         Game.Call("InfoCardView.OnEvolvePanel 1");
         Game.Call("InfoCardView.OnEvolve");
         Assert.True(Game.Until(() => Game.Shows("Evolving will cost 100 valleno, continue?")), Game.Screen);
         Game.Call("GenericPopupView.OnYes");
+    }
+
+    [Fact]
+    public void EvolveRaisesTheCardsLevelAndCostsValleno()
+    {
+        OpenCollection();
+        EvolveWispAgreeingToTheCost();
         Assert.True(Game.Until(() => Me.Collection.Any(o => o.CharacterId == 101 && o.Level == 2)), Game.Screen);
         Assert.Equal(400, Me.Valleno);
         Assert.Contains(Me.Decks(Game.Server.State)[0].Cards, o => o.CharacterId == 101 && o.Level == 2); // the starter deck's copy too
@@ -328,12 +334,7 @@ public class CollectionTests
     {
         OpenCollection();
         Me.Valleno = 50;
-        Card("Wisp", 1).SpawnedCard.OnClick();
-        Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled));
-        Game.Call("InfoCardView.OnEvolvePanel 1");
-        Game.Call("InfoCardView.OnEvolve");
-        Assert.True(Game.Until(() => Game.Shows("Evolving will cost 100 valleno, continue?")), Game.Screen);
-        Game.Call("GenericPopupView.OnYes");
+        EvolveWispAgreeingToTheCost();
         Assert.True(Game.Until(() => Game.Shows("You don't have enough Valleno")), Game.Screen);
         Assert.Equal(50, Me.Valleno);
         Assert.Contains(Me.Collection, o => o.CharacterId == 101 && o.Level == 1);

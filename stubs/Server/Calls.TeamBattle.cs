@@ -134,14 +134,18 @@ namespace ServerStub
             if (b.Step == 5 && step != 5) foreach (var f in b.Fights) foreach (var s in f.Sides.Where(s => s.Npc == null)) PushToPlayer(s.PlayerId, "17:" + f.Id); // into the fight
         }
 
-        // A team deck (auto-deck, AI members): the cheapest cards of the clans, at most 8 and 25 stars.
+        // The cards a team deck is built from: each character of the clans at each of its levels.
+        static IEnumerable<JsonObject> TeamCards(ServerState s, IEnumerable<int> clans) =>
+            s.Characters.Where(ch => clans.Contains((int)ch["clanID"]))
+                .SelectMany(ch => Enumerable.Range((int)ch["levelMin"], (int)ch["levelMax"] - (int)ch["levelMin"] + 1)
+                    .Select(l => new JsonObject { ["id"] = (int)ch["id"], ["level"] = l, ["state"] = "" }));
+
+        // A team deck (auto-deck, AI members): the cheapest of those cards, at most 8 and 25 stars.
         static List<JsonObject> TeamDeck(ServerState s, IEnumerable<int> clans)
         {
             int stars = 0;
-            return s.Characters.Where(ch => clans.Contains((int)ch["clanID"]))
-                .SelectMany(ch => Enumerable.Range((int)ch["levelMin"], (int)ch["levelMax"] - (int)ch["levelMin"] + 1).Select(l => new { id = (int)ch["id"], l }))
-                .OrderBy(k => k.l).ThenBy(k => k.id).TakeWhile(k => (stars += k.l) <= TeamMaxStars).Take(8)
-                .Select(k => new JsonObject { ["id"] = k.id, ["level"] = k.l, ["state"] = "" }).ToList();
+            return TeamCards(s, clans).OrderBy(k => (int)k["level"]).ThenBy(k => (int)k["id"])
+                .TakeWhile(k => (stars += (int)k["level"]) <= TeamMaxStars).Take(8).ToList();
         }
 
         // Step 5: the team battle's two fights, with the members' team decks (their first 4 cards); an AI member is an NPC side.
@@ -337,9 +341,7 @@ namespace ServerStub
                 var clans = (c.Params["clanIDs"] as JsonArray ?? new JsonArray()).Select(n => (int)n).ToList();
                 return new JsonObject
                 {
-                    ["charactersData"] = new JsonArray(c.State.Characters.Where(ch => clans.Contains((int)ch["clanID"]))
-                        .SelectMany(ch => Enumerable.Range((int)ch["levelMin"], (int)ch["levelMax"] - (int)ch["levelMin"] + 1)
-                            .Select(l => (JsonNode)new JsonObject { ["id"] = (int)ch["id"], ["level"] = l, ["state"] = "" })).ToArray()),
+                    ["charactersData"] = new JsonArray(TeamCards(c.State, clans).ToArray<JsonNode>()),
                 };
             };
             Calls["teambattles.deck"] = c =>
