@@ -8,7 +8,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>The host: loads the boot scene, runs the frame loop and reads commands on standard input:
-/// `call Type.Method args` (a click on a button wired to that method; `Type[N].Method` or `Type#N.Method` for the N-th active one), `wait SECONDS`, `show`, `quit`.</summary>
+/// `call Type.Method args` (a click on a button wired to that method; `Type[N].Method` or `Type#N.Method` for the N-th active one), `wait SECONDS`, `show`, `quit`,
+/// and the player's input: `type NAME TEXT`, `key KEYCODE`, `click NAME [VALUE]`, `link TEXT`, `pick PATH`, `focus` (see README).</summary>
 public static class Program
 {
     public static void Main()
@@ -33,8 +34,14 @@ public static class Program
                 case "show": foreach (var text in UnityEngine.UI.ScreenText.ActiveTexts()) if (!string.IsNullOrWhiteSpace(text)) Console.WriteLine("  " + text.Replace("\n", "\n  ")); break;
                 case "call": Console.WriteLine(Call(parts.Length > 1 ? parts[1] : "")); break;
                 case "quit": Application.Quit(); break;
+                case "type": Console.WriteLine(Type(parts.Length > 1 ? parts[1] : "")); break;
+                case "key": Console.WriteLine(Enum.TryParse<KeyCode>(parts.Length > 1 ? parts[1] : "", out var key) ? Input.Press(key) : "no key"); break;
+                case "click": Console.WriteLine(Click(parts.Length > 1 ? parts[1] : "")); break;
+                case "link": Console.WriteLine(Link(parts.Length > 1 ? parts[1] : "")); break;
+                case "pick": Environment.SetEnvironmentVariable("SFB_OPEN_FILE", parts.Length > 1 ? parts[1] : null); break; // the file the file dialogs answer
+                case "focus": Application.SetFocus(false); Application.SetFocus(true); break; // back from the browser
                 case "": break;
-                default: Console.WriteLine("commands: call Type.Method args | wait SECONDS | show | quit"); break;
+                default: Console.WriteLine("commands: call Type.Method args | wait SECONDS | show | quit | type NAME TEXT | key KEYCODE | click NAME [VALUE] | link TEXT | pick PATH | focus"); break;
             }
         }
     }
@@ -58,5 +65,59 @@ public static class Program
         var values = method.GetParameters().Select((p, i) => i < args.Length ? Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture) : p.DefaultValue).ToArray();
         try { method.Invoke(target, values); return "ok"; }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return "error: " + e.InnerException.Message; }
+    }
+
+    // The T on the N-th active object named NAME ("NAME" or "NAME#N", 0 the first), else on one that shows the text NAME.
+    static T Named<T>(string spec) where T : class
+    {
+        var name = spec.Split('#');
+        var all = UnityEngine.Object.FindObjectsOfType<GameObject>().Select(g => (g, c: g.GetComponents<Component>().OfType<T>().FirstOrDefault())).Where(x => x.c != null).ToList();
+        var found = all.Where(x => x.g.name == name[0]).ToList();
+        if (found.Count == 0) found = all.Where(x => x.g.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == name[0])).ToList();
+        return found.Select(x => x.c).Skip(name.Length > 1 ? int.Parse(name[1]) : 0).FirstOrDefault();
+    }
+
+    /// <summary>The player types TEXT into the input field NAME and presses Enter: it is selected, its text changes, it is submitted and left.</summary>
+    static string Type(string spec)
+    {
+        var words = spec.Split(' ', 2);
+        var field = Named<TMPro.TMP_InputField>(words[0]);
+        if (field == null) return "no input field " + words[0];
+        field.Select();
+        field.text = words.Length > 1 ? words[1] : "";
+        field.Submit();
+        return "ok";
+    }
+
+    /// <summary>The player clicks what is named (or shows) NAME: a Button, Toggle, ModalUI..., or sets the Slider NAME to VALUE.</summary>
+    static string Click(string spec)
+    {
+        var last = spec.LastIndexOf(' ');
+        float value = 0;
+        var slider = last > 0 && float.TryParse(spec.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? Named<UnityEngine.UI.Slider>(spec.Substring(0, last)) : null;
+        if (slider != null) { slider.value = value; return "ok"; }
+        var target = Named<UnityEngine.EventSystems.IPointerClickHandler>(spec) as Component;
+        if (target == null) return "nothing to click: " + spec;
+        UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(target.gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), (h, d) => h.OnPointerClick((UnityEngine.EventSystems.PointerEventData)d));
+        return "ok";
+    }
+
+    /// <summary>The player clicks, in a text on screen, the link whose id or text holds TEXT.</summary>
+    static string Link(string target)
+    {
+        foreach (var click in UnityEngine.Object.FindObjectsOfType<TextLinkClick>())
+        {
+            var text = click.GetComponent<TMPro.TMP_Text>();
+            var link = text.textInfo.linkInfo.FirstOrDefault(l => l.GetLinkID().Contains(target) || l.GetLinkText().Contains(target));
+            if (link.textComponent == null) continue;
+            var corners = new Vector3[4];
+            text.rectTransform.GetWorldCorners(corners);
+            Vector2 min = RectTransformUtility.WorldToScreenPoint(CameraUI.Instance, corners[0]), max = RectTransformUtility.WorldToScreenPoint(CameraUI.Instance, corners[2]);
+            float x = min.x + (link.linkTextfirstCharacterIndex + 0.5f) / text.textInfo.characterCount * (max.x - min.x); // its first character, the text taken as one line
+            click.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(x, (min.y + max.y) / 2) });
+            return "ok";
+        }
+        return "no link " + target;
     }
 }

@@ -48,12 +48,13 @@ public static class Scenes
             { var chat = ClubChatView.Instance; var scroll = new GameObject("Scroll", typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)); scroll.transform.SetParent(chat.transform, false); var viewport = new GameObject("Viewport", typeof(RectTransform)); viewport.transform.SetParent(scroll.transform, false); ((Transform)typeof(ClubChatView).GetField("chatLayout", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(chat)).SetParent(viewport.transform, false); } // the club chat's messages sit in a scroll view
             OtherProfileView.Instance.gameObject.AddComponent<UnityEngine.UI.Image>(); // the follow button's image: the follow text's parent (the view, here)
             ProgressionScenery.Fill();
+            InputScenery.Boot();
             TeamResultScenery(TeamBattleResultView.Instance);
             Root(typeof(GameStart));
         });
         SceneManager.sceneLoaded += (s, m) => { if (s.name == "Home") MarketShopScenery.Home(); };
-        SceneManager.RegisterScene("Login", () => Root(typeof(LoginScene)));
-        SceneManager.RegisterScene("Home", () => { RiftContent.Scene(typeof(HomeScene)); CollectionLinks.Link(HomeScene.Instance.gameObject); });
+        SceneManager.RegisterScene("Login", () => InputScenery.Login(Root(typeof(LoginScene))));
+        SceneManager.RegisterScene("Home", () => { RiftContent.Scene(typeof(HomeScene)); CollectionLinks.Link(HomeScene.Instance.gameObject); InputScenery.Home(); });
         SceneManager.RegisterScene("Fight", () =>
         {
             Root(typeof(FightFXsUI));

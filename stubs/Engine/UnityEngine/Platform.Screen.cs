@@ -131,6 +131,15 @@ namespace UnityEngine
             if (GetKey(key) != down) keys[key] = (down, Runtime.FrameCount + 1);
         }
         public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
+        /// <summary>A key pressed for the next frame, released after it (the host's `key`).</summary>
+        public static string Press(KeyCode key)
+        {
+            SetKey(key, true);
+            int frame = Runtime.FrameCount + 1;
+            void Release() { if (Runtime.FrameCount < frame) return; Runtime.OnFrame -= Release; SetKey(key, false); }
+            Runtime.OnFrame += Release;
+            return "ok";
+        }
 
         public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out var s) && s.down;
         public static bool GetKeyDown(KeyCode key) => keys.TryGetValue(key, out var s) && s.down && s.frame == Runtime.FrameCount;
