@@ -3,9 +3,8 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>What Home's scene holds inside the shop and rewards views (scene content the placeholders can't guess): the
-/// shop's buy popup has its 8 pack images (one per pack bought at once), and the reward tile prefab of the rewards views
-/// its 7 materials (one per reward type).</summary>
+/// <summary>What Home's scene holds inside the shop view (scene content the placeholders can't guess): the
+/// shop's buy popup has its 8 pack images (one per pack bought at once).</summary>
 public static class MarketShopScenery
 {
     const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -16,7 +15,5 @@ public static class MarketShopScenery
         var packImgs = typeof(ShopView).GetField("packImgs", Fields);
         var imgs = (Image[])packImgs.GetValue(home.ShopView);
         packImgs.SetValue(home.ShopView, imgs.Concat(Enumerable.Range(0, 8 - imgs.Length).Select(i => Object.Instantiate(imgs[0], imgs[0].transform.parent))).ToArray());
-        foreach (var prefab in new[] { typeof(RewardsView).GetField("rewardPrefab", Fields).GetValue(RewardsView.Instance), typeof(LightRewardsView).GetField("rewardPrefab", Fields).GetValue(LightRewardsView.Instance) })
-            typeof(RewardPrefab).GetField("rewardMaterials", Fields).SetValue(((GameObject)prefab).GetComponent<RewardPrefab>(), Enumerable.Range(0, 7).Select(i => new Material((Shader)null)).ToArray());
     }
 }

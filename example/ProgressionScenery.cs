@@ -4,7 +4,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>What the scenes hold inside the views of progression (scene content the placeholders can't guess): each
-/// mission's progress bar image sits in a bar of its own, a reward prefab has its 7 reward materials (xp, valleno...),
+/// mission's progress bar image sits in a bar of its own, the rewards views' tile of a non-card reward is a prefab holding
+/// a RewardPrefab with its 7 reward materials (xp, valleno...),
 /// the progressed-mission banner starts hidden (it slides in when a mission progresses), the slot machine's bonus and
 /// big-win groups start hidden, and its five reels hold their slots (side reels 5, middle reels 6), each slot prefab
 /// with its symbol and nudge sprites.</summary>
@@ -19,9 +20,16 @@ public static class ProgressionScenery
         ProgressedMissionsView.Instance.gameObject.SetActive(true); // an overlay, always on: its banner slides in
         InBar(banner);
         InBar(((GameObject)typeof(ProgressedMissionsView).GetField("objectivePrefab", Fields).GetValue(ProgressedMissionsView.Instance)).GetComponent<ObjectivePrefab>());
+        var prefabs = new GameObject("prefabs"); // prefabs, not objects of the scene
+        prefabs.SetActive(false);
+        Object.DontDestroyOnLoad(prefabs);
         foreach (var rewards in new Component[] { RewardsView.Instance, LightRewardsView.Instance })
-            typeof(RewardPrefab).GetField("rewardMaterials", Fields).SetValue(((GameObject)rewards.GetType().GetField("rewardPrefab", Fields).GetValue(rewards)).GetComponent<RewardPrefab>(),
-                new Material[7].Select(m => new Material((Shader)null)).ToArray());
+        {
+            var tile = new GameObject("rewardPrefab");
+            tile.transform.SetParent(prefabs.transform, false);
+            typeof(RewardPrefab).GetField("rewardMaterials", Fields).SetValue(tile.AddComponent<RewardPrefab>(), new Material[7].Select(m => new Material((Shader)null)).ToArray());
+            rewards.GetType().GetField("rewardPrefab", Fields).SetValue(rewards, tile);
+        }
         SceneManager.sceneLoaded -= OnHome;
         SceneManager.sceneLoaded += OnHome;
 

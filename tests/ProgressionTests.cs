@@ -148,6 +148,7 @@ public class ProgressionTests
         Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && Me.Progression.AdventClaimed.Contains(first)));
         Assert.Equal(valleno + 100 + 100, Me.Valleno); // the day's 100, and the objective "First mission" done with "Calendar keeper"
         Assert.True(Game.Until(() => Active<RewardsCalendarDayPrefab>().Any(d => Field<RewardsCalendarDay>(d, "day")?.Claimed == true)));
+        Assert.Equal("ok", Game.Call("RewardsView.OnTouch")); // the valleno tile is told from a card's
         RewardsView.Instance.Hide();
 
         Active<RewardsCalendarDayPrefab>().First(d => Field<RewardsCalendarDay>(d, "day")?.ID == first).OnClick(); // claimed: its rewards again
