@@ -78,7 +78,7 @@ public static class Program
     }
 
     /// <summary>The player types TEXT into the input field NAME and presses Enter: it is selected, its text changes, it is submitted and left.</summary>
-    static string Type(string spec)
+    public static string Type(string spec)
     {
         var words = spec.Split(' ', 2);
         var field = Named<TMPro.TMP_InputField>(words[0]);
@@ -90,7 +90,7 @@ public static class Program
     }
 
     /// <summary>The player clicks what is named (or shows) NAME: a Button, Toggle, ModalUI..., or sets the Slider NAME to VALUE.</summary>
-    static string Click(string spec)
+    public static string Click(string spec)
     {
         var last = spec.LastIndexOf(' ');
         float value = 0;
@@ -104,7 +104,7 @@ public static class Program
     }
 
     /// <summary>The player clicks, in a text on screen, the link whose id or text holds TEXT.</summary>
-    static string Link(string target)
+    public static string Link(string target)
     {
         foreach (var click in UnityEngine.Object.FindObjectsOfType<TextLinkClick>())
         {

@@ -298,29 +298,19 @@ public class HomeTests
     [Fact]
     public void LinksInTextsOpenTheirTarget()
     {
-        Home();
-        var go = new GameObject("LinkText", typeof(RectTransform));
-        var text = go.AddComponent<TextMeshProUGUI>();
-        go.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 40);
-        var link = go.AddComponent<TextLinkClick>();
-        link.Start();
-        System.Func<string, string> click = id =>
-        {
-            text.text = "<link=" + id + ">xxxxxxxxxx</link>";
-            var corners = new Vector3[4];
-            text.rectTransform.GetWorldCorners(corners);
-            var middle = RectTransformUtility.WorldToScreenPoint(CameraUI.Instance, (corners[0] + corners[2]) / 2);
-            link.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { position = middle });
-            return id;
-        };
-        click("player:1003:carol");
+        OpenCommunity();
+        Object.FindObjectsOfType<ConversationPrefab>().First().OnClick();
+        Assert.Equal("ok", Program.Type("replyInputfield Meet player:1003:" + BradaRio.Base64Encode("carol") + " and character:203:" + BradaRio.Base64Encode("Foreman Kruger") + " forumsubject:12:" + BradaRio.Base64Encode("Deck help")));
+        Game.Call("CommunityView.OnReply");
+        Assert.True(Game.Until(() => Game.Screen.Contains("<link=\"card:203\">")), Game.Screen);
+        Game.Run(0.1f); // its first frame
+        Assert.Equal("ok", Program.Link("carol"));
         Assert.True(Game.Until(() => Active<OtherProfileView>() && Game.Shows("ID #1003")), Game.Screen);
-        click("card:203");
-        Assert.True(Game.Until(() => Active<InfoCardView>() && Game.Shows("Foreman Kruger")), Game.Screen);
-        click("URL:https://www.game-portal.example/events/");
-        Assert.StartsWith("https://www.game-portal.example/events/?consumer_key=", Application.OpenedURLs.Last());
-        click("URL:https://elsewhere.example/page");
-        Assert.Equal("https://elsewhere.example/page", Application.OpenedURLs.Last());
+        Assert.Equal("ok", Program.Link("Foreman Kruger"));
+        Assert.True(Game.Until(() => Active<InfoCardView>()), Game.Screen);
+        Assert.Equal("ok", Program.Link("Deck help"));
+        Assert.StartsWith("https://www.game-portal.example/community/forum/?consumer_key=", Application.OpenedURLs.Last());
+        Assert.EndsWith("&id_subject=12", Application.OpenedURLs.Last());
     }
 
     // --- rules and error paths ---

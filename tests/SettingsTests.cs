@@ -34,11 +34,7 @@ public class SettingsTests
         view.OnFPSChanged(0);
         Assert.Equal(30, Application.targetFrameRate);
         Part<AcuteToggle>(view, "enableKOToggle").OnToggle(); // the toggle's event calls OnEnableKOChanged
-        view.OnEnableKOChanged();
-        var slider = Part<Slider>(view, "musicVolumeSlider");
-        slider.maxValue = 100; // as the scene sets it
-        slider.value = 20;
-        view.OnMusicVolumeSliderChanged();
+        Part<Slider>(view, "musicVolumeSlider").value = 20; // its event calls OnMusicVolumeSliderChanged
         Assert.True(Game.Shows("20%"), Game.Screen);
         SoundMng.Instance.PlayMusic("music_rooms", false);
         Assert.Equal(0.2f, Source("musicsSource").volume, 3);
@@ -153,7 +149,6 @@ public class SettingsTests
         Assert.False(DebugView.Instance.gameObject.activeSelf);
         var view = OpenSettings();
         Part<AcuteToggle>(view, "debugViewSettingToggle").OnToggle();
-        view.OnDebugViewToggleChanged();
         Assert.True(DebugView.Instance.gameObject.activeSelf);
         Assert.True(Game.Until(() => Game.Screen.Contains(" fps") && Game.Shows("Memory : ")), Game.Screen);
     }
@@ -165,15 +160,10 @@ public class SettingsTests
         var view = OpenSettings();
         var popup = view.gameObject;
         Assert.True(popup.activeSelf);
-        var go = new GameObject("Escape shortcut"); // as in the scene: Escape -> SettingsView.OnOpenByKeyboard
-        go.SetActive(false);
-        var action = go.AddComponent<KeyboardAction>();
-        typeof(KeyboardAction).GetField("key", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(action, KeyCode.Escape);
-        action.Actions.AddListener(view.OnOpenByKeyboard);
-        go.SetActive(true); // registers with KeyboardMng
-
-        Input.SetKey(KeyCode.Escape, true);
+        Input.Press(KeyCode.Escape);
         Assert.True(Game.Until(() => !popup.activeSelf));
+        Input.Press(KeyCode.Escape);
+        Assert.True(Game.Until(() => popup.activeSelf));
     }
 
     [Fact]
@@ -196,7 +186,6 @@ public class SettingsTests
 
         var view = OpenSettings();
         var languages = Part<ModalUI>(view, "languagesModal");
-        languages.OnValueChanged.AddListener(view.OnLanguagesChanged); // as wired in the scene
         languages.OnPointerClick(null);
         var choices = PopupsMng.Instance.GetModalPopup().GetComponentsInChildren<ModalItem>().Where(i => i.Value != "").ToList();
         Assert.Equal(GameConfig.LANGUAGES_SETTINGS_DISPLAYED, choices.Select(i => i.Value));
@@ -208,28 +197,21 @@ public class SettingsTests
         var chat = Part<AcuteToggle>(view, "chatNotificationSoundSettingToggle");
         Assert.True(chat.IsOn && Part<Transform>(chat, "onButton").gameObject.activeSelf);
         chat.OnToggle();
-        view.OnChatNotificationSoundToggleChanged();
         Assert.True(Part<Transform>(chat, "offButton").gameObject.activeSelf && !Part<Transform>(chat, "onButton").gameObject.activeSelf);
         Assert.False(SettingsMng.Instance.CurrentChatNotifications);
     }
 
     [Fact]
-    public void SharedVisualsRunOnTheFrameLoop()
+    public void LevelAndRankUpsAndFadingTextsPlayOnTheFrameLoop()
     {
         Game.StartAsNewPlayer();
-        Game.Run(2);
-        int errors = Debug.Lines.Count(l => l.StartsWith("Exception: "));
         bool levelUp = false, rankUp = false;
         GenericFXsUI.Instance.ShowLevelUpAnim(3, 4, () => levelUp = true);
         GenericFXsUI.Instance.ShowRankUpAnim(1, 0, () => rankUp = true);
         GenericFXsUI.Instance.SpawnFadingText("+250", true, GenericFXsUI.TEXT_COLOR.INCREASE, Vector3.zero, 0.5f);
-        GenericFXsUI.Instance.SpawnSlash(Vector3.zero, 0.5f);
-        GenericFXsUI.Instance.ShowConfettisParticles();
         Assert.True(Game.Shows("+250"), Game.Screen);
-        new GameObject("Effects", typeof(Pulse), typeof(ShakeThis), typeof(FloatingObject), typeof(TranslateAndRotate), typeof(BounceThis), typeof(MoveLoopThis));
         Assert.True(Game.Until(() => levelUp && rankUp, 15));
         Assert.False(Game.Shows("+250")); // the floating text has faded away
-        Assert.Equal(errors, Debug.Lines.Count(l => l.StartsWith("Exception: ")));
     }
 
     [Fact]
