@@ -67,11 +67,11 @@ public static class Program
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return "error: " + e.InnerException.Message; }
     }
 
-    // The T on the N-th active object named NAME ("NAME" or "NAME#N", 0 the first), else on one that shows the text NAME.
-    static T Named<T>(string spec) where T : class
+    // The component that fits on the N-th active object named NAME ("NAME" or "NAME#N", 0 the first), else on one that shows the text NAME.
+    static Component Named(string spec, Func<Component, bool> fits)
     {
         var name = spec.Split('#');
-        var all = UnityEngine.Object.FindObjectsOfType<GameObject>().Select(g => (g, c: g.GetComponents<Component>().OfType<T>().FirstOrDefault())).Where(x => x.c != null).ToList();
+        var all = UnityEngine.Object.FindObjectsOfType<GameObject>().Select(g => (g, c: g.GetComponents<Component>().FirstOrDefault(fits))).Where(x => x.c != null).ToList();
         var found = all.Where(x => x.g.name == name[0]).ToList();
         if (found.Count == 0) found = all.Where(x => x.g.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == name[0])).ToList();
         return found.Select(x => x.c).Skip(name.Length > 1 ? int.Parse(name[1]) : 0).FirstOrDefault();
@@ -81,7 +81,7 @@ public static class Program
     public static string Type(string spec)
     {
         var words = spec.Split(' ', 2);
-        var field = Named<TMPro.TMP_InputField>(words[0]);
+        var field = (TMPro.TMP_InputField)Named(words[0], c => c is TMPro.TMP_InputField);
         if (field == null) return "no input field " + words[0];
         field.Select();
         field.text = words.Length > 1 ? words[1] : "";
@@ -89,15 +89,16 @@ public static class Program
         return "ok";
     }
 
-    /// <summary>The player clicks what is named (or shows) NAME: a Button, Toggle, ModalUI..., or sets the Slider NAME to VALUE.</summary>
+    /// <summary>The player clicks what is named (or shows) NAME: a Button, Toggle, ModalUI..., a prefab's button wired to its OnClick, or sets the Slider NAME to VALUE.</summary>
     public static string Click(string spec)
     {
         var last = spec.LastIndexOf(' ');
         float value = 0;
-        var slider = last > 0 && float.TryParse(spec.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? Named<UnityEngine.UI.Slider>(spec.Substring(0, last)) : null;
+        var slider = last > 0 && float.TryParse(spec.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? (UnityEngine.UI.Slider)Named(spec.Substring(0, last), c => c is UnityEngine.UI.Slider) : null;
         if (slider != null) { slider.value = value; return "ok"; }
-        var target = Named<UnityEngine.EventSystems.IPointerClickHandler>(spec) as Component;
+        var target = Named(spec, c => c is UnityEngine.EventSystems.IPointerClickHandler || c.GetType().GetMethod("OnClick", System.Type.EmptyTypes) != null);
         if (target == null) return "nothing to click: " + spec;
+        if (!(target is UnityEngine.EventSystems.IPointerClickHandler)) return Call(target.GetType().Name + "#" + Array.IndexOf(UnityEngine.Object.FindObjectsOfType(target.GetType()), target) + ".OnClick"); // a prefab's button wired to its OnClick
         UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(target.gameObject,
             new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), (h, d) => h.OnPointerClick((UnityEngine.EventSystems.PointerEventData)d));
         return "ok";

@@ -138,6 +138,7 @@ namespace ServerStub
             {
                 var p = Me(c);
                 p.Pending2FACode = new Random().Next(100000, 1000000).ToString();
+                Console.WriteLine("[Server] 2FA code for " + p.Name + ": " + p.Pending2FACode); // the text message the player gets
                 return new JsonObject { ["endDelayTimestamp"] = ServerState.Now + 60 };
             };
             Calls["general.setNumber"] = c =>
