@@ -123,9 +123,10 @@ public class BattleTests
     {
         var b = EnterBattle();
         b.Sides[1].Life = 1; // the opponent is one hit from KO
+        var before = (Me.Valleno, Me.Xp);
         PlayRound(0, 8); // Wisp (Ghostown) wins
         Assert.True(b.Ko && b.WinnerId == PlayerMng.Instance.Player.ID);
-        Assert.Equal((550, 40), (Me.Valleno, Me.Xp)); // a win's rewards: 50 valleno, 40 XP
+        Assert.Equal((before.Valleno + 50, before.Xp + 40), (Me.Valleno, Me.Xp)); // a win's rewards: 50 valleno, 40 XP
         Assert.True(Until(() => Object.FindObjectOfType<GhostownKOEffect>() != null), Game.Screen);
     }
 

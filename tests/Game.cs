@@ -80,6 +80,29 @@ public static class Game
         Start();
         Until(() => LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled && Scene == "Login");
         Call("LoginScene.OnNewPlayer");
+        FirstFight();
         Until(() => Scene == "Home" && PlayerMng.Instance.Player != null && Shows(PlayerMng.Instance.Player.Name));
+    }
+
+    /// <summary>The new player's first fight against Kate as a player plays it: Kate's lines read, a card a round, then back from the result to the Dojo and Home.</summary>
+    static void FirstFight()
+    {
+        Until(() => Scene == "Fight" && BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card");
+        Runtime.Speed = 40f; // the fight's animations, sped up
+        for (int card = 0; BattleScene.Instance.CurrentStep == "play_card"; card++)
+        {
+            int round = BattleMng.Instance.CurrentBattle.LocalRound;
+            while (TutorialView.Instance.isActiveAndEnabled) TutorialView.Instance.OnTutorialLineAction();
+            BattleScene.Instance.PlayerCards[card].OnClick();
+            Run(0.1f); // the zoom opens the pillz box after half a second
+            UnityEngine.Object.FindObjectOfType<PillzBoxUI>().OnPlayCard();
+            Until(() => BattleScene.Instance.CurrentStep == "result" || BattleMng.Instance.CurrentBattle.LocalRound > round && BattleScene.Instance.CurrentStep == "play_card");
+        }
+        Until(() => BattleScene.Instance.ResultUI.isActiveAndEnabled);
+        BattleScene.Instance.ResultUI.OnMenu(false);
+        Until(() => Scene == "Home" && HomeScene.Instance.RoomView.isActiveAndEnabled); // back in the Dojo's room, then Home
+        HomeScene.Instance.RoomView.OnBack();
+        HomeScene.Instance.PlayView.OnBack();
+        Runtime.Speed = 4f;
     }
 }

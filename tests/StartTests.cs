@@ -36,6 +36,7 @@ public class StartTests
         var player = Game.Server.State.Players[PlayerMng.Instance.Player.ID];
         Assert.True(Game.Shows(player.Name), Game.Screen);
         Assert.True(Game.Shows(player.Valleno.ToString()), Game.Screen);
+        Assert.True((bool)player.Onboarding["isFightDone"]); // the start went through the first fight against Kate
         Assert.Equal(new[] { "auth.register", "auth.getAccessToken", "general.config", "general.initPlayer", "clans.get", "collections.get", "therift.data" },
             Game.Server.Log.Where(c => new[] { "auth.register", "auth.getAccessToken", "general.config", "general.initPlayer", "clans.get", "collections.get", "therift.data" }.Contains(c)).Distinct());
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(player.Id)));

@@ -73,7 +73,7 @@ public class TeamBattleTests
         Game.Call("GenericPopupView.OnYes");
         Assert.True(Game.Until(() => Game.Shows("This team doesn't exist anymore")), Game.Screen);
         Game.Call("GenericPopupView.OnYes");
-        Assert.True(Game.Until(() => MyTeam == null && !Shown(TeamBattleMatchmakingView.Instance)), Game.Screen);
+        Assert.True(Game.Until(() => (MyTeam == null || MyTeam.ID == 0) && !Shown(TeamBattleMatchmakingView.Instance)), Game.Screen); // the failed join's answer holds no team
 
         var team = Game.CallAs(AliceOnServer, "teams.create")["Team"];
         Game.CallAs(AliceOnServer, "teams.invite", new JsonObject { ["playerID"] = PlayerMng.Instance.Player.ID });
