@@ -253,4 +253,29 @@ public class RoomsTests
         Assert.True(Game.Shows("Finish the base five tutorials first"), Game.Screen);
         EnterRoom(ModesConfig.TRAINING);
     }
+    [Fact]
+    public void FightASenseiOfTheDojo()
+    {
+        StartOnPlay();
+        EnterRoom(ModesConfig.TUTORIAL);
+        Assert.True(Game.Until(() => InRoom("Rounds") != null), Game.Screen); // Sensei 6, the first lesson not done yet
+        InRoom("Rounds").OnChallenge();
+        Assert.True(Game.Until(() => Game.Scene == "Fight" && Game.Shows("Sensei 6") && Game.Shows("The side that lost the round plays first the next one.")), Game.Screen);
+        Assert.Equal(900016, Game.Server.State.OngoingBattle(Me.Id).Sides[1].PlayerId);
+    }
+
+    [Fact]
+    public void APlayerWhoseGameClosedLeavesTheRoom()
+    {
+        StartOnPlay();
+        Alice.RoomID = 1;
+        EnterRoom(ModesConfig.FREE_FIGHT);
+        Assert.True(Game.Until(() => InRoom("alice") != null && Game.Server.IsSocketValid(Me.Id)), Game.Screen);
+        using (var socket = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/")) { socket.Connect(); socket.Send("id_player:1001"); Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Any(k => k.PlayerId == 1001); }); } // alice's game, closed
+        var alice = InRoom("alice").Player;
+        Assert.True(Game.Until(() => Alice.RoomID == 0 && InRoom("alice") == null, 60), Game.Screen);
+        MatchmakingMng.Instance.ChallengePlayer(alice); // as from her profile
+        GenericPopupView.Instance.OnYes();
+        Assert.True(Game.Until(() => Game.Shows("This player is not in your room")), Game.Screen);
+    }
 }

@@ -718,7 +718,7 @@ public class RoomView : MonoBehaviour {
             }
 
             if (!first5Tutos)
-                players = players.GetRange(0, Math.Min(5, players.Count));
+                players = players.GetRange(0, 5);
             else // Else, we make sure the 5 first are done
                 players = players.OrderBy(p => p.IsTutorialDone).ToList();
         }
@@ -774,7 +774,7 @@ public class RoomView : MonoBehaviour {
                     }
 
                     if (!first5Tutos)
-                        players = players.GetRange(0, Math.Min(5, players.Count));
+                        players = players.GetRange(0, 5);
                     else // Else, we make sure the 5 first are done
                         players = players.OrderBy(p => p.IsTutorialDone).ToList();
                 }

@@ -10,6 +10,7 @@ namespace ServerStub
 {
     public partial class GameServer
     {
+        const int ClosedGraceMs = 10000;
         static long NextMidnight => ServerState.Now + 86400 - ServerState.Now % 86400;
 
         static JsonObject RoomToClient(ServerState s, JsonObject room)
@@ -30,9 +31,9 @@ namespace ServerStub
             ["next_in"] = b.OpenedUntil > ServerState.Now ? b.OpenedUntil - ServerState.Now : -1,
         };
 
-        static JsonObject NpcToClient(JsonObject n, bool tutorialDone) => new JsonObject
+        static JsonObject NpcToClient(ServerState s, JsonObject n, bool tutorialDone) => new JsonObject // its name and level: the battle's NPC
         {
-            ["id"] = (int)n["id"], ["name"] = (string)n["name"], ["level"] = (int)n["level"], ["grade"] = "npc", ["available"] = true,
+            ["id"] = (int)n["id"], ["name"] = (string)s.Npc((int)n["id"])["name"], ["level"] = (int)s.Npc((int)n["id"])["level"], ["grade"] = "npc", ["available"] = true,
             ["Tutorial"] = new JsonObject { ["name"] = (string)n["tutorial"], ["isTutorialDone"] = tutorialDone },
             ["rankings"] = new JsonObject { ["efc"] = new JsonObject { ["league"] = 0 } },
         };
@@ -48,6 +49,18 @@ namespace ServerStub
             foreach (var p in players) { p.BattleID = id; p.MatchmakingState = null; p.MatchOpponentId = 0; p.MatchAcked = false; }
             return id;
         }
+
+        /// <summary>A player's game closed: unless their socket is back within a moment, they leave their room and the queues.</summary>
+        public void SocketClosed(int playerId) => System.Threading.Tasks.Task.Delay(ClosedGraceMs).ContinueWith(_ =>
+        {
+            lock (Sockets) if (Sockets.Any(s => s.PlayerId == playerId)) return;
+            lock (State)
+            {
+                if (!State.Players.TryGetValue(playerId, out var p)) return;
+                p.RoomID = 0; p.MatchmakingState = null; p.TeamMatchmakingState = null;
+                if (State.TeamOf(playerId) is ServerTeam t) t.Queued = false;
+            }
+        });
 
         partial void RegisterRoomsCalls()
         {
@@ -80,7 +93,7 @@ namespace ServerStub
             {
                 if (c.Player.RoomID == 0) throw new ServerError(43, "You are not in a room");
                 var players = c.State.Players.Values.Where(p => p.RoomID == c.Player.RoomID).Select(p => (JsonNode)p.ToClient());
-                var npcs = c.State.Npcs(c.Player.RoomID).Select((n, i) => (JsonNode)NpcToClient(n, i < c.State.TutorialsDone(c.Player)));
+                var npcs = c.State.Npcs(c.Player.RoomID).Select((n, i) => (JsonNode)NpcToClient(c.State, n, i < c.State.TutorialsDone(c.Player)));
                 return new JsonObject { ["PlayersList"] = new JsonArray(npcs.Concat(players).ToArray()) };
             };
 

@@ -49,7 +49,7 @@ namespace ServerStub
         public bool Valid; // set once general.loginToSocketServer has come over HTTP
         public void SendText(string s) { if (State == WebSocketState.Open) Send(s); }
         protected override void OnMessage(MessageEventArgs e) => Server.OnSocketMessage(this, e.Data);
-        protected override void OnClose(CloseEventArgs e) { lock (Server.Sockets) Server.Sockets.Remove(this); }
+        protected override void OnClose(CloseEventArgs e) { lock (Server.Sockets) Server.Sockets.Remove(this); Server.SocketClosed(PlayerId); }
     }
 
     public partial class GameServer
