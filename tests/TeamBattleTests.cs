@@ -83,6 +83,23 @@ public class TeamBattleTests
     }
 
     [Fact]
+    public void RandomTeamOfTwoPlayersMeetsAnAITeam()
+    {
+        Game.StartAsNewPlayer();
+        Game.Call("HomeView.OnPlay");
+        Assert.True(Game.Until(() => Object.FindObjectsOfType<ModePrefab>().Any(m => m.Mode?.ID == ModesConfig.TEAM_DRAFT) && Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)), Game.Screen);
+        Object.FindObjectsOfType<ModePrefab>().First(m => m.Mode?.ID == ModesConfig.TEAM_DRAFT).OnClick();
+        Assert.True(Game.Until(() => HomeScene.Instance.RoomView.isActiveAndEnabled), Game.Screen);
+        Game.Call("RoomView.OnRandomTeam");
+        Assert.True(Game.Until(() => MatchmakingMng.Instance.InQueue), Game.Screen);
+        Game.CallAs(AliceOnServer, "battles.quickBattle", new JsonObject { ["battleRuleID"] = ModesConfig.TEAM_DRAFT }); // 41 to both
+        Game.CallAs(AliceOnServer, "teams.create", new JsonObject { ["teamMatesIDs"] = new JsonArray(PlayerMng.Instance.Player.ID), ["fromQuickTeam"] = true });
+        Assert.True(Game.Until(() => Shown(TeamBattleFoundView.Instance) && !MatchmakingMng.Instance.InQueue), Game.Screen);
+        Assert.Equal(new[] { Alice, PlayerMng.Instance.Player.ID }, MyTeam.Players.Select(p => p.ID).OrderBy(i => i));
+        Assert.All(Game.Server.State.TeamOf(Alice).Battle.Teams[1].Members, m => Assert.True(m.Ai));
+    }
+
+    [Fact]
     public void ReadyTeamFindsOpponentsOrStopsSearching()
     {
         NewTeam(withAI: true);

@@ -924,7 +924,7 @@ public class RoomView : MonoBehaviour {
             GenericPopupView.Instance.Show(T._("Wait!"), T._("Team Matchmaking is down, try again later"));
             return;
         }
-        TeamBattleHandler.CreateNewTeam(() => TeamBattleMng.Instance.GetTeamBattleStatus());
+        TeamBattleHandler.CreateNewTeam(null);
     }
 
     public void OnRandomTeam() {

@@ -122,7 +122,13 @@ namespace ServerStub
                 c.Player.MatchmakingState = rule + "_" + ServerState.Now + "_" + (int)c.State.RoomsSeed["matchmakingEstimate"];
                 PushToPlayer(c.Player.Id, "15:" + c.Player.MatchmakingState);
                 var opponent = c.State.Players.Values.FirstOrDefault(p => p != c.Player && p.MatchOpponentId == 0 && p.MatchmakingState != null && p.MatchmakingState.StartsWith(rule + "_"));
-                if (opponent != null)
+                if (opponent != null && rule.ToString() == ModeTeamDraft) // a random team: both form it (41 with the mate's id), then team matchmaking
+                {
+                    c.Player.MatchmakingState = opponent.MatchmakingState = null;
+                    PushToPlayer(c.Player.Id, "41:" + opponent.Id);
+                    PushToPlayer(opponent.Id, "41:" + c.Player.Id);
+                }
+                else if (opponent != null)
                 {
                     c.Player.MatchOpponentId = opponent.Id;
                     opponent.MatchOpponentId = c.Player.Id;

@@ -109,6 +109,21 @@ namespace ServerStub
             foreach (var t in battle.Teams) { t.Queued = false; t.Battle = battle; foreach (var m in t.Members) m.Ready = m.Ai; }
             foreach (var m in battle.Teams.SelectMany(t => t.Members).Where(m => !m.Ai)) State.Players[m.PlayerId].TeamMatchmakingState = null;
             PushTeam(a, "42:");
+            foreach (var m in battle.Teams.Where(t => !t.Manual).SelectMany(t => t.Members).Where(m => !m.Ai)) PushToPlayer(m.PlayerId, "44:"); // a random team: out of the solo queue it came from
+        }
+
+        // Team matchmaking: a team searching meets another (or an AI team after a moment); its members' games are told to create the battle (43).
+        void QueueTeam(ServerTeam t)
+        {
+            t.Queued = true;
+            foreach (var m in t.Members.Where(m => !m.Ai)) State.Players[m.PlayerId].TeamMatchmakingState = ModeTeamDraft + "_" + ServerState.Now + "_30";
+            PushTeam(t, "40:" + ModeTeamDraft + "_" + ServerState.Now + "_30");
+            var other = State.Teams.Values.FirstOrDefault(x => x != t && x.Queued && x.Battle == null);
+            if (other != null) PushTeam(t, "43:" + t.Id + ":" + other.Id);
+            else Task.Delay(TeamOpponentsAfterMs).ContinueWith(_ =>
+            {
+                lock (State) if (t.Queued && t.Battle == null && State.Teams.ContainsKey(t.Id)) { var ai = NewTeam(AiMember(), AiMember()); ai.Queued = true; PushTeam(t, "43:" + t.Id + ":" + ai.Id); }
+            });
         }
 
         // Moves the battle on when its step is complete; AI members ban, pick and build their deck at once.
@@ -242,9 +257,14 @@ namespace ServerStub
             Calls["teams.get"] = c => c.State.TeamOf(c.Player.Id) is ServerTeam t ? TeamAnswer(t) : new JsonObject(); // no "Team": not in a team
             Calls["teams.create"] = c =>
             {
+                var mates = (c.Params["teamMatesIDs"] as JsonArray ?? new JsonArray()).Select(n => (int)n).Where(c.State.Players.ContainsKey).ToList();
+                if (c.State.TeamOf(c.Player.Id) is ServerTeam mine && !mine.Manual && mates.All(id => mine.Members.Any(m => m.PlayerId == id))) return TeamAnswer(mine); // the random team a mate formed
                 if (c.State.TeamOf(c.Player.Id) != null) throw new ServerError(32, "You are already in a team");
-                var t = NewTeam(new TeamMember { PlayerId = c.Player.Id, Name = c.Player.Name });
+                foreach (var id in mates) if (c.State.TeamOf(id) is ServerTeam old) LeaveTeam(old, id);
+                var t = NewTeam(mates.Prepend(c.Player.Id).Select(id => new TeamMember { PlayerId = id, Name = c.State.Players[id].Name, Ready = mates.Count > 0 }).ToArray());
                 t.Manual = !c.Bool("fromQuickTeam");
+                PushTeam(t, "48:");
+                if (!t.Manual && t.Members.Count == 2) QueueTeam(t);
                 return TeamAnswer(t);
             };
             Calls["teams.invitablePlayers"] = c => new JsonObject
@@ -295,12 +315,7 @@ namespace ServerStub
                 var t = CallerTeam(c);
                 if (t.Members.Count < 2) throw new ServerError(37, "Your team needs two players");
                 if (!t.Members.All(m => m.Ready)) throw new ServerError(38, "Everyone in the team must be ready");
-                t.Queued = true;
-                foreach (var m in t.Members.Where(m => !m.Ai)) c.State.Players[m.PlayerId].TeamMatchmakingState = ModeTeamDraft + "_" + ServerState.Now + "_30";
-                PushTeam(t, "40:" + ModeTeamDraft + "_" + ServerState.Now + "_30");
-                var other = c.State.Teams.Values.FirstOrDefault(x => x != t && x.Queued);
-                if (other != null) StartTeamBattle(other, t);
-                else Task.Delay(TeamOpponentsAfterMs).ContinueWith(_ => { lock (State) if (t.Queued && State.Teams.ContainsKey(t.Id)) StartTeamBattle(t, NewTeam(AiMember(), AiMember())); });
+                QueueTeam(t);
                 return new JsonObject();
             };
             Calls["teambattles.stopQuickTeamBattle"] = c =>
@@ -313,7 +328,13 @@ namespace ServerStub
                 PushTeam(t, "42:"); // out of the queue: the client stops its search and asks for the status
                 return new JsonObject();
             };
-            Calls["teambattles.create"] = c => new JsonObject(); // the stand-in creates the team battle itself when it matches teams
+            Calls["teambattles.create"] = c => // the two teams that matchmaking met (43)
+            {
+                var t = CallerTeam(c);
+                if (t.Id != c.Int("teamID") || !c.State.Teams.TryGetValue(c.Int("opponentTeamID"), out var other) || other == t) throw new ServerError(31, "Unknown team battle");
+                if (t.Battle == null && other.Battle == null && t.Queued && other.Queued) StartTeamBattle(t, other);
+                return new JsonObject();
+            };
             Calls["teambattles.ready"] = c =>
             {
                 var b = CallerTeamBattle(c);
