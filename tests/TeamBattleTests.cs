@@ -180,6 +180,7 @@ public class TeamBattleTests
     {
         NewTeam(withAI: false);
         Game.CallAs(AliceOnServer, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID });
+        AliceOnServer.TeamScore = 1400; // the team's average (1200) is above the AI team's (1000): losing costs more
         var server = Game.Server.State.TeamOf(Alice);
         var opponents = new ServerTeam { Id = 99 };
         opponents.Members.AddRange(new[] { new TeamMember { PlayerId = 98, Name = "AI 98", Ai = true }, new TeamMember { PlayerId = 97, Name = "AI 97", Ai = true } });
@@ -193,6 +194,8 @@ public class TeamBattleTests
         Game.Call("TeamBattleForfeitView.OnForfeit");
         Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_RESULT && Shown(TeamBattleResultView.Instance)), Game.Screen);
         Assert.False(Battle.Result.HasWon());
+        Assert.Equal(985, Battle.Result.GetPlayerInResult().NewScore); // 1000 + 20 x (0 - 0.76)
+        Assert.Equal(1385, AliceOnServer.TeamScore);
         Game.Call("TeamBattleResultView.OnContinue");
         Assert.True(Game.Until(() => !Shown(TeamBattleResultView.Instance) && Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID) == null));
     }

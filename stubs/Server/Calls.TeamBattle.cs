@@ -15,7 +15,8 @@ namespace ServerStub
 {
     public partial class GameServer
     {
-        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25, TeamAiRoundMs = 12000;
+        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25, TeamAiRoundMs = 12000, TeamScoreK = 20;
+        public const int TeamBaseScore = 1000;
         const string ModeTeamDraft = "20";
         static readonly Random TeamRandom = new Random();
 
@@ -26,7 +27,7 @@ namespace ServerStub
             o["leader"] = t.Members[0] == m ? 1 : 0; o["ready"] = m.Ready ? 1 : 0; o["forfeit"] = m.Forfeit ? 1 : 0;
             o["bans"] = new JsonArray(m.Bans.Select(i => (JsonNode)i).ToArray());
             o["picks"] = new JsonArray(m.Picks.Select(i => (JsonNode)i).ToArray());
-            o["id_battle"] = battleId; o["score"] = 1000; o["deck"] = m.Deck.DeepClone();
+            o["id_battle"] = battleId; o["score"] = Score(m); o["deck"] = m.Deck.DeepClone();
             return o;
         }
 
@@ -35,7 +36,7 @@ namespace ServerStub
             var b = t.Battle;
             var o = new JsonObject
             {
-                ["id"] = t.Id, ["average_score"] = 1000, ["manual_team"] = t.Manual ? 1 : 0,
+                ["id"] = t.Id, ["average_score"] = AverageScore(t), ["manual_team"] = t.Manual ? 1 : 0,
                 ["players"] = new JsonArray(t.Members.Select(m => (JsonNode)MemberJson(t, m, b?.Fights.FirstOrDefault(f => f.Side(m.PlayerId) != null)?.Id ?? 0)).ToArray()),
             };
             if (!withBattle || b == null) return o;
@@ -55,16 +56,37 @@ namespace ServerStub
                     ["winningTeamID"] = b.WinningTeamId,
                     ["teams"] = new JsonArray(b.Teams.Select(x => (JsonNode)new JsonObject
                     {
-                        ["id"] = x.Id, ["life"] = b.Life.TryGetValue(x.Id, out int life) ? life : x.Id == b.WinningTeamId ? 12 : 0,
+                        ["id"] = x.Id, ["life"] = b.Life[x.Id],
                         ["players"] = new JsonArray(x.Members.Select(m => (JsonNode)new JsonObject
                         {
-                            ["id"] = m.PlayerId, ["newScore"] = x.Id == b.WinningTeamId ? 1010 : 990,
-                            ["rewards"] = new JsonArray(new JsonObject { ["type"] = "xp", ["value"] = x.Id == b.WinningTeamId ? 20 : 5 }),
+                            ["id"] = m.PlayerId, ["newScore"] = b.Scores[m.PlayerId].Score,
+                            ["rewards"] = new JsonArray(new JsonObject { ["type"] = "xp", ["value"] = b.Scores[m.PlayerId].Xp }),
                         }).ToArray()),
                     }).ToArray()),
                 };
             o["TeamBattle"] = battle;
             return o;
+        }
+
+        int Score(TeamMember m) => m.Ai ? TeamBaseScore : State.Players[m.PlayerId].TeamScore;
+        int AverageScore(ServerTeam t) => (int)t.Members.Average(Score);
+
+        // Step 6: each team's life left in the fights, the winner (by that life unless a team forfeited), and each member's
+        // new score (+/- K x (result - expected result from the teams' average scores)) and xp (what their fight gave them).
+        void EndTeamBattle(ServerTeamBattle b, int winner = -1)
+        {
+            foreach (var t in b.Teams) b.Life[t.Id] = t.Members.Sum(m => b.Fights.Select(x => x.Side(m.PlayerId)).FirstOrDefault(s => s != null)?.Life ?? 0);
+            int a = b.Life[b.Teams[0].Id], z = b.Life[b.Teams[1].Id];
+            b.WinningTeamId = winner >= 0 ? winner : a > z ? b.Teams[0].Id : z > a ? b.Teams[1].Id : 0; // 0: a draw
+            b.Step = 6; b.StepStart = ServerState.Now;
+            var diffs = b.Teams.ToDictionary(t => t, t => (int)Math.Round(TeamScoreK * ((b.WinningTeamId == t.Id ? 1 : b.WinningTeamId == 0 ? 0.5 : 0)
+                - 1 / (1 + Math.Pow(10, (AverageScore(b.Teams.First(x => x != t)) - AverageScore(t)) / 400.0)))));
+            foreach (var (t, m) in b.Teams.SelectMany(t => t.Members.Select(m => (t, m))))
+            {
+                var fight = b.Fights.FirstOrDefault(f => f.Results.ContainsKey(m.PlayerId));
+                b.Scores[m.PlayerId] = (Score(m) + diffs[t], fight == null ? 0 : (int)fight.Results[m.PlayerId]["Rewards"][0]["value"]);
+                if (!m.Ai) State.Players[m.PlayerId].TeamScore += diffs[t];
+            }
         }
 
         JsonObject TeamAnswer(ServerTeam t) => new JsonObject { ["Team"] = TeamJson(t) };
@@ -190,13 +212,7 @@ namespace ServerStub
         {
             var b = State.TeamBattleOf(f);
             if (b == null || b.Step != 5) return;
-            if (b.Fights.All(x => x.Status != "playing"))
-            {
-                foreach (var t in b.Teams) b.Life[t.Id] = t.Members.Sum(m => b.Fights.Select(x => x.Side(m.PlayerId)).First(s => s != null).Life);
-                int a = b.Life[b.Teams[0].Id], z = b.Life[b.Teams[1].Id];
-                b.WinningTeamId = a > z ? b.Teams[0].Id : z > a ? b.Teams[1].Id : 0; // 0: a draw
-                b.Step = 6; b.StepStart = ServerState.Now;
-            }
+            if (b.Fights.All(x => x.Status != "playing")) EndTeamBattle(b);
             else
             {
                 var playing = b.Fights.Where(x => x.Status == "playing").ToList();
@@ -387,8 +403,9 @@ namespace ServerStub
                 Me(t, c).Forfeit = true;
                 if (t.Members.All(m => m.Forfeit || m.Ai))
                 {
-                    b.Step = 6; b.WinningTeamId = b.Teams.First(x => x != t).Id; b.StepStart = ServerState.Now;
+                    b.Step = 6; // the fights end without deciding the result
                     foreach (var f in b.Fights.Where(f => f.Status == "playing")) EndBattle(c.State, f, "left", f.Sides.First(s => !t.Members.Any(m => m.PlayerId == s.PlayerId)).PlayerId);
+                    EndTeamBattle(b, b.Teams.First(x => x != t).Id);
                 }
                 PushTeam(t, b.Step == 6 ? "46:" : "48:");
                 return new JsonObject();

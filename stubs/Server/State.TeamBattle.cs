@@ -31,7 +31,13 @@ namespace ServerStub
         public List<ServerBattle> Fights = new List<ServerBattle>(); // step 5: member i of each team against each other; FightTurn: the fight being played
         public int FightTurn;
         public Dictionary<int, int> Life = new Dictionary<int, int>(); // step 6: per team, the life its members had left
+        public Dictionary<int, (int Score, int Xp)> Scores = new Dictionary<int, (int, int)>(); // step 6: per member, their new team score and xp
         public List<TeamMember> TurnOrder => new[] { Teams[0].Members[0], Teams[1].Members[0], Teams[0].Members[1], Teams[1].Members[1] }.ToList();
+    }
+
+    public partial class ServerPlayer
+    {
+        public int TeamScore = GameServer.TeamBaseScore; // the team battles' score
     }
 
     public partial class ServerState
