@@ -83,6 +83,23 @@ public class TeamBattleTests
     }
 
     [Fact]
+    public void RandomTeamOfTwoPlayersMeetsAnAITeam()
+    {
+        Game.StartAsNewPlayer();
+        Game.Call("HomeView.OnPlay");
+        Assert.True(Game.Until(() => Object.FindObjectsOfType<ModePrefab>().Any(m => m.Mode?.ID == ModesConfig.TEAM_DRAFT) && Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)), Game.Screen);
+        Object.FindObjectsOfType<ModePrefab>().First(m => m.Mode?.ID == ModesConfig.TEAM_DRAFT).OnClick();
+        Assert.True(Game.Until(() => HomeScene.Instance.RoomView.isActiveAndEnabled), Game.Screen);
+        Game.Call("RoomView.OnRandomTeam");
+        Assert.True(Game.Until(() => MatchmakingMng.Instance.InQueue), Game.Screen);
+        Game.CallAs(AliceOnServer, "battles.quickBattle", new JsonObject { ["battleRuleID"] = ModesConfig.TEAM_DRAFT }); // 41 to both
+        Game.CallAs(AliceOnServer, "teams.create", new JsonObject { ["teamMatesIDs"] = new JsonArray(PlayerMng.Instance.Player.ID), ["fromQuickTeam"] = true });
+        Assert.True(Game.Until(() => Shown(TeamBattleFoundView.Instance) && !MatchmakingMng.Instance.InQueue), Game.Screen);
+        Assert.Equal(new[] { Alice, PlayerMng.Instance.Player.ID }, MyTeam.Players.Select(p => p.ID).OrderBy(i => i));
+        Assert.All(Game.Server.State.TeamOf(Alice).Battle.Teams[1].Members, m => Assert.True(m.Ai));
+    }
+
+    [Fact]
     public void ReadyTeamFindsOpponentsOrStopsSearching()
     {
         NewTeam(withAI: true);
@@ -163,6 +180,7 @@ public class TeamBattleTests
     {
         NewTeam(withAI: false);
         Game.CallAs(AliceOnServer, "teams.join", new JsonObject { ["teamID"] = MyTeam.ID });
+        AliceOnServer.TeamScore = 1400; // the team's average (1200) is above the AI team's (1000): losing costs more
         var server = Game.Server.State.TeamOf(Alice);
         var opponents = new ServerTeam { Id = 99 };
         opponents.Members.AddRange(new[] { new TeamMember { PlayerId = 98, Name = "AI 98", Ai = true }, new TeamMember { PlayerId = 97, Name = "AI 97", Ai = true } });
@@ -176,6 +194,8 @@ public class TeamBattleTests
         Game.Call("TeamBattleForfeitView.OnForfeit");
         Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_RESULT && Shown(TeamBattleResultView.Instance)), Game.Screen);
         Assert.False(Battle.Result.HasWon());
+        Assert.Equal(985, Battle.Result.GetPlayerInResult().NewScore); // 1000 + 20 x (0 - 0.76)
+        Assert.Equal(1385, AliceOnServer.TeamScore);
         Game.Call("TeamBattleResultView.OnContinue");
         Assert.True(Game.Until(() => !Shown(TeamBattleResultView.Instance) && Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID) == null));
     }

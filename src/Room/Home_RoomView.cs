@@ -718,7 +718,7 @@ public class RoomView : MonoBehaviour {
             }
 
             if (!first5Tutos)
-                players = players.GetRange(0, Math.Min(5, players.Count));
+                players = players.GetRange(0, 5);
             else // Else, we make sure the 5 first are done
                 players = players.OrderBy(p => p.IsTutorialDone).ToList();
         }
@@ -774,7 +774,7 @@ public class RoomView : MonoBehaviour {
                     }
 
                     if (!first5Tutos)
-                        players = players.GetRange(0, Math.Min(5, players.Count));
+                        players = players.GetRange(0, 5);
                     else // Else, we make sure the 5 first are done
                         players = players.OrderBy(p => p.IsTutorialDone).ToList();
                 }
@@ -924,7 +924,7 @@ public class RoomView : MonoBehaviour {
             GenericPopupView.Instance.Show(T._("Wait!"), T._("Team Matchmaking is down, try again later"));
             return;
         }
-        TeamBattleHandler.CreateNewTeam(() => TeamBattleMng.Instance.GetTeamBattleStatus());
+        TeamBattleHandler.CreateNewTeam(null);
     }
 
     public void OnRandomTeam() {

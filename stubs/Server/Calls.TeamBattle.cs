@@ -15,7 +15,8 @@ namespace ServerStub
 {
     public partial class GameServer
     {
-        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25, TeamAiRoundMs = 12000;
+        const int TeamStepSeconds = 60, TeamOpponentsAfterMs = 2000, TeamMaxStars = 25, TeamAiRoundMs = 12000, TeamScoreK = 20;
+        public const int TeamBaseScore = 1000;
         const string ModeTeamDraft = "20";
         static readonly Random TeamRandom = new Random();
 
@@ -26,7 +27,7 @@ namespace ServerStub
             o["leader"] = t.Members[0] == m ? 1 : 0; o["ready"] = m.Ready ? 1 : 0; o["forfeit"] = m.Forfeit ? 1 : 0;
             o["bans"] = new JsonArray(m.Bans.Select(i => (JsonNode)i).ToArray());
             o["picks"] = new JsonArray(m.Picks.Select(i => (JsonNode)i).ToArray());
-            o["id_battle"] = battleId; o["score"] = 1000; o["deck"] = m.Deck.DeepClone();
+            o["id_battle"] = battleId; o["score"] = Score(m); o["deck"] = m.Deck.DeepClone();
             return o;
         }
 
@@ -35,7 +36,7 @@ namespace ServerStub
             var b = t.Battle;
             var o = new JsonObject
             {
-                ["id"] = t.Id, ["average_score"] = 1000, ["manual_team"] = t.Manual ? 1 : 0,
+                ["id"] = t.Id, ["average_score"] = AverageScore(t), ["manual_team"] = t.Manual ? 1 : 0,
                 ["players"] = new JsonArray(t.Members.Select(m => (JsonNode)MemberJson(t, m, b?.Fights.FirstOrDefault(f => f.Side(m.PlayerId) != null)?.Id ?? 0)).ToArray()),
             };
             if (!withBattle || b == null) return o;
@@ -55,16 +56,37 @@ namespace ServerStub
                     ["winningTeamID"] = b.WinningTeamId,
                     ["teams"] = new JsonArray(b.Teams.Select(x => (JsonNode)new JsonObject
                     {
-                        ["id"] = x.Id, ["life"] = b.Life.TryGetValue(x.Id, out int life) ? life : x.Id == b.WinningTeamId ? 12 : 0,
+                        ["id"] = x.Id, ["life"] = b.Life[x.Id],
                         ["players"] = new JsonArray(x.Members.Select(m => (JsonNode)new JsonObject
                         {
-                            ["id"] = m.PlayerId, ["newScore"] = x.Id == b.WinningTeamId ? 1010 : 990,
-                            ["rewards"] = new JsonArray(new JsonObject { ["type"] = "xp", ["value"] = x.Id == b.WinningTeamId ? 20 : 5 }),
+                            ["id"] = m.PlayerId, ["newScore"] = b.Scores[m.PlayerId].Score,
+                            ["rewards"] = new JsonArray(new JsonObject { ["type"] = "xp", ["value"] = b.Scores[m.PlayerId].Xp }),
                         }).ToArray()),
                     }).ToArray()),
                 };
             o["TeamBattle"] = battle;
             return o;
+        }
+
+        int Score(TeamMember m) => m.Ai ? TeamBaseScore : State.Players[m.PlayerId].TeamScore;
+        int AverageScore(ServerTeam t) => (int)t.Members.Average(Score);
+
+        // Step 6: each team's life left in the fights, the winner (by that life unless a team forfeited), and each member's
+        // new score (+/- K x (result - expected result from the teams' average scores)) and xp (what their fight gave them).
+        void EndTeamBattle(ServerTeamBattle b, int winner = -1)
+        {
+            foreach (var t in b.Teams) b.Life[t.Id] = t.Members.Sum(m => b.Fights.Select(x => x.Side(m.PlayerId)).FirstOrDefault(s => s != null)?.Life ?? 0);
+            int a = b.Life[b.Teams[0].Id], z = b.Life[b.Teams[1].Id];
+            b.WinningTeamId = winner >= 0 ? winner : a > z ? b.Teams[0].Id : z > a ? b.Teams[1].Id : 0; // 0: a draw
+            b.Step = 6; b.StepStart = ServerState.Now;
+            var diffs = b.Teams.ToDictionary(t => t, t => (int)Math.Round(TeamScoreK * ((b.WinningTeamId == t.Id ? 1 : b.WinningTeamId == 0 ? 0.5 : 0)
+                - 1 / (1 + Math.Pow(10, (AverageScore(b.Teams.First(x => x != t)) - AverageScore(t)) / 400.0)))));
+            foreach (var (t, m) in b.Teams.SelectMany(t => t.Members.Select(m => (t, m))))
+            {
+                var fight = b.Fights.FirstOrDefault(f => f.Results.ContainsKey(m.PlayerId));
+                b.Scores[m.PlayerId] = (Score(m) + diffs[t], fight == null ? 0 : (int)fight.Results[m.PlayerId]["Rewards"][0]["value"]);
+                if (!m.Ai) State.Players[m.PlayerId].TeamScore += diffs[t];
+            }
         }
 
         JsonObject TeamAnswer(ServerTeam t) => new JsonObject { ["Team"] = TeamJson(t) };
@@ -109,6 +131,21 @@ namespace ServerStub
             foreach (var t in battle.Teams) { t.Queued = false; t.Battle = battle; foreach (var m in t.Members) m.Ready = m.Ai; }
             foreach (var m in battle.Teams.SelectMany(t => t.Members).Where(m => !m.Ai)) State.Players[m.PlayerId].TeamMatchmakingState = null;
             PushTeam(a, "42:");
+            foreach (var m in battle.Teams.Where(t => !t.Manual).SelectMany(t => t.Members).Where(m => !m.Ai)) PushToPlayer(m.PlayerId, "44:"); // a random team: out of the solo queue it came from
+        }
+
+        // Team matchmaking: a team searching meets another (or an AI team after a moment); its members' games are told to create the battle (43).
+        void QueueTeam(ServerTeam t)
+        {
+            t.Queued = true;
+            foreach (var m in t.Members.Where(m => !m.Ai)) State.Players[m.PlayerId].TeamMatchmakingState = ModeTeamDraft + "_" + ServerState.Now + "_30";
+            PushTeam(t, "40:" + ModeTeamDraft + "_" + ServerState.Now + "_30");
+            var other = State.Teams.Values.FirstOrDefault(x => x != t && x.Queued && x.Battle == null);
+            if (other != null) PushTeam(t, "43:" + t.Id + ":" + other.Id);
+            else Task.Delay(TeamOpponentsAfterMs).ContinueWith(_ =>
+            {
+                lock (State) if (t.Queued && t.Battle == null && State.Teams.ContainsKey(t.Id)) { var ai = NewTeam(AiMember(), AiMember()); ai.Queued = true; PushTeam(t, "43:" + t.Id + ":" + ai.Id); }
+            });
         }
 
         // Moves the battle on when its step is complete; AI members ban, pick and build their deck at once.
@@ -175,13 +212,7 @@ namespace ServerStub
         {
             var b = State.TeamBattleOf(f);
             if (b == null || b.Step != 5) return;
-            if (b.Fights.All(x => x.Status != "playing"))
-            {
-                foreach (var t in b.Teams) b.Life[t.Id] = t.Members.Sum(m => b.Fights.Select(x => x.Side(m.PlayerId)).First(s => s != null).Life);
-                int a = b.Life[b.Teams[0].Id], z = b.Life[b.Teams[1].Id];
-                b.WinningTeamId = a > z ? b.Teams[0].Id : z > a ? b.Teams[1].Id : 0; // 0: a draw
-                b.Step = 6; b.StepStart = ServerState.Now;
-            }
+            if (b.Fights.All(x => x.Status != "playing")) EndTeamBattle(b);
             else
             {
                 var playing = b.Fights.Where(x => x.Status == "playing").ToList();
@@ -242,9 +273,14 @@ namespace ServerStub
             Calls["teams.get"] = c => c.State.TeamOf(c.Player.Id) is ServerTeam t ? TeamAnswer(t) : new JsonObject(); // no "Team": not in a team
             Calls["teams.create"] = c =>
             {
+                var mates = (c.Params["teamMatesIDs"] as JsonArray ?? new JsonArray()).Select(n => (int)n).Where(c.State.Players.ContainsKey).ToList();
+                if (c.State.TeamOf(c.Player.Id) is ServerTeam mine && !mine.Manual && mates.All(id => mine.Members.Any(m => m.PlayerId == id))) return TeamAnswer(mine); // the random team a mate formed
                 if (c.State.TeamOf(c.Player.Id) != null) throw new ServerError(32, "You are already in a team");
-                var t = NewTeam(new TeamMember { PlayerId = c.Player.Id, Name = c.Player.Name });
+                foreach (var id in mates) if (c.State.TeamOf(id) is ServerTeam old) LeaveTeam(old, id);
+                var t = NewTeam(mates.Prepend(c.Player.Id).Select(id => new TeamMember { PlayerId = id, Name = c.State.Players[id].Name, Ready = mates.Count > 0 }).ToArray());
                 t.Manual = !c.Bool("fromQuickTeam");
+                PushTeam(t, "48:");
+                if (!t.Manual && t.Members.Count == 2) QueueTeam(t);
                 return TeamAnswer(t);
             };
             Calls["teams.invitablePlayers"] = c => new JsonObject
@@ -295,12 +331,7 @@ namespace ServerStub
                 var t = CallerTeam(c);
                 if (t.Members.Count < 2) throw new ServerError(37, "Your team needs two players");
                 if (!t.Members.All(m => m.Ready)) throw new ServerError(38, "Everyone in the team must be ready");
-                t.Queued = true;
-                foreach (var m in t.Members.Where(m => !m.Ai)) c.State.Players[m.PlayerId].TeamMatchmakingState = ModeTeamDraft + "_" + ServerState.Now + "_30";
-                PushTeam(t, "40:" + ModeTeamDraft + "_" + ServerState.Now + "_30");
-                var other = c.State.Teams.Values.FirstOrDefault(x => x != t && x.Queued);
-                if (other != null) StartTeamBattle(other, t);
-                else Task.Delay(TeamOpponentsAfterMs).ContinueWith(_ => { lock (State) if (t.Queued && State.Teams.ContainsKey(t.Id)) StartTeamBattle(t, NewTeam(AiMember(), AiMember())); });
+                QueueTeam(t);
                 return new JsonObject();
             };
             Calls["teambattles.stopQuickTeamBattle"] = c =>
@@ -313,7 +344,13 @@ namespace ServerStub
                 PushTeam(t, "42:"); // out of the queue: the client stops its search and asks for the status
                 return new JsonObject();
             };
-            Calls["teambattles.create"] = c => new JsonObject(); // the stand-in creates the team battle itself when it matches teams
+            Calls["teambattles.create"] = c => // the two teams that matchmaking met (43)
+            {
+                var t = CallerTeam(c);
+                if (t.Id != c.Int("teamID") || !c.State.Teams.TryGetValue(c.Int("opponentTeamID"), out var other) || other == t) throw new ServerError(31, "Unknown team battle");
+                if (t.Battle == null && other.Battle == null && t.Queued && other.Queued) StartTeamBattle(t, other);
+                return new JsonObject();
+            };
             Calls["teambattles.ready"] = c =>
             {
                 var b = CallerTeamBattle(c);
@@ -366,8 +403,9 @@ namespace ServerStub
                 Me(t, c).Forfeit = true;
                 if (t.Members.All(m => m.Forfeit || m.Ai))
                 {
-                    b.Step = 6; b.WinningTeamId = b.Teams.First(x => x != t).Id; b.StepStart = ServerState.Now;
+                    b.Step = 6; // the fights end without deciding the result
                     foreach (var f in b.Fights.Where(f => f.Status == "playing")) EndBattle(c.State, f, "left", f.Sides.First(s => !t.Members.Any(m => m.PlayerId == s.PlayerId)).PlayerId);
+                    EndTeamBattle(b, b.Teams.First(x => x != t).Id);
                 }
                 PushTeam(t, b.Step == 6 ? "46:" : "48:");
                 return new JsonObject();
