@@ -84,6 +84,8 @@ public class RoomsTests
         Game.Call("RoomView.OnDailyBox"); // the harmless mistake: already opened today
         Assert.True(Game.Until(() => Game.Shows("You already opened this Daily Box today!")), Game.Screen);
         Assert.Equal(valleno + 200, Me.Valleno);
+        Game.Call("RoomView.OnBack"); // the Play view counts the boxes opened today
+        Assert.True(Game.Until(() => Game.Shows("Daily Boxes 1/5")), Game.Screen);
     }
 
     [Fact]

@@ -202,7 +202,6 @@ public class ModePrefab : MonoBehaviour
             infos1Text.text = "";
             infos2Text.text = T._("Get some fresh skins");
         }
-        RefreshDailyBox();
 	}
 
     /// <summary>

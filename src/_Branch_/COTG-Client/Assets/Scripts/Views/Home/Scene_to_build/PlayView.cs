@@ -339,6 +339,22 @@ public class PlayView : View
             }
             num++;
         }
+        BattleRulesMng.Instance.OnDailyBoxesTimerRefresh = RefreshDailyBoxes;
+        RefreshDailyBoxes();
+    }
+
+    /// <summary>
+    /// Refreshes the modes' daily boxes and how many are opened today (every second while a box counts down).
+    /// </summary>
+    private void RefreshDailyBoxes()
+    {
+        int nbOpened = 0;
+        foreach (ModePrefab item in modesLayout.GetComponentsInChildren<ModePrefab>())
+        {
+            item.RefreshDailyBox();
+            if (item.DailyBox != null && item.DailyBox.IsOpen) nbOpened++;
+        }
+        dailyBoxesText.GetComponent<Translatable>().T_Start("Daily Boxes").X_Add(" " + nbOpened + "/" + ModesConfig.NB_DAILY_BOXES).Translate();
     }
 
     /// <summary>
