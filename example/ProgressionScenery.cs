@@ -42,9 +42,12 @@ public static class ProgressionScenery
         WithSprites(((GameObject)typeof(SlotMachinePopupView).GetField("stuckSlotPrefab", Fields).GetValue(slotMachine)).GetComponent<SlotInMachinePrefab>());
     }
 
-    // Home: the missions list's prefab and the objective shown on Home have their progress bar in a bar of its own.
+    // Home: the missions list's prefab and the objective shown on Home have their progress bar in a bar of its own; so has the
+    // prefab of the missions a fight progressed, in the fight's result.
     static void OnHome(Scene scene, LoadSceneMode mode)
     {
+        if (scene.name == "Fight" && BattleScene.Instance != null)
+            InBar(((GameObject)typeof(ResultUI).GetField("missionInListPrefab", Fields).GetValue(BattleScene.Instance.ResultUI)).GetComponent<MissionInListPrefab>());
         if (scene.name != "Home" || HomeScene.Instance == null) return;
         InBar(((GameObject)typeof(MissionsView).GetField("missionInListPrefab", Fields).GetValue(HomeScene.Instance.MissionsView)).GetComponent<MissionInListPrefab>());
         InBar((ObjectivePrefab)typeof(HomeView).GetField("objectiveDisplayed", Fields).GetValue(HomeScene.Instance.HomeView));

@@ -46,6 +46,7 @@ public class ProgressionTests
         Assert.True(Game.Until(() => Game.Shows("Lucky hand") && Game.Shows("+1")), Game.Screen);
         Assert.True(Game.Until(() => Game.Shows("Daily spin"), 20), Game.Screen); // the next one, once the first slid away
         Assert.Equal(500 + 50 + 100, Me.Valleno); // "Daily spin" done, and with it the objective "First mission"
+        Assert.True(Game.Until(() => Game.Shows("Buy a card on the market")), Game.Screen); // Home's objective: the next one
         Game.Call("ProgressedMissionsView.OnShowRewards"); // a mission done: its prizes
         Assert.True(Game.Until(() => LightRewardsView.Instance.isActiveAndEnabled && Game.Shows("x50")), Game.Screen);
 
@@ -55,6 +56,24 @@ public class ProgressionTests
         Assert.True(Game.Until(() => Game.Shows("Buy a card on the market")), Game.Screen);
         Active<ObjectivePrefab>().First(o => Field<PlayerMission>(o, "playerMission")?.Mission.Name == "First purchase").OnAction(); // "go": to the market
         Assert.True(Game.Until(() => HomeScene.Instance.MarketView.isActiveAndEnabled && !HomeScene.Instance.MissionsView.isActiveAndEnabled), Game.Screen);
+    }
+
+    [Fact]
+    public void AFightsEndProgressesTheMissionsCountingFightsAndWins()
+    {
+        Game.StartAsNewPlayer();
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(Me.Id)));
+        Progress("battles.fight", 2);
+        Game.Run(3);
+        Game.Server.StartBattle(Me.Id);
+        Assert.True(Game.Until(() => BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        BattleScene.Instance.OnForfeitFight();
+        GenericPopupView.Instance.OnYes();
+        Assert.True(Game.Until(() => Game.Shows("xp x10")), Game.Screen); // the result
+        Game.Call("ResultUI.OnMissionProgress"); // the missions this fight progressed: a fight, not a win
+        Assert.True(Game.Until(() => Game.Shows("Play 3 fights") && Game.Shows("Complete a mission")), Game.Screen);
+        Assert.False(Game.Shows("Win 5 fights"));
+        Assert.False(Me.Progression.MissionQuantity.ContainsKey(8));
     }
 
     [Fact]

@@ -208,6 +208,7 @@ namespace ServerStub
                     score = p.TourneyScore.ToString(); diff = points.ToString();
                 }
                 if (other.Npc != null && b.RuleId == 6) p.Onboarding["isFightDone"] = true;
+                ProgressBattleMissions(p, b, result == "win");
                 var rewards = new JsonArray(new JsonObject { ["type"] = "xp", ["value"] = xp });
                 if (valleno > 0) rewards.Add(new JsonObject { ["type"] = "valleno", ["value"] = valleno });
                 var mine = SideJson(st, b, s, p.Id); var theirs = SideJson(st, b, other, p.Id);
@@ -297,7 +298,11 @@ namespace ServerStub
                 if (b.RuleId == 10) o["Ranking"] = ShortRanking(c.State, c.Player);
                 return o;
             };
-            Calls["missions.progressedInBattle"] = c => { PlayersBattle(c, "battleID", true); return new JsonObject { ["Missions"] = new JsonArray() }; };
+            Calls["missions.progressedInBattle"] = c => new JsonObject
+            {
+                ["Missions"] = new JsonArray(c.Player.Progression.BattleMissions.GetValueOrDefault(PlayersBattle(c, "battleID", true).Id, new List<int>()).Distinct()
+                    .Select(id => (JsonNode)PlayerMissionJson(c.Player, c.State.Missions.First(m => (int)m["id"] == id))).ToArray()),
+            };
             Calls["rankings.getShort"] = c => new JsonObject { ["Ranking"] = ShortRanking(c.State, c.Player) };
             Calls["characterdialogues.getForBattle"] = c =>
             {

@@ -12,10 +12,11 @@ namespace ServerStub
     public partial class GameServer
     {
         /// <summary>Progresses the player's missions counting this action ("slotmachine.spin", "battles.win"...);
-        /// a mission done gives its prizes and season points; the player's client is told (socket 11).</summary>
-        public void ProgressMissions(ServerPlayer p, string action, int n = 1)
+        /// a mission done gives its prizes and season points; the player's client is told (socket 11). Answers the missions progressed.</summary>
+        public List<int> ProgressMissions(ServerPlayer p, string action, int n = 1)
         {
             var pr = p.Progression;
+            var progressed = new List<int>();
             int done = 0;
             foreach (var m in State.Missions.Where(m => (string)m["counts"] == action))
             {
@@ -26,6 +27,7 @@ namespace ServerStub
                 if (beforeId != 0 && !MissionDone(p, State.Missions.First(x => (int)x["id"] == beforeId))) continue; // locked until the mission before is done
                 int now = Math.Min(qty, before + n);
                 pr.MissionQuantity[id] = now;
+                progressed.Add(id);
                 pr.MissionLastProgress[id] = now - before;
                 pr.MissionUpdated[id] = pr.MissionUpdated.GetValueOrDefault(id) >= ServerState.Now ? pr.MissionUpdated[id] + 1 : ServerState.Now;
                 if (now >= qty)
@@ -35,8 +37,17 @@ namespace ServerStub
                     if (action != "missions.done") done++;
                 }
             }
-            if (done > 0) ProgressMissions(p, "missions.done", done);
+            if (done > 0) progressed.AddRange(ProgressMissions(p, "missions.done", done));
             PushToPlayer(p.Id, "11:");
+            return progressed;
+        }
+
+        /// <summary>A fight's end: the missions counting fights, and wins for its winner; kept for missions.progressedInBattle.</summary>
+        public void ProgressBattleMissions(ServerPlayer p, ServerBattle b, bool won)
+        {
+            var progressed = ProgressMissions(p, "battles.fight");
+            if (won) progressed.AddRange(ProgressMissions(p, "battles.win"));
+            p.Progression.BattleMissions[b.Id] = progressed;
         }
 
         bool MissionDone(ServerPlayer p, JsonObject m) => p.Progression.MissionQuantity.GetValueOrDefault((int)m["id"]) >= (int)m["quantity"];

@@ -21,6 +21,7 @@ namespace ServerStub
         public int SlotBonusAccumulated;
         public long SeasonSeenAt = ServerState.Now;                 // the mission season start this player was told of
         public JsonObject Craft;                                       // current craft (CauldronCraft keys) + "duration"
+        public Dictionary<long, List<int>> BattleMissions = new Dictionary<long, List<int>>(); // per battle: the missions its end progressed
     }
 
     public partial class ServerPlayer

@@ -278,17 +278,19 @@ public class HomeView : View
             adventCalendarImg
         );
 
-        MissionsProgressMng.Instance.LoadObjectives(gameObject, delegate
+        MissionsProgressMng.Instance.LoadObjectives(gameObject, RefreshObjective);
+    }
+
+    public void RefreshObjective()
+    {
+        if (MissionsProgressMng.Instance.Objectives.Count > 0)
         {
-            if (MissionsProgressMng.Instance.Objectives.Count > 0)
-            {
-                objectiveDisplayed.gameObject.SetActive(true);
-                objectiveDisplayed.SetObjective(MissionsProgressMng.Instance.Objectives[0]);
-            } else
-            {
-                objectiveDisplayed.gameObject.SetActive(false);
-            }
-        });
+            objectiveDisplayed.gameObject.SetActive(true);
+            objectiveDisplayed.SetObjective(MissionsProgressMng.Instance.Objectives[0]);
+        } else
+        {
+            objectiveDisplayed.gameObject.SetActive(false);
+        }
     }
 
     protected override IEnumerator PlayOnEnableAnimations()

@@ -59,7 +59,7 @@ public class MissionsProgressMng : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the player's missions and shows those that progressed since they were last shown.
+    /// Loads the player's missions and shows those that progressed since they were last shown; Home's objective follows.
     /// </summary>
     public void LoadMissionsProgress()
     {
@@ -87,6 +87,10 @@ public class MissionsProgressMng : MonoBehaviour
             }
 
             ShowNextProgressedMission();
+            if (HomeScene.Instance != null && HomeScene.Instance.HomeView.isActiveAndEnabled)
+            {
+                LoadObjectives(gameObject, HomeScene.Instance.HomeView.RefreshObjective);
+            }
         }));
     }
 
