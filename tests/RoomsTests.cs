@@ -37,6 +37,7 @@ public class RoomsTests
     {
         StartOnPlay();
         Assert.True(Game.Shows("Level 10+"), Game.Screen);                 // Survivor, locked for a new player
+        Assert.True(Game.Until(() => Game.Shows("Double XP in Training all weekend!")), Game.Screen); // the live-news ticker
         Assert.Equal(Color.red, Tile(ModesConfig.SURVIVOR).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.text == "Level 10+").color);
         Assert.True(Game.Shows("1<size=32>/5</size>"), Game.Screen);       // Tourney daily box gauge
         Assert.True(Game.Shows("2<size=28> active events"), Game.Screen);

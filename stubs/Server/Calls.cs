@@ -129,7 +129,7 @@ namespace ServerStub
 
             // --- what Home asks on entering, answered with "nothing going on" ---
             Calls["news.get"] = c => new JsonObject { ["News"] = c.State.News.DeepClone() };
-            Calls["news.live"] = c => new JsonObject { ["LiveNews"] = new JsonArray() };
+            Calls["news.live"] = c => new JsonObject { ["LiveNews"] = ServerState.AreaSeed("home")["liveNews"].DeepClone() };
         }
     }
 }
