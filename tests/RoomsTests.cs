@@ -37,6 +37,7 @@ public class RoomsTests
     {
         StartOnPlay();
         Assert.True(Game.Shows("Level 10+"), Game.Screen);                 // Survivor, locked for a new player
+        Assert.True(Game.Until(() => Game.Shows("Double XP in Training all weekend!")), Game.Screen); // the live-news ticker
         Assert.Equal(Color.red, Tile(ModesConfig.SURVIVOR).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.text == "Level 10+").color);
         Assert.True(Game.Shows("1<size=32>/5</size>"), Game.Screen);       // Tourney daily box gauge
         Assert.True(Game.Shows("2<size=28> active events"), Game.Screen);
@@ -84,6 +85,8 @@ public class RoomsTests
         Game.Call("RoomView.OnDailyBox"); // the harmless mistake: already opened today
         Assert.True(Game.Until(() => Game.Shows("You already opened this Daily Box today!")), Game.Screen);
         Assert.Equal(valleno + 200, Me.Valleno);
+        Game.Call("RoomView.OnBack"); // the Play view counts the boxes opened today
+        Assert.True(Game.Until(() => Game.Shows("Daily Boxes 1/5")), Game.Screen);
     }
 
     [Fact]
