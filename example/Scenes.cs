@@ -95,6 +95,7 @@ public static class Scenes
         // The arena shakes on hits (a ShakeThis above the arena layout); a reward's prefab has its 7 backgrounds.
         scene.ArenaLayout.gameObject.AddComponent<ShakeThis>();
         scene.SmallResultUI.gameObject.SetActive(false); // a team battle's small result, shown once a fight is over
+        foreach (var box in new[] { "infoBoxUI", "pillzBoxUI" }) ((Component)typeof(CardInBattleZoomedUI).GetField(box, Hidden).GetValue(scene.CardInBattleZoomedUI)).gameObject.SetActive(false); // a zoomed card's boxes, shown on a zoom
         var reward = ((GameObject)typeof(ResultUI).GetField("rewardResultPrefab", Hidden).GetValue(scene.ResultUI)).GetComponent<RewardResultPrefab>();
         typeof(RewardResultPrefab).GetField("bgSprites", Hidden).SetValue(reward, Enumerable.Range(0, 7).Select(i => Sprite.Create(null, default, default)).ToArray());
         InScrollView((Transform)typeof(ResultUI).GetField("rewardsLayout", Hidden).GetValue(scene.ResultUI));

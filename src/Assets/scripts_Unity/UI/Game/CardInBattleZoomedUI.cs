@@ -124,7 +124,7 @@ public class CardInBattleZoomedUI : MonoBehaviour
         isAnimatingZoom = true;
 
         if (BattleMng.Instance.CurrentBattle != null &&
-            infoBoxUI.gameObject.activeSelf && zoomedCard != null &&
+            infoBoxUI.gameObject.activeSelf &&
             zoomedCard.CardInBattle.IsPlayerCard &&
             zoomedCard.CardInBattle.RoundPlayed == -1 &&
             BattleMng.Instance.CurrentBattle.IsPlayerTurn () &&
