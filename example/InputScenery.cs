@@ -6,7 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>What the scenes wire to the player's input (scene content the placeholders can't guess): the settings'
-/// toggles, modals and volume sliders (0 to 100) call their handlers, Escape opens or closes the settings, the texts
+/// toggles, modals and volume sliders (0 to 100) call their handlers, the search fields search, Escape opens or closes the settings, the texts
 /// that hold links take clicks on them (TextLinkClick), the Login scene's metro passes, Home shows the game time and
 /// its buttons react to the pointer; popups the scenes keep hidden until shown start hidden.</summary>
 public static class InputScenery
@@ -57,6 +57,9 @@ public static class InputScenery
         foreach (var bubble in new[] { "playerChatBubblePrefab", "otherChatBubblePrefab", "systemChatBubblePrefab" })
             Links((TMP_Text)Field(((GameObject)Field(ClubChatView.Instance, bubble)).GetComponent<ChatBubbleUI>(), "messageText"));
         ((Transform)Field(ClubChatView.Instance, "emotesLayout")).gameObject.SetActive(false);
+        var builder = TeamBattleDeckBuilderView.Instance;
+        builder.TeamBattleFiltersUI.SearchInputField.onValueChanged.AddListener(builder.OnSearchByText);
+        ((TMP_InputField)Field(CauldronView.Instance, "searchField")).onValueChanged.AddListener(CauldronView.Instance.OnSearchByName);
     }
 
     public static void Login(GameObject scene) => new GameObject("metro", typeof(MetroLogin)).transform.SetParent(scene.transform, false);
@@ -68,6 +71,11 @@ public static class InputScenery
             Links((TMP_Text)Field(((GameObject)Field(home.CommunityView, message)).GetComponent<MessagePrefab>(), "contentText"));
         Links((TMP_Text)Field(home.CommunityView, "notificationContent"));
         Links((TMP_Text)Field(home.HomeView, "latestNewsContentText"));
+        home.CollectionView.FiltersUI.SearchInputField.onValueChanged.AddListener(home.CollectionView.OnSearchByText);
+        var market = home.MarketView.FiltersUI;
+        market.SearchInputField.onValueChanged.AddListener(home.MarketView.OnSearchByText);
+        ((TMP_InputField)Field(market, "minVallenoInputField")).onEndEdit.AddListener(market.OnMinVallenoChanged);
+        ((TMP_InputField)Field(market, "maxVallenoInputField")).onEndEdit.AddListener(market.OnMaxVallenoChanged);
         ((GameObject)Field(home.HomeView, "popupGT")).SetActive(false);
         var discord = (GameObject)Field(home.HomeView, "discordGroup");
         ((Component)Field(home.HomeView, "discordText")).transform.SetParent(discord.transform, false);
