@@ -118,6 +118,8 @@ public class ShopTests
         OpenShop(200);
         Assert.True(Game.Shows("Foreman Kruger<font=\"KOMIKAX_\" material=\"KOMIKAX_Maskable\"> #<color=#FFD000>1</color><size=32>/3</size> </font>"), Game.Screen);
         Assert.True(Game.Shows("You have to spend some credits in the Shop"), Game.Screen);
+        Assert.Equal("ok", Program.Click("textButtonPrefab(Clone)")); // the first card's "i"
+        Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled && Game.Shows("Factory workers with heavy fists.")), Game.Screen);
         BuyPack(0, 1);
         Assert.True(Game.Until(() => Game.Shows("Participation validated") && Game.Shows("(currently: 20 credits spent!)")), Game.Screen);
         Assert.True(Game.Shows("Drawing in</color> 71 hours"), Game.Screen);
