@@ -4,7 +4,9 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 /// <summary>The host: loads the boot scene, runs the frame loop and reads commands on standard input:
@@ -73,7 +75,7 @@ public static class Program
         var name = spec.Split('#');
         var all = UnityEngine.Object.FindObjectsOfType<GameObject>().Select(g => (g, c: g.GetComponents<Component>().FirstOrDefault(fits))).Where(x => x.c != null).ToList();
         var found = all.Where(x => x.g.name == name[0]).ToList();
-        if (found.Count == 0) found = all.Where(x => x.g.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == name[0])).ToList();
+        if (found.Count == 0) found = all.Where(x => x.g.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name[0])).ToList();
         return found.Select(x => x.c).Skip(name.Length > 1 ? int.Parse(name[1]) : 0).FirstOrDefault();
     }
 
@@ -81,7 +83,7 @@ public static class Program
     public static string Type(string spec)
     {
         var words = spec.Split(' ', 2);
-        var field = (TMPro.TMP_InputField)Named(words[0], c => c is TMPro.TMP_InputField);
+        var field = (TMP_InputField)Named(words[0], c => c is TMP_InputField);
         if (field == null) return "no input field " + words[0];
         field.Select();
         field.text = words.Length > 1 ? words[1] : "";
@@ -96,11 +98,11 @@ public static class Program
         float value = 0;
         var slider = last > 0 && float.TryParse(spec.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? (UnityEngine.UI.Slider)Named(spec.Substring(0, last), c => c is UnityEngine.UI.Slider) : null;
         if (slider != null) { slider.value = value; return "ok"; }
-        var target = Named(spec, c => c is UnityEngine.EventSystems.IPointerClickHandler || c.GetType().GetMethod("OnClick", System.Type.EmptyTypes) != null);
+        var target = Named(spec, c => c is IPointerClickHandler || c.GetType().GetMethod("OnClick", System.Type.EmptyTypes) != null);
         if (target == null) return "nothing to click: " + spec;
-        if (!(target is UnityEngine.EventSystems.IPointerClickHandler)) return Call(target.GetType().Name + "#" + Array.IndexOf(UnityEngine.Object.FindObjectsOfType(target.GetType()), target) + ".OnClick"); // a prefab's button wired to its OnClick
-        UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(target.gameObject,
-            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), (h, d) => h.OnPointerClick((UnityEngine.EventSystems.PointerEventData)d));
+        if (!(target is IPointerClickHandler)) return Call(target.GetType().Name + "#" + Array.IndexOf(UnityEngine.Object.FindObjectsOfType(target.GetType()), target) + ".OnClick"); // a prefab's button wired to its OnClick
+        ExecuteEvents.Execute<IPointerClickHandler>(target.gameObject,
+            new PointerEventData(EventSystem.current), (h, d) => h.OnPointerClick((PointerEventData)d));
         return "ok";
     }
 
@@ -109,14 +111,14 @@ public static class Program
     {
         foreach (var click in UnityEngine.Object.FindObjectsOfType<TextLinkClick>())
         {
-            var text = click.GetComponent<TMPro.TMP_Text>();
+            var text = click.GetComponent<TMP_Text>();
             var link = text.textInfo.linkInfo.FirstOrDefault(l => l.GetLinkID().Contains(target) || l.GetLinkText().Contains(target));
             if (link.textComponent == null) continue;
             var corners = new Vector3[4];
             text.rectTransform.GetWorldCorners(corners);
             Vector2 min = RectTransformUtility.WorldToScreenPoint(CameraUI.Instance, corners[0]), max = RectTransformUtility.WorldToScreenPoint(CameraUI.Instance, corners[2]);
             float x = min.x + (link.linkTextfirstCharacterIndex + 0.5f) / text.textInfo.characterCount * (max.x - min.x); // its first character, the text taken as one line
-            click.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(x, (min.y + max.y) / 2) });
+            click.OnPointerClick(new PointerEventData(EventSystem.current) { position = new Vector2(x, (min.y + max.y) / 2) });
             return "ok";
         }
         return "no link " + target;
