@@ -66,6 +66,14 @@ public class StartTests
         Application.SetFocus(false);
         Application.SetFocus(true);
         Assert.True(Game.Until(() => Game.Scene == "Home" && Game.Shows("alice")), Game.Screen);
+        // alice's last login was 40 days ago, in the previous EFC season: told once, with the day's login rewards
+        Assert.True(Game.Until(() => Game.Shows("Welcome back alice") && Game.Shows("A new season of EFC has started!") && Game.Shows("x100")), Game.Screen);
+        Assert.Equal(1600, Game.Server.State.FindPlayer("alice").Valleno);
+        Game.Run(1.5f);
+        Game.Start(keepSession: true);
+        Assert.True(Game.Until(() => Game.Scene == "Home" && Game.Shows("alice")), Game.Screen);
+        Game.Run(2);
+        Assert.False(Game.Shows("Welcome back") || Game.Shows("x100"), Game.Screen);
     }
 
     [Fact]

@@ -102,11 +102,19 @@ namespace ServerStub
                 o["Tourney"] = c.State.TourneyPlanning(); // tourney periods (rooms area)
                 return o;
             };
-            Func<CallContext, JsonObject> player = c => new JsonObject
+            Func<CallContext, JsonObject> player = c =>
             {
-                ["Player"] = c.Player.ToClient(), ["Onboarding"] = c.Player.Onboarding.DeepClone(),
-                ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = c.State.TellNewMissionSeason(c.Player), ["showNewEFCSeasonPopup"] = false,
-                ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = c.State.HasAdventUnclaimed(c.Player),
+                bool newSeason = c.State.TellNewMissionSeason(c.Player);
+                var o = c.State.LoginNews(c.Player, newSeason); // welcome back, login rewards, EFC season and votes
+                o["Player"] = c.Player.ToClient(); o["Onboarding"] = c.Player.Onboarding.DeepClone();
+                o["showNewMissionSeasonPopup"] = newSeason; o["hasAdventUnclaimedRewards"] = c.State.HasAdventUnclaimed(c.Player);
+                return o;
+            };
+            Calls["general.doneOnboardingStep"] = c =>
+            {
+                if (c.Int("step") != 1) throw new ServerError(8, "Unknown onboarding step"); // 1: the missions opened
+                c.Player.Onboarding["isFirstStepDone"] = true;
+                return new JsonObject();
             };
             Calls["general.initPlayer"] = player;
             Calls["general.refreshPlayer"] = player;

@@ -12,6 +12,8 @@ namespace ServerStub
         public bool HomeWelcomed;   // the seed's welcome (followers, messages, notifications) given
         public string Number = "";  // phone number of 2FA
         public string Pending2FACode; // the last code "sent" by general.send2FACode
+        public long LastLogin;      // when the player's data was last loaded (0: never)
+        public int EfcSeasonSeen;   // the EFC season whose popup the player has seen
     }
 
     public class ServerMessage
@@ -55,7 +57,7 @@ namespace ServerStub
         public List<ServerNotification> Notifications = new List<ServerNotification>();
         public HashSet<(int follower, int followed)> Follows = new HashSet<(int, int)>();
         public Dictionary<int, ServerClub> Clubs = new Dictionary<int, ServerClub>();
-        public JsonObject Welcome;
+        public JsonObject Welcome, Login;
         public long NextId = 1;
     }
 
@@ -92,6 +94,7 @@ namespace ServerStub
                 }
                 foreach (var f in seed["follows"].AsArray()) home.Follows.Add(((int)f[0], (int)f[1]));
                 home.Welcome = seed["welcome"].AsObject();
+                home.Login = seed["login"].AsObject();
                 return home;
             }
         }
@@ -112,6 +115,25 @@ namespace ServerStub
                     Id = (int)h.NextId++, PlayerId = p.Id, Title = (string)n["title"], Message = (string)n["message"], Date = Now,
                     Rewards = n["rewards"]?.DeepClone().AsArray(),
                 });
+        }
+
+        /// <summary>What a load of the player's data tells once: welcome back after a long absence, the rewards of a day's
+        /// first login, a new EFC season (after the new mission season's popup, which comes first); EFC votes from a level.</summary>
+        public JsonObject LoginNews(ServerPlayer p, bool newMissionSeason)
+        {
+            var login = Home.Login;
+            long now = Now, last = p.LastLogin;
+            int season = (int)login["efcSeason"];
+            var o = new JsonObject
+            {
+                ["showWelcomeBackPopup"] = last > 0 && now - last >= (int)login["welcomeBackAfterDays"] * 86400L,
+                ["showNewEFCSeasonPopup"] = last > 0 && !newMissionSeason && p.EfcSeasonSeen < season,
+                ["hasEFCVotes"] = p.Level >= (int)login["efcVoteMinLevel"],
+            };
+            if (last > 0 && last / 86400 < now / 86400) o["loginRewards"] = GiveRewards(p, login["rewards"].AsArray());
+            if (last == 0 || !newMissionSeason) p.EfcSeasonSeen = season;
+            p.LastLogin = now;
+            return o;
         }
 
         /// <summary>A private message: a reply in the conversation, or a new conversation.</summary>

@@ -101,6 +101,8 @@ namespace ServerStub
                 Email = (string)d["email"] ?? "", Level = (int?)d["level"] ?? 1, Xp = (int?)d["xp"] ?? 0, XpMax = (int?)d["xpMax"] ?? 100,
                 Valleno = (long?)d["valleno"] ?? 0, Credits = (long?)d["credits"] ?? 0,
             };
+            if (d["lastLoginDaysAgo"] != null) p.LastLogin = Now - (int)d["lastLoginDaysAgo"] * 86400L;
+            p.EfcSeasonSeen = (int?)d["efcSeasonSeen"] ?? 0;
             if (d["onboarding"] is JsonObject ob) p.Onboarding = (JsonObject)ob.DeepClone();
             foreach (var e in d["collection"]?.AsArray() ?? new JsonArray())
                 p.Collection.Add(new OwnedCard { Id = NextId++, CharacterId = (int)e[0], Level = (int)e[1], State = e.AsArray().Count > 2 ? (string)e[2] : "" });
