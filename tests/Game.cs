@@ -34,7 +34,7 @@ public static class Game
         Debug.Lines.Clear();
         Runtime.Speed = 4f;
         Application.systemLanguage = language;
-        if (!keepSession) File.Delete(Path.Combine(Application.persistentDataPath, "save.ur"));
+        if (!keepSession) File.WriteAllText(Path.Combine(Application.persistentDataPath, "save.ur"), "{\"YEARLY_RECAP_SHOWN\": true}"); // no session, on a device that has shown the yearly recap (told at Home in its months)
         ResetStatics();
         SceneManager.LoadNow("Boot");
     }

@@ -433,4 +433,20 @@ public class HomeTests
         Game.Run(1);
         Assert.Equal(valleno + 200, Me.Valleno);
     }
+
+    [Fact]
+    public void YearlyRecapTellsThePlayersYearOnceThenFromTheProfile()
+    {
+        Home();
+        Game.Server.State.Home.Recap["months"] = new System.Text.Json.Nodes.JsonArray(System.DateTime.UtcNow.Month); // the recap's months
+        SaveHandler.SetValue("YEARLY_RECAP_SHOWN", false); // a device that has not shown it yet
+        Game.Run(1.5f);
+        Game.Start(keepSession: true);
+        Assert.True(Game.Until(() => Game.Shows("You fought 1 fights this year") && Game.Shows("Your collection holds " + Me.Collection.Count + " cards")), Game.Screen);
+        Game.Call("YearlyRecapView.OnClose");
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Active<ProfileView>()), Game.Screen);
+        Game.Call("ProfileView.OnYearlyRecap");
+        Assert.True(Game.Until(() => Game.Shows("Go on, Kate!")), Game.Screen);
+    }
 }

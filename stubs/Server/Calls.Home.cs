@@ -79,6 +79,7 @@ namespace ServerStub
         partial void RegisterHomeCalls()
         {
             // --- own profile ---
+            Calls["general.yearlyRecap"] = c => new JsonObject { ["messages"] = c.State.YearlyRecap(c.Player) };
             Calls["general.setBio"] = c =>
             {
                 string bio = c.Str("bio").Trim();

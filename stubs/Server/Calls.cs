@@ -100,6 +100,7 @@ namespace ServerStub
                 o["EFCSeasonEndTime"] = now + 30 * 86400;
                 o["timestampNextDailyRefresh"] = now + 300 - now % 300;
                 o["Tourney"] = c.State.TourneyPlanning(); // tourney periods (rooms area)
+                o["isYearlyRecapTime"] = c.State.IsYearlyRecapTime;
                 return o;
             };
             Func<CallContext, JsonObject> player = c =>

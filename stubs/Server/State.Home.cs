@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the home-profile area's state (profiles, follows, private messages,
 // notifications, club chat), loaded on first use from seed/home.json and changed by Calls.Home.cs.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -57,7 +58,7 @@ namespace ServerStub
         public List<ServerNotification> Notifications = new List<ServerNotification>();
         public HashSet<(int follower, int followed)> Follows = new HashSet<(int, int)>();
         public Dictionary<int, ServerClub> Clubs = new Dictionary<int, ServerClub>();
-        public JsonObject Welcome, Login;
+        public JsonObject Welcome, Login, Recap;
         public long NextId = 1;
     }
 
@@ -95,6 +96,7 @@ namespace ServerStub
                 foreach (var f in seed["follows"].AsArray()) home.Follows.Add(((int)f[0], (int)f[1]));
                 home.Welcome = seed["welcome"].AsObject();
                 home.Login = seed["login"].AsObject();
+                home.Recap = seed["yearlyRecap"].AsObject();
                 return home;
             }
         }
@@ -134,6 +136,22 @@ namespace ServerStub
             if (last == 0 || !newMissionSeason) p.EfcSeasonSeen = season;
             p.LastLogin = now;
             return o;
+        }
+
+        /// <summary>The recap's time: one of the seed's months.</summary>
+        public bool IsYearlyRecapTime => Home.Recap["months"].AsArray().Any(m => (int)m == DateTime.UtcNow.Month);
+
+        /// <summary>Kate's recap messages of the player's year: the seed's texts with the year's fights, wins, cards and level.</summary>
+        public JsonArray YearlyRecap(ServerPlayer p)
+        {
+            int year = DateTime.UtcNow.Year;
+            var fights = Battles.Values.Where(b => b.Status != "playing" && b.Side(p.Id) != null && DateTimeOffset.FromUnixTimeSeconds(b.CreationTime).Year == year).ToList();
+            var values = new Dictionary<string, object> { ["year"] = year, ["fights"] = fights.Count, ["wins"] = fights.Count(b => b.WinnerId == p.Id), ["cards"] = p.Collection.Count, ["level"] = p.Level };
+            string Fill(string t) => values.Aggregate(t ?? "", (r, kv) => r.Replace("{" + kv.Key + "}", kv.Value.ToString()));
+            return new JsonArray(Home.Recap["messages"].AsArray().Select((m, i) => (JsonNode)new JsonObject
+            {
+                ["id"] = (int?)m["id"] ?? i + 1, ["title"] = Fill((string)m["title"]), ["text"] = Fill((string)m["text"]), // a negative id: the player's answer
+            }).ToArray());
         }
 
         /// <summary>A private message: a reply in the conversation, or a new conversation.</summary>
