@@ -98,9 +98,14 @@ public class StartTests
         Assert.Null(PlayerMng.Instance.Player);
 
         Game.StartAsNewPlayer();
-        Assert.True(Game.Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        var me = Game.Server.State.Players[PlayerMng.Instance.Player.ID];
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(me.Id)));
         Game.Run(3);
-        Game.Server.PushToPlayer(PlayerMng.Instance.Player.ID, "12:");
+        using var other = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/"); // the same account's socket on another device
+        other.Connect();
+        other.Send("id_player:" + me.Id);
+        Assert.True(Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Count(s => s.PlayerId == me.Id) == 2; }));
+        Game.CallAs(me, "general.loginToSocketServer");
         Assert.True(Game.Until(() => OnLogin() && Game.Shows("Your account is connected on another device")), Game.Screen);
     }
 

@@ -122,9 +122,11 @@ namespace ServerStub
             Calls["general.externalAccountTypes"] = c => new JsonObject { ["externalAccountTypeIDs"] = new JsonArray() };
             Calls["general.loginToSocketServer"] = c =>
             {
-                List<SocketSession> l;
+                List<SocketSession> l, older;
                 lock (Sockets) l = Sockets.Where(s => s.PlayerId == c.Player.Id && !s.Valid).ToList();
                 if (l.Count == 0) throw new ServerError(6, "No socket connection to validate");
+                lock (Sockets) { older = Sockets.Where(s => s.PlayerId == c.Player.Id && s.Valid).ToList(); Sockets.RemoveAll(older.Contains); }
+                foreach (var s in older) s.SendText("12:"); // the session logged in before: connected on another device
                 foreach (var s in l) { s.Valid = true; s.SendText("20:"); s.SendText(ClubChatState(c)); }
                 return new JsonObject();
             };
