@@ -15,6 +15,7 @@ public class MarketTests
     static void OpenMarket()
     {
         Game.StartAsNewPlayer();
+        Me.Valleno = (long)Game.Server.State.NewPlayer["valleno"]; // the prices below are read against a new player's valleno, before the first fight's reward
         Game.Call("HomeView.OnMarket");
         Assert.True(Game.Until(() => Market.isActiveAndEnabled && Grid.Length == 9 && Game.Shows("Sold by carol")), Game.Screen);
     }
