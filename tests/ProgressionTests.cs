@@ -42,10 +42,11 @@ public class ProgressionTests
     {
         Game.StartAsNewPlayer();
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(Me.Id)));
+        long valleno = Me.Valleno;
         Progress("slotmachine.spin");
         Assert.True(Game.Until(() => Game.Shows("Lucky hand") && Game.Shows("+1")), Game.Screen);
         Assert.True(Game.Until(() => Game.Shows("Daily spin"), 20), Game.Screen); // the next one, once the first slid away
-        Assert.Equal(500 + 50 + 100, Me.Valleno); // "Daily spin" done, and with it the objective "First mission"
+        Assert.Equal(valleno + 50 + 100, Me.Valleno); // "Daily spin" done, and with it the objective "First mission"
         Game.Call("ProgressedMissionsView.OnShowRewards"); // a mission done: its prizes
         Assert.True(Game.Until(() => LightRewardsView.Instance.isActiveAndEnabled && Game.Shows("x50")), Game.Screen);
 

@@ -15,6 +15,7 @@ public class ShopTests
     {
         Game.StartAsNewPlayer();
         Me.Credits = credits; // bought on the web shop
+        Me.Valleno = (long)Game.Server.State.NewPlayer["valleno"]; // a new player's valleno, before the first fight's reward
         PlayerMng.Instance.LoadPlayer(null);
         Assert.True(Game.Until(() => PlayerMng.Instance.Player.Credits == credits));
         Game.Call("HomeScene.OnShop");
