@@ -174,7 +174,7 @@ public class ProgressionTests
     {
         Game.StartAsNewPlayer();
         Game.Call("HomeView.OnSlotMachine");
-        Assert.True(Game.Until(() => Game.Shows("500 Valleno") && Game.Shows("0/3 Bonus")), Game.Screen);
+        Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(Me.Valleno) + " Valleno") && Game.Shows("0/3 Bonus")), Game.Screen);
         var betText = Field<TMPro.TextMeshProUGUI>(SlotMachinePopupView.Instance, "betText");
         Assert.True(Game.Until(() => betText.text == "10"));
         Game.Call("SlotMachinePopupView.OnNextBet");
