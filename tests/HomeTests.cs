@@ -449,4 +449,15 @@ public class HomeTests
         Game.Call("ProfileView.OnYearlyRecap");
         Assert.True(Game.Until(() => Game.Shows("Go on, Kate!")), Game.Screen);
     }
+
+    [Fact]
+    public void AToastTellsEveryoneTheSlotMachinesUniqueRewardIsWon()
+    {
+        Home();
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(Me.Id)));
+        var alice = Game.Server.State.Players[1001];
+        alice.Valleno = 100000;
+        while (!Game.Server.State.SlotUniqueRewardWon) Game.CallAs(alice, "slotmachine.spin", new System.Text.Json.Nodes.JsonObject { ["bet"] = 10 }); // alice plays on her own device
+        Assert.True(Game.Until(() => Game.Shows("Foreman Kruger (level 5) has been won")), Game.Screen);
+    }
 }

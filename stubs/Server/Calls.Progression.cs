@@ -249,6 +249,7 @@ namespace ServerStub
                     if (!c.State.SlotUniqueRewardWon && ++c.Player.Progression.SlotBonusAccumulated >= (int)ur["nbBonusToWin"])
                     {
                         c.State.SlotUniqueRewardWon = true;
+                        foreach (int id in c.State.Players.Keys) PushToPlayer(id, "37:7:" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes((string)ur["description"][0]))); // a toast to all online: the immortal has been won
                         rewards = c.State.GiveRewards(c.Player, new JsonArray(ur["reward"].DeepClone()));
                     }
                 }
