@@ -25,17 +25,13 @@ public class CollectionTests
         Assert.True(Game.Until(() => Cards().Length > 0 && Decks.IsEditingDeck()), Game.Screen);
     }
 
-    static void StartAsNewPlayer()
+    static void StartAsNewPlayer() => Game.StartAsNewPlayer(() =>
     {
-        Game.Start();
         // the card view names the card's Rift faction, from the Rift's data (therift.data, area 6): one faction here
         Game.Server.State.Rift["Factions"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"id\": 1, \"description\": \"Guardians\", \"bonuses\": []}]");
         Game.Server.State.Rift["Skills"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"Skill\": {\"id\": 1, \"value\": 0}, \"next\": []}]");
         Game.Server.State.Rift["resetVallenoPerSkill"] = 50;
-        Assert.True(Game.Until(() => Game.Scene == "Login" && LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled));
-        Game.Call("LoginScene.OnNewPlayer");
-        Assert.True(Game.Until(() => Game.Scene == "Home" && PlayerMng.Instance.Player != null && Game.Shows(PlayerMng.Instance.Player.Name)));
-    }
+    });
 
     static void Pick(string option) // an option of the selector popup the filters open
     {
@@ -157,12 +153,13 @@ public class CollectionTests
     public void EvolveRaisesTheCardsLevelAndCostsValleno()
     {
         OpenCollection();
+        long valleno = Me.Valleno - 100;
         EvolveWispAgreeingToTheCost();
         Assert.True(Game.Until(() => Me.Collection.Any(o => o.CharacterId == 101 && o.Level == 2)), Game.Screen);
-        Assert.Equal(400, Me.Valleno);
+        Assert.Equal(valleno, Me.Valleno);
         Assert.Contains(Me.Decks(Game.Server.State)[0].Cards, o => o.CharacterId == 101 && o.Level == 2); // the starter deck's copy too
         Assert.True(Game.Until(() => Shown().Contains("Wisp 2") && !Shown().Contains("Wisp 1")), string.Join(",", Shown()));
-        Assert.True(Game.Shows("400"), Game.Screen);
+        Assert.True(Game.Shows(valleno.ToString()), Game.Screen);
     }
 
     [Fact]
@@ -317,6 +314,7 @@ public class CollectionTests
     {
         StartAsNewPlayer();
         Me.Collection.Add(new OwnedCard { Id = 1, CharacterId = 103, Level = 5, State = "i" });
+        long valleno = Me.Valleno;
         Game.Call("HomeView.OnCollection");
         Assert.True(Game.Until(() => Shown().Contains("Hollow Jack 5i")), string.Join(",", Shown()));
         Card("Hollow Jack", 5, "i").SpawnedCard.OnClick();
@@ -325,7 +323,7 @@ public class CollectionTests
         Game.Call("InfoCardView.OnSwapEvolve");
         Game.Call("InfoCardView.OnDevolve");
         Assert.True(Game.Until(() => Me.Collection.Single(o => o.State == "i").Level == 4), Game.Screen);
-        Assert.Equal(500, Me.Valleno);
+        Assert.Equal(valleno, Me.Valleno);
         Assert.True(Game.Until(() => Shown().Contains("Hollow Jack 4i") && !Shown().Contains("Hollow Jack 5i")), string.Join(",", Shown()));
     }
 

@@ -74,10 +74,11 @@ public static class Game
             return Server.Calls[call](new CallContext { Server = Server, State = Server.State, Name = call, Player = p, Params = parameters ?? new System.Text.Json.Nodes.JsonObject() });
     }
 
-    /// <summary>From the start to Home as a new player.</summary>
-    public static void StartAsNewPlayer()
+    /// <summary>From the start to Home as a new player (the server's state set first by the caller, if it asks).</summary>
+    public static void StartAsNewPlayer(Action serverState = null)
     {
         Start();
+        serverState?.Invoke();
         Until(() => LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled && Scene == "Login");
         Call("LoginScene.OnNewPlayer");
         FirstFight();

@@ -460,4 +460,15 @@ public class HomeTests
         while (!Game.Server.State.SlotUniqueRewardWon) Game.CallAs(alice, "slotmachine.spin", new System.Text.Json.Nodes.JsonObject { ["bet"] = 10 }); // alice plays on her own device
         Assert.True(Game.Until(() => Game.Shows("Foreman Kruger (level 5) has been won")), Game.Screen);
     }
+
+    [Fact]
+    public void TheProfilesCollectionValueComesFromTheMarketsLowestOffers()
+    {
+        Home();
+        var sales = Game.Server.State.MarketSales.Where(s => s.RecipientId == 0);
+        long value = Me.Collection.Sum(o => sales.Where(s => s.CharacterId == o.CharacterId && s.State == o.State).Select(s => s.Price).DefaultIfEmpty(0).Min());
+        Assert.True(value > 0);
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Active<ProfileView>() && Game.Shows(BradaRio.GetMoneyNumber(value, 48f))), value + " | " + Game.Screen);
+    }
 }

@@ -24,24 +24,27 @@ namespace ServerStub
         static MarketSale MySale(CallContext c) =>
             c.State.MarketSales.FirstOrDefault(s => s.Id == c.Int("id")) ?? throw new ServerError(21, "This offer is no longer available");
 
+        /// <summary>Adds the public offers' counts and lowest prices of the character "id" to e: "sales[_state]", "min_price[_state]".</summary>
+        static JsonObject MarketPrices(JsonObject e, ServerState st, string only = "all")
+        {
+            int id = (int)e["id"];
+            e["sales"] = 0; e["min_price"] = 0;
+            foreach (var g in st.MarketSales.Where(s => s.CharacterId == id && s.RecipientId == 0 && (only == "all" || s.State == only)).GroupBy(s => s.State))
+            {
+                string suffix = g.Key == "" ? "" : "_" + g.Key;
+                e["sales" + suffix] = g.Count();
+                e["min_price" + suffix] = g.Min(s => s.Price);
+            }
+            return e;
+        }
+
         partial void RegisterMarketCalls()
         {
             Calls["market.characters"] = c =>
             {
                 string only = c.Str("onlyState", "all");
                 var list = new JsonArray();
-                foreach (var ch in c.State.Characters)
-                {
-                    int id = (int)ch["id"];
-                    var e = new JsonObject { ["id"] = id, ["sales"] = 0, ["min_price"] = 0 };
-                    foreach (var g in c.State.MarketSales.Where(s => s.CharacterId == id && s.RecipientId == 0 && (only == "all" || s.State == only)).GroupBy(s => s.State))
-                    {
-                        string suffix = g.Key == "" ? "" : "_" + g.Key;
-                        e["sales" + suffix] = g.Count();
-                        e["min_price" + suffix] = g.Min(s => s.Price);
-                    }
-                    list.Add(e);
-                }
+                foreach (var ch in c.State.Characters) list.Add(MarketPrices(new JsonObject { ["id"] = (int)ch["id"] }, c.State, only));
                 return new JsonObject { ["MarketCharacters"] = list };
             };
             Calls["market.characterSales"] = c =>

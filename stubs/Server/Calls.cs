@@ -134,7 +134,7 @@ namespace ServerStub
             Calls["characters.get"] = c => Page(c.State.Characters.Where(k => (long)k["timestampLastUpdate"] > c.Long("timestampLastUpdate")), c.Int("page"), 100, "Characters");
             Calls["characters.getOne"] = c => new JsonObject { ["Character"] = (c.State.Character(c.Int("id")) ?? throw new ServerError(7, "Unknown character")).DeepClone() };
             Calls["characters.getBoosters"] = c => new JsonObject { ["boostersData"] = new JsonArray() };
-            Calls["collections.get"] = c => Page(c.State.Characters.Select(ch => CollectionEntry(c.Player, ch)), c.Int("page"), c.Int("nbPerPage", 1000), "Collection");
+            Calls["collections.get"] = c => Page(c.State.Characters.Select(ch => MarketPrices(CollectionEntry(c.Player, ch), c.State)), c.Int("page"), c.Int("nbPerPage", 1000), "Collection");
             Calls["collections.certificates"] = c => new JsonObject { ["ILECertificates"] = new JsonArray(), ["RECertificates"] = new JsonArray() };
             Calls["therift.data"] = c => (JsonObject)c.State.Rift.DeepClone();
 
