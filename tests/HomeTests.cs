@@ -471,4 +471,17 @@ public class HomeTests
         Game.Call("HomeView.OnProfile");
         Assert.True(Game.Until(() => Active<ProfileView>() && Game.Shows(BradaRio.GetMoneyNumber(value, 48f))), value + " | " + Game.Screen);
     }
+
+    [Fact]
+    public void TheProfilesAndSlotMachinesFaqLinksAnswer()
+    {
+        Home();
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Active<ProfileView>()), Game.Screen);
+        foreach (var (link, answer) in new[] { ("ProfileView.OnFAQ", "turn on the two-factor code"), ("ProfileView.OnRankFAQ", "each clan has its own rank"), ("SlotMachinePopupView.OnInfos", "enough bonuses win the unique reward") })
+        {
+            Game.Call(link);
+            Assert.True(Game.Until(() => Game.Shows(answer)), link + " | " + Game.Screen);
+        }
+    }
 }
