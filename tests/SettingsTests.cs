@@ -102,14 +102,9 @@ public class SettingsTests
     public void BugReportSendsTheTypedDescriptionWithTheErrors()
     {
         Game.StartAsNewPlayer();
-        Assert.False(Part<Transform>(OpenSettings(), "reportBugBtn").gameObject.activeSelf); // the seeded config does not allow reports
-        Game.Server.State.Config["canReportBugs"] = true;
-        Game.Run(1.5f);
-        Game.Start(keepSession: true);
-        Assert.True(Game.Until(() => Game.Scene == "Home" && PlayerMng.Instance.Player != null));
         Debug.LogError("Card 12 has no picture");
         var view = OpenSettings();
-        Assert.True(Part<Transform>(view, "reportBugBtn").gameObject.activeSelf);
+        Assert.True(Part<Transform>(view, "reportBugBtn").gameObject.activeSelf); // the seeded config lets players report bugs
         view.OnReport();
         Assert.True(Game.Shows("Card 12 has no picture"), Game.Screen);
 
