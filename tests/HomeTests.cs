@@ -423,4 +423,55 @@ public class HomeTests
         Game.Run(1);
         Assert.Equal(valleno + 200, Me.Valleno);
     }
+
+    [Fact]
+    public void YearlyRecapTellsThePlayersYearOnceThenFromTheProfile()
+    {
+        Home();
+        Game.Server.State.Home.Recap["months"] = new System.Text.Json.Nodes.JsonArray(System.DateTime.UtcNow.Month); // the recap's months
+        SaveHandler.SetValue("YEARLY_RECAP_SHOWN", false); // a device that has not shown it yet
+        Game.Run(1.5f);
+        Game.Start(keepSession: true);
+        Assert.True(Game.Until(() => Game.Shows("You fought 1 fights this year") && Game.Shows("Your collection holds " + Me.Collection.Count + " cards")), Game.Screen);
+        Game.Call("YearlyRecapView.OnClose");
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Active<ProfileView>()), Game.Screen);
+        Game.Call("ProfileView.OnYearlyRecap");
+        Assert.True(Game.Until(() => Game.Shows("Go on, Kate!")), Game.Screen);
+    }
+
+    [Fact]
+    public void AToastTellsEveryoneTheSlotMachinesUniqueRewardIsWon()
+    {
+        Home();
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(Me.Id)));
+        var alice = Game.Server.State.Players[1001];
+        alice.Valleno = 100000;
+        while (!Game.Server.State.SlotUniqueRewardWon) Game.CallAs(alice, "slotmachine.spin", new System.Text.Json.Nodes.JsonObject { ["bet"] = 10 }); // alice plays on her own device
+        Assert.True(Game.Until(() => Game.Shows("Foreman Kruger (level 5) has been won")), Game.Screen);
+    }
+
+    [Fact]
+    public void TheProfilesCollectionValueComesFromTheMarketsLowestOffers()
+    {
+        Home();
+        var sales = Game.Server.State.MarketSales.Where(s => s.RecipientId == 0);
+        long value = Me.Collection.Sum(o => sales.Where(s => s.CharacterId == o.CharacterId && s.State == o.State).Select(s => s.Price).DefaultIfEmpty(0).Min());
+        Assert.True(value > 0);
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Active<ProfileView>() && Game.Shows(BradaRio.GetMoneyNumber(value, 48f))), value + " | " + Game.Screen);
+    }
+
+    [Fact]
+    public void TheProfilesAndSlotMachinesFaqLinksAnswer()
+    {
+        Home();
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Active<ProfileView>()), Game.Screen);
+        foreach (var (link, answer) in new[] { ("ProfileView.OnFAQ", "turn on the two-factor code"), ("ProfileView.OnRankFAQ", "each clan has its own rank"), ("SlotMachinePopupView.OnInfos", "enough bonuses win the unique reward") })
+        {
+            Game.Call(link);
+            Assert.True(Game.Until(() => Game.Shows(answer)), link + " | " + Game.Screen);
+        }
+    }
 }

@@ -42,10 +42,11 @@ public class ProgressionTests
     {
         Game.StartAsNewPlayer();
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(Me.Id)));
+        long valleno = Me.Valleno;
         Progress("slotmachine.spin");
         Assert.True(Game.Until(() => Game.Shows("Lucky hand") && Game.Shows("+1")), Game.Screen);
         Assert.True(Game.Until(() => Game.Shows("Daily spin"), 20), Game.Screen); // the next one, once the first slid away
-        Assert.Equal(500 + 50 + 100, Me.Valleno); // "Daily spin" done, and with it the objective "First mission"
+        Assert.Equal(valleno + 50 + 100, Me.Valleno); // "Daily spin" done, and with it the objective "First mission"
         Assert.True(Game.Until(() => Game.Shows("Buy a card on the market")), Game.Screen); // Home's objective: the next one
         Game.Call("ProgressedMissionsView.OnShowRewards"); // a mission done: its prizes
         Assert.True(Game.Until(() => LightRewardsView.Instance.isActiveAndEnabled && Game.Shows("x50")), Game.Screen);
@@ -193,7 +194,7 @@ public class ProgressionTests
     {
         Game.StartAsNewPlayer();
         Game.Call("HomeView.OnSlotMachine");
-        Assert.True(Game.Until(() => Game.Shows("500 Valleno") && Game.Shows("0/3 Bonus")), Game.Screen);
+        Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(Me.Valleno) + " Valleno") && Game.Shows("0/3 Bonus")), Game.Screen);
         var betText = Field<TMPro.TextMeshProUGUI>(SlotMachinePopupView.Instance, "betText");
         Assert.True(Game.Until(() => betText.text == "10"));
         Game.Call("SlotMachinePopupView.OnNextBet");

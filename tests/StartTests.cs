@@ -66,6 +66,14 @@ public class StartTests
         Application.SetFocus(false);
         Application.SetFocus(true);
         Assert.True(Game.Until(() => Game.Scene == "Home" && Game.Shows("alice")), Game.Screen);
+        // alice's last login was 40 days ago, in the previous EFC season: told once, with the day's login rewards
+        Assert.True(Game.Until(() => Game.Shows("Welcome back alice") && Game.Shows("A new season of EFC has started!") && Game.Shows("x100")), Game.Screen);
+        Assert.Equal(1600, Game.Server.State.FindPlayer("alice").Valleno);
+        Game.Run(1.5f);
+        Game.Start(keepSession: true);
+        Assert.True(Game.Until(() => Game.Scene == "Home" && Game.Shows("alice")), Game.Screen);
+        Game.Run(2);
+        Assert.False(Game.Shows("Welcome back") || Game.Shows("x100"), Game.Screen);
     }
 
     [Fact]
@@ -90,9 +98,14 @@ public class StartTests
         Assert.Null(PlayerMng.Instance.Player);
 
         Game.StartAsNewPlayer();
-        Assert.True(Game.Until(() => Game.Server.IsSocketValid(PlayerMng.Instance.Player.ID)));
+        var me = Game.Server.State.Players[PlayerMng.Instance.Player.ID];
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(me.Id)));
         Game.Run(3);
-        Game.Server.PushToPlayer(PlayerMng.Instance.Player.ID, "12:");
+        using var other = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/"); // the same account's socket on another device
+        other.Connect();
+        other.Send("id_player:" + me.Id);
+        Assert.True(Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Count(s => s.PlayerId == me.Id) == 2; }));
+        Game.CallAs(me, "general.loginToSocketServer");
         Assert.True(Game.Until(() => OnLogin() && Game.Shows("Your account is connected on another device")), Game.Screen);
     }
 

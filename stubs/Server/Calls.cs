@@ -100,22 +100,33 @@ namespace ServerStub
                 o["EFCSeasonEndTime"] = now + 30 * 86400;
                 o["timestampNextDailyRefresh"] = now + 300 - now % 300;
                 o["Tourney"] = c.State.TourneyPlanning(); // tourney periods (rooms area)
+                o["isYearlyRecapTime"] = c.State.IsYearlyRecapTime;
                 return o;
             };
-            Func<CallContext, JsonObject> player = c => new JsonObject
+            Func<CallContext, JsonObject> player = c =>
             {
-                ["Player"] = c.Player.ToClient(), ["Onboarding"] = c.Player.Onboarding.DeepClone(),
-                ["showWelcomeBackPopup"] = false, ["showNewMissionSeasonPopup"] = c.State.TellNewMissionSeason(c.Player), ["showNewEFCSeasonPopup"] = false,
-                ["hasEFCVotes"] = false, ["hasAdventUnclaimedRewards"] = c.State.HasAdventUnclaimed(c.Player),
+                bool newSeason = c.State.TellNewMissionSeason(c.Player);
+                var o = c.State.LoginNews(c.Player, newSeason); // welcome back, login rewards, EFC season and votes
+                o["Player"] = c.Player.ToClient(); o["Onboarding"] = c.Player.Onboarding.DeepClone();
+                o["showNewMissionSeasonPopup"] = newSeason; o["hasAdventUnclaimedRewards"] = c.State.HasAdventUnclaimed(c.Player);
+                return o;
+            };
+            Calls["general.doneOnboardingStep"] = c =>
+            {
+                if (c.Int("step") != 1) throw new ServerError(8, "Unknown onboarding step"); // 1: the missions opened
+                c.Player.Onboarding["isFirstStepDone"] = true;
+                return new JsonObject();
             };
             Calls["general.initPlayer"] = player;
             Calls["general.refreshPlayer"] = player;
             Calls["general.externalAccountTypes"] = c => new JsonObject { ["externalAccountTypeIDs"] = new JsonArray() };
             Calls["general.loginToSocketServer"] = c =>
             {
-                List<SocketSession> l;
+                List<SocketSession> l, older;
                 lock (Sockets) l = Sockets.Where(s => s.PlayerId == c.Player.Id && !s.Valid).ToList();
                 if (l.Count == 0) throw new ServerError(6, "No socket connection to validate");
+                lock (Sockets) { older = Sockets.Where(s => s.PlayerId == c.Player.Id && s.Valid).ToList(); Sockets.RemoveAll(older.Contains); }
+                foreach (var s in older) s.SendText("12:"); // the session logged in before: connected on another device
                 foreach (var s in l) { s.Valid = true; s.SendText("20:"); s.SendText(ClubChatState(c)); }
                 return new JsonObject();
             };
@@ -123,7 +134,7 @@ namespace ServerStub
             Calls["characters.get"] = c => Page(c.State.Characters.Where(k => (long)k["timestampLastUpdate"] > c.Long("timestampLastUpdate")), c.Int("page"), 100, "Characters");
             Calls["characters.getOne"] = c => new JsonObject { ["Character"] = (c.State.Character(c.Int("id")) ?? throw new ServerError(7, "Unknown character")).DeepClone() };
             Calls["characters.getBoosters"] = c => new JsonObject { ["boostersData"] = new JsonArray() };
-            Calls["collections.get"] = c => Page(c.State.Characters.Select(ch => CollectionEntry(c.Player, ch)), c.Int("page"), c.Int("nbPerPage", 1000), "Collection");
+            Calls["collections.get"] = c => Page(c.State.Characters.Select(ch => MarketPrices(CollectionEntry(c.Player, ch), c.State)), c.Int("page"), c.Int("nbPerPage", 1000), "Collection");
             Calls["collections.certificates"] = c => new JsonObject { ["ILECertificates"] = new JsonArray(), ["RECertificates"] = new JsonArray() };
             Calls["therift.data"] = c => (JsonObject)c.State.Rift.DeepClone();
 
