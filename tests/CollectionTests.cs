@@ -61,7 +61,7 @@ public class CollectionTests
         Game.Server.State.Characters[0]["timestampLastUpdate"] = ServerState.Now + 60;
         Game.Run(1.5f);
         Game.Start(keepSession: true);
-        Assert.True(Game.Until(() => Game.Scene == "Home" && CardsDB.Instance.CollectionCards != null && CardsDB.Instance.CollectionCards.Count == 9), Game.Screen);
+        Assert.True(Game.Until(() => Game.Scene == "Home" && CardsDB.Instance.CollectionCards != null && CardsDB.Instance.CollectionCards.Count == 10), Game.Screen);
         Assert.True(Game.Until(() => ClansMng.Instance.GetClan(1)?.Name == "Ghost Quarter"));
         Assert.Equal("Ironclad", ClansMng.Instance.GetClan(2).Name);
         Game.Call("HomeView.OnCollection");

@@ -16,7 +16,7 @@ public class MarketTests
     {
         Game.StartAsNewPlayer();
         Game.Call("HomeView.OnMarket");
-        Assert.True(Game.Until(() => Market.isActiveAndEnabled && Grid.Length == 9 && Game.Shows("Sold by carol")), Game.Screen);
+        Assert.True(Game.Until(() => Market.isActiveAndEnabled && Grid.Length == 10 && Game.Shows("Sold by carol")), Game.Screen);
     }
 
     static void Confirm(string shown)
@@ -73,16 +73,16 @@ public class MarketTests
         OpenMarket();
         Game.Call("MarketFiltersUI.OnSortByArrow");
         // dearest first, cards without offers (no price) before them
-        Assert.True(Game.Until(() => Grid.Length == 9 && Grid.Take(4).SequenceEqual(new[] { "Anvil", "Dockhand Lou", "Foreman Kruger", "Captain Rook" })), string.Join(",", Grid));
+        Assert.True(Game.Until(() => Grid.Length == 10 && Grid.Take(5).SequenceEqual(new[] { "Anvil", "Dockhand Lou", "Banshee", "Foreman Kruger", "Captain Rook" })), string.Join(",", Grid));
         Game.Call("MarketFiltersUI.OnOwned");
         Pick(1); // owned
         Assert.True(Game.Until(() => Grid.Length == 8 && !Grid.Contains("Foreman Kruger")), string.Join(",", Grid));
         Game.Call("MarketFiltersUI.OnOwned");
         Pick(2); // missing
-        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(2500))), string.Join(",", Grid));
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Banshee", "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(2500))), string.Join(",", Grid));
         Game.Call("MarketFiltersUI.OnEdition");
         Pick(2); // prismatic: the market asked again for that edition only
-        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(9000)) && !Game.Shows(BradaRio.GetCleanNumber(2500))), Game.Screen);
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Banshee", "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(9000)) && !Game.Shows(BradaRio.GetCleanNumber(2500))), Game.Screen);
     }
 
     [Fact]

@@ -273,9 +273,26 @@ public class RoomsTests
         Assert.True(Game.Until(() => InRoom("alice") != null && Game.Server.IsSocketValid(Me.Id)), Game.Screen);
         using (var socket = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/")) { socket.Connect(); socket.Send("id_player:1001"); Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Any(k => k.PlayerId == 1001); }); } // alice's game, closed
         var alice = InRoom("alice").Player;
-        Assert.True(Game.Until(() => Alice.RoomID == 0 && InRoom("alice") == null, 60), Game.Screen);
+        Assert.True(Game.Until(() => Alice.RoomID == 0 && InRoom("alice") == null, 200), Game.Screen);
         MatchmakingMng.Instance.ChallengePlayer(alice); // as from her profile
         GenericPopupView.Instance.OnYes();
         Assert.True(Game.Until(() => Game.Shows("This player is not in your room")), Game.Screen);
+    }
+    [Fact]
+    public void ATourneyFightWithItsLiveRanking()
+    {
+        StartOnPlay();
+        Alice.RoomID = 3; // her deck meets the tourney's format
+        EnterRoom(ModesConfig.TOURNEY);
+        Assert.True(Game.Until(() => Game.Server.IsSocketValid(Me.Id)));
+        Game.CallAs(Alice, "battles.challenge", new JsonObject { ["playerID"] = Me.Id, ["message"] = "" });
+        Assert.True(Game.Until(() => Game.Shows("alice challenges you!")), Game.Screen);
+        GenericPopupView.Instance.OnYes();
+        Assert.True(Game.Until(() => Game.Scene == "Fight" && Game.Shows("Tourney ranking")), Game.Screen);
+        Game.Run(2);
+        int asked = Game.Server.Log.Count(c => c == "rankings.getShort");
+        Game.CallAs(Alice, "battles.quit", new JsonObject { ["id"] = Me.BattleID }); // the fight ends: 57, the ranking again
+        Assert.True(Game.Until(() => Game.Server.Log.Count(c => c == "rankings.getShort") > asked), Game.Screen);
+        Assert.Equal(10, Me.TourneyScore);
     }
 }

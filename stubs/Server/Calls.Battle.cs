@@ -218,6 +218,8 @@ namespace ServerStub
                     ["nextTutorialNPCID"] = other.Npc?["nextTutorialNPCID"] != null ? (int)other.Npc["nextTutorialNPCID"] : -1,
                 };
             }
+            if (b.RuleId == 10) foreach (var s in st.Battles.Values.Where(x => x.RuleId == 10 && (x == b || x.Status == "playing")).SelectMany(x => x.Sides).Where(s => s.Npc == null))
+                PushToPlayer(s.PlayerId, b.Side(s.PlayerId) != null ? "57:" : "56:"); // the live ranking: its players' own, the other tourney fights'
             TeamFightMoved(b);
         }
 
