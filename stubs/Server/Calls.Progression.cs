@@ -290,7 +290,7 @@ namespace ServerStub
             };
             Func<CallContext, JsonObject, JsonObject> craftJson = (c, k) => new JsonObject
             {
-                ["id_recipe"] = (int)k["id_recipe"], ["time_start"] = (long)k["time_start"], ["id_crafted_character"] = (int)k["id_crafted_character"],
+                ["id_recipe"] = (int)k["id_recipe"], ["time_start"] = (long)k["time_start"] + (long)k["duration"], ["id_crafted_character"] = (int)k["id_crafted_character"], // when the crafted card is ready: the view counts down to it
                 ["is_complete"] = ServerState.Now >= (long)k["time_start"] + (long)k["duration"],
             };
             Calls["craft.recipes"] = c => new JsonObject

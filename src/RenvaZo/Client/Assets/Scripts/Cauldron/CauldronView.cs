@@ -745,7 +745,7 @@ public class CauldronView : MonoBehaviour
 
     public void RefreshTimerText()
     {
-        int timeToForge = (int)(AcuteUtils.Timestamp - currentCauldronCraft.StartTime);
+        int timeToForge = (int)(currentCauldronCraft.StartTime - AcuteUtils.Timestamp);
         if (timeToForge >= 0)
         {
             timerText.text = T._("Crafting") + " : " + BradaRio.GetTimerTextFromSecondsLeft(timeToForge, false, -1, false);
