@@ -175,6 +175,20 @@ public class ProgressionTests
     }
 
     [Fact]
+    public void ACalendarCardAlreadyOwnedIsNotNew()
+    {
+        Game.StartAsNewPlayer();
+        Game.Call("HomeView.OnAdventCalendar");
+        Assert.True(Game.Until(() => Active<RewardsCalendarDayPrefab>().Length == 7));
+        Active<RewardsCalendarDayPrefab>().OrderBy(d => Field<RewardsCalendarDay>(d, "day")?.ID).ElementAt(2).OnClick(); // today's: a Dockhand Lou, owned
+        Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled), Game.Screen);
+        Game.Call("RewardsView.OnTouch");
+        Assert.True(Game.Until(() => Game.Shows("Dockhand Lou")), Game.Screen);
+        Game.Run(2);
+        Assert.False(InfoCardView.Instance.isActiveAndEnabled, Game.Screen);
+    }
+
+    [Fact]
     public void ACalendarDayNotYetAvailableSaysSo()
     {
         Game.StartAsNewPlayer();

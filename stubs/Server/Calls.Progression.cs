@@ -183,7 +183,7 @@ namespace ServerStub
                 var rewards = SeasonLevelRewards(id);
                 if (id > c.State.SeasonLevel(c.Player)) throw new ServerError(31, "Reach season level " + id + " to claim its rewards");
                 if (!c.Player.Progression.SeasonLevelsClaimed.Add(id)) throw new ServerError(32, "These rewards are already claimed");
-                var given = c.State.GiveRewards(c.Player, rewards);
+                var given = WithCollection(c.State, c.Player, c.State.GiveRewards(c.Player, rewards));
                 ProgressMissions(c.Player, "missions.claim");
                 return new JsonObject { ["Rewards"] = given };
             };
@@ -234,7 +234,7 @@ namespace ServerStub
                 var day = AdventDay(c.Player, index, out _);
                 if (!(bool)day["available"]) throw new ServerError(41, "Not available yet");
                 if (!c.Player.Progression.AdventClaimed.Add(id)) throw new ServerError(42, "This day is already claimed");
-                var given = c.State.GiveRewards(c.Player, c.State.ProgressionSeed["advent"]["rewards"][index].AsArray());
+                var given = WithCollection(c.State, c.Player, c.State.GiveRewards(c.Player, c.State.ProgressionSeed["advent"]["rewards"][index].AsArray()));
                 ProgressMissions(c.Player, "advent.claim");
                 return new JsonObject { ["Rewards"] = given };
             };
@@ -260,7 +260,7 @@ namespace ServerStub
                     if (!c.State.SlotUniqueRewardWon && ++c.Player.Progression.SlotBonusAccumulated >= (int)ur["nbBonusToWin"])
                     {
                         c.State.SlotUniqueRewardWon = true;
-                        rewards = c.State.GiveRewards(c.Player, new JsonArray(ur["reward"].DeepClone()));
+                        rewards = WithCollection(c.State, c.Player, c.State.GiveRewards(c.Player, new JsonArray(ur["reward"].DeepClone())));
                     }
                 }
                 c.Player.Valleno += total;
@@ -358,7 +358,7 @@ namespace ServerStub
                 {
                     ["type"] = "card", ["character"] = id, ["level"] = (int)c.State.Character(id)["levelMin"], ["state"] = (string)k["state"],
                 }));
-                return new JsonObject { ["Rewards"] = rewards, ["CollectionCharacter"] = CollectionEntry(c.Player, c.State.Character(id)) };
+                return new JsonObject { ["Rewards"] = WithCollection(c.State, c.Player, rewards), ["CollectionCharacter"] = CollectionEntry(c.Player, c.State.Character(id)) };
             };
         }
     }
