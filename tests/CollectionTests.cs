@@ -327,6 +327,12 @@ public class CollectionTests
         Assert.True(Game.Until(() => Me.Collection.Single(o => o.State == "i").Level == 4), Game.Screen);
         Assert.Equal(500, Me.Valleno);
         Assert.True(Game.Until(() => Shown().Contains("Hollow Jack 4i") && !Shown().Contains("Hollow Jack 5i")), string.Join(",", Shown()));
+
+        Me.Collection.Add(new OwnedCard { Id = 2, CharacterId = 103, Level = 4 }); // a normal copy: refused
+        Game.Call("InfoCardView.OnEvolvePanel 4 ");
+        Game.Call("InfoCardView.OnDevolve");
+        Assert.True(Game.Until(() => Game.Shows("This character can't be devolved")), Game.Screen);
+        Assert.Contains(Me.Collection, o => o.Id == 2 && o.Level == 4);
     }
 
     [Fact]
