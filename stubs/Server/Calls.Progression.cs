@@ -183,7 +183,7 @@ namespace ServerStub
                 var rewards = SeasonLevelRewards(id);
                 if (id > c.State.SeasonLevel(c.Player)) throw new ServerError(31, "Reach season level " + id + " to claim its rewards");
                 if (!c.Player.Progression.SeasonLevelsClaimed.Add(id)) throw new ServerError(32, "These rewards are already claimed");
-                var given = c.State.GiveRewards(c.Player, rewards);
+                var given = WithCollection(c.State, c.Player, c.State.GiveRewards(c.Player, rewards));
                 ProgressMissions(c.Player, "missions.claim");
                 return new JsonObject { ["Rewards"] = given };
             };
@@ -234,7 +234,7 @@ namespace ServerStub
                 var day = AdventDay(c.Player, index, out _);
                 if (!(bool)day["available"]) throw new ServerError(41, "Not available yet");
                 if (!c.Player.Progression.AdventClaimed.Add(id)) throw new ServerError(42, "This day is already claimed");
-                var given = c.State.GiveRewards(c.Player, c.State.ProgressionSeed["advent"]["rewards"][index].AsArray());
+                var given = WithCollection(c.State, c.Player, c.State.GiveRewards(c.Player, c.State.ProgressionSeed["advent"]["rewards"][index].AsArray()));
                 ProgressMissions(c.Player, "advent.claim");
                 return new JsonObject { ["Rewards"] = given };
             };
@@ -261,7 +261,7 @@ namespace ServerStub
                     {
                         c.State.SlotUniqueRewardWon = true;
                         foreach (int id in c.State.Players.Keys) PushToPlayer(id, "37:7:" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes((string)ur["description"][0]))); // a toast to all online: the immortal has been won
-                        rewards = c.State.GiveRewards(c.Player, new JsonArray(ur["reward"].DeepClone()));
+                        rewards = WithCollection(c.State, c.Player, c.State.GiveRewards(c.Player, new JsonArray(ur["reward"].DeepClone())));
                     }
                 }
                 c.Player.Valleno += total;
@@ -291,7 +291,7 @@ namespace ServerStub
             };
             Func<CallContext, JsonObject, JsonObject> craftJson = (c, k) => new JsonObject
             {
-                ["id_recipe"] = (int)k["id_recipe"], ["time_start"] = (long)k["time_start"], ["id_crafted_character"] = (int)k["id_crafted_character"],
+                ["id_recipe"] = (int)k["id_recipe"], ["time_start"] = (long)k["time_start"] + (long)k["duration"], ["id_crafted_character"] = (int)k["id_crafted_character"], // when the crafted card is ready: the view counts down to it
                 ["is_complete"] = ServerState.Now >= (long)k["time_start"] + (long)k["duration"],
             };
             Calls["craft.recipes"] = c => new JsonObject
@@ -359,7 +359,7 @@ namespace ServerStub
                 {
                     ["type"] = "card", ["character"] = id, ["level"] = (int)c.State.Character(id)["levelMin"], ["state"] = (string)k["state"],
                 }));
-                return new JsonObject { ["Rewards"] = rewards, ["CollectionCharacter"] = CollectionEntry(c.Player, c.State.Character(id)) };
+                return new JsonObject { ["Rewards"] = WithCollection(c.State, c.Player, rewards), ["CollectionCharacter"] = CollectionEntry(c.Player, c.State.Character(id)) };
             };
         }
     }
