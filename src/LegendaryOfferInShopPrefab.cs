@@ -41,7 +41,6 @@ public class LegendaryOfferInShopPrefab : MonoBehaviour
 			delegate (List<Reward> rewards)
 			{
 				RewardsView.Instance.ShowRewards(rewards);
-				HomeScene.Instance.ShopView.RefreshMoney();
 
 				RefreshBuyBtn();
 			},

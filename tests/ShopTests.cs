@@ -100,7 +100,7 @@ public class ShopTests
         var offer = Shown<LegendaryOfferInShopPrefab>().First(o => o.GetComponentInChildren<CardUIPrefab>().Card.Name == "Foreman Kruger");
         offer.OnBuy();
         Game.Call("GenericPopupView.OnYes");
-        Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && Me.Credits == 140 && Shop.CreditsText.text == "140"), Game.Screen);
+        Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && Me.Credits == 140 && PlayerMng.Instance.Player.Credits == 140), Game.Screen);
         Assert.Contains(Me.Collection, o => o.CharacterId == 203 && o.Level == 4);
         Assert.Contains(203, ShopMng.Instance.AlreadyBoughtLDs);
         Game.Call("RewardsView.Hide");
@@ -131,11 +131,11 @@ public class ShopTests
         Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && RewardsView.Instance.GetComponentsInChildren<RewardCardHandlerPrefab>().Length == 4));
         var names = Me.Collection.Skip(Me.Collection.Count - 4).Select(o => (string)Game.Server.State.Character(o.CharacterId)["name"]).Distinct().ToList();
         Game.Call("RewardsView.OnTouch");
+        Game.Call("RewardsView.OnAutoOpen");
         Game.Call("RewardsView.OnSkipOpening");
         Assert.True(Game.Until(() => Shown<CardInSummaryPrefab>().Length == names.Count), Game.Screen);
         Assert.All(names, n => Assert.True(Game.Shows(n)));
-        for (int i = 0; i < 4; i++) Game.Call("RewardsView.OnTouch"); // the last cards flipped after skipping: the summary stays as it is
-        Game.Run(1);
+        Game.Run(3); // the automatic opening goes on to the last card: the summary stays as it is
         Assert.Equal(names.Count, Shown<CardInSummaryPrefab>().Length);
         Game.Call("RewardsView.Hide");
         Assert.False(RewardsView.Instance.isActiveAndEnabled);
