@@ -324,7 +324,7 @@ public class API
         parameters.Add("consumer_key", ServerConfig.CONSUMER_KEY);
         parameters.Add("token_key", token);
         string encodedparameters = BradaRio.Base64Encode(Json.Serialize(parameters));
-        LinkURL.OpenURL(ServerConfig.API_URL + "weblogin/?auth=" + encodedparameters, false);
+        LinkURL.OpenURL(ServerConfig.IsDevBuild() ? "https://dev.game.example/api/private/weblogin/?auth=" + encodedparameters : ServerConfig.API_URL + "weblogin/?auth=" + encodedparameters, false);
     }
 
     #endregion
