@@ -484,4 +484,15 @@ public class HomeTests
             Assert.True(Game.Until(() => Game.Shows(answer)), link + " | " + Game.Screen);
         }
     }
+
+    [Fact]
+    public void LoggingOutFromTheProfilesAccountTabClosesTheProfileOnLogin()
+    {
+        Home();
+        Game.Call("HomeView.OnProfile");
+        Assert.True(Game.Until(() => Active<ProfileView>()), Game.Screen);
+        Game.Call("ProfileView.OnSettings");
+        Game.Call("ProfileView.OnLogout");
+        Assert.True(Game.Until(() => Game.Scene == "Login" && LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled && !Active<ProfileView>()), Game.Screen);
+    }
 }

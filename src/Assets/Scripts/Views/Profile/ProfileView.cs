@@ -530,6 +530,7 @@ public class ProfileView : MonoBehaviour
     public void OnLogout()
     {
         ServerMng.Instance.Logout();
+        informationsGroup.SetActive(true);
         OnBack();
     }
 
