@@ -530,8 +530,8 @@ public class ProfileView : MonoBehaviour
     public void OnLogout()
     {
         ServerMng.Instance.Logout();
-        informationsGroup.SetActive(true);
         OnBack();
+        gameObject.SetActive(false);
     }
 
     public void OnPlayerLevel()
