@@ -531,6 +531,7 @@ public class ProfileView : MonoBehaviour
     {
         ServerMng.Instance.Logout();
         OnBack();
+        gameObject.SetActive(false);
     }
 
     public void OnPlayerLevel()
