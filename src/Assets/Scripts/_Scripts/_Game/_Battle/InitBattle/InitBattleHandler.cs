@@ -31,6 +31,7 @@ public class InitBattleHandler
 
 		LeanTween.delayedCall(2.5f, () =>
 		{
+			if (BattleMng.Instance.CurrentBattle != null && BattleScene.Instance.CurrentBattleID != BattleMng.Instance.CurrentBattle.ID) return; // another battle came meanwhile (a team battle's watch swap): its own scene starts its round
 			if (BattleMng.Instance.CurrentBattle != null && BattleMng.Instance.CurrentBattle.GameStatus == BattleConfig.GAMESTATUS.PLAYING)
 			{
 				BattleScene.Instance.OnNewRound();
