@@ -29,7 +29,7 @@ public class ProgressionTests
 
         Game.Call("MissionsView.OnFilter"); // All
         Game.Call("MissionsView.OnClassicPermanent");
-        Assert.True(Game.Until(() => Game.Shows("Street fighter") && Game.Shows("0/5")), Game.Screen);
+        Assert.True(Game.Until(() => Game.Shows("Street fighter") && Game.Shows("1/5")), Game.Screen); // the first fight won
         Assert.True(Game.Shows("Complete the mission Apprentice crafter to unlock this mission"), Game.Screen);
         Active<MissionInListPrefab>().First(m => m.PlayerMission?.Mission.Name == "Master crafter").OnClick();
         Assert.True(Game.Until(() => Game.Shows("This mission is locked")), Game.Screen);
@@ -64,7 +64,8 @@ public class ProgressionTests
     {
         Game.StartAsNewPlayer();
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(Me.Id)));
-        Progress("battles.fight", 2);
+        Progress("battles.fight"); // with the first fight: 2 of 3
+        int wins = Me.Progression.MissionQuantity[8]; // the first fight won
         Game.Run(3);
         Game.Server.StartBattle(Me.Id);
         Assert.True(Game.Until(() => BattleScene.Instance != null && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
@@ -74,7 +75,7 @@ public class ProgressionTests
         Game.Call("ResultUI.OnMissionProgress"); // the missions this fight progressed: a fight, not a win
         Assert.True(Game.Until(() => Game.Shows("Play 3 fights") && Game.Shows("Complete a mission")), Game.Screen);
         Assert.False(Game.Shows("Win 5 fights"));
-        Assert.False(Me.Progression.MissionQuantity.ContainsKey(8));
+        Assert.Equal(wins, Me.Progression.MissionQuantity[8]);
     }
 
     [Fact]
