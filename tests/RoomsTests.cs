@@ -274,7 +274,7 @@ public class RoomsTests
         Alice.RoomID = 1;
         EnterRoom(ModesConfig.FREE_FIGHT);
         Assert.True(Game.Until(() => InRoom("alice") != null && Game.Server.IsSocketValid(Me.Id)), Game.Screen);
-        using (var socket = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/")) { socket.Connect(); socket.Send("id_player:1001"); Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Any(k => k.PlayerId == 1001); }); } // alice's game, closed
+        using (var socket = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/")) { socket.Connect(); Game.Run(0.5f); socket.Send("id_player:1001"); Assert.True(Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Any(k => k.PlayerId == 1001); })); } // alice's game, closed (sending once the server has opened the session: WebSocketSharp drops a session whose first text comes sooner)
         var alice = InRoom("alice").Player;
         Assert.True(Game.Until(() => Alice.RoomID == 0 && InRoom("alice") == null, 200), Game.Screen);
         MatchmakingMng.Instance.ChallengePlayer(alice); // as from her profile

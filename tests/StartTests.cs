@@ -103,6 +103,7 @@ public class StartTests
         Game.Run(3);
         using var other = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/"); // the same account's socket on another device
         other.Connect();
+        Game.Run(0.5f); // the server has opened the session: WebSocketSharp drops a session whose first text comes sooner
         other.Send("id_player:" + me.Id);
         Assert.True(Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Count(s => s.PlayerId == me.Id) == 2; }));
         Game.CallAs(me, "general.loginToSocketServer");
