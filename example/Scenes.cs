@@ -92,6 +92,7 @@ public static class Scenes
             var go = new GameObject("emotePrefab");
             go.transform.SetParent(((EmotePrefab)bubble.GetValue(emotes)).transform.parent, false);
             bubble.SetValue(emotes, go.AddComponent<EmotePrefab>());
+            ((Transform)typeof(EmotesUI).GetField("emotesLayout", Hidden).GetValue(emotes)).gameObject.SetActive(false); // the emotes open on a click
         }
         // The arena shakes on hits (a ShakeThis above the arena layout); a reward's prefab has its 7 backgrounds.
         scene.ArenaLayout.gameObject.AddComponent<ShakeThis>();

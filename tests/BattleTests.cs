@@ -96,8 +96,6 @@ public class BattleTests
     {
         EnterBattle();
         var mine = BattleScene.Instance.PlayerInBattleUI.EmotesUI;
-        mine.OnEmotesLayout(); // the stand-in's layout (a placeholder) starts open: this first click folds it
-        Game.Run(1);
         mine.OnEmotesLayout();
         var layout = Field<Transform>(mine, "emotesLayout");
         Assert.True(Until(() => layout.childCount >= 26 && !Field<bool>(mine, "isAnimatingEmotesLayout")));
