@@ -67,6 +67,16 @@ public static class Game
     public static string Screen => string.Join(" | ", UnityEngine.UI.ScreenText.ActiveTexts());
     public static string Call(string spec) => Program.Call(spec);
 
+    /// <summary>The player's socket on another device: its first text once the server has opened the session (WebSocketSharp's server drops a session whose first text comes sooner).</summary>
+    public static WebSocketSharp.WebSocket SocketOf(int playerId)
+    {
+        var socket = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Server.SocketPort + "/");
+        socket.Connect();
+        Run(0.5f);
+        socket.Send("id_player:" + playerId);
+        return socket;
+    }
+
     /// <summary>Runs a call of the server stand-in as another player would, from their own device.</summary>
     public static System.Text.Json.Nodes.JsonObject CallAs(ServerPlayer p, string call, System.Text.Json.Nodes.JsonObject parameters = null)
     {

@@ -32,6 +32,15 @@ public class RoomsTests
         Assert.True(Game.Until(() => RoomShown && (InRoom(PlayerMng.Instance.Player.Name) != null || InRoom("Punchingbot") != null)), Game.Screen);
     }
 
+    /// <summary>From the start to the free fight room, where alice is, with the socket logged in.</summary>
+    static void EnterAlicesRoom()
+    {
+        StartOnPlay();
+        Alice.RoomID = 1;
+        EnterRoom(ModesConfig.FREE_FIGHT);
+        Assert.True(Game.Until(() => InRoom("alice") != null && Game.Server.IsSocketValid(Me.Id)), Game.Screen);
+    }
+
     [Fact]
     public void PickAGameMode()
     {
@@ -51,10 +60,7 @@ public class RoomsTests
     [Fact]
     public void EnterARoomAndLeaveIt()
     {
-        StartOnPlay();
-        Alice.RoomID = 1;
-        EnterRoom(ModesConfig.FREE_FIGHT);
-        Assert.True(Game.Until(() => InRoom("alice") != null), Game.Screen);
+        EnterAlicesRoom();
         Assert.True(Game.Shows("Anything goes"), Game.Screen);
         Assert.False(InRoom(Me.Name).ChallengeButton.activeSelf);
         Assert.True(InRoom("alice").ChallengeButton.activeSelf);
@@ -117,10 +123,7 @@ public class RoomsTests
     [Fact]
     public void ChallengeAPlayerAndAnswerAChallenge()
     {
-        StartOnPlay();
-        Alice.RoomID = 1;
-        EnterRoom(ModesConfig.FREE_FIGHT);
-        Assert.True(Game.Until(() => InRoom("alice") != null && Game.Server.IsSocketValid(Me.Id)), Game.Screen);
+        EnterAlicesRoom();
         InRoom("alice").OnChallenge();
         Assert.True(Game.Shows("Add a message to your challenge"), Game.Screen);
         GenericPopupView.Instance.GetComponentInChildren<TMPro.TMP_InputField>().text = "gl hf";
@@ -270,11 +273,8 @@ public class RoomsTests
     [Fact]
     public void APlayerWhoseGameClosedLeavesTheRoom()
     {
-        StartOnPlay();
-        Alice.RoomID = 1;
-        EnterRoom(ModesConfig.FREE_FIGHT);
-        Assert.True(Game.Until(() => InRoom("alice") != null && Game.Server.IsSocketValid(Me.Id)), Game.Screen);
-        using (var socket = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/")) { socket.Connect(); Game.Run(0.5f); socket.Send("id_player:1001"); Assert.True(Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Any(k => k.PlayerId == 1001); })); } // alice's game, closed (sending once the server has opened the session: WebSocketSharp drops a session whose first text comes sooner)
+        EnterAlicesRoom();
+        using (Game.SocketOf(1001)) Assert.True(Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Any(k => k.PlayerId == 1001); })); // alice's game, closed
         var alice = InRoom("alice").Player;
         Assert.True(Game.Until(() => Alice.RoomID == 0 && InRoom("alice") == null, 200), Game.Screen);
         MatchmakingMng.Instance.ChallengePlayer(alice); // as from her profile

@@ -101,10 +101,7 @@ public class StartTests
         var me = Game.Server.State.Players[PlayerMng.Instance.Player.ID];
         Assert.True(Game.Until(() => Game.Server.IsSocketValid(me.Id)));
         Game.Run(3);
-        using var other = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Game.Server.SocketPort + "/"); // the same account's socket on another device
-        other.Connect();
-        Game.Run(0.5f); // the server has opened the session: WebSocketSharp drops a session whose first text comes sooner
-        other.Send("id_player:" + me.Id);
+        using var other = Game.SocketOf(me.Id); // the same account's socket on another device
         Assert.True(Game.Until(() => { lock (Game.Server.Sockets) return Game.Server.Sockets.Count(s => s.PlayerId == me.Id) == 2; }));
         Game.CallAs(me, "general.loginToSocketServer");
         Assert.True(Game.Until(() => OnLogin() && Game.Shows("Your account is connected on another device")), Game.Screen);
