@@ -43,6 +43,22 @@ public class ShopTests
     }
 
     [Fact]
+    public void BackClosesTheBuyPopupThenGoesHomeAndReopeningListsEachItemOnce()
+    {
+        OpenShop(0);
+        Shown<CardsPackPrefab>()[0].OnClick();
+        Assert.True(Game.Until(() => Game.Shows("3 characters of every clan")), Game.Screen);
+        Game.Call("ShopView.OnBack");
+        Assert.True(Game.Until(() => !Game.Shows("3 characters of every clan")), Game.Screen);
+        Game.Call("ShopView.OnBack");
+        Assert.True(Game.Until(() => HomeScene.Instance.HomeView.isActiveAndEnabled && !Shop.isActiveAndEnabled), Game.Screen);
+        Game.Call("HomeScene.OnShop");
+        Assert.True(Game.Until(() => Shown<MarketOfferInShopPrefab>().Length == 3), Game.Screen);
+        Game.Run(1);
+        Assert.Equal(new[] { 3, 2, 3 }, new[] { Shown<CardsPackPrefab>().Length, Shown<LegendaryOfferInShopPrefab>().Length, Shown<MarketOfferInShopPrefab>().Length });
+    }
+
+    [Fact]
     public void BuyingPacksSpendsCreditsAndAddsTheCards()
     {
         OpenShop(200);
