@@ -95,11 +95,14 @@ public class MarketTests
         Game.Call("OfferInMarketPrefab.OnClick"); // the cheapest: Rivet for 30
         Confirm("Do you really want to buy <font=\"KOMIKAX_\">Rivet</font> for 30 valleno?");
         Assert.True(Game.Until(() => Game.Shows("You bought Rivet for 30 valleno")), Game.Screen);
-        Assert.Equal(470, Me.Valleno);
+        Assert.Equal(470 + 100 + 100, Me.Valleno); // and the prizes of the objective "First purchase", done, and with it of "First mission"
+        Assert.True(Game.Until(() => Game.Shows("Complete a mission")), Game.Screen); // the objectives done slide in, one after the other
+        Game.Call("ProgressedMissionsView.OnSkipMissionShown");
+        Assert.True(Game.Until(() => Game.Shows("Buy a card on the market")), Game.Screen);
         Assert.Equal(carol + 30, Game.Server.State.Players[offer.SellerId].Valleno);
         Assert.Equal(2, Me.Collection.Count(o => o.CharacterId == 201));
         Assert.DoesNotContain(offer, Game.Server.State.MarketSales);
-        Assert.True(Game.Until(() => PlayerMng.Instance.Player.Valleno == 470 && Game.Shows("470")), Game.Screen);
+        Assert.True(Game.Until(() => PlayerMng.Instance.Player.Valleno == 670 && Game.Shows("670")), Game.Screen);
     }
 
     [Fact]
@@ -115,7 +118,7 @@ public class MarketTests
         rows()[0].OnClick(); // the cheapest: 380
         Confirm("Buy Hollow Jack?");
         Assert.True(Game.Until(() => Game.Shows("You bought Hollow Jack for 380 valleno") && !UnityEngine.UI.ScreenText.ActiveTexts().Contains("380")), Game.Screen);
-        Assert.Equal(120, Me.Valleno);
+        Assert.Equal(120 + 200, Me.Valleno); // and the first purchase's objectives
     }
 
     [Fact]
@@ -128,8 +131,8 @@ public class MarketTests
         Game.Call("OfferInInfosPrefab.OnBuy");
         Confirm("Do you really want to buy <font=\"KOMIKAX_\">Moira</font> for 120 valleno?");
         Assert.True(Game.Until(() => Game.Shows("You bought Moira for 120 valleno") && UnityEngine.Object.FindObjectOfType<OfferInInfosPrefab>() == null), Game.Screen);
-        Assert.Equal(380, Me.Valleno);
-        Assert.True(Game.Until(() => CardView<TMPro.TextMeshProUGUI>("vallenoText").text == "380"), CardView<TMPro.TextMeshProUGUI>("vallenoText").text);
+        Assert.Equal(380 + 200, Me.Valleno); // and the first purchase's objectives
+        Assert.True(Game.Until(() => CardView<TMPro.TextMeshProUGUI>("vallenoText").text == "580"), CardView<TMPro.TextMeshProUGUI>("vallenoText").text);
     }
 
     [Fact]
@@ -189,9 +192,9 @@ public class MarketTests
         Game.Call("PrivateSalePrefab.OnBuyOffer");
         Confirm("Buy Captain Rook?");
         Assert.True(Game.Until(() => Game.Shows("You bought Captain Rook for 200 valleno")), Game.Screen);
-        Assert.Equal(300, Me.Valleno);
+        Assert.Equal(300 + 200, Me.Valleno); // and the first purchase's objectives
         Assert.Equal(2, Me.Collection.Count(o => o.CharacterId == 303));
-        Assert.True(Game.Until(() => Game.Shows("300") && UnityEngine.Object.FindObjectOfType<PrivateSalePrefab>() == null), Game.Screen); // the market's valleno, the row gone
+        Assert.True(Game.Until(() => UnityEngine.UI.ScreenText.ActiveTexts().Contains("500") && UnityEngine.Object.FindObjectOfType<PrivateSalePrefab>() == null), Game.Screen); // the market's valleno, the row gone
     }
 
     [Fact]
@@ -211,6 +214,6 @@ public class MarketTests
         Assert.True(Game.Until(() => Game.Shows("Purchases history") && Game.Shows("Rivet") && Game.Shows("carol")), Game.Screen);
         Game.Call("MarketView.OnSalesHistory");
         Assert.True(Game.Until(() => Game.Shows("Sales history") && Game.Shows("Marina") && Game.Shows("bob")), Game.Screen);
-        Assert.Equal(500 - 30 + 95, Me.Valleno);
+        Assert.Equal(500 - 30 + 95 + 200, Me.Valleno); // and the first purchase's objectives
     }
 }

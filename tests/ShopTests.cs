@@ -125,8 +125,8 @@ public class ShopTests
         Game.Call("MarketOfferInShopPrefab.OnBuy");
         Assert.True(Game.Until(() => Game.Shows("Do you really want to buy")), Game.Screen);
         Game.Call("GenericPopupView.OnYes");
-        Assert.True(Game.Until(() => Me.Valleno == 470 && Shown<MarketOfferInShopPrefab>().Length == 2), Game.Screen);
-        Assert.True(Game.Until(() => Game.Shows("470")), Game.Screen);
+        Assert.True(Game.Until(() => Me.Valleno == 470 + 200 && Shown<MarketOfferInShopPrefab>().Length == 2), Game.Screen); // and the first purchase's objectives
+        Assert.True(Game.Until(() => Game.Shows("670")), Game.Screen);
     }
 
     [Fact]

@@ -85,6 +85,7 @@ namespace ServerStub
                 c.State.MarketSales.Remove(s);
                 s.BuyerId = c.Player.Id; s.SoldTime = ServerState.Now;
                 c.State.MarketHistory.Add(s);
+                ProgressMissions(c.Player, "market.buy");
                 return new JsonObject { ["Player"] = c.Player.ToClient() };
             };
             Calls["market.sell"] = c =>
