@@ -40,7 +40,7 @@ public static class Program
                 case "key": Console.WriteLine(Enum.TryParse<KeyCode>(parts.Length > 1 ? parts[1] : "", out var key) ? Input.Press(key) : "no key"); break;
                 case "click": Console.WriteLine(Click(parts.Length > 1 ? parts[1] : "")); break;
                 case "link": Console.WriteLine(Link(parts.Length > 1 ? parts[1] : "")); break;
-                case "pick": Environment.SetEnvironmentVariable("SFB_OPEN_FILE", parts.Length > 1 ? parts[1] : null); break; // the file the file dialogs answer
+                case "pick": Environment.SetEnvironmentVariable("SFB_OPEN_FILE", parts.Length > 1 && parts[1] != "none" ? parts[1] : null); break; // the file the file dialogs answer (none: no file)
                 case "focus": Application.SetFocus(false); Application.SetFocus(true); break; // back from the browser
                 case "": break;
                 default: Console.WriteLine("commands: call Type.Method args | wait SECONDS | show | quit | type NAME TEXT | key KEYCODE | click NAME [VALUE] | link TEXT | pick PATH | focus"); break;

@@ -125,6 +125,11 @@ public class HomeTests
             Game.Call("ProfileView.OnEditAvatar");
             Assert.True(Game.Until(() => PlayerMng.Instance.Player.PictureURL.EndsWith(".gif")));
             Assert.Equal(PlayerMng.Instance.Player.PictureURL, (string)Me.ToClient()["pictureURL"]);
+            string png = Path.ChangeExtension(gif, ".png");
+            File.WriteAllBytes(png, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }); // a PNG: its bytes are sent as a jpg
+            System.Environment.SetEnvironmentVariable("SFB_OPEN_FILE", png);
+            Game.Call("ProfileView.OnUploadAvatar");
+            Assert.True(Game.Until(() => PlayerMng.Instance.Player.PictureURL.EndsWith(".jpg")), Game.Screen);
         }
         finally { System.Environment.SetEnvironmentVariable("SFB_OPEN_FILE", null); }
 

@@ -23,6 +23,7 @@ namespace UnityEngine
     public partial class Texture2D : Texture
     {
         Color[] pixels;
+        byte[] encoded = new byte[0]; // the image file's bytes as loaded: no codec, they are what it encodes to
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         internal Texture2D() : this(1, 1) { }
@@ -32,8 +33,8 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
-        public byte[] EncodeToPNG() => new byte[0];
+        public bool LoadImage(byte[] data) { encoded = data ?? new byte[0]; return encoded.Length > 0; }
+        public byte[] EncodeToPNG() => encoded;
     }
 
     public class RenderTexture : Texture

@@ -1,5 +1,5 @@
 // Partial additions to the engine stand-in's core classes made by the platform part
-// (Runtime: placeholder filling for blank assets; Texture2D: JPG encoding of a blank image).
+// (Runtime: placeholder filling for blank assets; Texture2D: JPG encoding, the loaded image's bytes as they are).
 namespace UnityEngine
 {
     public static partial class Runtime
