@@ -141,6 +141,16 @@ public class HomeTests
     }
 
     [Fact]
+    public void HomeShowsTheGameTimeAndGhostownsBonusOfTheHour()
+    {
+        Home();
+        bool day = System.DateTime.UtcNow.Hour < 12; // the seed's dayTimeRange: 12 hours of day, then 12 of night (UTC)
+        Assert.True(Game.Until(() => Game.Shows(System.DateTime.UtcNow.AddHours(6).ToString("HH:mm"))), Game.Screen); // the day starts at 06:00
+        Game.Call("HomeView.ShowGTPopup");
+        Assert.True(Game.Shows(day ? "Damage +2" : "Power +2") && !Game.Shows(day ? "Power +2" : "Damage +2"), Game.Screen);
+    }
+
+    [Fact]
     public void AnotherPlayersProfileFollowsAndWritesToThem()
     {
         Home();
