@@ -6,7 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>What the scenes wire to the player's input (scene content the placeholders can't guess): the settings'
-/// toggles, modals and volume sliders (0 to 100) call their handlers, the search fields search, Escape opens or closes the settings, the texts
+/// toggles, modals and volume sliders (0 to 100) call their handlers (the free pillz toggle in its own row), the search fields search, Escape opens or closes the settings, the texts
 /// that hold links take clicks on them (TextLinkClick), the Login scene's metro passes, Home shows the game time and
 /// its buttons react to the pointer; popups the scenes keep hidden until shown start hidden.</summary>
 public static class InputScenery
@@ -46,6 +46,9 @@ public static class InputScenery
                     break;
             }
         }
+        var freePillzRow = new GameObject("freePillzRow"); // the free pillz setting's row, which the settings hide in a fight
+        freePillzRow.transform.SetParent(view.transform, false);
+        ((Component)Field(view, "freePillzToggle")).transform.SetParent(freePillzRow.transform, false);
         var escape = new GameObject("Escape shortcut");
         escape.SetActive(false);
         var action = escape.AddComponent<KeyboardAction>();

@@ -51,6 +51,16 @@ public class SettingsTests
     }
 
     [Fact]
+    public void SettingsOpenInTheFirstFight()
+    {
+        Game.Start();
+        Assert.True(Game.Until(() => LoginScene.Instance != null && LoginScene.Instance.isActiveAndEnabled && Game.Scene == "Login"));
+        Game.Call("LoginScene.OnNewPlayer");
+        Assert.True(Game.Until(() => Game.Scene == "Fight" && Game.Shows("To play, you must have a deck")), Game.Screen);
+        Assert.True(OpenSettings().isActiveAndEnabled && Game.Shows("Version " + GameConfig.GAME_VERSION), Game.Screen);
+    }
+
+    [Fact]
     public void SettingsPopupActions()
     {
         Game.StartAsNewPlayer();
