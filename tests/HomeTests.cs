@@ -125,6 +125,11 @@ public class HomeTests
             Game.Call("ProfileView.OnEditAvatar");
             Assert.True(Game.Until(() => PlayerMng.Instance.Player.PictureURL.EndsWith(".gif")));
             Assert.Equal(PlayerMng.Instance.Player.PictureURL, (string)Me.ToClient()["pictureURL"]);
+            string png = Path.ChangeExtension(gif, ".png");
+            File.WriteAllBytes(png, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }); // a PNG: its bytes are sent as a jpg
+            System.Environment.SetEnvironmentVariable("SFB_OPEN_FILE", png);
+            Game.Call("ProfileView.OnUploadAvatar");
+            Assert.True(Game.Until(() => PlayerMng.Instance.Player.PictureURL.EndsWith(".jpg")), Game.Screen);
         }
         finally { System.Environment.SetEnvironmentVariable("SFB_OPEN_FILE", null); }
 
@@ -133,6 +138,16 @@ public class HomeTests
         Game.Call("SelectorItemPrefab.OnClick"); // the first: Best
         Assert.True(Game.Until(() => Game.Shows("Avatar frame : <color=#FEC501>Best</color>")), Game.Screen);
         Assert.Equal("best", (string)Me.ToClient()["avatarFrame"]);
+    }
+
+    [Fact]
+    public void HomeShowsTheGameTimeAndGhostownsBonusOfTheHour()
+    {
+        Home();
+        bool day = System.DateTime.UtcNow.Hour < 12; // the seed's dayTimeRange: 12 hours of day, then 12 of night (UTC)
+        Assert.True(Game.Until(() => Game.Shows(System.DateTime.UtcNow.AddHours(6).ToString("HH:mm"))), Game.Screen); // the day starts at 06:00
+        Game.Call("HomeView.ShowGTPopup");
+        Assert.True(Game.Shows(day ? "Damage +2" : "Power +2") && !Game.Shows(day ? "Power +2" : "Damage +2"), Game.Screen);
     }
 
     [Fact]
