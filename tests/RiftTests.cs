@@ -288,6 +288,30 @@ public class RiftTests
     }
 
     [Fact]
+    public void ATutorialRunLeftAtItsFirstKoResumesAtItsEnd()
+    {
+        EnterRiftHome();
+        Play();
+        Talk(9);
+        RiftScene.Instance.OnCardClicked(Hand(0));
+        RiftScene.Instance.OnCardClicked(Hand(1));
+        Assert.True(Game.Until(() => Calls("therift.switch") == 1));
+        Game.Run(1);
+        Run["ai_lives"] = 1;
+        Game.Call("RiftScene.OnFightButton");
+        Assert.True(Game.Until(() => (int)Run["step"] == (int)RiftConfig.STEP.GAMEOVER), Game.Screen);
+        Game.Start(keepSession: true); // quit during the KO
+        Assert.True(Game.Until(() => Game.Scene == "Home"), Game.Screen);
+        Game.Call("HomeScene.OnRift");
+        Assert.True(Game.Until(() => Game.Shows("Lives : 30")), Game.Screen);
+        Play("Awesome! Now you've defeated them, we can move on.");
+        Talk(2);
+        Assert.True(Game.Until(() => Calls("therift.end") == 1 && Run == null), Game.Screen);
+        Game.Call("ResultInRiftUI.OnBackToMenu");
+        Assert.True(Game.Until(() => Game.Scene == "Home" && Game.Shows("Lives : -")), Game.Screen);
+    }
+
+    [Fact]
     public void LeavingGoesHomeAndForfeitingEndsTheRun()
     {
         EnterRiftHome(1);

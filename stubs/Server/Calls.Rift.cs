@@ -142,7 +142,8 @@ namespace ServerStub
                 r["fights"] = (int)r["fights"] + 1;
                 if (won) r["victories"] = (int)r["victories"] + 1; else r["defeats"] = (int)r["defeats"] + 1;
                 r["last_ai_perk"] = new JsonObject();
-                if ((int)r["ai_lives"] <= 0)
+                if ((int)r["ai_lives"] <= 0 && (bool)r["is_tutorial"]) r["step"] = GAMEOVER; // the tutorial's run ends at its first KO (RiftTutorialUI's WIN line is at GAMEOVER)
+                else if ((int)r["ai_lives"] <= 0)
                 {
                     var seed = c.State.RiftSeed["run"];
                     var rewards = new JsonArray(new JsonObject { ["type"] = "theriftxp", ["value"] = (int)seed["stationXp"] });
