@@ -96,6 +96,18 @@ public class RoomsTests
     }
 
     [Fact]
+    public void ATilesDailyBoxOpensOnceFull()
+    {
+        StartOnPlay();
+        Tile(ModesConfig.TRAINING).OnDailyBox();
+        Assert.True(Game.Shows("You have to play 3 more fights to unlock this Daily Box!"), Game.Screen);
+        Tile(ModesConfig.FREE_FIGHT).OnDailyBox();
+        Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && Game.Shows("Daily Boxes 1/5")), Game.Screen);
+        Tile(ModesConfig.FREE_FIGHT).OnDailyBox();
+        Assert.True(Game.Shows("You already opened this Daily Box today!"), Game.Screen);
+    }
+
+    [Fact]
     public void FindAMatchOrCancelIt()
     {
         StartOnPlay();

@@ -295,6 +295,17 @@ public class ModePrefab : MonoBehaviour
     /// </summary>
     public void OnDailyBox()
     {
+        if (dailyBox == null)
+            return;
+        if (dailyBox.IsOpen)
+            GenericPopupView.Instance.Show(T._("Next Daily Box"), T._("You already opened this Daily Box today! New Daily Box available in {0}", BradaRio.GetTimerTextFromSecondsLeft(dailyBox.NextIn, true)));
+        else if (dailyBox.NbFights < dailyBox.TotalFights)
+            GenericPopupView.Instance.Show(T._("Play to unlock"), T._("You have to play {0} more fights to unlock this Daily Box!", dailyBox.TotalFights - dailyBox.NbFights));
+        else
+        {
+            dbButtonGroup.GetComponent<Button>().interactable = false;
+            BattleRulesMng.Instance.OpenDailyBox(dailyBox.ID, BattleRulesMng.Instance.OnDailyBoxesTimerRefresh, () => dbButtonGroup.GetComponent<Button>().interactable = true);
+        }
     }
 
     /// <summary>
