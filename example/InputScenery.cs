@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// <summary>What the scenes wire to the player's input (scene content the placeholders can't guess): the settings'
 /// toggles, modals and volume sliders (0 to 100) call their handlers, the search fields search, Escape opens or closes the settings, the texts
 /// that hold links take clicks on them (TextLinkClick), the Login scene's metro passes, Home shows the game time and
-/// its buttons react to the pointer; popups the scenes keep hidden until shown start hidden.</summary>
+/// its buttons react to the pointer; popups (and a room's player list loader) the scenes keep hidden until shown start hidden.</summary>
 public static class InputScenery
 {
     const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -77,6 +77,7 @@ public static class InputScenery
         ((TMP_InputField)Field(market, "minVallenoInputField")).onEndEdit.AddListener(market.OnMinVallenoChanged);
         ((TMP_InputField)Field(market, "maxVallenoInputField")).onEndEdit.AddListener(market.OnMaxVallenoChanged);
         ((GameObject)Field(home.HomeView, "popupGT")).SetActive(false);
+        ((GameObject)Field(home.RoomView, "playerListLoader")).SetActive(false);
         var discord = (GameObject)Field(home.HomeView, "discordGroup");
         ((Component)Field(home.HomeView, "discordText")).transform.SetParent(discord.transform, false);
         discord.SetActive(false);

@@ -108,6 +108,19 @@ public class RoomsTests
     }
 
     [Fact]
+    public void ARoomListsItsPlayersAtOnce()
+    {
+        Game.StartAsNewPlayer();
+        Game.Start(keepSession: true); // the game started again (the helper's first fight leaves the Dojo before its list comes)
+        Assert.True(Game.Until(() => Game.Scene == "Home" && HomeScene.Instance.HomeView.isActiveAndEnabled), Game.Screen);
+        Game.Call("HomeView.OnPlay");
+        Assert.True(Game.Until(() => Tiles().Length == 7), Game.Screen);
+        float entered = Time.time;
+        EnterRoom(ModesConfig.FREE_FIGHT);
+        Assert.True(Time.time - entered < 10, "listed at the list's 10 s refresh only");
+    }
+
+    [Fact]
     public void FindAMatchOrCancelIt()
     {
         StartOnPlay();
