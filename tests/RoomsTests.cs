@@ -96,6 +96,31 @@ public class RoomsTests
     }
 
     [Fact]
+    public void ATilesDailyBoxOpensOnceFull()
+    {
+        StartOnPlay();
+        Tile(ModesConfig.TRAINING).OnDailyBox();
+        Assert.True(Game.Shows("You have to play 3 more fights to unlock this Daily Box!"), Game.Screen);
+        Tile(ModesConfig.FREE_FIGHT).OnDailyBox();
+        Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && Game.Shows("Daily Boxes 1/5")), Game.Screen);
+        Tile(ModesConfig.FREE_FIGHT).OnDailyBox();
+        Assert.True(Game.Shows("You already opened this Daily Box today!"), Game.Screen);
+    }
+
+    [Fact]
+    public void ARoomListsItsPlayersAtOnce()
+    {
+        Game.StartAsNewPlayer();
+        Game.Start(keepSession: true); // the game started again (the helper's first fight leaves the Dojo before its list comes)
+        Assert.True(Game.Until(() => Game.Scene == "Home" && HomeScene.Instance.HomeView.isActiveAndEnabled), Game.Screen);
+        Game.Call("HomeView.OnPlay");
+        Assert.True(Game.Until(() => Tiles().Length == 7), Game.Screen);
+        float entered = Time.time;
+        EnterRoom(ModesConfig.FREE_FIGHT);
+        Assert.True(Time.time - entered < 10, "listed at the list's 10 s refresh only");
+    }
+
+    [Fact]
     public void FindAMatchOrCancelIt()
     {
         StartOnPlay();
