@@ -246,6 +246,10 @@ public class TeamBattleTests
         Assert.Contains("Play me on round", Field<TMPro.TextMeshPro>(BattleScene.Instance.BattleTips[1], "tipText").text);
         BattleScene.Instance.TeamMateInBattleUI.OnWatchMyFight();
         Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mine.Id && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
+        BattleScene.Instance.TeamMateInBattleUI.OnWatchMateFight(); // again, and back at once: before the watched fight's scene starts its round (2.5 s)
+        Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mates.Id), Game.Screen);
+        BattleScene.Instance.TeamMateInBattleUI.OnWatchMyFight();
+        Assert.True(Game.Until(() => BattleScene.Instance?.CurrentBattleID == mine.Id && BattleScene.Instance.CurrentStep == "play_card"), Game.Screen);
         Game.Server.PushToPlayer(me, "50:1_2_3_1"); // the mate's tip: the first card on round 3 with 2 pillz and fury
         Assert.True(Game.Until(() => Field<TMPro.TextMeshPro>(BattleScene.Instance.BattleTips[0], "tipText").text?.Contains("fury") == true), Game.Screen);
 

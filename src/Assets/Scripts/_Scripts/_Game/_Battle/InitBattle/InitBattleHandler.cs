@@ -29,9 +29,10 @@ public class InitBattleHandler
 			CheckOnInitAbilities();
 		});
 
+		BattleScene scene = BattleScene.Instance;
 		LeanTween.delayedCall(2.5f, () =>
 		{
-			if (BattleMng.Instance.CurrentBattle != null && BattleScene.Instance.CurrentBattleID != BattleMng.Instance.CurrentBattle.ID) return; // another battle came meanwhile (a team battle's watch swap): its own scene starts its round
+			if (BattleScene.Instance != scene || BattleMng.Instance.CurrentBattle != null && scene.CurrentBattleID != BattleMng.Instance.CurrentBattle.ID) return; // another battle or scene came meanwhile (a team battle's watch swap): its own scene starts its round
 			if (BattleMng.Instance.CurrentBattle != null && BattleMng.Instance.CurrentBattle.GameStatus == BattleConfig.GAMESTATUS.PLAYING)
 			{
 				BattleScene.Instance.OnNewRound();
