@@ -146,7 +146,8 @@ public class ShopTests
     public void RewardsOpenOneByOneAutomaticallyOrSkipped()
     {
         OpenShop(200);
-        BuyPack(1, 1, 0, 2); // 4 cards, all of clans the new player already has
+        Game.Server.State.Shop["packs"][1]["excludedCharacters"] = new System.Text.Json.Nodes.JsonArray(104); // not Banshee, the one character of these clans a new player hasn't (a new card stops the automatic opening)
+        BuyPack(1, 1, 0, 2); // 4 cards, all of characters the new player already has
         Assert.True(Game.Until(() => RewardsView.Instance.isActiveAndEnabled && RewardsView.Instance.GetComponentsInChildren<RewardCardHandlerPrefab>().Length == 4));
         var names = Me.Collection.Skip(Me.Collection.Count - 4).Select(o => (string)Game.Server.State.Character(o.CharacterId)["name"]).Distinct().ToList();
         Game.Call("RewardsView.OnTouch");
