@@ -390,7 +390,7 @@ public class VersusBattleHandler
 
         var pillzCount = 1;
 
-        LeanTween.delayedCall(0.5f + playerPillz * 0.15f, () =>
+        versusTweenID = LeanTween.delayedCall(0.5f + playerPillz * 0.15f, () =>
         {
             versusTweenID = -1;
             for (int i = 0; i < opponentPillz; i++)
@@ -449,7 +449,7 @@ public class VersusBattleHandler
                 versusTweenID = -1;
                 ApplyPostRevealAbilities();
             }).uniqueId;
-        });
+        }).uniqueId;
     }
 
     private static void ApplyPostRevealAbilities()
@@ -663,10 +663,11 @@ public class VersusBattleHandler
             {
                 HideAttack();
 
-                LeanTween.delayedCall(koDelay, () =>
+                versusTweenID = LeanTween.delayedCall(koDelay, () =>
                 {
+                    versusTweenID = -1;
                     EndVersus();
-                });
+                }).uniqueId;
             }
             else
             {
