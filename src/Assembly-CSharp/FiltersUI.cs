@@ -645,6 +645,7 @@ public class FiltersUI : MonoBehaviour
 
 	public void OnEdition()
 	{
+		List<int> editionIndices = new List<int> { 0 };
 		Dictionary<string, Sprite> dictionary = new Dictionary<string, Sprite>
 		{
 			{
@@ -661,13 +662,14 @@ public class FiltersUI : MonoBehaviour
 					if (!GetEditionStateRequired(i).Equals("rp") || GameMng.Instance.ClientParameters.UnlockedSkins.Contains("rampage"))
 					{
 						dictionary.Add(RarityConfig.GetStateName(GetEditionRarityRequired(i), GetEditionStateRequired(i), GetMeteora(i), GetLeader(i), GetOculus(i), GetNoel(i), GetMiss(i)), (i == 0) ? null : CommonAssetsMng.Instance.GetStateIcon(GetEditionRarityRequired(i), GetEditionStateRequired(i), GetMeteora(i), GetLeader(i), GetOculus(i), GetNoel(i), GetMiss(i)));
+						editionIndices.Add(i);
 					}
 				}
 			}
 		}
-		GenericSelectorPopup.Instance.ShowOptions(dictionary, editionIndex, delegate(int eD)
+		GenericSelectorPopup.Instance.ShowOptions(dictionary, Mathf.Max(0, editionIndices.IndexOf(editionIndex)), delegate(int eD)
 		{
-			editionIndex = eD;
+			editionIndex = editionIndices[eD];
 			collectionView.ApplyFiltersAndShowCards();
 			Refresh();
 		});
