@@ -375,7 +375,7 @@ public class SoundMng : MonoBehaviour
 
 			if(shouldResumeTime)
 			{
-				if(time < musicsSource.time)
+				if(time < musicsSource.clip.length)
 					musicsSource.time = time;
 				else
 					musicsSource.time = 0;
@@ -402,7 +402,7 @@ public class SoundMng : MonoBehaviour
 
 					if(shouldResumeTime)
 					{
-						if(time < musicsSource.time)
+						if(time < musicsSource.clip.length)
 							musicsSource.time = time;
 						else
 							musicsSource.time = 0;
