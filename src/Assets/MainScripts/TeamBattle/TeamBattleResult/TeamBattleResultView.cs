@@ -199,6 +199,9 @@ public class TeamBattleResultView : MonoBehaviour
 
 		yield return new WaitForSeconds(0.25f);
 
+		foreach (Transform child in rewardsLayout)
+			Destroy(child.gameObject);
+
 		foreach (Reward reward in TeamBattleMng.Instance.CurrentTeam.TeamBattle.Result.GetPlayerInResult().Rewards)
 		{
 			if (reward.Card != null)
