@@ -68,7 +68,7 @@ public class TeamBattleMatchmakingView : MonoBehaviour
             firstAnonymousPlayer.SetActive(true);
         }
 
-        if (TeamBattleMng.Instance.CurrentTeam.Players.Count <= 1)
+        if (TeamBattleMng.Instance.CurrentTeam == null || TeamBattleMng.Instance.CurrentTeam.Players.Count <= 1)
         {
             secondPlayer.gameObject.SetActive(false);
             secondAnonymousPlayer.SetActive(false);
@@ -125,7 +125,7 @@ public class TeamBattleMatchmakingView : MonoBehaviour
             }
         }
 
-        if (TeamBattleMng.Instance.CurrentTeam.IsEveryoneReady())
+        if (TeamBattleMng.Instance.CurrentTeam != null && TeamBattleMng.Instance.CurrentTeam.IsEveryoneReady())
         {
             if (TeamBattleMng.Instance.IsInMatchmaking)
             {
