@@ -155,7 +155,9 @@ public class API
                         responceJson = new Dictionary<string, object>();
                         foreach (string chunk in response.Split('&'))
                         {
-                            responceJson.Add(chunk.Split('=')[0], chunk.Split('=')[1]);
+                            string[] pair = chunk.Split('=');
+                            if (pair.Length > 1)
+                                responceJson[pair[0]] = pair[1];
                         }
                     }
                     if (responceJson.ContainsKey("error"))
