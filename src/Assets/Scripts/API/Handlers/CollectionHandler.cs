@@ -116,6 +116,12 @@ public class CollectionHandler
 		{
 			{ "deckFormatID", deckFormatID},
 		} : null, (data, errors) => {
+			if(errors != null && errors.HasErrors())
+			{
+				GenericPopupView.Instance.Show(T._("Error"), errors.Errors[0].Message);
+				return;
+			}
+
 			if(onDecksLoaded != null)
 			{
 				List<Deck> decks = new List<Deck>();
