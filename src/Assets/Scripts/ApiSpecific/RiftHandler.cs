@@ -127,6 +127,8 @@ public class RiftHandler
 			if (errors != null && errors.HasErrors())
 			{
 				Debug.Log("An error occured while playing rift round");
+				GenericPopupView.Instance.Show(T._("Error"), errors.GetErrors()[0].Message);
+				return;
 			}
 
 			if (onRiftRoundPlayed != null)
