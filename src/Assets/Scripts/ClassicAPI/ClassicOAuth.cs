@@ -131,6 +131,7 @@ public class ClassicOAuth
         }
 
         if (numberOfMoreParams > 0) { pSignatureBase += "&"; }
+        cont = 0;
 
         foreach (KeyValuePair<string, string> pair in moreParams)
         {
