@@ -38,6 +38,10 @@ public class ClansDB : MonoBehaviour
             TextAsset[] clans = Resources.LoadAll<TextAsset>(GetClansFolder() + "Data/");
             foreach (TextAsset clanFile in clans)
             {
+                if (clanFile.name == "Timestamp")
+                {
+                    continue;
+                }
                 Data clan = new Data(Json.Deserialize(clanFile.text) as Dictionary<string, object>);
                 if (clansData.ContainsKey(clan.Get<int>("id")))
                 {
@@ -62,7 +66,7 @@ public class ClansDB : MonoBehaviour
             string[] allFiles = AcuteIO.GetAllFilePathsInFolder(System.IO.Path.Combine(Application.persistentDataPath, GetClansFolder()));
             foreach (string filePath in allFiles)
             {
-                if (!filePath.Contains("Timestamp"))
+                if (!filePath.Contains("Timestamp") && !System.IO.Path.GetFileName(filePath).Equals("Version.txt"))
                 {
                     Data clan = new Data(Json.Deserialize(AcuteIO.GetTextFromFile(filePath)) as Dictionary<string, object>);
 
@@ -163,7 +167,7 @@ public class ClansDB : MonoBehaviour
         {
             Data cardData = new Data(Json.Deserialize(clanData) as Dictionary<string, object>);
             cardData.RemoveData("nbOwnedDistinct");
-            clansData.Add(id, cardData);
+            clansData[id] = cardData;
             if (cb != null)
             {
                 cb(cardData);
