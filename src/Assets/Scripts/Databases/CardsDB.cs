@@ -157,7 +157,7 @@ public class CardsDB : MonoBehaviour
         {
             CardData tempCard = new CardData(Json.Deserialize(saveFile) as Dictionary<string, object>);
 
-            cardsData.Add(id, tempCard);
+            cardsData[id] = tempCard;
 
             if (cb != null)
             {
@@ -261,7 +261,7 @@ public class CardsDB : MonoBehaviour
                 emptyCard = new CardData(data.Get("Character") as Dictionary<string, object>);
             }
 
-            cardsData.Add(id, emptyCard);
+            if (data.Exist("Character")) cardsData[id] = emptyCard;
 
             if (cb != null)
             {
