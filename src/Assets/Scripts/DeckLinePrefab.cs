@@ -165,6 +165,12 @@ public class DeckLinePrefab : MonoBehaviour
     private void LoadCardsData(System.Action cb)
     {
         int cardsLoaded = 0;
+        if (deck.TemporaryCharacters.Count == 0)
+        {
+            if (cb != null)
+                cb();
+            return;
+        }
         foreach (CardInDeck c in deck.TemporaryCharacters)
         {
             c.LoadCardData(()=> 
