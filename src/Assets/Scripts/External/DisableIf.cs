@@ -12,7 +12,7 @@ public class DisableIf : MonoBehaviour
 		if ((ifWebGL && Application.platform == RuntimePlatform.WebGLPlayer)
 		    || (ifMobile && Application.isMobilePlatform)
 		    || (iOSOverride && Application.platform == RuntimePlatform.IPhonePlayer)
-		    || ifDesktop)
+		    || (ifDesktop && !Application.isMobilePlatform && Application.platform != RuntimePlatform.WebGLPlayer))
 		{
 			gameObject.SetActive(false);
 		}

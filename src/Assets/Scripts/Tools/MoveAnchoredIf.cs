@@ -15,7 +15,7 @@ public class MoveAnchoredIf : MonoBehaviour
     #region Monobehavior Callbacks
     public void OnEnable()
     {
-        if (ifDesktop)
+        if (ifDesktop && !Application.isMobilePlatform && Application.platform != RuntimePlatform.WebGLPlayer)
         {
             Move();
         }
