@@ -50,6 +50,7 @@ public class SocketMng : MonoBehaviour
         isConnected = false; // required to break out of the while loop on the running TryConnect() coroutine
         Coroutines.SecureStop(ref tryConnectCr);
         Coroutines.SecureStop(ref waitForPongCr);
+        isPingRunning = false;
         Coroutines.SecureStop(ref refreshConnectionStatusCr);
     }
 
