@@ -40,6 +40,7 @@ public class ClubChatView : MonoBehaviour
         // Open
         chatNotification.SetActive( false );
         chatNotificationsCount = 0;
+        ClearMessages();
         ShowMessages();
         chatInputField.ActivateInputField();
     }
@@ -194,8 +195,10 @@ public class ClubChatView : MonoBehaviour
 
     private void ClearMessages()
     {
-        foreach ( Transform child in chatLayout )
+        while ( chatLayout.childCount > 0 )
         {
+            Transform child = chatLayout.GetChild( 0 );
+            child.SetParent( null, false );
             Destroy( child.gameObject );
         }
         bubblesCount = 0;
