@@ -139,6 +139,7 @@ public class PlayerMng : MonoBehaviour
 		   			(Data data, ErrorsData errors) =>
 		   			{
 		   				ReceivePlayerData(data, errors);
+		   				if (player == null) return;
 
 		   				player.SyncXpAndLevel();
 		   				player.SyncGrade();
