@@ -52,13 +52,13 @@ public class RiftPathRoadPrefab : MonoBehaviour
 
         colors[0] = new GradientColorKey()
         {
-            color = leftPath.IsPrismatic == true ? Color.white : RiftConfig.GetPathColor(rightRarity, leftRarity),
+            color = leftPath != null && leftPath.IsPrismatic == true ? Color.white : RiftConfig.GetPathColor(rightRarity, leftRarity),
             time = 0f
         };
 
         colors[1] = new GradientColorKey()
         {
-            color = rightPath.IsPrismatic == true ? Color.white : RiftConfig.GetPathColor(leftRarity, rightRarity),
+            color = rightPath != null && rightPath.IsPrismatic == true ? Color.white : RiftConfig.GetPathColor(leftRarity, rightRarity),
             time = 1f
         };
 
@@ -76,8 +76,8 @@ public class RiftPathRoadPrefab : MonoBehaviour
 
         gradient.EffectGradient.SetKeys(colors, alphas);
 
-        leftWSPathBlend.SetActive(leftPath.IsPrismatic);
-        rightWSPathBlend.SetActive(rightPath.IsPrismatic);
+        leftWSPathBlend.SetActive(leftPath != null && leftPath.IsPrismatic);
+        rightWSPathBlend.SetActive(rightPath != null && rightPath.IsPrismatic);
 
         if(leftPath != null && rightPath != null)
         {
@@ -129,7 +129,7 @@ public class RiftPathRoadPrefab : MonoBehaviour
     public void SetSpecialTextures()
     {
         Texture leftSpecialTexture = prismaticTexture;
-        if(leftPath.IsPrismatic == true)
+        if(leftPath != null && leftPath.IsPrismatic == true)
         {
             if(leftPath.Rarity == (int)RiftConfig.PATH_RARITIES.UNCOMMON)
             {
@@ -150,7 +150,7 @@ public class RiftPathRoadPrefab : MonoBehaviour
         }
 
         Texture rightSpecialTexture = prismaticTexture;
-        if (rightPath.IsPrismatic == true)
+        if (rightPath != null && rightPath.IsPrismatic == true)
         {
             if (rightPath.Rarity == (int)RiftConfig.PATH_RARITIES.UNCOMMON)
             {
@@ -170,7 +170,27 @@ public class RiftPathRoadPrefab : MonoBehaviour
             }
         }
 
-        leftWSPathBlend.GetComponent<Image>().material.SetTexture("_Texture", leftSpecialTexture);
-        rightWSPathBlend.GetComponent<Image>().material.SetTexture("_Texture", rightSpecialTexture);
+        SetBlendTexture(leftWSPathBlend.GetComponent<Image>(), ref leftMatInstance, leftSpecialTexture);
+        SetBlendTexture(rightWSPathBlend.GetComponent<Image>(), ref rightMatInstance, rightSpecialTexture);
+    }
+
+    private Material leftMatInstance;
+    private Material rightMatInstance;
+
+    private void SetBlendTexture(Image image, ref Material instance, Texture texture)
+    {
+        if (image.material != instance)
+        {
+            if (instance != null) Destroy(instance);
+            instance = new Material(image.material);
+            image.material = instance;
+        }
+        instance.SetTexture("_Texture", texture);
+    }
+
+    private void OnDestroy()
+    {
+        if (leftMatInstance != null) Destroy(leftMatInstance);
+        if (rightMatInstance != null) Destroy(rightMatInstance);
     }
 }
