@@ -70,7 +70,8 @@ public class RiftTutorialUI : MonoBehaviour {
 			currentLine = GetCheckpointForStage(RiftMng.Instance.CurrentRift.Stage.StageNumber - 1, RiftMng.Instance.CurrentRift.Step);
 			order = currentLine.Order;
 		} else {
-			currentLine = GetLineInOrder(0);
+			order = 0;
+			currentLine = GetLineInOrder(order);
 		}
 		ShowLine();
 	}
