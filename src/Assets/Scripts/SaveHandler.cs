@@ -21,7 +21,7 @@ public class SaveHandler
 	{
 		try
 		{
-			values = Json.Deserialize(File.ReadAllText(SAVE_PATH)) as Dictionary<string, object>;
+			values = Json.Deserialize(File.ReadAllText(SAVE_PATH)) as Dictionary<string, object> ?? new Dictionary<string, object>();
 		}
 		catch
 		{
