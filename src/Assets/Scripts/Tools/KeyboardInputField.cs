@@ -15,6 +15,7 @@ public class KeyboardInputField : MonoBehaviour
         inputField = GetComponent<TMP_InputField>();
         if(inputField.lineType == TMP_InputField.LineType.MultiLineSubmit)
         {
+            inputField.onSubmit.RemoveListener(OnSubmit);
             inputField.onSubmit.AddListener(OnSubmit);
         }
     }
