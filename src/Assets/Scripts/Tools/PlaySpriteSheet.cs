@@ -26,6 +26,8 @@ public class PlaySpriteSheet : MonoBehaviour
     {
         while (this != null && gameObject != null && gameObject.activeSelf && sprites != null)
         {
+            if (sprites.Length == 0)
+                yield return null;
             foreach (Sprite s in sprites)
             {
                 if(image != null)
