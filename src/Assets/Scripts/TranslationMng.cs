@@ -112,12 +112,12 @@ public class TranslationMng : MonoBehaviour {
         var currentLine = "";
         while ((currentLine = reader.ReadLine()) != null) {
             if (currentLine.StartsWith("msgid \"")) {
-                id = currentLine.Substring(7, currentLine.Length - 8).ToUpper();
+                id = currentLine.Substring(7, currentLine.Length - 8).Replace("\\n", "\n").ToUpper().Replace("\\\"", "\"");
                 isParsingID = true;
                 isParsingStr = false;
             }
             else if (currentLine.StartsWith("msgstr \"")) {
-                str = currentLine.Substring(8, currentLine.Length - 9);
+                str = currentLine.Substring(8, currentLine.Length - 9).Replace("\\\"", "\"").Replace("\\n", "\n");
                 isParsingID = false;
                 isParsingStr = true;
             }
