@@ -535,6 +535,8 @@ public class MarketFiltersUI : MonoBehaviour
                 ) }
         };
 
+        List<int> editionIndices = new List<int> { 0 };
+
         for (int i = 1; i <= 16; i++)
         {
             if (i == 14 && !GameMng.Instance.ClientParameters.UnlockedSkins.Contains("savage"))
@@ -545,6 +547,7 @@ public class MarketFiltersUI : MonoBehaviour
             if (GetEditionStateRequired(i).Equals("rp") && !GameMng.Instance.ClientParameters.UnlockedSkins.Contains("rampage"))
                 continue;
 
+            editionIndices.Add(i);
             options.Add(RarityConfig.GetStateName(
                     GetEditionRarityRequired(i),
                     GetEditionStateRequired(i),
@@ -565,9 +568,9 @@ public class MarketFiltersUI : MonoBehaviour
                 ));
         }
 
-        GenericSelectorPopup.Instance.ShowOptions(options, editionIndex, (eD) =>
+        GenericSelectorPopup.Instance.ShowOptions(options, editionIndices.IndexOf(editionIndex), (eD) =>
         {
-            editionIndex = eD;
+            editionIndex = editionIndices[eD];
             marketView.Refresh();
 
             Refresh();
