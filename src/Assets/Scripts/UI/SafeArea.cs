@@ -155,6 +155,16 @@ public class SafeArea : MonoBehaviour
             helpers.Remove(this);
         }
     }
+
+    /// <summary>
+    /// MonoBehaviour implementation.
+    /// When this component is disabled, this instance stops responding
+    /// to orientation changes until it is enabled again.
+    /// </summary>
+    protected void OnDisable()
+    {
+        helpers.Remove(this);
+    }
     #endregion
     #region Screen change notifiers
     /// <summary>
