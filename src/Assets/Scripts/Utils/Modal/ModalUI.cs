@@ -70,7 +70,7 @@ public class ModalUI : Selectable, IPointerClickHandler
 
     private string GetOptionAtIndex(int index)
     {
-        return options[index];
+        return index >= 0 && index < options.Count ? options[index] : string.Empty;
     }
 
     public void OnPointerClick(PointerEventData eventData)
