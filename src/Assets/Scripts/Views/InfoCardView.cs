@@ -450,6 +450,10 @@ public class InfoCardView : MonoBehaviour
 			{
 				onHide = callbackOnClose;
 			}
+			else
+			{
+				onHide = null;
+			}
 		});
 
 		if (CardsDB.Instance.CardsBoosts.ContainsKey(c.ID))
