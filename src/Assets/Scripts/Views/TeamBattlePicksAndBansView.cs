@@ -240,13 +240,13 @@ public class TeamBattlePicksAndBansView : MonoBehaviour
             return;
         }
 
-        if (TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == 2 && currentClanSelectedIDs.Count >= 2)
+        if (TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == 2 && currentClanSelectedIDs.Count >= 2 && !currentClanSelectedIDs.Contains(c.ID))
         {
             GenericPopupView.Instance.Show(T._("Wait!"), T._("You can't ban more than {0} clans", 2));
             return;
         }
 
-        if (TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == 3 && currentClanSelectedIDs.Count >= 8)
+        if (TeamBattleMng.Instance.CurrentTeam.TeamBattle.Step == 3 && currentClanSelectedIDs.Count + TeamBattleMng.Instance.CurrentTeam.TeamBattle.GetPlayerInTeamBattle().Picks.Count >= 8 && !currentClanSelectedIDs.Contains(c.ID))
         {
             GenericPopupView.Instance.Show(T._("Wait!"), T._("You can't pick more than {0} clans", 8));
             return;
