@@ -254,12 +254,12 @@ public class InitBattleHandler
 
 					if (tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.LIFE || tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.LIFE_AND_PILLZ)
 					{
-						lifeMod = isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
+						lifeMod += isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
 					}
 
 					if (tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.PILLZ || tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.LIFE_AND_PILLZ)
 					{
-						pillzMod = isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
+						pillzMod += isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
 					}
 				}
 			}
@@ -282,12 +282,12 @@ public class InitBattleHandler
 
 					if (tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.LIFE || tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.LIFE_AND_PILLZ)
 					{
-						lifeMod = isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
+						lifeMod += isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
 					}
 
 					if (tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.PILLZ || tbaD.AttributeAffected == AbilitiesConfig.ATTRIBUTE_AFFECTED.LIFE_AND_PILLZ)
 					{
-						pillzMod = isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
+						pillzMod += isIncreasing ? -1 * tbaD.Quantity : tbaD.Quantity;
 					}
 				}
 			}
