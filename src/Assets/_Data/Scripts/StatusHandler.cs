@@ -90,7 +90,7 @@ public class StatusHandler
             // Normal battle status
             if (BattleMng.Instance != null && BattleMng.Instance.CurrentBattle != null && BattleMng.Instance.CurrentBattle.GameStatus == BattleConfig.GAMESTATUS.PLAYING)
             {
-                ForceStatusInBattle();
+                ForceStatusInBattle(cb);
             }
             // else we are in a "reconnect" / fightpreview context where the battle is already updated by Battlemng
             else if (TeamBattleMng.Instance.IsInTeamBattle())
@@ -125,7 +125,7 @@ public class StatusHandler
                                 currentStatusTries++;
                                 LeanTween.delayedCall(0.5f, () =>
                                 {
-                                    SendGetStatus();
+                                    SendGetStatus(cb);
                                 });
                             }
                             return;
@@ -171,7 +171,7 @@ public class StatusHandler
                     }
                     else
                     {
-                        SendGetStatus();
+                        SendGetStatus(battleStatusCb);
                     }
                 });
             }
