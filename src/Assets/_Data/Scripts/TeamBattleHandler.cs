@@ -225,8 +225,10 @@ public class TeamBattleHandler
                 GenericPopupView.Instance.Show(T._("Error"), errors.Errors[0].Message);
             }
             List<int> clansList = new List<int>();
-            foreach (object clanID in data.Get("clanIDs") as List<object>) {
-                clansList.Add(Convert.ToInt32(clanID));
+            if (data.Exist("clanIDs")) {
+                foreach (object clanID in data.Get("clanIDs") as List<object>) {
+                    clansList.Add(Convert.ToInt32(clanID));
+                }
             }
             if (cb != null) {
                 cb(clansList);
@@ -246,8 +248,10 @@ public class TeamBattleHandler
                 GenericPopupView.Instance.Show(T._("Error"), errors.Errors[0].Message);
             }
             List<CardInDeck> pickableCharacters = new List<CardInDeck>();
-            foreach (object cardData in data.Get("charactersData") as List<object>) {
-                pickableCharacters.Add(new CardInDeck(new Data(cardData)));
+            if (data.Exist("charactersData")) {
+                foreach (object cardData in data.Get("charactersData") as List<object>) {
+                    pickableCharacters.Add(new CardInDeck(new Data(cardData)));
+                }
             }
             if (cb != null) {
                 cb(pickableCharacters);
