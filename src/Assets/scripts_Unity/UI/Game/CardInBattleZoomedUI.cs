@@ -136,6 +136,11 @@ public class CardInBattleZoomedUI : MonoBehaviour
 
         SoundMng.Instance.PlaySFX ("card_appear_pillzbox_" + UnityEngine.Random.Range (1, 5).ToString ());
 
+        if (showPanelTweenID != -1) {
+            LeanTween.cancel (showPanelTweenID);
+            showPanelTweenID = -1;
+        }
+
         if (zoomedCard != null) {
             LeanTween.cancel (zoomedCard.gameObject);
             openingSequence.Kill();
@@ -169,6 +174,11 @@ public class CardInBattleZoomedUI : MonoBehaviour
 
     public void CloseZoomNow ()
     {
+        if (showPanelTweenID != -1) {
+            LeanTween.cancel (showPanelTweenID);
+            showPanelTweenID = -1;
+        }
+
         pillzBoxUI.Hide (false);
         infoBoxUI.Hide ();
 
