@@ -23,6 +23,7 @@ public class MarketCardHandlerPrefab : MonoBehaviour
         if (c == null)
         {
             cardInMarket = null;
+            visibilityChecker.RemoveCallbacks(OnVisible, OnInvisible);
             
             if (spawnedCard != null)
                 spawnedCard.gameObject.SetActive(false);
