@@ -1107,10 +1107,7 @@ public class RiftCardPrefab : MonoBehaviour
             RiftScene.Instance.OtherInfosInRiftUI.GetPlayerFactionsWithBonusEnabled(card.State) :
             RiftScene.Instance.OtherInfosInRiftUI.GetOpponentFactionsWithBonusEnabled(card.State);
 
-        if (factionsWithBonusEnabled.Contains(card.FactionID))
-        {
-            factionVFX.SetActive(true);
-        }
+        factionVFX.SetActive(factionsWithBonusEnabled.Contains(card.FactionID));
 
         var main = factionVFX.GetComponent<ParticleSystem>().main;
         main.startColor = RiftConfig.GetFactionColor((RiftConfig.FACTION)card.FactionID);
