@@ -112,6 +112,8 @@ public class PlayerInRiftUI : MonoBehaviour
                 life = 0;
             }
 
+            oldLives = life;
+
             RiftFXsUI.Instance.SpawnFadingTextFromUICameraPosition("-" + damages.ToString(), true, RiftFXsUI.TEXT_COLOR.HIT_LIFE, koFX.transform.position, 1f, 1f);
 
             playerLifeText.text = life.ToString() + "<size=22>/" + RiftMng.Instance.CurrentRift.PlayerMaxLives.ToString() + "</size>";

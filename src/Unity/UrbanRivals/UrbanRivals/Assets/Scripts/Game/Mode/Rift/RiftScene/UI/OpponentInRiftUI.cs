@@ -96,6 +96,7 @@ public class OpponentInRiftUI : MonoBehaviour
         {
             currentLives -= damages;
             if (currentLives < 0) currentLives = 0;
+            oldLives = currentLives;
             RiftFXsUI.Instance.SpawnFadingTextFromUICameraPosition("-" + damages.ToString(), 
                 false, RiftFXsUI.TEXT_COLOR.HIT_LIFE, koFX.transform.position);
 
