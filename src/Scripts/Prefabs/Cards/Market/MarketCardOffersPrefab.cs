@@ -143,7 +143,7 @@ public class MarketCardOffersPrefab : MonoBehaviour
                     HomeScene.Instance.MarketView.ApplyFilters();
 
                 // Refreh money
-                PlayerMng.Instance.LoadPlayer(HomeScene.Instance.MarketView.gameObject, () =>
+                PlayerMng.Instance.LoadPlayer((HomeScene.Instance != null && HomeScene.Instance.MarketView != null) ? HomeScene.Instance.MarketView.gameObject : gameObject, () =>
                 {
                     if (HomeScene.Instance != null && HomeScene.Instance.MarketView != null)
                         HomeScene.Instance.MarketView.RefreshMoney();
