@@ -222,7 +222,7 @@ public class CollectionView : View
 
         currentClan = clan;
 
-        if (currentClanIndex == -1) {
+        if (currentClanIndex == -1 || ClansMng.Instance.Clans[currentClanIndex] != currentClan) {
             for (int i = 0; i < ClansMng.Instance.Clans.Count; i++) {
                 if (ClansMng.Instance.Clans[i] == currentClan) currentClanIndex = i;
             }
