@@ -93,7 +93,7 @@ public class AbilityFeedbackHandler
         CardInBattle otherCardInBattle = isPlayerAbility ? currentBattle.GetCurrentOpponentCardInBattle() : currentBattle.GetCurrentPlayerCardInBattle();
 
         bool currentPlayerHasTieBreak = isPlayerAbility ? HasTieBreak(currentBattle.Player) : HasTieBreak(currentBattle.Opponent);
-        bool currentOpponentHasTieBreak = isPlayerAbility ? HasTieBreak(currentBattle.Player) : HasTieBreak(currentBattle.Opponent);
+        bool currentOpponentHasTieBreak = isPlayerAbility ? HasTieBreak(currentBattle.Opponent) : HasTieBreak(currentBattle.Player);
 
         switch (abilityData.CurrentRoundRequirement)
         {
@@ -325,7 +325,7 @@ public class AbilityFeedbackHandler
         CardInBattle otherCardInBattle = isPlayer ? currentBattle.GetCurrentOpponentCardInBattle() : currentBattle.GetCurrentPlayerCardInBattle();
 
         bool currentPlayerHasTieBreak = isPlayer ? HasTieBreak(currentBattle.Player) : HasTieBreak(currentBattle.Opponent);
-        bool currentOpponentHasTieBreak = isPlayer ? HasTieBreak(currentBattle.Player) : HasTieBreak(currentBattle.Opponent);
+        bool currentOpponentHasTieBreak = isPlayer ? HasTieBreak(currentBattle.Opponent) : HasTieBreak(currentBattle.Player);
 
         if (currentCardInBattle.RoundAttack - currentCardInBattle.RoundPower < otherCardInBattle.RoundAttack)
         {
