@@ -102,6 +102,7 @@ public class SalesPopupView : MonoBehaviour
 					}
 				}, false);
 				Destroy(offer.gameObject);
+				marketOffers.Remove(offer.Offer);
 			}, null);
 		});
 	}

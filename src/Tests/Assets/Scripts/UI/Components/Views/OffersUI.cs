@@ -130,6 +130,7 @@ public class OffersUI : MonoBehaviour {
                     });
                     Destroy(oIMP.gameObject);
                     filteredOffers.Remove(oIMP.Offer);
+                    offers.Remove(oIMP.Offer);
                     nbOffersText.GetComponent<Translatable>().X_Start(filteredOffers.Count.ToString() + " ").T_Add("offers").Translate();
                 }, null);
             });
@@ -143,6 +144,7 @@ public class OffersUI : MonoBehaviour {
                     GenericPopupView.Instance.Show(T._("Success!"), T._("Sale of {0} succesfully cancelled", oIMP.Offer.Card.Name));
                     Destroy(oIMP.gameObject);
                     filteredOffers.Remove(oIMP.Offer);
+                    offers.Remove(oIMP.Offer);
                     nbOffersText.GetComponent<Translatable>().X_Start(filteredOffers.Count.ToString() + " ").T_Add("offers").Translate();
                 });
             });
@@ -167,6 +169,7 @@ public class OffersUI : MonoBehaviour {
                     });
                     Destroy(oIMP.gameObject);
                     filteredOffers.Remove(oIMP.Offer);
+                    offers.Remove(oIMP.Offer);
                     nbOffersText.GetComponent<Translatable>().X_Start(filteredOffers.Count.ToString() + " ").T_Add("offers").Translate();
                 }, null);
             });
@@ -319,6 +322,7 @@ public class OffersUI : MonoBehaviour {
     public void OnPastSales()
     {
         showPastSales = !showPastSales;
+        isSalesHistory = true;
         ShowOffers(null);
     }
     public void OnSalesHistory()
@@ -332,6 +336,7 @@ public class OffersUI : MonoBehaviour {
         isPrivateSales = false;
         isMySales = false;
         showPastSales = false;
+        isSalesHistory = false;
 		selectedCard = null;
 
 		ClearOffers();
