@@ -253,9 +253,11 @@ public class DeckbuilderUI : MonoBehaviour
         InfoCardView.Instance.ShowCardInfos(c.Card, "", c.Card.Level, c.Card.State, false, (newCard, level, state) =>
         {
             CardInDeck cid = c.Card;
+            starsCount += level - cid.Level;
             cid.Level = level;
             cid.State = state;
             c.ResetCard(cid);
+            RefreshDisplayedCardsInfo();
         });
     }
 

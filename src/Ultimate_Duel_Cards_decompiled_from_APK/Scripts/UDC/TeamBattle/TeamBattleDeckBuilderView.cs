@@ -130,7 +130,7 @@ public class TeamBattleDeckBuilderView : MonoBehaviour
         if (this.currentClan != clan || force)
         {
             this.currentClan = clan;
-            if (this.currentClanIndex == -1)
+            if (this.currentClanIndex < 0 || this.currentClanIndex >= this.availableClans.Count || this.availableClans[this.currentClanIndex] != this.currentClan)
             {
                 for (int i = 0; i < this.availableClans.Count; i++)
                 {
@@ -668,8 +668,8 @@ public class TeamBattleDeckBuilderView : MonoBehaviour
 
     public void AddCardToDeckBuilder(CardInDeck card, bool withAnim = false)
     {
-        // Don't add cards if deck is already sent
-        if(TeamBattleMng.Instance.CurrentTeam.TeamBattle.GetPlayerInTeamBattle().Deck != null)
+        // Don't add cards if deck is already sent, unless they belong to the sent deck
+        if(TeamBattleMng.Instance.CurrentTeam.TeamBattle.GetPlayerInTeamBattle().Deck != null && !TeamBattleMng.Instance.CurrentTeam.TeamBattle.GetPlayerInTeamBattle().Deck.Contains(card))
         {
             return;
         }
@@ -756,8 +756,14 @@ public class TeamBattleDeckBuilderView : MonoBehaviour
 
         if (!this.selectedCards.Contains(card))
         {
+            int countBefore = this.cardsInDeck.Count;
             this.selectedCards.Add(card);
             this.AddCardToDeckBuilder(card, true);
+            if (this.cardsInDeck.Count == countBefore)
+            {
+                this.selectedCards.Remove(card);
+                return;
+            }
             LeanTween.delayedCall(0.1f, () => {
                 deckCardsLayout.GetComponentInParent<ScrollRect>().verticalNormalizedPosition = 0;
             });
@@ -812,9 +818,11 @@ public class TeamBattleDeckBuilderView : MonoBehaviour
         InfoCardView.Instance.ShowCardInfos(c.Card, "", c.Card.Level, c.Card.State, false, delegate(Card newCard, int level, string state)
         {
             CardInDeck card = c.Card;
+            this.starsCount += level - card.Level;
             card.Level = level;
             card.State = state;
             c.ResetCard(card);
+            this.RefreshDisplayedCardsInfo();
         });
     }
 
