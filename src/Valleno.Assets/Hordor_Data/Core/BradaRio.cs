@@ -41,7 +41,7 @@ public static class BradaRio
 
 	public static string GetCleanNumber(float number)
 	{
-		return BradaRio.GetCleanNumber((long)number);
+		return number.ToString("n1", new CultureInfo("fr-FR")).Replace(new CultureInfo("fr-FR").NumberFormat.NumberDecimalSeparator + "0", "");
 	}
 
 	public static string GetCleanNumber(this long number)
@@ -339,6 +339,7 @@ public static class BradaRio
             .Replace("icon:arcade", "<sprite name=arcade>")
             .Replace("icon:frost", "<sprite name=frost>")
             .Replace("icon:glam", "<sprite name=glam>")
+            .Replace("icon:goldensavage", "<sprite name=goldensavage>")
             .Replace("icon:golden", "<sprite name=golden>")
             .Replace("icon:immortal", "<sprite name=immortal>")
             .Replace("icon:knightblaze", "<sprite name=knight>")
@@ -363,7 +364,7 @@ public static class BradaRio
 		text = text.Replace("<div>", "").Replace("</div>", "");
 		if (text.Contains("<a href"))
 		{
-			using (List<Match>.Enumerator enumerator = (from Match m in Regex.Matches(text, "<a [^>]*href=(?:'(?<href>.*?)')|(?:\"(?<href>.*?)\")")
+			using (List<Match>.Enumerator enumerator = (from Match m in Regex.Matches(text, "<a [^>]*href=(?:'(?<href>.*?)'|\"(?<href>.*?)\")")
 					 select m).ToList<Match>().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -374,7 +375,7 @@ public static class BradaRio
 					{
 						text2 = ServerConfig.WEBSITE_URL + text2;
 					}
-					text = Regex.Replace(text, "<a\\b[^>]+>([^<]*(?:(?!</a)<[^<]*)*)</a>", "<link=\"URL:" + text2 + "\"><color=#FBC300>$1</color></link>");
+					text = new Regex("<a\\b[^>]+>([^<]*(?:(?!</a)<[^<]*)*)</a>").Replace(text, "<link=\"URL:" + text2 + "\"><color=#FBC300>$1</color></link>", 1);
 				}
 			}
 		}
