@@ -186,7 +186,7 @@ public static class SyvoVia
     private static IEnumerator OnTweenLong(long from, long to, float duration, Action<long> onUpdate, Action onComplete)
     {
         int stepNumber = (int)(duration / 0.05f);
-        long step = (long)Mathf.CeilToInt(((float)to - (float)from) / stepNumber);
+        long step = (long)(to > from ? Mathf.CeilToInt(((float)to - (float)from) / stepNumber) : Mathf.FloorToInt(((float)to - (float)from) / stepNumber));
         long value = from;
         for (int i = 0; i < stepNumber; i++)
         {
@@ -194,11 +194,19 @@ public static class SyvoVia
             if (to < from && value < to)
             {
                 value = to;
+                if (onUpdate != null)
+                {
+                    onUpdate(value);
+                }
                 break;
             }
             if (to > from && value > to)
             {
                 value = to;
+                if (onUpdate != null)
+                {
+                    onUpdate(value);
+                }
                 break;
             }
             if (onUpdate != null)
