@@ -363,7 +363,7 @@ public class Room : ServerObject
     /// <param name="data">Data to fill room attributes</param>
     public Room(Data data)
     {
-        base.SetData(data);
+        SetData(data);
         BattleRule battleRule = BattleRulesMng.Instance.GetBattleRule(id_battle_rule);
         if (battleRule != null)
         {
