@@ -132,7 +132,7 @@ public class CardsPack : ServerObject
             potentialsCharacters = new List<Card>();
             List<object> temp = value as List<object>;
             int i = 0;
-            if (int.TryParse(temp[0].ToString(), out i))
+            if (temp.Count > 0 && int.TryParse(temp[0].ToString(), out i))
             {
                 foreach (object o in value as List<object>)
                 {
@@ -152,7 +152,7 @@ public class CardsPack : ServerObject
             excludedCharacters = new List<Card>();
             List<object> temp = value as List<object>;
             int i = 0;
-            if (int.TryParse(temp[0].ToString(), out i))
+            if (temp.Count > 0 && int.TryParse(temp[0].ToString(), out i))
             {
                 foreach (object o in value as List<object>)
                 {
@@ -172,7 +172,7 @@ public class CardsPack : ServerObject
             potentialsClans = new List<Clan>();
             List<object> temp = value as List<object>;
             int i = 0;
-            if (int.TryParse(temp[0].ToString(), out i))
+            if (temp.Count > 0 && int.TryParse(temp[0].ToString(), out i))
             {
                 foreach (object o in value as List<object>)
                 {
