@@ -440,7 +440,7 @@ public class ResultUI : MonoBehaviour
         yield return new WaitForSeconds(0.25f);
 
         // REWARDS ///////////
-        foreach (var reward in result.Rewards)
+        foreach (var reward in result.Rewards ?? new List<Reward>())
         {
             if (reward.Card != null)
             {
