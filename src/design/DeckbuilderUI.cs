@@ -616,7 +616,7 @@ public class DeckbuilderUI : MonoBehaviour
 
     public void AddDeck(Deck deck)
     {
-        loadedDecks.Add(loadedDecks.Keys.Max() + 1, deck);
+        loadedDecks.Add(loadedDecks.Count > 0 ? loadedDecks.Keys.Max() + 1 : 1, deck);
         CollectionHandler.SelectDeck(deck, () =>
         {
             foreach (KeyValuePair<int, Deck> d in loadedDecks)
