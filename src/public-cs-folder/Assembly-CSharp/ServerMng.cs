@@ -400,6 +400,13 @@ public class ServerMng : MonoBehaviour
         {
             Dictionary<string, object> data = Json.Deserialize(request.downloadHandler.text) as Dictionary<string, object>;
 
+            if (data == null)
+            {
+                GenericPopupView.Instance.Show(T._("Error"), T._("Can't connect to server, check your internet access and your firewall.\n Error code : {0}",
+                    request.responseCode.ToString()), CheckVersionAndServerStatus, Application.Quit);
+                yield break;
+            }
+
             if (data.ContainsKey("maintenance") && data["maintenance"].ToString().ToLower().Equals("true"))
             {
                 string time = "Unknown";
