@@ -53,6 +53,12 @@ public class BattleTests
     public void PlayACard()
     {
         var b = EnterBattle();
+        BattleScene.Instance.PlayerCards[1].OnClick(); // a card zoomed, then closed before its pillz box comes (at 0.5 s)
+        Game.Run(0.085f); // 0.34 s of game time (x4)
+        BattleScene.Instance.CardInBattleZoomedUI.CloseZoom();
+        Game.Run(0.3f);
+        Assert.False(BattleScene.Instance.CardInBattleZoomedUI.IsInfoOrPillzboxOpen());
+        Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Exception: "));
         PlayRound(0, 3);
         var mine = b.Sides[0].Cards[0];
         Assert.Equal((0, 3, 9), (mine.RoundPlayed, mine.PillzUsed, b.Sides[0].Pillz));

@@ -91,6 +91,10 @@ public class CollectionTests
         Object.FindObjectsOfType<ClanSelectorPrefab>().First(s => s.Clan.Name == "Riverside").OnClick();
         Assert.True(Game.Until(() => Collection.ClanNameText.text == "Riverside"));
         Assert.Equal(new[] { "Captain Rook 3", "Dockhand Lou 1", "Marina 2" }, Shown());
+        Game.Call("CollectionView.OnNextClan"); // the arrows go on from the picked clan: after Riverside, the first again
+        Assert.True(Game.Until(() => Collection.ClanNameText.text == "All clans"), Collection.ClanNameText.text);
+        Game.Call("CollectionView.OnPreviousClan");
+        Assert.True(Game.Until(() => Collection.ClanNameText.text == "Riverside" && Cards().Length == 3));
 
         Collection.FiltersUI.SearchInputField.text = "mari";
         Game.Call("CollectionView.OnSearchByText mari");
@@ -187,6 +191,17 @@ public class CollectionTests
         Assert.Equal(new[] { (101, 1), (302, 2) }, saved.Cards.Select(o => (o.CharacterId, o.Level)));
         Assert.True(Game.Until(() => Game.Shows("Ghosts") && !Game.Shows("Ghosts*")), Game.Screen);
 
+        var wisp = Object.FindObjectsOfType<CardLineInDeckPrefab>().First(l => l.Card.Name == "Wisp");
+        wisp.OnLongTouch(); // the deck card's info, closed, then a collection card's: closing that one leaves the deck card as it was
+        Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled));
+        Game.Call("InfoCardView.Hide");
+        Assert.True(Game.Until(() => !InfoCardView.Instance.isActiveAndEnabled));
+        Card("Moira", 2).SpawnedCard.OnClick();
+        Assert.True(Game.Until(() => InfoCardView.Instance.isActiveAndEnabled));
+        Game.Call("InfoCardView.Hide");
+        Assert.True(Game.Until(() => !InfoCardView.Instance.isActiveAndEnabled));
+        Assert.Equal(("Wisp", 1), (wisp.Card.Name, wisp.Card.Level));
+
         Card("Moira", 2).SpawnedCard.OnLongClick();
         Assert.True(Game.Until(() => Game.Shows("Ghosts*")));
         Game.Call("DeckbuilderUI.OnRevertChanges");
@@ -201,6 +216,16 @@ public class CollectionTests
         Game.Call("DeckbuilderUI.OnDeleteDeck");
         Assert.True(Game.Until(() => Me.Decks(Game.Server.State).Count == 1 && Game.Shows("1<size=28>/10 decks </size>")), Game.Screen);
         Assert.Null(DeckLine("Starter deck"));
+
+        Game.Call("DeckbuilderUI.OnNewDeckClicked"); // a deck saved with no cards: its row shows its name
+        Assert.True(Game.Until(() => Game.Shows("New deck*")), Game.Screen);
+        Game.Call("DeckbuilderUI.OnRenameDeck");
+        GenericPopupView.Instance.GetComponentInChildren<TMPro.TMP_InputField>().text = "Empty";
+        Game.Call("GenericPopupView.OnYes");
+        Game.Call("DeckbuilderUI.OnSaveDeck");
+        Assert.True(Game.Until(() => Me.Decks(Game.Server.State).Any(d => d.Name == "Empty")), Game.Screen);
+        Game.Call("DeckbuilderUI.OnDeckCardsBack");
+        Assert.True(Game.Until(() => DeckLine("Empty")?.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == "Empty") == true), Game.Screen);
     }
 
     static TMPro.TMP_Text Text(string text) => Object.FindObjectsOfType<TMPro.TMP_Text>().FirstOrDefault(t => t.text == text);

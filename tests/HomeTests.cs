@@ -284,6 +284,14 @@ public class HomeTests
 
         Game.Server.PushToPlayer(Me.Id, "24:{\"playerID\":0,\"playerLogin\":\"\",\"playerLevel\":0,\"timestamp\":" + ServerStub.ServerState.Now + ",\"message\":\"carol joined the club\"}");
         Assert.True(Game.Until(() => Game.Shows("carol joined the club")), Game.Screen);
+
+        Game.Call("ClubChatView.Hide"); // a message while the chat is closed shows once when it opens again
+        Assert.True(Game.Until(() => !Active<ClubChatView>()));
+        Game.Server.PushToPlayer(Me.Id, "23:{\"playerID\":1002,\"playerLogin\":\"bob\",\"playerLevel\":14,\"timestamp\":" + ServerStub.ServerState.Now + ",\"message\":\"See you there\"}");
+        Assert.True(Game.Until(() => ClubChatMng.Instance.ChatContent.Last().Message == "See you there"));
+        Game.Call("SettingsButtonsView.OnChat");
+        Assert.True(Game.Until(() => Game.Shows("See you there")), Game.Screen);
+        Assert.Single(UnityEngine.UI.ScreenText.ActiveTexts(), t => t.Contains("See you there"));
     }
 
     [Fact]

@@ -223,6 +223,16 @@ public class ProgressionTests
 
         Game.Call("SlotMachinePopupView.OnUniqueReward");
         Assert.True(Game.Until(() => Game.Shows("Unique reward available!") && Game.Shows("Foreman Kruger (level 5)")), Game.Screen);
+
+        Game.Call("GenericPopupView.OnYes");
+        Runtime.Speed = 40f; // the seed's 8th spin brings the bonus, whose first spin wins 175 (counted by steps of 18)
+        for (int n = 2; n <= 8; n++)
+        {
+            long before = Me.Valleno;
+            Game.Call("SlotMachinePopupView.OnSpin");
+            if (n < 8) Assert.True(Game.Until(() => Game.Shows("Spins : <color=white>" + n + "</color>") && spin.interactable), Game.Screen);
+            else Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(before - 50 + 175) + " Valleno")), Game.Screen); // shown during the bonus spins
+        }
     }
 
     [Fact]

@@ -16,6 +16,10 @@ public class StartTests
         Assert.True(Game.Until(OnLogin), Game.Screen);
         Assert.Contains("auth.getRequestToken", Game.Server.Log);
 
+        System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "save.ur"), "null"); // a save file that holds no object
+        Game.Start(keepSession: true);
+        Assert.True(Game.Until(OnLogin), Game.Screen);
+
         Game.Server.State.Maintenance = true;
         Game.Server.State.MaintenanceEnd = 1893456000;
         Game.Start(keepSession: true);

@@ -134,6 +134,8 @@ public class TeamBattleTests
     {
         ToBans();
         ClickClan(1);
+        ClickClan(3); ClickClan(3); // two clans selected, then the second one unselected
+        Assert.False(Game.Shows("You can't ban more than"), Game.Screen);
         Game.Call("TeamBattlePicksAndBansView.OnBanClan");
         Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_PICKS && Battle.PlayerIDStepTurn == PlayerMng.Instance.Player.ID), Game.Screen);
         Assert.Equal(new List<int> { 1 }, Battle.GetBannedClans());
@@ -168,11 +170,18 @@ public class TeamBattleTests
         Assert.True(Game.Shows(">1</color>/8"), Game.Screen);
         Game.Call("TeamBattleDeckBuilderView.OnAutoDeck"); // then a whole deck of the picked clans
         Assert.True(Game.Until(() => Game.Shows("8</color>/8")), Game.Screen);
+        var lines = TeamBattleDeckBuilderView.Instance.GetComponentsInChildren<CardLineInDeckPrefab>();
+        lines.First(l => l.Card.Level > l.Card.LevelMin).OnLongTouch(); // a deck card's level lowered in its info popup: the stars follow
+        InfoCardView.Instance.OnPreviousLoreEvo();
+        InfoCardView.Instance.Hide();
+        Assert.True(Game.Until(() => Game.Shows(lines.Sum(l => l.Card.Level) + "</color>(Max. 25)") && !Shown(InfoCardView.Instance)), Game.Screen);
         Game.Call("TeamBattleDeckBuilderView.OnConfirmDeck");
         Assert.True(Game.Until(() => Battle.Step == TeamBattleConfig.STEP_BATTLES), Game.Screen);
         var deck = Game.Server.State.TeamOf(PlayerMng.Instance.Player.ID).Members[0].Deck;
         Assert.Equal(8, deck.Count);
         Assert.InRange(deck.Sum(d => (int)d["level"]), 8, 25);
+        TeamBattleDeckBuilderView.Instance.Show(); // opened again once sent (as on a return to the game): the sent deck is shown
+        Assert.True(Game.Shows("8</color>/8") && Game.Shows(deck.Sum(d => (int)d["level"]) + "</color>(Max. 25)"), Game.Screen);
     }
 
     [Fact]
