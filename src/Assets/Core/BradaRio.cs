@@ -61,12 +61,12 @@ public static class BradaRio
 
     public static string GetTimerTextFromSecondsLeft(long seconds, bool fullText = false, int customSize = -1, bool includeDays = false)
     {
-        int hours = (int)Mathf.Floor((float)(seconds / 3600L));
-        int minutes = (int)Mathf.Floor((float)(seconds / 60L)) - hours * 60;
-        int remainingSeconds = (int)(seconds - (long)minutes * 60L - (long)hours * 3600L);
+        int hours = (int)Mathf.Floor(seconds / 3600L);
+        int minutes = (int)Mathf.Floor(seconds / 60L) - hours * 60;
+        int remainingSeconds = (int)(seconds - minutes * 60L - hours * 3600L);
         if (includeDays && hours >= 24)
         {
-            int days = Mathf.FloorToInt((float)(hours / 24));
+            int days = Mathf.FloorToInt(hours / 24);
             hours -= days * 24;
             if (hours > 0)
             {

@@ -9,7 +9,7 @@ public static class SyvoVia
 {
 	public static LTDescr MoveAnchoredX(RectTransform rT, float endPosX, float duration)
 	{
-		return LeanTween.value( ((Component)rT).gameObject, delegate(float value)
+		return LeanTween.value( rT.gameObject, delegate(float value)
 		{
 			rT.anchoredPosition = new Vector2(value, rT.anchoredPosition.y);
 		}, rT.anchoredPosition.x, endPosX, duration);
@@ -17,14 +17,14 @@ public static class SyvoVia
 
 	public static LTDescr MoveAnchoredY(RectTransform rT, float endPosY, float duration)
 	{
-		return LeanTween.value( ((Component)rT).gameObject, delegate(float value)
+		return LeanTween.value( rT.gameObject, delegate(float value)
 		{
 			rT.anchoredPosition = new Vector2(rT.anchoredPosition.x, value);
 		}, rT.anchoredPosition.y, endPosY, duration);
 	}
     public static LTDescr MoveAnchored(RectTransform rT, Vector2 newPos, float duration)
     {
-        return LeanTween.value(((Component)rT).gameObject, delegate (Vector2 value)
+        return LeanTween.value(rT.gameObject, delegate (Vector2 value)
         {
             rT.anchoredPosition = value;
         }, rT.anchoredPosition, newPos, duration);
@@ -32,23 +32,23 @@ public static class SyvoVia
 
     public static LTDescr AlphaText(this TextMeshProUGUI text, float maxValue, float duration)
 	{
-		return LeanTween.value( ((Component)text).gameObject, delegate(float value)
+		return LeanTween.value( text.gameObject, delegate(float value)
 		{
-			((TMP_Text)text).alpha = value;
-		}, ((TMP_Text)text).alpha, maxValue, duration);
+			text.alpha = value;
+		}, text.alpha, maxValue, duration);
 	}
 
 	public static LTDescr AlphaText(TextMeshPro text, float maxValue, float duration)
 	{
-		return LeanTween.value( ((Component)text).gameObject, delegate(float value)
+		return LeanTween.value( text.gameObject, delegate(float value)
 		{
-			((TMP_Text)text).alpha = value;
-		}, ((TMP_Text)text).alpha, maxValue, duration);
+			text.alpha = value;
+		}, text.alpha, maxValue, duration);
 	}
 
 	public static LTDescr BlendShape(SkinnedMeshRenderer renderer, int shapeIndex, float to, float duration)
 	{
-		return LeanTween.value( ((Component)renderer).gameObject, delegate(float value)
+		return LeanTween.value( renderer.gameObject, delegate(float value)
 		{
 			renderer.SetBlendShapeWeight(shapeIndex, value);
 		}, renderer.GetBlendShapeWeight(shapeIndex), to, duration);
@@ -56,7 +56,7 @@ public static class SyvoVia
 
 	public static LTDescr LerpMaterialProperty(Renderer renderer, string property, float to, float duration)
 	{
-		return LeanTween.value( ((Component)renderer).gameObject, delegate(float value)
+		return LeanTween.value( renderer.gameObject, delegate(float value)
 		{
 			renderer.material.SetFloat(property, value);
 		}, renderer.material.GetFloat(property), to, duration);
@@ -70,7 +70,7 @@ public static class SyvoVia
 
 	public static LTDescr LerpMaterialColor(Renderer renderer, int materialIndex, Color to, float duration)
 	{
-		return LeanTween.value( ((Component)renderer).gameObject, delegate(Color value)
+		return LeanTween.value( renderer.gameObject, delegate(Color value)
 		{
 			renderer.materials[materialIndex].color = value;
 		}, renderer.materials[materialIndex].color, to, duration);
@@ -78,10 +78,10 @@ public static class SyvoVia
 
 	public static LTDescr LerpTextColor(TextMeshPro text, Color to, float duration)
 	{
-		return LeanTween.value( ((Component)text).gameObject, delegate(Color value)
+		return LeanTween.value( text.gameObject, delegate(Color value)
 			{
-				((Graphic)text).color = value;
-			}, ((Graphic)text).color, to, duration);
+				text.color = value;
+			}, text.color, to, duration);
 	}
 
 	public static LTDescr AlphaSpriteRenderer(this SpriteRenderer sR, float alpha, float duration)
@@ -91,7 +91,7 @@ public static class SyvoVia
 
 	public static LTDescr LerpSpriteRendererColor(SpriteRenderer sR, Color to, float duration)
 	{
-		return LeanTween.value( ((Component)sR).gameObject, delegate(Color value)
+		return LeanTween.value( sR.gameObject, delegate(Color value)
 		{
 			sR.color = value;
 		}, sR.color, to, duration);
@@ -99,15 +99,15 @@ public static class SyvoVia
 
 	public static LTDescr LerpTextColorUI(TextMeshProUGUI text, Color to, float duration)
 	{
-		return LeanTween.value( ((Component)text).gameObject, delegate(Color value)
+		return LeanTween.value( text.gameObject, delegate(Color value)
 		{
-			((Graphic)text).color = value;
-		}, ((Graphic)text).color, to, duration);
+			text.color = value;
+		}, text.color, to, duration);
 	}
 
 	public static LTDescr FillImg(Image img, float to, float duration)
 	{
-		return LeanTween.value( ((Component)img).gameObject, delegate(float value)
+		return LeanTween.value( img.gameObject, delegate(float value)
 		{
 			img.fillAmount = value;
 		}, img.fillAmount, to, duration);
@@ -115,9 +115,9 @@ public static class SyvoVia
 
 	public static LTDescr CountFromTo(this TextMeshProUGUI text, int from, int to, float duration)
 	{
-		return LeanTween.value( ((Component)text).gameObject, delegate(float value)
+		return LeanTween.value( text.gameObject, delegate(float value)
 		{
-			((TMP_Text)text).text = ((int)value).ToString();
+			text.text = ((int)value).ToString();
 		}, from, to, duration);
 	}
 
@@ -128,19 +128,19 @@ public static class SyvoVia
 		vector.Scale(rectTransform.localScale);
 		vector = rectTransform.rotation * vector;
 		rectTransform.pivot = pivot;
-		((Transform)rectTransform).localPosition -= vector;
+		rectTransform.localPosition -= vector;
 	}
 
 	public static Tweener MoveAnchorXByWidth(RectTransform rectTransform, float speed, bool leftSide = true, Ease ease = Ease.OutQuad)
 	{
 		rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x + rectTransform.rect.width * (leftSide ? (-1) : 1), rectTransform.anchoredPosition.y);
-		return rectTransform.DOAnchorPosX(rectTransform.anchoredPosition.x + rectTransform.rect.width * (float)(leftSide ? 1 : (-1)), speed).SetEase(ease);
+		return rectTransform.DOAnchorPosX(rectTransform.anchoredPosition.x + rectTransform.rect.width * (leftSide ? 1 : (-1)), speed).SetEase(ease);
 	}
 
 	public static Tweener MoveAnchorYByHeight(RectTransform rectTransform, float speed, bool top = true, Ease ease = Ease.OutQuad)
 	{
 		rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, rectTransform.anchoredPosition.y + rectTransform.rect.height * (top ? 1 : (-1)));
-		return rectTransform.DOAnchorPosY(rectTransform.anchoredPosition.y + rectTransform.rect.height * (float)(top ? (-1) : 1), speed).SetEase(ease);
+		return rectTransform.DOAnchorPosY(rectTransform.anchoredPosition.y + rectTransform.rect.height * (top ? (-1) : 1), speed).SetEase(ease);
 	}
 
 	public static Tweener MoveAnchorX(RectTransform rectTransform, float startValue, float endValue, float speed, Ease ease = Ease.OutQuad)
@@ -186,7 +186,7 @@ public static class SyvoVia
     private static IEnumerator OnTweenLong(long from, long to, float duration, Action<long> onUpdate, Action onComplete)
     {
         int stepNumber = (int)(duration / 0.05f);
-        long step = (long)(to > from ? Mathf.CeilToInt(((float)to - (float)from) / stepNumber) : Mathf.FloorToInt(((float)to - (float)from) / stepNumber));
+        long step = to > from ? Mathf.CeilToInt(((float)to - (float)from) / stepNumber) : Mathf.FloorToInt(((float)to - (float)from) / stepNumber);
         long value = from;
         for (int i = 0; i < stepNumber; i++)
         {
