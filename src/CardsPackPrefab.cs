@@ -87,7 +87,7 @@ public class CardsPackPrefab : MonoBehaviour
     public void OnClick()
     {
         if ( pack.IsLockedByTimer ) {
-            GenericPopupView.Instance.Show( T._( "Wait!" ), T._( "Next in" ) + " " + BradaRio.GetTimerTextFromTimestamp( pack.AvailableTime ) );
+            GenericPopupView.Instance.Show( T._( "Wait!" ), T._( "Next in" ) + " " + TextUtils.GetTimerTextFromTimestamp( pack.AvailableTime ) );
         }
         else if ( onClickCb != null ) {
             onClickCb( pack );
@@ -96,14 +96,14 @@ public class CardsPackPrefab : MonoBehaviour
 
     private IEnumerator EndDateCountdown() {
         while ( pack.EndDate >= AcuteUtils.Timestamp ) {
-            timerText.text = "<size=24>" + T._( "Ends in" ) + "</size> " + BradaRio.GetTimerTextFromTimestamp( pack.EndDate );
+            timerText.text = "<size=24>" + T._( "Ends in" ) + "</size> " + TextUtils.GetTimerTextFromTimestamp( pack.EndDate );
             yield return new WaitForSecondsRealtime( 1 );
         }
     }
 
     private IEnumerator AvailableTimeCountdown() {
         while ( pack.AvailableTime >= AcuteUtils.Timestamp ) {
-            timerText.text = "<size=24>" + T._( "Next in" ) + "</size> " + BradaRio.GetTimerTextFromTimestamp( pack.AvailableTime );
+            timerText.text = "<size=24>" + T._( "Next in" ) + "</size> " + TextUtils.GetTimerTextFromTimestamp( pack.AvailableTime );
             yield return new WaitForSecondsRealtime( 1 );
         }
     }

@@ -43,7 +43,7 @@ public class FollowerPrefab : MonoBehaviour {
 		
 		playerName.text = player.Name;
 
-		playerLevel.text = player.LevelNumber >= 1000 ? BradaRio.ApplyHauserGlow("Lvl " + player.DisplayedLevel) : "Lvl " + player.DisplayedLevel;
+		playerLevel.text = player.LevelNumber >= 1000 ? TextUtils.ApplyHauserGlow("Lvl " + player.DisplayedLevel) : "Lvl " + player.DisplayedLevel;
 		playerRank.text = player.Grade;
 
 		playerFlagImg.sprite = Resources.Load<Sprite>("Flags/" + player.Country.ToUpper());

@@ -81,7 +81,7 @@ public class ImmortalLotteryPrefab : MonoBehaviour
 				this.gameObject.SetActive(false);
 			}
 
-			lotteryTimer.text = "<color=white>" + T._("Drawing in") + "</color> " + BradaRio.GetTimerTextFromTimestamp(immortalLottery.EndTimestamp, true);
+			lotteryTimer.text = "<color=white>" + T._("Drawing in") + "</color> " + TextUtils.GetTimerTextFromTimestamp(immortalLottery.EndTimestamp, true);
 
 			yield return new WaitForSeconds(1f);
 		}

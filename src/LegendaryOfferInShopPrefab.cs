@@ -25,7 +25,7 @@ public class LegendaryOfferInShopPrefab : MonoBehaviour
 	{
 		cardUI.SetCard(offer.Card, offer.Level, offer.State);
 
-		priceText.text = BradaRio.GetCleanNumber(offer.CostInCredits);
+		priceText.text = TextUtils.GetCleanNumber(offer.CostInCredits);
 
 		RefreshBuyBtn();
 	}

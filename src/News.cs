@@ -12,7 +12,7 @@ public class News : ServerObject
 
     public long ID { get { return id; } }
     public string Title { get { return title; } }
-    public string Body { get { return BradaRio.GenerateLinksWithTag(body); } }
+    public string Body { get { return TextUtils.GenerateLinksWithTag(body); } }
     public int Date { get { return date; } }
     public string Banner { get { return banner; } }
     public long ForumSubjectID { get { return forumSubjectID; } }

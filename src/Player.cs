@@ -83,7 +83,7 @@ public class Player : ServerObject, ICloneable
     {
         get
         {
-            return BradaRio.ToDisplayedLevel(level, true);
+            return TextUtils.ToDisplayedLevel(level, true);
         }
     }
 

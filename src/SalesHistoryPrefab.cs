@@ -60,7 +60,7 @@ public class SalesHistoryPrefab : MonoBehaviour {
             i++;
         }
 
-        this.priceText.text = BradaRio.GetCleanNumber(offer.Price);
+        this.priceText.text = TextUtils.GetCleanNumber(offer.Price);
         prismaticImg.gameObject.SetActive(offer.State.Equals("p"));
         immortalImg.gameObject.SetActive(offer.State.Equals("i"));
         playerNameText.text = offer.Seller.Name;

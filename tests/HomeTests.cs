@@ -30,7 +30,7 @@ public class HomeTests
     {
         Home();
         var p = Me;
-        foreach (var text in new[] { p.Name, "novice", BradaRio.GetMoneyNumber(p.Valleno), "Welcome to Clint City", "The new season has begun" })
+        foreach (var text in new[] { p.Name, "novice", TextUtils.GetMoneyNumber(p.Valleno), "Welcome to Clint City", "The new season has begun" })
             Assert.True(Game.Shows(text), text + " | " + Game.Screen);
         var h = HomeScene.Instance;
         foreach (var (button, page) in new (string, Component)[] { ("OnPlay", h.PlayView), ("OnCollection", h.CollectionView), ("OnMarket", h.MarketView), ("OnMissions", h.MissionsView), ("OnCommunity", h.CommunityView) })
@@ -54,7 +54,7 @@ public class HomeTests
         Game.Call("HomeView.OnCommunity");
         Assert.True(Game.Until(() => Active<CommunityView>()));
         Game.Call("CommunityView.OnBack"); // Home again: its player data is refreshed
-        Assert.True(Game.Until(() => PlayerMng.Instance.Player.LevelNumber == 3 && Game.Shows(BradaRio.GetMoneyNumber(4321))), Game.Screen);
+        Assert.True(Game.Until(() => PlayerMng.Instance.Player.LevelNumber == 3 && Game.Shows(TextUtils.GetMoneyNumber(4321))), Game.Screen);
         Assert.True(Game.Until(() => Debug.Lines.Any(l => l.Contains("Level up anim !"))));
         Assert.True(Game.Until(() => HomeScene.Instance.HomeView.PlayerLevel.text == PlayerMng.Instance.Player.DisplayedLevel), HomeScene.Instance.HomeView.PlayerLevel.text);
         Assert.Equal(3, PlayerMng.Instance.Player.OldLevel);
@@ -156,7 +156,7 @@ public class HomeTests
         Home();
         OtherProfileView.Instance.ShowPlayerProfile(new Player(1002, "bob"), true);
         Assert.True(Game.Until(() => Game.Shows("Ghostown collector since day one.")), Game.Screen);
-        Assert.True(Game.Shows("veteran") && Game.Shows("Clint City Rookies") && Game.Shows("ID #1002") && Game.Shows(BradaRio.GetCleanNumber(1250L) + " <size=24>pts</size>"), Game.Screen);
+        Assert.True(Game.Shows("veteran") && Game.Shows("Clint City Rookies") && Game.Shows("ID #1002") && Game.Shows(TextUtils.GetCleanNumber(1250L) + " <size=24>pts</size>"), Game.Screen);
 
         Game.Call("OtherProfileView.OnFollowUnfollow");
         Assert.True(Game.Until(() => Game.Shows("Unfollow")));
@@ -315,7 +315,7 @@ public class HomeTests
         Game.Call("HomeView.OnXPCurrency");
         Game.Call("HomeView.OnXPBar");
         Assert.True(Active<XPToolTipView>() && Active<BattlePointsToolTipView>());
-        Assert.True(Game.Shows("0<size=36> / " + BradaRio.GetCleanNumber(1000L) + "</size>"), Game.Screen); // the XP reserve: current / max
+        Assert.True(Game.Shows("0<size=36> / " + TextUtils.GetCleanNumber(1000L) + "</size>"), Game.Screen); // the XP reserve: current / max
     }
 
     [Fact]
@@ -323,7 +323,7 @@ public class HomeTests
     {
         OpenCommunity();
         Object.FindObjectsOfType<ConversationPrefab>().First().OnClick();
-        Assert.Equal("ok", Program.Type("replyInputfield Meet player:1003:" + BradaRio.Base64Encode("carol") + " and character:203:" + BradaRio.Base64Encode("Foreman Kruger") + " forumsubject:12:" + BradaRio.Base64Encode("Deck help")));
+        Assert.Equal("ok", Program.Type("replyInputfield Meet player:1003:" + TextUtils.Base64Encode("carol") + " and character:203:" + TextUtils.Base64Encode("Foreman Kruger") + " forumsubject:12:" + TextUtils.Base64Encode("Deck help")));
         Game.Call("CommunityView.OnReply");
         Assert.True(Game.Until(() => Game.Screen.Contains("<link=\"card:203\">")), Game.Screen);
         Game.Run(0.1f); // its first frame
@@ -482,7 +482,7 @@ public class HomeTests
         long value = Me.Collection.Sum(o => sales.Where(s => s.CharacterId == o.CharacterId && s.State == o.State).Select(s => s.Price).DefaultIfEmpty(0).Min());
         Assert.True(value > 0);
         Game.Call("HomeView.OnProfile");
-        Assert.True(Game.Until(() => Active<ProfileView>() && Game.Shows(BradaRio.GetMoneyNumber(value, 48f))), value + " | " + Game.Screen);
+        Assert.True(Game.Until(() => Active<ProfileView>() && Game.Shows(TextUtils.GetMoneyNumber(value, 48f))), value + " | " + Game.Screen);
     }
 
     [Fact]

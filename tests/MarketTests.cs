@@ -58,7 +58,7 @@ public class MarketTests
     {
         OpenMarket();
         Assert.Equal("Rivet", Grid[0]); // cheapest first
-        Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(2500)) && Game.Shows(BradaRio.GetCleanNumber(9000)) && Game.Shows("Sold by bob")), Game.Screen);
+        Assert.True(Game.Until(() => Game.Shows(TextUtils.GetCleanNumber(2500)) && Game.Shows(TextUtils.GetCleanNumber(9000)) && Game.Shows("Sold by bob")), Game.Screen);
 
         Game.Call("MarketView.OnClickOnClans");
         Market.GetComponentsInChildren<ClanSelectorPrefab>()[2].OnClick(); // all clans, Ghostown, Ironclad, Riverside
@@ -80,10 +80,10 @@ public class MarketTests
         Assert.True(Game.Until(() => Grid.Length == 8 && !Grid.Contains("Foreman Kruger")), string.Join(",", Grid));
         Game.Call("MarketFiltersUI.OnOwned");
         Pick(2); // missing
-        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Banshee", "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(2500))), string.Join(",", Grid));
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Banshee", "Foreman Kruger" }) && Game.Shows(TextUtils.GetCleanNumber(2500))), string.Join(",", Grid));
         Game.Call("MarketFiltersUI.OnEdition");
         Pick(2); // prismatic: the market asked again for that edition only
-        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Banshee", "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(9000)) && !Game.Shows(BradaRio.GetCleanNumber(2500))), Game.Screen);
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Banshee", "Foreman Kruger" }) && Game.Shows(TextUtils.GetCleanNumber(9000)) && !Game.Shows(TextUtils.GetCleanNumber(2500))), Game.Screen);
     }
 
     [Fact]
@@ -140,7 +140,7 @@ public class MarketTests
     {
         OpenMarket();
         Search("Kruger");
-        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" }) && Game.Shows(BradaRio.GetCleanNumber(2500))));
+        Assert.True(Game.Until(() => Grid.SequenceEqual(new[] { "Foreman Kruger" }) && Game.Shows(TextUtils.GetCleanNumber(2500))));
         Game.Call("OfferInMarketPrefab.OnClick"); // Foreman Kruger for 2 500
         Confirm("Buy Foreman Kruger?");
         Assert.True(Game.Until(() => Game.Shows("You don't have enough Valleno to buy this card")), Game.Screen);

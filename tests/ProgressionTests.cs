@@ -209,7 +209,7 @@ public class ProgressionTests
     {
         Game.StartAsNewPlayer();
         Game.Call("HomeView.OnSlotMachine");
-        Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(Me.Valleno) + " Valleno") && Game.Shows("0/3 Bonus")), Game.Screen);
+        Assert.True(Game.Until(() => Game.Shows(TextUtils.GetCleanNumber(Me.Valleno) + " Valleno") && Game.Shows("0/3 Bonus")), Game.Screen);
         var betText = Field<TMPro.TextMeshProUGUI>(SlotMachinePopupView.Instance, "betText");
         Assert.True(Game.Until(() => betText.text == "10"));
         Game.Call("SlotMachinePopupView.OnNextBet");
@@ -218,7 +218,7 @@ public class ProgressionTests
         var spin = Field<UnityEngine.UI.Button>(SlotMachinePopupView.Instance, "spinBtn");
         Assert.True(Game.Until(() => Game.Shows("Spins : <color=white>1</color>") && spin.interactable, 40), Game.Screen);
         Assert.Equal(Me.Valleno, PlayerMng.Instance.Player.Valleno);
-        Assert.True(Game.Shows(BradaRio.GetCleanNumber(Me.Valleno) + " Valleno"), Game.Screen);
+        Assert.True(Game.Shows(TextUtils.GetCleanNumber(Me.Valleno) + " Valleno"), Game.Screen);
         Assert.True(Game.Shows("Valleno spent : <color=white>50</color>"), Game.Screen);
 
         Game.Call("SlotMachinePopupView.OnUniqueReward");
@@ -231,7 +231,7 @@ public class ProgressionTests
             long before = Me.Valleno;
             Game.Call("SlotMachinePopupView.OnSpin");
             if (n < 8) Assert.True(Game.Until(() => Game.Shows("Spins : <color=white>" + n + "</color>") && spin.interactable), Game.Screen);
-            else Assert.True(Game.Until(() => Game.Shows(BradaRio.GetCleanNumber(before - 50 + 175) + " Valleno")), Game.Screen); // shown during the bonus spins
+            else Assert.True(Game.Until(() => Game.Shows(TextUtils.GetCleanNumber(before - 50 + 175) + " Valleno")), Game.Screen); // shown during the bonus spins
         }
     }
 

@@ -189,8 +189,8 @@ public class RoomsTests
         int left = running ? TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow() : TourneyMng.Instance.GetNextTournamentPeriodInSecondsFromNow();
         Assert.InRange(left, (running ? end : (long)planning[1]["startUnixtime"]) - now - 2, (running ? end : (long)planning[1]["startUnixtime"]) - now + 2);
         Assert.True(Game.Shows(running ? "Ongoing tournament" : "Next tourney in"), Game.Screen);
-        string countdown = BradaRio.GetTimerTextFromSecondsLeft(left);
-        Assert.True(Game.Until(() => Game.Shows(BradaRio.GetTimerTextFromSecondsLeft(left - 2))), Game.Screen); // the 1 s tick
+        string countdown = TextUtils.GetTimerTextFromSecondsLeft(left);
+        Assert.True(Game.Until(() => Game.Shows(TextUtils.GetTimerTextFromSecondsLeft(left - 2))), Game.Screen); // the 1 s tick
         Assert.False(Game.Shows(countdown));
     }
 

@@ -60,7 +60,7 @@ public class AdvancedNotificationUI : MonoBehaviour
                 break;
         }
 
-        SyvoVia.MoveAnchoredX(GetComponent<RectTransform>(), 400, 0.5f).setEase(LeanTweenType.easeOutQuad);
+        TweenUtils.MoveAnchoredX(GetComponent<RectTransform>(), 400, 0.5f).setEase(LeanTweenType.easeOutQuad);
 
         if (uniqueTweenID != -1) {
             LeanTween.cancel(uniqueTweenID);
@@ -79,7 +79,7 @@ public class AdvancedNotificationUI : MonoBehaviour
             uniqueTweenID = -1;
         }
 
-        SyvoVia.MoveAnchoredX(GetComponent<RectTransform>(), -1000, 0.5f).setEase(LeanTweenType.easeOutQuad)
+        TweenUtils.MoveAnchoredX(GetComponent<RectTransform>(), -1000, 0.5f).setEase(LeanTweenType.easeOutQuad)
             .setOnComplete(() => {
                 gameObject.SetActive(false);
                 AdvancedNotificationsView.Instance.ShowNextAdvancedNotification();

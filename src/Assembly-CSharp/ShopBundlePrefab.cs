@@ -82,7 +82,7 @@ public class ShopBundlePrefab : MonoBehaviour
 				Destroy(gameObject);
 			}
 
-			bundleTimer.text = "<color=white>" + T._("Ends in") + "</color> " + BradaRio.GetTimerTextFromTimestamp(shopBundle.EndTimestamp, true, -1, true);
+			bundleTimer.text = "<color=white>" + T._("Ends in") + "</color> " + TextUtils.GetTimerTextFromTimestamp(shopBundle.EndTimestamp, true, -1, true);
 			yield return new WaitForSeconds(1f);
 		}
 	}

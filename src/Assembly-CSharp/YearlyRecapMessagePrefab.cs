@@ -32,7 +32,7 @@ public class YearlyRecapMessagePrefab : MonoBehaviour
 		if (!string.IsNullOrEmpty(message.Text))
 		{
 			messageText.gameObject.SetActive(true);
-			messageText.text = BradaRio.GenerateLinksWithTag(message.Text);
+			messageText.text = TextUtils.GenerateLinksWithTag(message.Text);
 		}
 		else
 		{

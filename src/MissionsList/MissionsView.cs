@@ -82,10 +82,10 @@ public class MissionsView : View
 
     protected override IEnumerator PlayOnEnableAnimations()
     {
-        var titleY = SyvoVia.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true, Ease.OutQuad);
-        var titleX = SyvoVia.MoveAnchorXByWidth(titleRT, animationSpeed, true, Ease.OutQuad);
-        var topBtnsY = SyvoVia.MoveAnchorYByHeight(topBtnsBar, animationSpeed, true, Ease.OutQuad);
-        var bottomY = SyvoVia.MoveAnchorYByHeight(bottomBar, animationSpeed, false, Ease.OutQuad);
+        var titleY = TweenUtils.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true, Ease.OutQuad);
+        var titleX = TweenUtils.MoveAnchorXByWidth(titleRT, animationSpeed, true, Ease.OutQuad);
+        var topBtnsY = TweenUtils.MoveAnchorYByHeight(topBtnsBar, animationSpeed, true, Ease.OutQuad);
+        var bottomY = TweenUtils.MoveAnchorYByHeight(bottomBar, animationSpeed, false, Ease.OutQuad);
 
         var seq = DOTween.Sequence()
             .Append(titleY)
@@ -123,7 +123,7 @@ public class MissionsView : View
     void DisplaySeasonInfos(MissionSeason season, SeasonPlayer seasonPlayer)
     {
         seasonName.text = season == null ? T._("No current season") : season.Title;
-        seasonTimer.text = season == null ? "" : $"{BradaRio.GetTimerTextFromTimestamp(season.EndTimestamp, true, -1, true)} {T._("left")}";
+        seasonTimer.text = season == null ? "" : $"{TextUtils.GetTimerTextFromTimestamp(season.EndTimestamp, true, -1, true)} {T._("left")}";
         Coroutines.SecureStart(SeasonTimer(), ref seasonTimerCr);
         seasonLevel.text = seasonPlayer == null ? "-" : seasonPlayer.Level.ToString();
         int seasonMissionsTotal = 0;
@@ -287,7 +287,7 @@ public class MissionsView : View
             }
             else if (currentMissionSeason.EndTimestamp > AcuteUtils.Timestamp)
             {
-                seasonTimer.text = currentMissionSeason == null ? "" : $"{BradaRio.GetTimerTextFromTimestamp(currentMissionSeason.EndTimestamp, true, -1, true)} {T._("left")}";
+                seasonTimer.text = currentMissionSeason == null ? "" : $"{TextUtils.GetTimerTextFromTimestamp(currentMissionSeason.EndTimestamp, true, -1, true)} {T._("left")}";
             }
             else
             {

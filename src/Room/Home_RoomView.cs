@@ -545,11 +545,11 @@ public class RoomView : MonoBehaviour {
     private void RefreshTourneyTimer() {
         if (TourneyMng.Instance.IsTourneyRunning()) {
             modeInfos.color = Color.yellow;
-            modeInfos.GetComponent<Translatable>().T_Start("Ongoing tournament").X_Add("\n<size=24>").T_Add("Ends in").X_Add(" " + BradaRio.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow())).Translate();
+            modeInfos.GetComponent<Translatable>().T_Start("Ongoing tournament").X_Add("\n<size=24>").T_Add("Ends in").X_Add(" " + TextUtils.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow())).Translate();
             modeInfos.GetComponent<BounceThis>().enabled = true;
         } else {
             modeInfos.color = Color.white;
-            modeInfos.GetComponent<Translatable>().T_Start("Next tourney in").X_Add("\n" + BradaRio.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetNextTournamentPeriodInSecondsFromNow())).Translate();
+            modeInfos.GetComponent<Translatable>().T_Start("Next tourney in").X_Add("\n" + TextUtils.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetNextTournamentPeriodInSecondsFromNow())).Translate();
             modeInfos.GetComponent<BounceThis>().enabled = false;
         }
     }
@@ -578,7 +578,7 @@ public class RoomView : MonoBehaviour {
                 dbRewardShine.SetActive(false);
                 dbRewardImg.gameObject.SetActive(false);
                 dbNextCountdown.gameObject.SetActive(true);
-                dbNextCountdown.text = BradaRio.GetTimerTextFromSecondsLeft(dailyBox.NextIn, false, 16);
+                dbNextCountdown.text = TextUtils.GetTimerTextFromSecondsLeft(dailyBox.NextIn, false, 16);
             } else if (dailyBox.NbFights >= dailyBox.TotalFights) {
                 dbGauge.fillAmount = 1;
                 dbAdvancement.gameObject.SetActive(false);
@@ -603,7 +603,7 @@ public class RoomView : MonoBehaviour {
         if (dailyBox == null) return;
 
         if (dailyBox.IsOpen) {
-            GenericPopupView.Instance.Show(T._("Next Daily Box"), T._("You already opened this Daily Box today! New Daily Box available in {0}", BradaRio.GetTimerTextFromSecondsLeft(dailyBox.NextIn, true)));
+            GenericPopupView.Instance.Show(T._("Next Daily Box"), T._("You already opened this Daily Box today! New Daily Box available in {0}", TextUtils.GetTimerTextFromSecondsLeft(dailyBox.NextIn, true)));
             return;
         }
 

@@ -72,7 +72,7 @@ public class Message : ServerObject
     /// <value>The body.</value>
     public string Body
     {
-        get { return BradaRio.GenerateLinksWithTag(body); }
+        get { return TextUtils.GenerateLinksWithTag(body); }
     }
 
     protected bool isRead;

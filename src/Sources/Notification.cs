@@ -37,7 +37,7 @@ public class Notification : ServerObject
     /// <value>The message.</value>
     public string Message
     {
-        get { return BradaRio.GenerateLinksWithTag(message); }
+        get { return TextUtils.GenerateLinksWithTag(message); }
     }
 
     protected int date;

@@ -325,7 +325,7 @@ public class API
         Dictionary<string, object> parameters = new Dictionary<string, object>();
         parameters.Add("consumer_key", ServerConfig.CONSUMER_KEY);
         parameters.Add("token_key", token);
-        string encodedparameters = BradaRio.Base64Encode(Json.Serialize(parameters));
+        string encodedparameters = TextUtils.Base64Encode(Json.Serialize(parameters));
         LinkURL.OpenURL(ServerConfig.IsDevBuild() ? "https://dev.game.example/api/private/weblogin/?auth=" + encodedparameters : ServerConfig.API_URL + "weblogin/?auth=" + encodedparameters, false);
     }
 

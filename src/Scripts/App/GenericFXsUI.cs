@@ -347,7 +347,7 @@ public class GenericFXsUI : MonoBehaviour
         levelUpGroup.SetActive(true);
 
         levelText.rectTransform.pivot = new Vector2(0f, 0.5f);
-        levelText.text = BradaRio.ToDisplayedLevel(fromLevel, true);
+        levelText.text = TextUtils.ToDisplayedLevel(fromLevel, true);
         levelText.alpha = 1f;
         levelLabelText.alpha = 1f;
 
@@ -357,7 +357,7 @@ public class GenericFXsUI : MonoBehaviour
         {
             LeanTween.delayedCall(levelUpTextGroup, 0.5f, () =>
             {
-                SyvoVia.AlphaText(levelText, 0f, 0.3f);
+                TweenUtils.AlphaText(levelText, 0f, 0.3f);
                 LeanTween.value(levelUpTextGroup, value =>
                 {
                     levelText.rectTransform.pivot = new Vector2(value, 0.5f);
@@ -368,13 +368,13 @@ public class GenericFXsUI : MonoBehaviour
                     levelText.transform.localScale = Vector3.zero;
                     levelText.alpha = 1f;
                     levelText.rectTransform.pivot = new Vector2(0f, 0.5f);
-                    levelText.text = BradaRio.ToDisplayedLevel(toLevel, true);
+                    levelText.text = TextUtils.ToDisplayedLevel(toLevel, true);
 
                     LeanTween.scale(levelText.gameObject, Vector3.one, 0.33f).setEase(LeanTweenType.easeOutBack);
                     LeanTween.delayedCall(levelUpTextGroup, 1f, () =>
                     {
-                        SyvoVia.AlphaText(levelText, 0f, 0.33f);
-                        SyvoVia.AlphaText(levelLabelText, 0f, 0.33f);
+                        TweenUtils.AlphaText(levelText, 0f, 0.33f);
+                        TweenUtils.AlphaText(levelLabelText, 0f, 0.33f);
                         LeanTween.scale(levelUpTextGroup, Vector3.one * 10f, 0.33f).setOnComplete(() =>
                         {
                             levelUpGroup.SetActive(false);
@@ -407,7 +407,7 @@ public class GenericFXsUI : MonoBehaviour
 
             LeanTween.delayedCall(urbanniversaryTextGroup, 2f, () =>
             {
-                SyvoVia.AlphaText(urbanniversaryText, 0f, 0.75f);
+                TweenUtils.AlphaText(urbanniversaryText, 0f, 0.75f);
                 LeanTween.scale(urbanniversaryTextGroup, Vector3.one * 10f, 0.75f).setOnComplete(() =>
                 {
                     urbanniversaryGroup.SetActive(false);
@@ -441,7 +441,7 @@ public class GenericFXsUI : MonoBehaviour
         {
             LeanTween.delayedCall(gradeTextGroup, 0.75f, () =>
             {
-                SyvoVia.AlphaText(gradeText, 0f, 0.3f);
+                TweenUtils.AlphaText(gradeText, 0f, 0.3f);
                 LeanTween.value(gradeTextGroup, value =>
                 {
                     gradeText.rectTransform.pivot = new Vector2(value, 0.5f);
@@ -457,8 +457,8 @@ public class GenericFXsUI : MonoBehaviour
                     LeanTween.scale(gradeText.gameObject, Vector3.one, 0.33f).setEase(LeanTweenType.easeOutBack);
                     LeanTween.delayedCall(gradeTextGroup, 1f, () =>
                     {
-                        SyvoVia.AlphaText(gradeText, 0f, 0.33f);
-                        SyvoVia.AlphaText(gradeLabelText, 0f, 0.33f);
+                        TweenUtils.AlphaText(gradeText, 0f, 0.33f);
+                        TweenUtils.AlphaText(gradeLabelText, 0f, 0.33f);
                         LeanTween.scale(gradeTextGroup, Vector3.one * 10f, 0.33f).setOnComplete(() =>
                         {
                             gradeGroup.SetActive(false);
@@ -492,13 +492,13 @@ public class GenericFXsUI : MonoBehaviour
             LeanTween.scale(rankUpImg.gameObject, Vector3.one * 15f, 0.25f);
             LeanTween.color(rankUpImg.rectTransform, new Color(1f, 1f, 1f, 0f), 0.25f);
             LeanTween.scale(rankUpText.gameObject, Vector3.one * 15f, 0.25f);
-            SyvoVia.AlphaText(rankUpText, 0f, 0.25f);
+            TweenUtils.AlphaText(rankUpText, 0f, 0.25f);
             LeanTween.delayedCall(rankUpImg.gameObject, 0.5f, () =>
             {
                 rankUpText.text = ModesConfig.GetEFCLeagueName(toRank);
                 rankUpText.transform.localScale = Vector3.zero;
                 LeanTween.scale(rankUpText.gameObject, Vector3.one, 0.15f);
-                SyvoVia.AlphaText(rankUpText, 1f, 0.25f);
+                TweenUtils.AlphaText(rankUpText, 1f, 0.25f);
                 rankUpImg.sprite = efcSprites[toRank];
                 rankUpImg.transform.localScale = Vector3.zero;
                 LeanTween.scale(rankUpImg.gameObject, Vector3.one, 0.15f);

@@ -26,7 +26,7 @@ public class CraftCardLinePrefab : MonoBehaviour
 
 		stateImg.sprite = CommonAssetsMng.Instance.GetStateIcon (c.Card.Rarity, c.State, c.Card.IsMeteora, c.Card.IsLeader, c.Card.IsOculus, c.Card.IsNoel, c.Card.IsMiss);
 
-		ownedCountText.text = "x" + BradaRio.GetCleanNumber (ownedLeft);
+		ownedCountText.text = "x" + TextUtils.GetCleanNumber (ownedLeft);
 
 		int starIndex = 1;
 		foreach (Transform starImg in starLayout)

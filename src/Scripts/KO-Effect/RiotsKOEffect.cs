@@ -13,7 +13,7 @@ public class RiotsKOEffect : KOEffect
         });
         LeanTween.delayedCall(koDuration - 2.5f, () => {
             LeanTween.scaleX(affectedCard.gameObject, affectedCard.transform.localScale.x * 0, 1.15f);
-            SyvoVia.LerpSpriteRendererColor(affectedCard, Color.red, 0.5f);
+            TweenUtils.LerpSpriteRendererColor(affectedCard, Color.red, 0.5f);
         });
         LeanTween.delayedCall(koDuration - 1.25f, () => {
             if (isTargetPlayer)

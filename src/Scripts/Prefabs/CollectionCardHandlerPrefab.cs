@@ -125,12 +125,12 @@ public class CollectionCardHandlerPrefab : MonoBehaviour
 		Transform t = spawnedCard.GetComponent<Transform> ();
 
 		if (selected)
-			SyvoVia.Scale(t, t.localScale, selectedScale, 0.3f, Ease.OutQuad);
+			TweenUtils.Scale(t, t.localScale, selectedScale, 0.3f, Ease.OutQuad);
 		else
 		{
 			if (t.localScale != referenceScale)
 			{
-				SyvoVia.Scale(t, t.localScale, referenceScale, 0.3f, Ease.OutQuad);
+				TweenUtils.Scale(t, t.localScale, referenceScale, 0.3f, Ease.OutQuad);
 			}
 		}
 	}

@@ -257,8 +257,8 @@ public class HomeView : View
                 if (latestNewsGroup != null)
                 {
                     newsImg.rectTransform.anchoredPosition = new Vector2(500, 502);
-                    SyvoVia.MoveAnchoredX(newsImg.rectTransform, -598, 1f).setEase(LeanTweenType.easeOutQuad).setDelay(0.5f);
-                    SyvoVia.MoveAnchoredX(latestNewsGroup, -500, 1f).setEase(LeanTweenType.easeOutQuad).setOnComplete(delegate
+                    TweenUtils.MoveAnchoredX(newsImg.rectTransform, -598, 1f).setEase(LeanTweenType.easeOutQuad).setDelay(0.5f);
+                    TweenUtils.MoveAnchoredX(latestNewsGroup, -500, 1f).setEase(LeanTweenType.easeOutQuad).setOnComplete(delegate
                     {
                         TutorialView.Instance.ShowUITutorial(this);
                     });
@@ -296,18 +296,18 @@ public class HomeView : View
     protected override IEnumerator PlayOnEnableAnimations()
     {
         float topOnScreenPos = topBarRT.anchoredPosition.y + topBarRT.rect.height + playerAvatarPrefab.AvatarImg.rectTransform.rect.height;
-        Tweener anim1 = SyvoVia.MoveAnchorY(topBarRT, topOnScreenPos, topBarRT.anchoredPosition.y, animationSpeed, DG.Tweening.Ease.OutQuad);
-        Tweener anim2 = SyvoVia.MoveAnchorYByHeight(bottomBarRT, animationSpeed);
-        Tweener anim3 = SyvoVia.Scale(playButtonRT, Vector3.zero, Vector3.one, animationSpeed, DG.Tweening.Ease.OutBounce);
-        Tweener anim4 = SyvoVia.MoveAnchor(xpBarRT, xpBarAnchoredPosFolded, xpBarAnchoredPosUnfolded, animationSpeed);
-        Tweener anim5 = SyvoVia.Scale(playerLevel.transform, Vector3.zero, Vector3.one, animationSpeed);
+        Tweener anim1 = TweenUtils.MoveAnchorY(topBarRT, topOnScreenPos, topBarRT.anchoredPosition.y, animationSpeed, DG.Tweening.Ease.OutQuad);
+        Tweener anim2 = TweenUtils.MoveAnchorYByHeight(bottomBarRT, animationSpeed);
+        Tweener anim3 = TweenUtils.Scale(playButtonRT, Vector3.zero, Vector3.one, animationSpeed, DG.Tweening.Ease.OutBounce);
+        Tweener anim4 = TweenUtils.MoveAnchor(xpBarRT, xpBarAnchoredPosFolded, xpBarAnchoredPosUnfolded, animationSpeed);
+        Tweener anim5 = TweenUtils.Scale(playerLevel.transform, Vector3.zero, Vector3.one, animationSpeed);
 
         Tweener[] buttonsAnims = new Tweener[buttonsRTs.Length];
         for (int i = 0; i < buttonsAnims.Length; i++)
         {
             float width = buttonsRTs[i].parent.GetComponent<RectTransform>().rect.width;
             float offscreenPos = buttonsRTs[i].anchoredPosition.x - width;
-            buttonsAnims[i] = SyvoVia.MoveAnchorX(buttonsRTs[i], offscreenPos, buttonsRTs[i].anchoredPosition.x, animationSpeed * 0.5f);
+            buttonsAnims[i] = TweenUtils.MoveAnchorX(buttonsRTs[i], offscreenPos, buttonsRTs[i].anchoredPosition.x, animationSpeed * 0.5f);
         }
 
         Sequence introAnim = DOTween.Sequence();
@@ -371,7 +371,7 @@ public class HomeView : View
 
         playerCertificationImg.sprite = Resources.Load<Sprite>("Certifications/" + PlayerMng.Instance.Player.CertificationLevel.ToString());
 
-        playerLevel.text = (PlayerMng.Instance.Player.OldLevel >= 1000) ? BradaRio.ApplyHauserGlow(BradaRio.ToDisplayedLevel(PlayerMng.Instance.Player.OldLevel)) : BradaRio.ToDisplayedLevel(PlayerMng.Instance.Player.OldLevel);
+        playerLevel.text = (PlayerMng.Instance.Player.OldLevel >= 1000) ? TextUtils.ApplyHauserGlow(TextUtils.ToDisplayedLevel(PlayerMng.Instance.Player.OldLevel)) : TextUtils.ToDisplayedLevel(PlayerMng.Instance.Player.OldLevel);
         playerXpBarImg.fillAmount = PlayerMng.Instance.Player.OldXP / (float)PlayerMng.Instance.Player.OldXPMax;
         playerXpBarImg.sprite = PlayerMng.Instance.Player.LevelNumber > 1000 ? ultraXpBarSprite : normalXpBarSprite;
         playerXpBarImg.material = PlayerMng.Instance.Player.LevelNumber > 1000 ? ultraXpBarMat : null;
@@ -419,23 +419,23 @@ public class HomeView : View
         LeanTween.cancel(playerLevel.gameObject);
         LeanTween.cancel(avatarShineImg.rectTransform);
 
-        SyvoVia.FillImg(playerXpBarImg, 1f, 0.33f).setOnComplete(delegate
+        TweenUtils.FillImg(playerXpBarImg, 1f, 0.33f).setOnComplete(delegate
         {
             LeanTween.scale(playerLevel.gameObject, Vector3.zero, 0.25f).setEase(LeanTweenType.easeInBack).setOnComplete(delegate
             {
                 GenericFXsUI.Instance.ShowLevelUpAnim(PlayerMng.Instance.Player.OldLevel, PlayerMng.Instance.Player.LevelNumber, delegate
                 {
-                    playerLevel.text = (PlayerMng.Instance.Player.LevelNumber >= 1000) ? BradaRio.ApplyHauserGlow(PlayerMng.Instance.Player.DisplayedLevel) : PlayerMng.Instance.Player.DisplayedLevel;
+                    playerLevel.text = (PlayerMng.Instance.Player.LevelNumber >= 1000) ? TextUtils.ApplyHauserGlow(PlayerMng.Instance.Player.DisplayedLevel) : PlayerMng.Instance.Player.DisplayedLevel;
                     playerXpBarImg.sprite = PlayerMng.Instance.Player.LevelNumber > 1000 ? ultraXpBarSprite : normalXpBarSprite;
                     playerXpBarImg.material = PlayerMng.Instance.Player.LevelNumber > 1000 ? ultraXpBarMat : null;
                     avatarShineImg.rectTransform.anchoredPosition = new Vector3(-300, 0);
-                    SyvoVia.MoveAnchoredX(avatarShineImg.rectTransform, 300, 0.5f);
+                    TweenUtils.MoveAnchoredX(avatarShineImg.rectTransform, 300, 0.5f);
                     playerXpBarImg.fillAmount = 0f;
                     LeanTween.scale(playerLevel.gameObject, Vector3.one * 1.5f, 0.25f).setEase(LeanTweenType.easeOutBack).setOnComplete(delegate
                     {
                         LeanTween.scale(playerLevel.gameObject, Vector3.one, 0.1f);
                     });
-                    SyvoVia.FillImg(playerXpBarImg, PlayerMng.Instance.Player.CurrentLevelPoints / (float)PlayerMng.Instance.Player.NextLevelPoints, 0.33f).setOnComplete(delegate
+                    TweenUtils.FillImg(playerXpBarImg, PlayerMng.Instance.Player.CurrentLevelPoints / (float)PlayerMng.Instance.Player.NextLevelPoints, 0.33f).setOnComplete(delegate
                     {
                         PopupsMng.Instance.ShowLevelPopup(true);
                     });
@@ -463,13 +463,13 @@ public class HomeView : View
     private void ShowXPAnim()
     {
         Debug.Log("xp anim !");
-        playerLevel.text = (PlayerMng.Instance.Player.LevelNumber >= 1000) ? BradaRio.ApplyHauserGlow(PlayerMng.Instance.Player.DisplayedLevel) : PlayerMng.Instance.Player.DisplayedLevel;
+        playerLevel.text = (PlayerMng.Instance.Player.LevelNumber >= 1000) ? TextUtils.ApplyHauserGlow(PlayerMng.Instance.Player.DisplayedLevel) : PlayerMng.Instance.Player.DisplayedLevel;
 
         GenericFXsUI.Instance.SpawnFadingTextFromUICameraPosition("+" + (PlayerMng.Instance.Player.CurrentLevelPoints - PlayerMng.Instance.Player.OldXP), false, GenericFXsUI.TEXT_COLOR.DECREASE, playerXpBarImg.transform.position, 1.5f, 1f, false);
 
         float fillAmount = PlayerMng.Instance.Player.CurrentLevelPoints / (float)PlayerMng.Instance.Player.NextLevelPoints;
 
-        SyvoVia.FillImg(playerXpBarImg, fillAmount, 0.25f);
+        TweenUtils.FillImg(playerXpBarImg, fillAmount, 0.25f);
 
         PlayerMng.Instance.Player.SyncXpAndLevel();
     }
@@ -491,9 +491,9 @@ public class HomeView : View
     }
     private void RefreshPlayerMoney()
     {
-        playerValleno.text = BradaRio.GetMoneyNumber(PlayerMng.Instance.Player.Valleno);
-        playerCredits.text = BradaRio.GetMoneyNumber(PlayerMng.Instance.Player.Credits);
-        playerXP.text = BradaRio.GetMoneyNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP);
+        playerValleno.text = TextUtils.GetMoneyNumber(PlayerMng.Instance.Player.Valleno);
+        playerCredits.text = TextUtils.GetMoneyNumber(PlayerMng.Instance.Player.Credits);
+        playerXP.text = TextUtils.GetMoneyNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP);
         if (PlayerMng.Instance.Player.XPReserve.IsFull) playerXP.text = "<color=\"red\">" + playerXP.text + "</color>";
     }
 

@@ -147,9 +147,9 @@ public class CollectionView : View
     }
 
     protected override IEnumerator PlayOnEnableAnimations() {
-        Tweener titleBackAppear = SyvoVia.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true, Ease.OutQuad);
-        Tweener titleTextAppear = SyvoVia.MoveAnchorXByWidth(titleRT, animationSpeed, true, Ease.OutQuad);
-        Tweener topBarAppear = SyvoVia.MoveAnchorYByHeight(topBarRT, animationSpeed, true, Ease.OutQuad);
+        Tweener titleBackAppear = TweenUtils.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true, Ease.OutQuad);
+        Tweener titleTextAppear = TweenUtils.MoveAnchorXByWidth(titleRT, animationSpeed, true, Ease.OutQuad);
+        Tweener topBarAppear = TweenUtils.MoveAnchorYByHeight(topBarRT, animationSpeed, true, Ease.OutQuad);
 
         var seq = DOTween.Sequence();
         seq.Append(titleBackAppear)

@@ -337,7 +337,7 @@ public class ServerMng : MonoBehaviour
         string command = "auth.register";
         Dictionary<string, object> postData = new Dictionary<string, object>();
         postData.Add("nicknameOrEmail", "");
-        postData.Add("password", BradaRio.Base64Encode(""));
+        postData.Add("password", TextUtils.Base64Encode(""));
         postData.Add("email", "");
         postData.Add("encoded", true);
 

@@ -16,7 +16,7 @@ public class XPToolTipView : MonoBehaviour
 	public void Show()
 	{
 		motionPopup.Show();
-		xpText.text = BradaRio.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP) + "<size=36> / " + BradaRio.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.MaxXP) + "</size>";
+		xpText.text = TextUtils.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP) + "<size=36> / " + TextUtils.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.MaxXP) + "</size>";
 		if(PlayerMng.Instance.Player.XPReserve.IsFull)
 			xpText.text = "<color=\"red\">" + xpText.text + "</color>";
 	}

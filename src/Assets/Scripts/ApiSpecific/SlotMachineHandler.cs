@@ -95,7 +95,7 @@ public class SlotMachineHandler
 					description = new List<string>();
 					foreach(object desc in data.Get("descriptionData") as List<object>)
 					{
-						description.Add(BradaRio.GenerateLinksWithTag(desc.ToString()));
+						description.Add(TextUtils.GenerateLinksWithTag(desc.ToString()));
 					}
 				}
 				

@@ -1032,7 +1032,7 @@ public class CardPrefab : MonoBehaviour
                         if (card.NextEvoReleaseTime > AcuteUtils.Timestamp)
                         {
                             meteoraTimerGroup.SetActive(true);
-                            meteoraTimerText.text = BradaRio.GetTimerTextFromTimestamp((int)card.NextEvoReleaseTime, false, -1, false);
+                            meteoraTimerText.text = TextUtils.GetTimerTextFromTimestamp((int)card.NextEvoReleaseTime, false, -1, false);
                             Coroutines.SecureStart(MeteoraTimer(), ref meteoraTimerCr);
                         }
 
@@ -1067,7 +1067,7 @@ public class CardPrefab : MonoBehaviour
         {
             noPriceGroup.SetActive(false);
             priceGroup.SetActive(!displayedState.Equals("i"));
-            priceText.text = BradaRio.GetCleanNumber(card.MarketData.GetPriceForState(displayedState));
+            priceText.text = TextUtils.GetCleanNumber(card.MarketData.GetPriceForState(displayedState));
         }
         else
         {
@@ -1774,7 +1774,7 @@ public class CardPrefab : MonoBehaviour
     {
         while (meteoraTimerGroup.activeSelf && card.NextEvoReleaseTime > AcuteUtils.Timestamp)
         {
-            meteoraTimerText.text = BradaRio.GetTimerTextFromTimestamp((int)card.NextEvoReleaseTime, false, 3, false);
+            meteoraTimerText.text = TextUtils.GetTimerTextFromTimestamp((int)card.NextEvoReleaseTime, false, 3, false);
 
             yield return new WaitForSeconds(1);
         }

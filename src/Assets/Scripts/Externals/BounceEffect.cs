@@ -34,7 +34,7 @@ public class BounceEffect : MonoBehaviour
         StopThisTween();
 
         if (setPivot)
-            SyvoVia.SetPivot(rect, new Vector2(rect.pivot.x, 0));
+            TweenUtils.SetPivot(rect, new Vector2(rect.pivot.x, 0));
         else
             rect.pivot = new Vector2(rect.pivot.x, 0);
 
@@ -53,7 +53,7 @@ public class BounceEffect : MonoBehaviour
         StopThisTween();
 
         if (setPivot)
-            SyvoVia.SetPivot(rect, new Vector2(rect.pivot.x, 0.5f));
+            TweenUtils.SetPivot(rect, new Vector2(rect.pivot.x, 0.5f));
         else
             rect.pivot = new Vector2(rect.pivot.x, 0.5f);
 
@@ -72,7 +72,7 @@ public class BounceEffect : MonoBehaviour
         StopThisTween();
 
         if (setPivot)
-            SyvoVia.SetPivot(rect, new Vector2(rect.pivot.x, 0));
+            TweenUtils.SetPivot(rect, new Vector2(rect.pivot.x, 0));
         else
             rect.pivot = new Vector2(rect.pivot.x, 0);
 

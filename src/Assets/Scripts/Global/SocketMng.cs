@@ -354,7 +354,7 @@ public class SocketMng : MonoBehaviour
                         int pathRarity;
                         if (pathSplit.Length < 2 || !int.TryParse(pathSplit[1], out pathRarity))
                             break;
-                        RiftScene.Instance.ShowPlayerFoundPathMessage(BradaRio.Base64Decode(pathSplit[0]) + " found a " + RiftConfig.GetPathRarityName((RiftConfig.PATH_RARITIES)pathRarity, false) + " path!");
+                        RiftScene.Instance.ShowPlayerFoundPathMessage(TextUtils.Base64Decode(pathSplit[0]) + " found a " + RiftConfig.GetPathRarityName((RiftConfig.PATH_RARITIES)pathRarity, false) + " path!");
                     }
                     break;
                 // 35 - Cards changed
@@ -374,7 +374,7 @@ public class SocketMng : MonoBehaviour
                         int notificationType;
                         if (!int.TryParse(notificationSplit[0], out notificationType))
                             break;
-                        AdvancedNotificationsView.Instance.AddNewAdvancedNotification(new AdvancedNotification(notificationType, (notificationSplit.Length > 1) ? BradaRio.Base64Decode(notificationSplit[1]) : ""));
+                        AdvancedNotificationsView.Instance.AddNewAdvancedNotification(new AdvancedNotification(notificationType, (notificationSplit.Length > 1) ? TextUtils.Base64Decode(notificationSplit[1]) : ""));
                     }
                     break;
 

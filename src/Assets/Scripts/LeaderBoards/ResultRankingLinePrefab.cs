@@ -39,7 +39,7 @@ public class ResultRankingLinePrefab : MonoBehaviour
 
 	void Refresh()
 	{
-		rankText.text = BradaRio.GetCleanNumber(ranking.Rank) + "<size=18>" + BradaRio.GetRankText(ranking.Rank) + "</size>";
+		rankText.text = TextUtils.GetCleanNumber(ranking.Rank) + "<size=18>" + TextUtils.GetRankText(ranking.Rank) + "</size>";
 
 		if (ranking.Player.Country != null)
 		{
@@ -56,7 +56,7 @@ public class ResultRankingLinePrefab : MonoBehaviour
 		}
 
 		playerNameText.text = ranking.Player.Name;
-		scoreText.text = BradaRio.GetCleanNumber(ranking.Score) + " " + T._("pts");
+		scoreText.text = TextUtils.GetCleanNumber(ranking.Score) + " " + T._("pts");
 
 		fightsLabel.gameObject.SetActive(false);
 		fightsText.gameObject.SetActive(false);
@@ -71,7 +71,7 @@ public class ResultRankingLinePrefab : MonoBehaviour
         {
 			fightsLabel.gameObject.SetActive(true);
 			fightsText.gameObject.SetActive(true);
-			fightsText.text = BradaRio.GetCleanNumber(ranking.NbMatches);
+			fightsText.text = TextUtils.GetCleanNumber(ranking.NbMatches);
         }
 	}
 

@@ -68,7 +68,7 @@ public class RewardCardHandlerPrefab : MonoBehaviour
 			SoundMng.Instance.PlaySFX("reveal_card", 1f);
 		}
 
-        SyvoVia.LerpSpriteRendererColor(clanSprite, new Color(1, 1, 1, 1), 0.25f);
+        TweenUtils.LerpSpriteRendererColor(clanSprite, new Color(1, 1, 1, 1), 0.25f);
 
         LeanTween.scale(clanSprite.gameObject, Vector3.one * 4, 0.25f);
 
@@ -104,7 +104,7 @@ public class RewardCardHandlerPrefab : MonoBehaviour
 		LeanTween.delayedCall(0.25f, delegate ()
 		{
 
-			SyvoVia.LerpSpriteRendererColor(clanSprite, new Color(1, 1, 1, 0), 0.25f);
+			TweenUtils.LerpSpriteRendererColor(clanSprite, new Color(1, 1, 1, 0), 0.25f);
 
 			LeanTween.scale(instantiatedCardPrefab.gameObject, Vector3.one, 0.33f);
 

@@ -61,7 +61,7 @@ public class RewardInSummaryPrefab : MonoBehaviour
                 break;
         }
 
-        countText.text = "<size=24>x</size>" + BradaRio.GetCleanNumber(count);
+        countText.text = "<size=24>x</size>" + TextUtils.GetCleanNumber(count);
     }
 
 }

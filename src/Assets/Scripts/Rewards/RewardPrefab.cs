@@ -30,10 +30,10 @@ public class RewardPrefab : MonoBehaviour
 
 	public void ShowReward()
 	{
-        SyvoVia.LerpSpriteRendererColor(rewardSprite, new Color(1, 1, 1, 1), 0.25f);
+        TweenUtils.LerpSpriteRendererColor(rewardSprite, new Color(1, 1, 1, 1), 0.25f);
 
         LeanTween.delayedCall(0.25f, delegate () {
-            SyvoVia.LerpSpriteRendererColor(rewardSprite, new Color(1, 1, 1, 0), 0.25f);
+            TweenUtils.LerpSpriteRendererColor(rewardSprite, new Color(1, 1, 1, 0), 0.25f);
         });
 
         cardObject.transform.localScale = Vector3.zero;

@@ -88,7 +88,7 @@ public class RiftView : MonoBehaviour {
 			currentRunDrawText.GetComponent<Translatable>().T_Start( "Draw left : {0}{1}cards{2}", new List<object> { "-", " <size=28>", "</size>" } ).Translate();
 			currentRunLivesText.GetComponent<Translatable>().T_Start( "Lives : -" ).Translate();
 		} else {
-			currentRunTimeLeftText.GetComponent<Translatable>().T_Start( "Time left : {0}", new List<object> { BradaRio.GetTimerTextFromTimestamp( RiftMng.Instance.CurrentRift.TimeExpiration, true, 28, true ) } ).Translate();
+			currentRunTimeLeftText.GetComponent<Translatable>().T_Start( "Time left : {0}", new List<object> { TextUtils.GetTimerTextFromTimestamp( RiftMng.Instance.CurrentRift.TimeExpiration, true, 28, true ) } ).Translate();
 			currentRunFightText.text = RiftMng.Instance.CurrentRift.FightsCount.ToString();
 			currentRunDrawText.GetComponent<Translatable>().T_Start( "Draw left : {0}{1}cards{2}", new List<object> { RiftMng.Instance.CurrentRift.PicksLeftCount, " <size=28>", "</size>" } ).Translate();
 			currentRunLivesText.GetComponent<Translatable>().T_Start( "Lives : {0}",(object)RiftMng.Instance.CurrentRift.PlayerLives ).Translate();
@@ -179,7 +179,7 @@ public class RiftView : MonoBehaviour {
 		LeanTween.cancel( rankingRT );
 
 		rankingRT.anchoredPosition = new Vector2( 791f,0f );
-		SyvoVia.MoveAnchoredX( rankingRT,-791f,.2f ).setEase( LeanTweenType.easeOutQuad );
+		TweenUtils.MoveAnchoredX( rankingRT,-791f,.2f ).setEase( LeanTweenType.easeOutQuad );
 
 		RefreshExplorationRanking();
 	}
@@ -188,7 +188,7 @@ public class RiftView : MonoBehaviour {
 
 		LeanTween.cancel( rankingRT );
 
-		SyvoVia.MoveAnchoredX( rankingRT,791f,.2f ).setEase( LeanTweenType.easeInQuad ).setOnComplete( () =>
+		TweenUtils.MoveAnchoredX( rankingRT,791f,.2f ).setEase( LeanTweenType.easeInQuad ).setOnComplete( () =>
 			rankingGroup.SetActive( false )
 		);
 	}

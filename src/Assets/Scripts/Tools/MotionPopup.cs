@@ -28,7 +28,7 @@ public class MotionPopup : MonoBehaviour
         {
             LeanTween.cancel(popupBackArrowRT);
             popupBackArrowRT.anchoredPosition = new Vector2(-320, -32);
-            SyvoVia.MoveAnchoredX(popupBackArrowRT, 32f, .25f);
+            TweenUtils.MoveAnchoredX(popupBackArrowRT, 32f, .25f);
         }
     }
 
@@ -42,7 +42,7 @@ public class MotionPopup : MonoBehaviour
             if (popupBackArrowRT != null)
             {
                 LeanTween.cancel(popupBackArrowRT);
-                SyvoVia.MoveAnchoredX(popupBackArrowRT, -320f, .25f);
+                TweenUtils.MoveAnchoredX(popupBackArrowRT, -320f, .25f);
             }
             LeanTween.cancel(popupZone);
             LeanTween.scale(popupZone, new Vector3(0, 1, 0), .25f).setEase(LeanTweenType.easeInBack).setOnComplete(() => {
@@ -54,7 +54,7 @@ public class MotionPopup : MonoBehaviour
         else if (popupBackArrowRT != null)
         {
             LeanTween.cancel(popupBackArrowRT);
-            SyvoVia.MoveAnchoredX(popupBackArrowRT, -320, .25f).setOnComplete(() =>
+            TweenUtils.MoveAnchoredX(popupBackArrowRT, -320, .25f).setOnComplete(() =>
             {
                 cb?.Invoke();
                 popupGroup.SetActive(false);

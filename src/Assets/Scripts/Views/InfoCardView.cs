@@ -337,12 +337,12 @@ public class InfoCardView : MonoBehaviour
 
 		LeanTween.delayedCall(0.75f, () =>
 		{
-			SyvoVia.TweenLong(oldValleno, newValleno, 0.5f, (value) =>
+			TweenUtils.TweenLong(oldValleno, newValleno, 0.5f, (value) =>
 			{
-				vallenoText.text = BradaRio.GetCleanNumber(value);
+				vallenoText.text = TextUtils.GetCleanNumber(value);
 			}, () =>
 			{
-				vallenoText.text = BradaRio.GetCleanNumber(newValleno);
+				vallenoText.text = TextUtils.GetCleanNumber(newValleno);
 			});
 		});
 	}
@@ -500,7 +500,7 @@ public class InfoCardView : MonoBehaviour
 			// Update Timer
 			if (currentCardBoost.EndTimestamp >= AcuteUtils.Timestamp)
 			{
-				boostEndTimerText.text = "<color=white>" + T._("Ends in") + "</color> " + BradaRio.GetTimerTextFromTimestamp((int)currentCardBoost.EndTimestamp, false);
+				boostEndTimerText.text = "<color=white>" + T._("Ends in") + "</color> " + TextUtils.GetTimerTextFromTimestamp((int)currentCardBoost.EndTimestamp, false);
 			}
 			else
 			{
@@ -538,7 +538,7 @@ public class InfoCardView : MonoBehaviour
 		if (loreInfosGroup.activeSelf)
 		{
 			LeanTween.color(loreBgImg.rectTransform, new Color(1f, 1f, 1f, 0f), 0.25f);
-			SyvoVia.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 3000f, 0.25f).setEase(LeanTweenType.easeInQuint);
+			TweenUtils.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 3000f, 0.25f).setEase(LeanTweenType.easeInQuint);
 
 			LeanTween.delayedCall(0.25f, () =>
 			{
@@ -723,8 +723,8 @@ public class InfoCardView : MonoBehaviour
 
 	public void RefreshCurrencies()
 	{
-		vallenoText.text = BradaRio.GetCleanNumber(PlayerMng.Instance.Player.Valleno);
-		xpText.text = BradaRio.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP) + "<size=24>/" + BradaRio.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.MaxXP) + "</size>";
+		vallenoText.text = TextUtils.GetCleanNumber(PlayerMng.Instance.Player.Valleno);
+		xpText.text = TextUtils.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP) + "<size=24>/" + TextUtils.GetCleanNumber(PlayerMng.Instance.Player.XPReserve.MaxXP) + "</size>";
 
 		if (PlayerMng.Instance.Player.XPReserve.IsFull)
 		{
@@ -745,7 +745,7 @@ public class InfoCardView : MonoBehaviour
 		RefreshCurrencies();
 		ClearOwned();
 
-		copiesCountText.GetComponent<Translatable>().T_Start("Copies").X_Add(" <size=32>x</size>{0}", BradaRio.GetCleanNumber(card.CollectionData.TotalOwned)).Translate();
+		copiesCountText.GetComponent<Translatable>().T_Start("Copies").X_Add(" <size=32>x</size>{0}", TextUtils.GetCleanNumber(card.CollectionData.TotalOwned)).Translate();
 
 		foreach (string state in RarityConfig.STATES)
 		{
@@ -939,8 +939,8 @@ public class InfoCardView : MonoBehaviour
 				int currentXP = xpCost > PlayerMng.Instance.Player.XPReserve.CurrentXP ? PlayerMng.Instance.Player.XPReserve.CurrentXP : xpCost;
 				int vallenoCost = Mathf.RoundToInt((xpCost - currentXP) * GameMng.Instance.ClientParameters.VallenoFor100CharacterXP / 100);
 
-				xpCostEvoText.text = BradaRio.GetCleanNumber(currentXP);
-				vallenoCostEvoText.text = BradaRio.GetCleanNumber(vallenoCost);
+				xpCostEvoText.text = TextUtils.GetCleanNumber(currentXP);
+				vallenoCostEvoText.text = TextUtils.GetCleanNumber(vallenoCost);
 			}
 		}
 
@@ -1715,7 +1715,7 @@ public class InfoCardView : MonoBehaviour
 		if (loreInfosGroup.activeSelf)
 		{
 			LeanTween.color(loreBgImg.rectTransform, new Color(1f, 1f, 1f, 0f), 0.25f);
-			SyvoVia.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 3000f, 0.25f).setEase(LeanTweenType.easeInQuint);
+			TweenUtils.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 3000f, 0.25f).setEase(LeanTweenType.easeInQuint);
 
 			LeanTween.delayedCall(0.25f, () =>
 			{
@@ -1735,8 +1735,8 @@ public class InfoCardView : MonoBehaviour
 		loreBgImg.color = new Color(1f, 1f, 1f, 0f);
 		LeanTween.color(loreBgImg.rectTransform, Color.white, 0.25f);
 
-		SyvoVia.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 3000f, 0f);
-		SyvoVia.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 400f, 0.5f).setEase(LeanTweenType.easeOutQuint);
+		TweenUtils.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 3000f, 0f);
+		TweenUtils.MoveAnchoredX(loreRightPanel.GetComponent<RectTransform>(), 400f, 0.5f).setEase(LeanTweenType.easeOutQuint);
 
 		LeanTween.delayedCall(0.25f, () =>
 		{
@@ -1749,7 +1749,7 @@ public class InfoCardView : MonoBehaviour
 	void RefreshLoreInfos()
 	{
 		loreCardName.text = card.Name;
-		loreCardOwnedCount.text = "<size=36>x</size>" + BradaRio.GetCleanNumber(card.CollectionData.TotalOwned);
+		loreCardOwnedCount.text = "<size=36>x</size>" + TextUtils.GetCleanNumber(card.CollectionData.TotalOwned);
 
 		foreach (Transform child in loreOwnedCountLayout)
 		{
@@ -1771,7 +1771,7 @@ public class InfoCardView : MonoBehaviour
 				{
 					GameObject yrOwnedObj = Instantiate(loreOwnedCountPrefab, loreOwnedCountLayout, false);
 					yrOwnedObj.GetComponent<Image>().sprite = CommonAssetsMng.Instance.GetStateIcon(card.Rarity, state, card.IsMeteora, card.IsLeader, card.IsOculus, card.IsNoel, card.IsMiss);
-					yrOwnedObj.GetComponentInChildren<TextMeshProUGUI>().text = "<size=24>x</size>" + BradaRio.GetMoneyNumber(card.CollectionData.GetOwnedForState(state));
+					yrOwnedObj.GetComponentInChildren<TextMeshProUGUI>().text = "<size=24>x</size>" + TextUtils.GetMoneyNumber(card.CollectionData.GetOwnedForState(state));
 				}
 			}
 		}

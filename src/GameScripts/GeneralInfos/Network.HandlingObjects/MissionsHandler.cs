@@ -180,7 +180,7 @@ public class MissionsHandler : MonoBehaviour
                 purchaseDescription = new List<string>();
                 foreach (var v in data.Get("rewardsDescription") as List<object>)
                 {
-                    purchaseDescription.Add(BradaRio.GenerateLinksWithTag(v.ToString()));
+                    purchaseDescription.Add(TextUtils.GenerateLinksWithTag(v.ToString()));
                 }
             }
 

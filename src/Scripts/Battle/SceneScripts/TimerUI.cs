@@ -45,7 +45,7 @@ public class TimerUI : MonoBehaviour
                        LeanTween.scale(roundGroup, roundBaseScale * 20, 0.3f).setEase(LeanTweenType.easeInOutSine);
                        foreach (var text in roundGroup.GetComponentsInChildren<TextMeshProUGUI>())
                        {
-                           SyvoVia.AlphaText(text, 0, 0.3f);
+                           TweenUtils.AlphaText(text, 0, 0.3f);
                        }
                    });
             });
@@ -57,7 +57,7 @@ public class TimerUI : MonoBehaviour
                 LeanTween.scale(roundGroup, roundBaseScale, 0.3f).setEase(LeanTweenType.easeOutBack);
                 foreach (var text in roundGroup.GetComponentsInChildren<TextMeshProUGUI>())
                 {
-                    SyvoVia.AlphaText(text, 1, 0.15f);
+                    TweenUtils.AlphaText(text, 1, 0.15f);
                 }
             });
         });

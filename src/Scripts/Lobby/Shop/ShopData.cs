@@ -99,11 +99,11 @@ public class CardsPack : ServerObject
     /// <summary>Accesses attribute nb_last_years</summary>
     public int NbLastYears { get { return nb_last_years; } }
     /// <summary>Accesses attribute immortalContent</summary>
-    public string ImmortalContent { get { return BradaRio.GenerateLinksWithTag(immortalContent); } }
+    public string ImmortalContent { get { return TextUtils.GenerateLinksWithTag(immortalContent); } }
     /// <summary>Accesses attribute rampageContent</summary>
-    public string RampageContent { get { return BradaRio.GenerateLinksWithTag(rampageContent); } }
+    public string RampageContent { get { return TextUtils.GenerateLinksWithTag(rampageContent); } }
     /// <summary>Accesses attribute exclusiveContent</summary>
-    public string ExclusiveContent { get { return BradaRio.GenerateLinksWithTag(exclusiveContent); } }
+    public string ExclusiveContent { get { return TextUtils.GenerateLinksWithTag(exclusiveContent); } }
     /// <summary>Accesses attribute disableWhenEmptyILEPool</summary>
     public bool DisableWhenEmptyILEPool { get { return disableWhenEmptyILEPool; } }
 
@@ -407,9 +407,9 @@ public class PromoGauge : ServerObject
     /// <summary>Accesses attribute chestContent</summary>
     public List<string> ChestContent { get { return chestContent; } }
     /// <summary>Accesses attribute immortalContent</summary>
-    public string ImmortalContent { get { return BradaRio.GenerateLinksWithTag(immortalContent); } }
+    public string ImmortalContent { get { return TextUtils.GenerateLinksWithTag(immortalContent); } }
     /// <summary>Accesses attribute exclusiveContent</summary>
-    public string ExclusiveContent { get { return BradaRio.GenerateLinksWithTag(exclusiveContent); } }
+    public string ExclusiveContent { get { return TextUtils.GenerateLinksWithTag(exclusiveContent); } }
     /// <summary>Accesses attribute potentialsCharacters</summary>
     public List<Card> PotentialsCharacters { get { return potentialsCharacters; } }
     /// <summary>Accesses attribute dropRates</summary>
@@ -446,7 +446,7 @@ public class PromoGauge : ServerObject
                     chestContent = new List<string>();
                     foreach (object o in value as List<object>)
                     {
-                        chestContent.Add(BradaRio.GenerateLinksWithTag(o.ToString()));
+                        chestContent.Add(TextUtils.GenerateLinksWithTag(o.ToString()));
                     }
                 }
             }
@@ -581,7 +581,7 @@ public class ShopBundle : ServerObject
             descriptionData = new List<string>();
             foreach (object o in value as List<object>)
             {
-                descriptionData.Add(BradaRio.GenerateLinksWithTag(o.ToString()));
+                descriptionData.Add(TextUtils.GenerateLinksWithTag(o.ToString()));
             }
         }
     }
@@ -644,7 +644,7 @@ public class SkinGauge : ServerObject
                     chestContent = new List<string>();
                     foreach (object o in value as List<object>)
                     {
-                        chestContent.Add(BradaRio.GenerateLinksWithTag(o.ToString()));
+                        chestContent.Add(TextUtils.GenerateLinksWithTag(o.ToString()));
                     }
                 }
             }

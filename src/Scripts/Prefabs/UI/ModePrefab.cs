@@ -212,13 +212,13 @@ public class ModePrefab : MonoBehaviour
         if (TourneyMng.Instance.IsTourneyRunning())
         {
             modeInfos.color = Color.yellow;
-            modeInfos.GetComponent<Translatable>().T_Start("Ongoing tournament").X_Add("\n<size=24>").T_Add("Ends in").X_Add(" " + BradaRio.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow())).Translate();
+            modeInfos.GetComponent<Translatable>().T_Start("Ongoing tournament").X_Add("\n<size=24>").T_Add("Ends in").X_Add(" " + TextUtils.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow())).Translate();
             modeInfos.GetComponent<BounceThis>().enabled = true;
         }
         else
         {
             modeInfos.color = Color.white;
-            modeInfos.GetComponent<Translatable>().T_Start("Next tourney in").X_Add("\n" + BradaRio.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetNextTournamentPeriodInSecondsFromNow())).Translate();
+            modeInfos.GetComponent<Translatable>().T_Start("Next tourney in").X_Add("\n" + TextUtils.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetNextTournamentPeriodInSecondsFromNow())).Translate();
             modeInfos.GetComponent<BounceThis>().enabled = false;
         }
     }
@@ -244,7 +244,7 @@ public class ModePrefab : MonoBehaviour
                 dbRewardShine.SetActive(false);
                 dbRewardImg.gameObject.SetActive(false);
                 dbNextCountdown.gameObject.SetActive(true);
-                dbNextCountdown.text = BradaRio.GetTimerTextFromSecondsLeft(dailyBox.NextIn, false, 16);
+                dbNextCountdown.text = TextUtils.GetTimerTextFromSecondsLeft(dailyBox.NextIn, false, 16);
             }
             else
             {
@@ -298,7 +298,7 @@ public class ModePrefab : MonoBehaviour
         if (dailyBox == null)
             return;
         if (dailyBox.IsOpen)
-            GenericPopupView.Instance.Show(T._("Next Daily Box"), T._("You already opened this Daily Box today! New Daily Box available in {0}", BradaRio.GetTimerTextFromSecondsLeft(dailyBox.NextIn, true)));
+            GenericPopupView.Instance.Show(T._("Next Daily Box"), T._("You already opened this Daily Box today! New Daily Box available in {0}", TextUtils.GetTimerTextFromSecondsLeft(dailyBox.NextIn, true)));
         else if (dailyBox.NbFights < dailyBox.TotalFights)
             GenericPopupView.Instance.Show(T._("Play to unlock"), T._("You have to play {0} more fights to unlock this Daily Box!", dailyBox.TotalFights - dailyBox.NbFights));
         else

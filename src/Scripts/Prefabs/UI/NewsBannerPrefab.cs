@@ -26,7 +26,7 @@ public class NewsBannerPrefab : MonoBehaviour
     private void Refresh()
     {
         newsTitleText.text = news.Title;
-        newsContentText.text = BradaRio.HTMLToString(news.Body);
+        newsContentText.text = TextUtils.HTMLToString(news.Body);
         newsDateText.text = AcuteUtils.GetDateTimeFromTimestamp(news.Date).ToString(CultureInfo.CurrentCulture);
         ImageAPI.LoadImage(gameObject, news.Banner, newsBannerImg);
     }

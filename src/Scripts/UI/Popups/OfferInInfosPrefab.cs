@@ -46,7 +46,7 @@ public class OfferInInfosPrefab : MonoBehaviour
         }
 
         stateImg.sprite = CommonAssetsMng.Instance.GetStateIcon(offer.Card.Rarity, offer.State, offer.Card.IsMeteora, offer.Card.IsLeader, offer.Card.IsOculus, offer.Card.IsNoel, offer.Card.IsMiss);
-        priceText.text = BradaRio.GetCleanNumber(offer.Price);
+        priceText.text = TextUtils.GetCleanNumber(offer.Price);
         sellerText.text = T._("Sold by") + "\n" + offer.Seller.Name;
     }
 

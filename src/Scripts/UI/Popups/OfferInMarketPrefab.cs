@@ -58,7 +58,7 @@ public class OfferInMarketPrefab : MonoBehaviour
         }
 
         stateImg.sprite = CommonAssetsMng.Instance.GetStateIcon(offer.Card.Rarity, offer.State, offer.Card.IsMeteora, offer.Card.IsLeader, offer.Card.IsOculus, offer.Card.IsNoel, offer.Card.IsMiss);
-        priceText.text = BradaRio.GetCleanNumber(offer.Price);
+        priceText.text = TextUtils.GetCleanNumber(offer.Price);
 
         if (isMySale)
         {

@@ -359,9 +359,9 @@ public class ShopView : View
 
     protected override IEnumerator PlayOnEnableAnimations()
     {
-        var anchorY1 = SyvoVia.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true); 
-        var anchorX1 = SyvoVia.MoveAnchorXByWidth(titleRT, animationSpeed, true); 
-        var anchorY5 = SyvoVia.MoveAnchorYByHeight(bottomBarRT, animationSpeed, false);
+        var anchorY1 = TweenUtils.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true); 
+        var anchorX1 = TweenUtils.MoveAnchorXByWidth(titleRT, animationSpeed, true); 
+        var anchorY5 = TweenUtils.MoveAnchorYByHeight(bottomBarRT, animationSpeed, false);
         var seq = DOTween.Sequence();
         
         seq.Append(anchorY1).Join(anchorX1).Join(anchorY5);
@@ -411,14 +411,14 @@ public class ShopView : View
         }
         
         LeanTween.delayedCall(0.75f, 
-            () => {SyvoVia.TweenLong(oldCredits, newCredits, 0.5f, (value) => creditsText.text = BradaRio.GetMoneyNumber(value), () => creditsText.text = BradaRio.GetMoneyNumber(newCredits));});
+            () => {TweenUtils.TweenLong(oldCredits, newCredits, 0.5f, (value) => creditsText.text = TextUtils.GetMoneyNumber(value), () => creditsText.text = TextUtils.GetMoneyNumber(newCredits));});
     }
     
     public void RefreshMoney()
     {
-        creditsText.text = BradaRio.GetMoneyNumber(PlayerMng.Instance.Player.Credits);
-        vallenoText.text = BradaRio.GetMoneyNumber(PlayerMng.Instance.Player.Valleno);
-        XpText.text = BradaRio.GetMoneyNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP);
+        creditsText.text = TextUtils.GetMoneyNumber(PlayerMng.Instance.Player.Credits);
+        vallenoText.text = TextUtils.GetMoneyNumber(PlayerMng.Instance.Player.Valleno);
+        XpText.text = TextUtils.GetMoneyNumber(PlayerMng.Instance.Player.XPReserve.CurrentXP);
         
         if (PlayerMng.Instance.Player.XPReserve.IsFull)
             XpText.text = "<color=\"red\">" + XpText.text + "</color>";
@@ -502,7 +502,7 @@ public class ShopView : View
                 if (enableAnimations)
                 {
                     packSeq.AppendInterval(0.01f);
-                    packSeq.Append(SyvoVia.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
+                    packSeq.Append(TweenUtils.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
                 }
             }
             if (enableAnimations)
@@ -550,7 +550,7 @@ public class ShopView : View
                 if (enableAnimations)
                 {
                     legSeq.AppendInterval(0.01f);
-                    legSeq.Append(SyvoVia.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
+                    legSeq.Append(TweenUtils.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
                 }
             }
             if (enableAnimations)
@@ -586,7 +586,7 @@ public class ShopView : View
             if (enableAnimations)
             {
                 creditsSeq.AppendInterval(0.01f);
-                creditsSeq.Append(SyvoVia.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
+                creditsSeq.Append(TweenUtils.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
             }
 
             numberOfCreditsOffers++;
@@ -624,7 +624,7 @@ public class ShopView : View
                 if (enableAnimations)
                 {
                     cardsSeq.AppendInterval(0.01f);
-                    cardsSeq.Append(SyvoVia.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
+                    cardsSeq.Append(TweenUtils.Scale(go.transform, Vector3.zero, Vector3.one, animationSpeed / 2, Ease.OutBack));
                 }
             }
             if (enableAnimations)
@@ -884,7 +884,7 @@ public class ShopView : View
         
         packImgs[i].rectTransform.anchoredPosition = new Vector2(-2000 - 20 * i, -20);
         packImgs[i].transform.localScale = Vector3.one * 3.0f;
-        SyvoVia.MoveAnchoredX(packImgs[i].rectTransform, -740 - 20 * i, 0.2f);
+        TweenUtils.MoveAnchoredX(packImgs[i].rectTransform, -740 - 20 * i, 0.2f);
         LeanTween.scale(packImgs[i].gameObject, Vector3.one, 0.2f).setOnComplete(() =>
         {
             if (i == 0)
@@ -902,7 +902,7 @@ public class ShopView : View
     private void HidePackImg(int i, float delay = 0)
     {
         LeanTween.cancel(packImgs[i].gameObject);
-        SyvoVia.MoveAnchoredX(packImgs[i].rectTransform, -2000, 0.25f).setDelay(delay);
+        TweenUtils.MoveAnchoredX(packImgs[i].rectTransform, -2000, 0.25f).setDelay(delay);
         LeanTween.scale(packImgs[i].gameObject, Vector3.one * 3.0f, 0.25f).setDelay(delay).setOnComplete(() => packImgs[i].gameObject.SetActive(false));
     }
     
@@ -1001,21 +1001,21 @@ public class ShopView : View
         if (!string.IsNullOrEmpty(selectedPack.ImmortalContent))
         {
             immortalGroup.SetActive(true);
-            immortalText.text = BradaRio.GenerateLinksWithTag(selectedPack.ImmortalContent);
+            immortalText.text = TextUtils.GenerateLinksWithTag(selectedPack.ImmortalContent);
         }
         else immortalGroup.SetActive(false);
         
         if (!string.IsNullOrEmpty(selectedPack.RampageContent))
         {
             rampageGroup.SetActive(true);
-            rampageText.text = BradaRio.GenerateLinksWithTag(selectedPack.RampageContent);
+            rampageText.text = TextUtils.GenerateLinksWithTag(selectedPack.RampageContent);
         }
         else rampageGroup.SetActive(false);
 
         if (!string.IsNullOrEmpty(selectedPack.ExclusiveContent))
         {
             exclusiveGroup.SetActive(true);
-            exclusiveText.text = BradaRio.GenerateLinksWithTag(selectedPack.ExclusiveContent);
+            exclusiveText.text = TextUtils.GenerateLinksWithTag(selectedPack.ExclusiveContent);
         }
         else exclusiveGroup.SetActive(false);
     }

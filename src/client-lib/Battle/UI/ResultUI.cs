@@ -400,7 +400,7 @@ public class ResultUI : MonoBehaviour
         currentResultText.transform.localScale = Vector3.one * 15;
         LeanTween.delayedCall(0.1f, delegate ()
         {
-            SyvoVia.AlphaText(currentResultText, 1, 0.3f);
+            TweenUtils.AlphaText(currentResultText, 1, 0.3f);
             LeanTween.scale(currentResultText.gameObject, Vector3.one, 0.3f).setOnComplete(() =>
             {
                 GetComponentInChildren<ShakeThis>().Shake(8, 0.3f);
@@ -416,7 +416,7 @@ public class ResultUI : MonoBehaviour
             tieBreakTextUI.transform.localScale = Vector3.one * 15;
             LeanTween.delayedCall(0.2f, delegate ()
             {
-                SyvoVia.AlphaText(tieBreakTextUI, 1, 0.55f);
+                TweenUtils.AlphaText(tieBreakTextUI, 1, 0.55f);
                 LeanTween.scale(tieBreakTextUI.gameObject, Vector3.one, 0.55f).setOnComplete(() =>
                 {
                     GetComponentInChildren<ShakeThis>().Shake(5, 0.3f);
@@ -434,9 +434,9 @@ public class ResultUI : MonoBehaviour
         LeanTween.scale(playerGroup, Vector3.one, 0.2f);
         yield return new WaitForSeconds(0.2f);
         LeanTween.scale(opponentGroup, Vector3.one, 0.2f);
-        SyvoVia.CountFromTo(playerLife, 0, result.PlayerInBattle.Life, 0.5f);
+        TweenUtils.CountFromTo(playerLife, 0, result.PlayerInBattle.Life, 0.5f);
         yield return new WaitForSeconds(0.2f);
-        SyvoVia.CountFromTo(opponentLife, 0, result.OpponentInBattle.Life, 0.5f);
+        TweenUtils.CountFromTo(opponentLife, 0, result.OpponentInBattle.Life, 0.5f);
         yield return new WaitForSeconds(0.25f);
 
         // REWARDS ///////////
@@ -686,13 +686,13 @@ public class ResultUI : MonoBehaviour
         if (TourneyMng.Instance.IsTourneyRunning())
         {
             scoreText.color = Color.yellow;
-            scoreText.text = T._("Ongoing tournament")+"\n<size=24>" + T._("Ends in") +" "+ BradaRio.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow(), false);
+            scoreText.text = T._("Ongoing tournament")+"\n<size=24>" + T._("Ends in") +" "+ TextUtils.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow(), false);
             scoreText.GetComponent<BounceEffect>().Bounce();
         }
         else
         {
             scoreText.color = Color.white;
-            scoreText.text = T._("Next tourney in") + "\n" + BradaRio.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetNextTournamentPeriodInSecondsFromNow(), false);
+            scoreText.text = T._("Next tourney in") + "\n" + TextUtils.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetNextTournamentPeriodInSecondsFromNow(), false);
         }
     }
 }

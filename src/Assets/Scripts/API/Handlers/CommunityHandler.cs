@@ -69,8 +69,8 @@ public class CommunityHandler : MonoBehaviour
 		APICall apiCall = new APICall("messaging.send", new Dictionary<string,object>()
 		{
 			{ "toIDOrLogin", conversation.OtherPlayer.ID},
-			{ "subject", BradaRio.Base64Encode(conversation.Subject)},
-			{ "body", BradaRio.Base64Encode(reply)},
+			{ "subject", TextUtils.Base64Encode(conversation.Subject)},
+			{ "body", TextUtils.Base64Encode(reply)},
 			{ "conversationID", conversation.ConversationID},
 			{ "encoded", true},
 		}, (data, errors) => {
@@ -92,8 +92,8 @@ public class CommunityHandler : MonoBehaviour
 		APICall apiCall = new APICall("messaging.send", new Dictionary<string,object>()
 		{
 			{ "toIDOrLogin", targetName},
-			{ "subject", BradaRio.Base64Encode(subject)},
-			{ "body", BradaRio.Base64Encode(reply)},
+			{ "subject", TextUtils.Base64Encode(subject)},
+			{ "body", TextUtils.Base64Encode(reply)},
 			{ "encoded", true},
 		}, (data, errors) => {
 			if(errors != null && errors.HasErrors())

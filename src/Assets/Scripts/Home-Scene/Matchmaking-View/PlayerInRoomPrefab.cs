@@ -77,7 +77,7 @@ public class PlayerInRoomPrefab : MonoBehaviour
         }
         playerName.text = player.Name;
         playerRank.text = player.Grade;
-        playerLevel.text = player.LevelNumber >= 1000 ? BradaRio.ApplyHauserGlow("Lvl " + player.DisplayedLevel) : "Lvl " + player.DisplayedLevel;
+        playerLevel.text = player.LevelNumber >= 1000 ? TextUtils.ApplyHauserGlow("Lvl " + player.DisplayedLevel) : "Lvl " + player.DisplayedLevel;
         if (player.IsNPC)
             playerClub.GetComponent<Translatable>().X_Start("").Translate();
         else if (player.Club != null)

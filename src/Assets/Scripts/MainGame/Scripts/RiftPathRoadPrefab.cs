@@ -103,7 +103,7 @@ public class RiftPathRoadPrefab : MonoBehaviour
                 && leftPath.DiscoveredBy.Equals(rightPath.DiscoveredBy) == true)
             {
                 roadDiscoveredByText.gameObject.SetActive(true);
-                roadDiscoveredByText.text = T._("Discovered by") + " " + BradaRio.GenerateLinksWithTag(leftPath.DiscoveredBy);
+                roadDiscoveredByText.text = T._("Discovered by") + " " + TextUtils.GenerateLinksWithTag(leftPath.DiscoveredBy);
             }
             else
             {

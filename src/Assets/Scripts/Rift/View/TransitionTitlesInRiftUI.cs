@@ -60,7 +60,7 @@ public class TransitionTitlesInRiftUI : MonoBehaviour {
 				if (newRoundSound) {
 					SoundMng.Instance.PlaySFX("new_round_*", 1f);
 				}
-				SyvoVia.AlphaText(transition, 0f, 0.3f).setDelay(0.25f);
+				TweenUtils.AlphaText(transition, 0f, 0.3f).setDelay(0.25f);
 				LeanTween.scale(transition.gameObject, Vector3.one * 50f, 0.3f).setEase(LeanTweenType.easeInOutSine).setOnComplete(delegate() {
 					transition.gameObject.SetActive(false);
 					if (onTransitionFinished != null) {

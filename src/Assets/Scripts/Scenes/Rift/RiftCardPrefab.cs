@@ -639,12 +639,12 @@ public class RiftCardPrefab : MonoBehaviour
         }
 
         LeanTween.scale(powerText.gameObject, new Vector3(4f, 4f, 4f), .33f);
-        SyvoVia.LerpTextColor(powerText, Color.green, .33f);
+        TweenUtils.LerpTextColor(powerText, Color.green, .33f);
 
         LeanTween.delayedCall(.33f, () =>
         {
             RefreshInfos(delayLeaderPower);
-            SyvoVia.LerpTextColor(powerText, hasPowerBonus ? Color.green : hasPowerMalus ? Color.red : Color.white, .33f);
+            TweenUtils.LerpTextColor(powerText, hasPowerBonus ? Color.green : hasPowerMalus ? Color.red : Color.white, .33f);
             LeanTween.scale(powerText.gameObject, new Vector3(1f, 1f, 1f), .33f);
         });
     }
@@ -652,12 +652,12 @@ public class RiftCardPrefab : MonoBehaviour
     private void PowerDownAnim(bool delayLeaderPower = false)
     {
         LeanTween.scale(powerText.gameObject, new Vector3(4f, 4f, 4f), .33f);
-        SyvoVia.LerpTextColor(powerText, Color.red, .33f);
+        TweenUtils.LerpTextColor(powerText, Color.red, .33f);
 
         LeanTween.delayedCall(.33f, () =>
         {
             RefreshInfos(delayLeaderPower);
-            SyvoVia.LerpTextColor(powerText, hasPowerBonus ? Color.green : hasPowerMalus ? Color.red : Color.white, .33f);
+            TweenUtils.LerpTextColor(powerText, hasPowerBonus ? Color.green : hasPowerMalus ? Color.red : Color.white, .33f);
             LeanTween.scale(powerText.gameObject, new Vector3(1f, 1f, 1f), .33f);
         });
     }

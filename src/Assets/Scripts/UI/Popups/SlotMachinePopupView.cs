@@ -178,7 +178,7 @@ public class SlotMachinePopupView : MonoBehaviour
         RefreshSessionInfos();
         RefreshUniqueReward();
 
-        vallenoText.text = BradaRio.GetCleanNumber(PlayerMng.Instance.Player.Valleno) + " Valleno";
+        vallenoText.text = TextUtils.GetCleanNumber(PlayerMng.Instance.Player.Valleno) + " Valleno";
         spinBtn.GetComponentInChildren<TextMeshProUGUI>().text = T._("Spin");
 
         var emission = autoSpinParticles.GetComponentInChildren<ParticleSystem>().emission;
@@ -289,12 +289,12 @@ public class SlotMachinePopupView : MonoBehaviour
         SlotMachineHandler.SpinSlotMachine(bets[currentBetIndex],
             (List<SlotSpin> spins, int totalWon, List<Reward> rewards) => {
                 // Animate UI
-                GenericFXsUI.Instance.SpawnFadingTextFromUICameraPosition("-" + BradaRio.GetCleanNumber(bets[currentBetIndex]) + " Valleno", false, GenericFXsUI.TEXT_COLOR.HIT_LIFE, vallenoText.transform.position, 1f, 1.25f);
+                GenericFXsUI.Instance.SpawnFadingTextFromUICameraPosition("-" + TextUtils.GetCleanNumber(bets[currentBetIndex]) + " Valleno", false, GenericFXsUI.TEXT_COLOR.HIT_LIFE, vallenoText.transform.position, 1f, 1.25f);
                 LeanTween.cancel(vallenoText.gameObject);
                 vallenoText.transform.localScale = Vector3.one;
 
                 LeanTween.scale(vallenoText.gameObject, Vector2.one * 0.9f, 0.2f).setLoopPingPong(1).setEase(LeanTweenType.easeInOutQuad);
-                vallenoText.text = BradaRio.GetCleanNumber(vallenoAfterSpin) + " Valleno";
+                vallenoText.text = TextUtils.GetCleanNumber(vallenoAfterSpin) + " Valleno";
 
                 spinBtn.interactable = false;
                 backBtn.interactable = false;
@@ -414,12 +414,12 @@ public class SlotMachinePopupView : MonoBehaviour
                 LeanTween.scale(vallenoText.gameObject, Vector2.one * 1.25f, 0.33f).setLoopPingPong(1).setEase(LeanTweenType.easeInOutQuad);
             }
 
-            SyvoVia.TweenLong(
+            TweenUtils.TweenLong(
                 vallenoAfterSpin,
                 PlayerMng.Instance.Player.Valleno,
                 0.5f,
                 (value) => {
-                    vallenoText.text = BradaRio.GetCleanNumber(value) + " Valleno";
+                    vallenoText.text = TextUtils.GetCleanNumber(value) + " Valleno";
                 },
                 () =>
                 {
@@ -433,7 +433,7 @@ public class SlotMachinePopupView : MonoBehaviour
                     {
                         ShowEyeMaskCloseEffect(() =>
                         {
-                            vallenoText.text = BradaRio.GetCleanNumber(PlayerMng.Instance.Player.Valleno) + " Valleno";
+                            vallenoText.text = TextUtils.GetCleanNumber(PlayerMng.Instance.Player.Valleno) + " Valleno";
                             RefreshBet();
                             RefreshSessionInfos();
 
@@ -471,7 +471,7 @@ public class SlotMachinePopupView : MonoBehaviour
                     }
                     else
                     {
-                        vallenoText.text = BradaRio.GetCleanNumber(PlayerMng.Instance.Player.Valleno) + " Valleno";
+                        vallenoText.text = TextUtils.GetCleanNumber(PlayerMng.Instance.Player.Valleno) + " Valleno";
                         RefreshBet();
                         RefreshSessionInfos();
 
@@ -498,12 +498,12 @@ public class SlotMachinePopupView : MonoBehaviour
                 LeanTween.scale(vallenoText.gameObject, Vector2.one * 1.25f, 0.33f).setLoopPingPong(1).setEase(LeanTweenType.easeInOutQuad);
 
                 // Animate the incrementing counter
-                SyvoVia.TweenLong(
+                TweenUtils.TweenLong(
                     vallenoAfterSpin,
                     vallenoAfterSpin + vallenoWon,
                     0.5f,
                     (value) => {
-                        vallenoText.text = BradaRio.GetCleanNumber(value) + " Valleno";
+                        vallenoText.text = TextUtils.GetCleanNumber(value) + " Valleno";
                     },
                     () =>
                     {
@@ -566,7 +566,7 @@ public class SlotMachinePopupView : MonoBehaviour
             }
         }
 
-        betText.text = BradaRio.GetCleanNumber(bets[currentBetIndex]);
+        betText.text = TextUtils.GetCleanNumber(bets[currentBetIndex]);
         betText.color = bets[currentBetIndex] > PlayerMng.Instance.Player.Valleno
             ? Color.red : Color.white;
 
@@ -949,7 +949,7 @@ public class SlotMachinePopupView : MonoBehaviour
             }
             else
             {
-                GenericFXsUI.Instance.SpawnFadingTextFromUICameraPosition("+" + BradaRio.GetCleanNumber(spin.Valleno) + " Valleno", true, GenericFXsUI.TEXT_COLOR.INCREASE, Vector2.zero, 2f, 2f);
+                GenericFXsUI.Instance.SpawnFadingTextFromUICameraPosition("+" + TextUtils.GetCleanNumber(spin.Valleno) + " Valleno", true, GenericFXsUI.TEXT_COLOR.INCREASE, Vector2.zero, 2f, 2f);
 
                 yield return new WaitForSeconds(1f);
 
@@ -1017,10 +1017,10 @@ public class SlotMachinePopupView : MonoBehaviour
         });
         LeanTween.value(gameObject, (value) =>
         {
-            targetText.text = BradaRio.GetCleanNumber((long)value) + " Valleno";
+            targetText.text = TextUtils.GetCleanNumber((long)value) + " Valleno";
         }, baseAmount, targetAmount, 2.25f).setEase(LeanTweenType.easeOutSine).setOnComplete(()=> {
 
-            targetText.text = BradaRio.GetCleanNumber(targetAmount) + " Valleno";
+            targetText.text = TextUtils.GetCleanNumber(targetAmount) + " Valleno";
 
             if (showNextWinAnim)
             {
@@ -1041,7 +1041,7 @@ public class SlotMachinePopupView : MonoBehaviour
 
                 LeanTween.delayedCall(gameObject, 1.5f, () => {
                     LeanTween.scale(targetText.gameObject, Vector3.one * 10, 0.5f);
-                    SyvoVia.AlphaText(targetText, 0, 0.5f);
+                    TweenUtils.AlphaText(targetText, 0, 0.5f);
                 });
 
                 LeanTween.delayedCall(gameObject, 2, () => {
@@ -1396,9 +1396,9 @@ public class SlotMachinePopupView : MonoBehaviour
 
     private void RefreshSessionInfos()
     {
-        sessionSpinsCountText.text = T._("Spins") + " : <color=white>" + BradaRio.GetCleanNumber(sessionSpinsCount) + "</color>";
-        sessionVallenoSpentCountText.text = T._("Valleno spent") + " : <color=white>" + BradaRio.GetCleanNumber(sessionVallenoSpentCount) + "</color>";
-        sessionVallenoWonCountText.text = T._("Valleno won") + " : <color=white>" + BradaRio.GetCleanNumber(sessionVallenoWonCount) + "</color>";
+        sessionSpinsCountText.text = T._("Spins") + " : <color=white>" + TextUtils.GetCleanNumber(sessionSpinsCount) + "</color>";
+        sessionVallenoSpentCountText.text = T._("Valleno spent") + " : <color=white>" + TextUtils.GetCleanNumber(sessionVallenoSpentCount) + "</color>";
+        sessionVallenoWonCountText.text = T._("Valleno won") + " : <color=white>" + TextUtils.GetCleanNumber(sessionVallenoWonCount) + "</color>";
     }
 
     public void RefreshUniqueReward()

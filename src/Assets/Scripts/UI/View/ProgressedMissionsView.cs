@@ -89,12 +89,12 @@ public class ProgressedMissionsView : MonoBehaviour
 				SpawnMovingText("+" + currentMission.ProgressSinceLastUpdate.ToString());
 			});
 		}
-		SyvoVia.MoveAnchoredX(missionDisplayed.GetComponent<RectTransform>(), 400, 0.5f).setEase(LeanTweenType.easeInOutCubic);
+		TweenUtils.MoveAnchoredX(missionDisplayed.GetComponent<RectTransform>(), 400, 0.5f).setEase(LeanTweenType.easeInOutCubic);
 	}
 
 	void HideMissionBar()
 	{
-		SyvoVia.MoveAnchoredX(missionDisplayed.GetComponent<RectTransform>(), -1000, 0.5f).setEase(LeanTweenType.easeInOutCubic).setOnComplete(() =>
+		TweenUtils.MoveAnchoredX(missionDisplayed.GetComponent<RectTransform>(), -1000, 0.5f).setEase(LeanTweenType.easeInOutCubic).setOnComplete(() =>
 		{
 			missionDisplayed.gameObject.SetActive(false);
 			MissionsProgressMng.Instance.ShowNextProgressedMission();

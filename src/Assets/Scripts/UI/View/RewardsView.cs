@@ -292,7 +292,7 @@ public class RewardsView : MonoBehaviour
 		LeanTween.cancel(packValueText.gameObject);
 		LeanTween.value(packValueText.gameObject, (float value) =>
 		{
-			packValueText.text = BradaRio.GetCleanNumber((long)value);
+			packValueText.text = TextUtils.GetCleanNumber((long)value);
 		}, currentPackValue, currentPackValue + v, 0.2f).setDelay(0.4f);
 		LeanTween.scale(packValueText.gameObject, Vector3.one * 1.1f, 0.2f).setDelay(0.2f);
 		LeanTween.scale(packValueText.gameObject, Vector3.one, 0.2f).setDelay(0.5f);

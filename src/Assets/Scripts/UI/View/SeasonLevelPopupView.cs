@@ -36,7 +36,7 @@ public class SeasonLevelPopupView : MonoBehaviour
 		motionPopup.Show();
 		levelLoader.SetActive(true);
 		seasonName.text = season.Title;
-		timeLeftText.text = BradaRio.GetTimerTextFromTimestamp(season.EndTimestamp, true, -1, true) + " " + T._("left");
+		timeLeftText.text = TextUtils.GetTimerTextFromTimestamp(season.EndTimestamp, true, -1, true) + " " + T._("left");
 		Coroutines.SecureStart(SeasonTimer(), ref seasonTimerCr);
 		seasonLevelText.text = seasonPlayer.Level.ToString();
 		if (!string.IsNullOrEmpty(season.BannerURL))
@@ -119,7 +119,7 @@ public class SeasonLevelPopupView : MonoBehaviour
 			{
 				if (currentSeason.EndTimestamp > AcuteUtils.Timestamp)
 				{
-					timeLeftText.text = currentSeason == null ? "" : BradaRio.GetTimerTextFromTimestamp(currentSeason.EndTimestamp, true, -1, true) + " " + T._("left");
+					timeLeftText.text = currentSeason == null ? "" : TextUtils.GetTimerTextFromTimestamp(currentSeason.EndTimestamp, true, -1, true) + " " + T._("left");
 				}
 				else
 				{

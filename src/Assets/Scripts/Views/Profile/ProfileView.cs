@@ -133,7 +133,7 @@ public class ProfileView : MonoBehaviour
     {
         gameObject.SetActive(true);
         leftGroup.GetComponent<RectTransform>().anchoredPosition = new Vector2(-325, 0);
-        SyvoVia.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), 325f, 0.33f);
+        TweenUtils.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), 325f, 0.33f);
         OnInformations();
 
         player = p;
@@ -185,12 +185,12 @@ public class ProfileView : MonoBehaviour
         emailText.text = player.Email;
         usernameText.text = player.Name;
 
-        collectionValue.text = BradaRio.GetMoneyNumber(CardsDB.Instance.GetTotalCollectionValue(), 48f);
+        collectionValue.text = TextUtils.GetMoneyNumber(CardsDB.Instance.GetTotalCollectionValue(), 48f);
         collectionPercent.text =
             ((float)CardsDB.Instance.GetTotalOwnedDistinct() / (float)CardsDB.Instance.GetTotalCards() * 100f).ToString(
                 "0.00") + "%";
         playerLevel.text = player.LevelNumber >= 1000
-            ? BradaRio.ApplyHauserGlow(player.DisplayedLevel)
+            ? TextUtils.ApplyHauserGlow(player.DisplayedLevel)
             : player.DisplayedLevel;
 
         playerSeasonLevel.text = T._("Season level:") + "<color=white> " + T._("Loading...") + "</color>";
@@ -301,7 +301,7 @@ public class ProfileView : MonoBehaviour
             }
 
             isBacking = true;
-            SyvoVia.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), -325f, 0.15f);
+            TweenUtils.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), -325f, 0.15f);
             LeanTween.moveLocalX(informationsGroup, 1000, 0.15f);
             LeanTween.delayedCall(0.15f, () =>
             {

@@ -94,7 +94,7 @@ public class PlayerInBattleUI : MonoBehaviour
 
         LeanTween.delayedCall(isPlayer ? 0.25f : 0.5f, () => 
         {
-            SyvoVia.MoveAnchoredY(thisRect, isPlayer ? 50f : -50f, .25f);
+            TweenUtils.MoveAnchoredY(thisRect, isPlayer ? 50f : -50f, .25f);
 
             LeanTween.delayedCall(isPlayer ? 1.35f : 1.1f, () =>
             {

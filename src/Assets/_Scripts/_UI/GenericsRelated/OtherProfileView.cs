@@ -55,7 +55,7 @@ public class OtherProfileView : MonoBehaviour
     {
         gameObject.SetActive(true);
         leftGroup.GetComponent<RectTransform>().anchoredPosition = new Vector2(-325, 0);
-        SyvoVia.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), 325, 0.33f);
+        TweenUtils.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), 325, 0.33f);
 
         informationsGroup.transform.localPosition = new Vector3(3000, 0, 0);
         LeanTween.moveLocalX(informationsGroup, 0, 0.33f).setEase(LeanTweenType.easeOutQuad);
@@ -77,7 +77,7 @@ public class OtherProfileView : MonoBehaviour
 
         isBacking = true;
 
-        SyvoVia.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), -325, 0.15f);
+        TweenUtils.MoveAnchoredX(leftGroup.GetComponent<RectTransform>(), -325, 0.15f);
         LeanTween.moveLocalX(informationsGroup, 1000, 0.15f);
 
         LeanTween.delayedCall(0.15f, () => 
@@ -118,7 +118,7 @@ public class OtherProfileView : MonoBehaviour
             playerClub.GetComponent<Translatable>().T_Start("No club").Translate();
         }
 
-        playerLevel.text = player.LevelNumber >= 1000 ? BradaRio.ApplyHauserGlow(player.DisplayedLevel) : player.DisplayedLevel;
+        playerLevel.text = player.LevelNumber >= 1000 ? TextUtils.ApplyHauserGlow(player.DisplayedLevel) : player.DisplayedLevel;
 
         biographyText.text = player.Bio.IsNullOrEmpty() ? T._("No biography") : player.Bio;
 
@@ -132,46 +132,46 @@ public class OtherProfileView : MonoBehaviour
 
         if (player.HallOfFame.CollectionHOF != null)
         {
-            collectionScore.text = BradaRio.GetCleanNumber(player.HallOfFame.CollectionHOF.Score) + " <size=24>" + T._("pts") + "</size>";
-            collectionRank.text = BradaRio.GetCleanNumber(player.HallOfFame.CollectionHOF.Rank) + " <size=24>" + BradaRio.GetRankText(player.HallOfFame.CollectionHOF.Rank) + "</size>";
+            collectionScore.text = TextUtils.GetCleanNumber(player.HallOfFame.CollectionHOF.Score) + " <size=24>" + T._("pts") + "</size>";
+            collectionRank.text = TextUtils.GetCleanNumber(player.HallOfFame.CollectionHOF.Rank) + " <size=24>" + TextUtils.GetRankText(player.HallOfFame.CollectionHOF.Rank) + "</size>";
         }
         else
         {
             collectionScore.text = "- <size=24>" + T._("pts") + "</size>";
-            collectionRank.text = "- <size=24>" + BradaRio.GetRankText(0) + "</size>";
+            collectionRank.text = "- <size=24>" + TextUtils.GetRankText(0) + "</size>";
         }
 
         if (player.HallOfFame.BattlePointsHOF != null)
         {
-            battlePointsScore.text = BradaRio.GetCleanNumber(player.HallOfFame.BattlePointsHOF.Score) + " <size=24>" + T._("pts") + "</size>";
-            battlePointsRank.text = BradaRio.GetCleanNumber(player.HallOfFame.BattlePointsHOF.Rank) + " <size=24>" + BradaRio.GetRankText(player.HallOfFame.BattlePointsHOF.Rank) + "</size>";
+            battlePointsScore.text = TextUtils.GetCleanNumber(player.HallOfFame.BattlePointsHOF.Score) + " <size=24>" + T._("pts") + "</size>";
+            battlePointsRank.text = TextUtils.GetCleanNumber(player.HallOfFame.BattlePointsHOF.Rank) + " <size=24>" + TextUtils.GetRankText(player.HallOfFame.BattlePointsHOF.Rank) + "</size>";
         }
         else
         {
             battlePointsScore.text = "- <size=24>" + T._("pts") + "</size>";
-            battlePointsRank.text = "- <size=24>" + BradaRio.GetRankText(0) + "</size>";
+            battlePointsRank.text = "- <size=24>" + TextUtils.GetRankText(0) + "</size>";
         }
 
         if (player.HallOfFame.EFCHOF != null)
         {
-            efcScore.text = BradaRio.GetCleanNumber(player.HallOfFame.EFCHOF.Score) + " <size=24>" + T._("pts") + "</size>";
-            efcRank.text = BradaRio.GetCleanNumber(player.HallOfFame.EFCHOF.Rank) + " <size=24>" + BradaRio.GetRankText(player.HallOfFame.EFCHOF.Rank) + "</size>";
+            efcScore.text = TextUtils.GetCleanNumber(player.HallOfFame.EFCHOF.Score) + " <size=24>" + T._("pts") + "</size>";
+            efcRank.text = TextUtils.GetCleanNumber(player.HallOfFame.EFCHOF.Rank) + " <size=24>" + TextUtils.GetRankText(player.HallOfFame.EFCHOF.Rank) + "</size>";
         }
         else
         {
             efcScore.text = "- <size=24>" + T._("pts") + "</size>";
-            efcRank.text = "- <size=24>" + BradaRio.GetRankText(0) + "</size>";
+            efcRank.text = "- <size=24>" + TextUtils.GetRankText(0) + "</size>";
         }
 
         if (player.HallOfFame.SurvivorHOF != null)
         {
-            survivorScore.text = BradaRio.GetCleanNumber(player.HallOfFame.SurvivorHOF.Score) + " <size=24>" + T._("victories") + "</size>";
-            survivorRank.text = BradaRio.GetCleanNumber(player.HallOfFame.SurvivorHOF.Rank) + " <size=24>" + BradaRio.GetRankText(player.HallOfFame.SurvivorHOF.Rank) + "</size>";
+            survivorScore.text = TextUtils.GetCleanNumber(player.HallOfFame.SurvivorHOF.Score) + " <size=24>" + T._("victories") + "</size>";
+            survivorRank.text = TextUtils.GetCleanNumber(player.HallOfFame.SurvivorHOF.Rank) + " <size=24>" + TextUtils.GetRankText(player.HallOfFame.SurvivorHOF.Rank) + "</size>";
         }
         else
         {
             survivorScore.text = "- <size=24>" + T._("victories") + "</size>";
-            survivorRank.text = "- <size=24>" + BradaRio.GetRankText(0) + "</size>";
+            survivorRank.text = "- <size=24>" + TextUtils.GetRankText(0) + "</size>";
         }
     }
 

@@ -748,7 +748,7 @@ public class CauldronView : MonoBehaviour
         int timeToForge = (int)(currentCauldronCraft.StartTime - AcuteUtils.Timestamp);
         if (timeToForge >= 0)
         {
-            timerText.text = T._("Crafting") + " : " + BradaRio.GetTimerTextFromSecondsLeft(timeToForge, false, -1, false);
+            timerText.text = T._("Crafting") + " : " + TextUtils.GetTimerTextFromSecondsLeft(timeToForge, false, -1, false);
         }
         else
         {
@@ -764,7 +764,7 @@ public class CauldronView : MonoBehaviour
 
             if (remainingTime >= 0)
             {
-                workshopTimerText.text = T._("Close in {0}", BradaRio.GetTimerTextFromSecondsLeft(remainingTime, false, -1, false));
+                workshopTimerText.text = T._("Close in {0}", TextUtils.GetTimerTextFromSecondsLeft(remainingTime, false, -1, false));
             }
             else
             {

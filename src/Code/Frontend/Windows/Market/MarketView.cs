@@ -93,10 +93,10 @@ public class MarketView : View
 
     protected override IEnumerator PlayOnEnableAnimations()
     {
-        Tweener tweenTitleBG = SyvoVia.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true);
-        Tweener tweenTitle = SyvoVia.MoveAnchorXByWidth(titleRT, animationSpeed, true);
-        Tweener tweenClanBtn = SyvoVia.Scale(clanFilterBtnRT, Vector3.zero, Vector3.one, animationSpeed);
-        Tweener tweenSearchBarBtn = SyvoVia.Scale(searchBarRT, Vector3.zero, Vector3.one, animationSpeed);
+        Tweener tweenTitleBG = TweenUtils.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true);
+        Tweener tweenTitle = TweenUtils.MoveAnchorXByWidth(titleRT, animationSpeed, true);
+        Tweener tweenClanBtn = TweenUtils.Scale(clanFilterBtnRT, Vector3.zero, Vector3.one, animationSpeed);
+        Tweener tweenSearchBarBtn = TweenUtils.Scale(searchBarRT, Vector3.zero, Vector3.one, animationSpeed);
 
         Sequence sequence = DOTween.Sequence();
         sequence.Append(tweenTitleBG).Join(tweenTitle);
@@ -140,7 +140,7 @@ public class MarketView : View
 
     public void RefreshMoney()
     {
-        vallenoText.text = BradaRio.GetMoneyNumber(PlayerMng.Instance.Player.Valleno);
+        vallenoText.text = TextUtils.GetMoneyNumber(PlayerMng.Instance.Player.Valleno);
     }
 
     public void Refresh()

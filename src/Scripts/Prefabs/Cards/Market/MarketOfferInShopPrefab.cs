@@ -30,7 +30,7 @@ public class MarketOfferInShopPrefab : MonoBehaviour
     private void Refresh()
     {
         cardUI.SetCard(offer.Card, offer.Level, offer.State);
-        priceText.text = BradaRio.GetCleanNumber(offer.Price);
+        priceText.text = TextUtils.GetCleanNumber(offer.Price);
 
         buyBtn.interactable = (offer.Price <= PlayerMng.Instance.Player.Valleno);
     }

@@ -202,16 +202,16 @@ public class VersusBattleHandler
         BattleScene.Instance.OpponentAttackTuneOutSlashSprite.gameObject.SetActive(isTuneOut);
 
         BattleScene.Instance.PlayerPillzText.alpha = 0f;
-        SyvoVia.AlphaText(BattleScene.Instance.PlayerPillzText, 1f, 0.2f);
+        TweenUtils.AlphaText(BattleScene.Instance.PlayerPillzText, 1f, 0.2f);
 
         BattleScene.Instance.OpponentPillzText.alpha = 0f;
-        SyvoVia.AlphaText(BattleScene.Instance.OpponentPillzText, 1f, 0.2f);
+        TweenUtils.AlphaText(BattleScene.Instance.OpponentPillzText, 1f, 0.2f);
 
         BattleScene.Instance.PlayerAttackText.alpha = 0f;
-        SyvoVia.AlphaText(BattleScene.Instance.PlayerAttackText, 1f, 0.2f);
+        TweenUtils.AlphaText(BattleScene.Instance.PlayerAttackText, 1f, 0.2f);
 
         BattleScene.Instance.OpponentAttackText.alpha = 0f;
-        SyvoVia.AlphaText(BattleScene.Instance.OpponentAttackText, 1f, 0.2f);
+        TweenUtils.AlphaText(BattleScene.Instance.OpponentAttackText, 1f, 0.2f);
 
         BattleScene.Instance.PlayerPillzText.text = SettingsMng.Instance.CurrentFreePillzIndex > 0 ? "0)" : "1)";
         BattleScene.Instance.PlayerPowerText.text = "(" + BattleScene.Instance.CurrentPlayerCard().CardInBattle.RoundPower.ToString();
@@ -678,22 +678,22 @@ public class VersusBattleHandler
 
     private static void HideAttack()
     {
-        SyvoVia.AlphaText(BattleScene.Instance.PlayerSmallDialogText, 0f, 0.2f).setOnComplete(() =>
+        TweenUtils.AlphaText(BattleScene.Instance.PlayerSmallDialogText, 0f, 0.2f).setOnComplete(() =>
         {
             BattleScene.Instance.PlayerSmallDialogText.gameObject.SetActive(false);
         });
 
-        SyvoVia.AlphaText(BattleScene.Instance.OpponentSmallDialogText, 0f, 0.2f).setOnComplete(() =>
+        TweenUtils.AlphaText(BattleScene.Instance.OpponentSmallDialogText, 0f, 0.2f).setOnComplete(() =>
         {
             BattleScene.Instance.OpponentSmallDialogText.gameObject.SetActive(false);
         });
 
-        SyvoVia.AlphaText(BattleScene.Instance.PlayerAttackText, 0f, 0.2f).setOnComplete(() =>
+        TweenUtils.AlphaText(BattleScene.Instance.PlayerAttackText, 0f, 0.2f).setOnComplete(() =>
         {
             BattleScene.Instance.PlayerAttackGroup.SetActive(false);
         });
 
-        SyvoVia.AlphaText(BattleScene.Instance.OpponentAttackText, 0f, 0.2f).setOnComplete(() =>
+        TweenUtils.AlphaText(BattleScene.Instance.OpponentAttackText, 0f, 0.2f).setOnComplete(() =>
         {
             BattleScene.Instance.OpponentAttackGroup.SetActive(false);
         });
@@ -705,28 +705,28 @@ public class VersusBattleHandler
 
         if (BattleScene.Instance.ProtectedPlayerAttackSprite.gameObject.activeSelf)
         {
-            SyvoVia.AlphaSpriteRenderer(BattleScene.Instance.ProtectedPlayerAttackSprite, 0f, 0.2f).setOnComplete(() =>
+            TweenUtils.AlphaSpriteRenderer(BattleScene.Instance.ProtectedPlayerAttackSprite, 0f, 0.2f).setOnComplete(() =>
             {
                 BattleScene.Instance.ProtectedPlayerAttackSprite.gameObject.SetActive(false);
             });
         }
         if (BattleScene.Instance.BlockedPlayerAttackSprite.gameObject.activeSelf)
         {
-            SyvoVia.AlphaSpriteRenderer(BattleScene.Instance.BlockedPlayerAttackSprite, 0f, 0.2f).setOnComplete(() =>
+            TweenUtils.AlphaSpriteRenderer(BattleScene.Instance.BlockedPlayerAttackSprite, 0f, 0.2f).setOnComplete(() =>
             {
                 BattleScene.Instance.BlockedPlayerAttackSprite.gameObject.SetActive(false);
             });
         }
         if (BattleScene.Instance.ProtectedOpponentAttackSprite.gameObject.activeSelf)
         {
-            SyvoVia.AlphaSpriteRenderer(BattleScene.Instance.ProtectedOpponentAttackSprite, 0f, 0.2f).setOnComplete(() =>
+            TweenUtils.AlphaSpriteRenderer(BattleScene.Instance.ProtectedOpponentAttackSprite, 0f, 0.2f).setOnComplete(() =>
             {
                 BattleScene.Instance.ProtectedOpponentAttackSprite.gameObject.SetActive(false);
             });
         }
         if (BattleScene.Instance.BlockedOpponentAttackSprite.gameObject.activeSelf)
         {
-            SyvoVia.AlphaSpriteRenderer(BattleScene.Instance.BlockedOpponentAttackSprite, 0f, 0.2f).setOnComplete(() =>
+            TweenUtils.AlphaSpriteRenderer(BattleScene.Instance.BlockedOpponentAttackSprite, 0f, 0.2f).setOnComplete(() =>
             {
                 BattleScene.Instance.BlockedOpponentAttackSprite.gameObject.SetActive(false);
             });

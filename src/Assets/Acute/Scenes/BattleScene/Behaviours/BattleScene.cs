@@ -1180,11 +1180,11 @@ public class BattleScene : MonoBehaviour
             if (BattleMng.Instance.CurrentBattle.BattleRuleID == ModesConfig.TOURNEY)
             {
                 leftRankingTitleText.text = T._("Tourney ranking");
-                leftRankingTimerText.text = T._("Ongoing tournament") + ": " + T._("Ends in") + " " + BradaRio.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow(), false);
+                leftRankingTimerText.text = T._("Ongoing tournament") + ": " + T._("Ends in") + " " + TextUtils.GetTimerTextFromSecondsLeft(TourneyMng.Instance.GetCurrentTournamentPeriodInSecondsFromNow(), false);
             }
             else if (BattleMng.Instance.CurrentBattle.BattleRuleID == ModesConfig.EFC)
             {
-                leftRankingTimerText.text = T._("EFC season ends in") + " " + BradaRio.GetTimerTextFromSecondsLeft(GameMng.Instance.ClientParameters.EfcSeasonEndTime, false);
+                leftRankingTimerText.text = T._("EFC season ends in") + " " + TextUtils.GetTimerTextFromSecondsLeft(GameMng.Instance.ClientParameters.EfcSeasonEndTime, false);
             }
 
             yield return new WaitForSecondsRealtime(1);
@@ -1196,7 +1196,7 @@ public class BattleScene : MonoBehaviour
     {
         LeanTween.cancel(leftRankingPanel);
 
-        SyvoVia.MoveAnchoredX(leftRankingPanel.GetComponent<RectTransform>(), isLeftRankingPanelFolded ? 0 : -900, 0.25f);
+        TweenUtils.MoveAnchoredX(leftRankingPanel.GetComponent<RectTransform>(), isLeftRankingPanelFolded ? 0 : -900, 0.25f);
 
         isLeftRankingPanelFolded = !isLeftRankingPanelFolded;
     }

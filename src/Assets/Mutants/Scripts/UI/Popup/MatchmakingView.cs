@@ -64,7 +64,7 @@ public class MatchmakingView : MonoBehaviour
             tweenID = -1;
         }
 
-        tweenID = SyvoVia.MoveAnchoredX(matchmakingGroup, 50.0f, .25f).setEase(LeanTweenType.easeOutQuad).setOnComplete(() => { tweenID = -1;}).id;
+        tweenID = TweenUtils.MoveAnchoredX(matchmakingGroup, 50.0f, .25f).setEase(LeanTweenType.easeOutQuad).setOnComplete(() => { tweenID = -1;}).id;
     }
 
     public void HideMatchmakingView()
@@ -75,7 +75,7 @@ public class MatchmakingView : MonoBehaviour
             tweenID = -1;
         }
 
-        tweenID = SyvoVia.MoveAnchoredX(matchmakingGroup, -1500.0f, .25f).setEase(LeanTweenType.easeOutQuad).setOnComplete(() => { tweenID = -1; gameObject.SetActive(false); }).id;
+        tweenID = TweenUtils.MoveAnchoredX(matchmakingGroup, -1500.0f, .25f).setEase(LeanTweenType.easeOutQuad).setOnComplete(() => { tweenID = -1; gameObject.SetActive(false); }).id;
     }
 
     private IEnumerator RefreshTimer()

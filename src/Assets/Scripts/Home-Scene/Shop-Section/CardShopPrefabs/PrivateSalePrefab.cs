@@ -77,7 +77,7 @@ public class PrivateSalePrefab : MonoBehaviour
             lvlCtrl++;
         }
 
-        priceText.text = BradaRio.GetCleanNumber(offer.Price);
+        priceText.text = TextUtils.GetCleanNumber(offer.Price);
 
         prismaticImg.gameObject.SetActive(offer.State.Equals("p"));
         immortalImg.gameObject.SetActive(offer.State.Equals("i"));

@@ -75,7 +75,7 @@ public class PurchasesHistoryPrefab : MonoBehaviour
             lvlCtrl++;
         }
 
-        priceText.text = BradaRio.GetCleanNumber(offer.Price);
+        priceText.text = TextUtils.GetCleanNumber(offer.Price);
 
         prismaticImg.gameObject.SetActive(offer.State.Equals("p"));
         immortalImg.gameObject.SetActive(offer.State.Equals("i"));

@@ -62,7 +62,7 @@ public class ClubChatMng : MonoBehaviour
 
         API.DoSingleApiCall(new APICall("clubchat.send", new Dictionary<string, object>()
         {
-            { "message", BradaRio.Base64Encode(message) },
+            { "message", TextUtils.Base64Encode(message) },
             { "encoded", true },
         }, (data, errors) =>
         {

@@ -65,7 +65,7 @@ public class ResultInRiftUI : MonoBehaviour
     {
         fightsText.text = RiftMng.Instance.CurrentRift.FightsCount.ToString();
         stationsText.text = "<color=white>x</color><size=48>" + RiftMng.Instance.CurrentRift.Stage.StageNumber.ToString() + "</size>";
-        timestampText.text = BradaRio.GetTimerTextFromSecondsLeft((int)AcuteUtils.Timestamp - RiftMng.Instance.CurrentRift.DateCreation) + " ago";
+        timestampText.text = TextUtils.GetTimerTextFromSecondsLeft((int)AcuteUtils.Timestamp - RiftMng.Instance.CurrentRift.DateCreation) + " ago";
         victoriesText.text = "<color=white>x</color><size=48>" + RiftMng.Instance.CurrentRift.VictoriesCount.ToString() + "</size>";
         defeatsText.text = "<color=white>x</color><size=48>" + RiftMng.Instance.CurrentRift.DefeatsCount.ToString() + "</size>";
         drawLeftText.text = "<color=white>x</color><size=48>" + RiftMng.Instance.CurrentRift.PicksLeftCount.ToString() + "</size>";

@@ -228,7 +228,7 @@ public class OffersUI : MonoBehaviour {
 
     private void RefreshMoney()
     {
-        vallenoText.text = BradaRio.GetCleanNumber(PlayerMng.Instance.Player.Valleno);
+        vallenoText.text = TextUtils.GetCleanNumber(PlayerMng.Instance.Player.Valleno);
 	}
 
     public void OnPrismatic()

@@ -67,7 +67,7 @@ public class TWOFACodeInputView : MonoBehaviour
 		while (gameObject.activeSelf) {
 			if (cooldownTimestamp > AcuteUtils.Timestamp) {
 				sendCodeBtn.interactable = false;
-				codeSendTimerText.text = T._("Wait") + " " + BradaRio.GetTimerTextFromTimestamp(cooldownTimestamp);
+				codeSendTimerText.text = T._("Wait") + " " + TextUtils.GetTimerTextFromTimestamp(cooldownTimestamp);
 			} else {
 				codeSendTimerText.text = T._("Receive a 2FA code");
 				sendCodeBtn.interactable = true;

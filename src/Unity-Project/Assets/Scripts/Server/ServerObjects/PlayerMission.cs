@@ -74,7 +74,7 @@ public class PlayerMission : ServerObject {
 		} else if(key.Equals("prizesDescription")) {
 			prizesDescription = new List<string>();
 			foreach(object json in value as List<object>) {
-				prizesDescription.Add(BradaRio.GenerateLinksWithTag(json.ToString()));
+				prizesDescription.Add(TextUtils.GenerateLinksWithTag(json.ToString()));
 			}
 		} else if(key.Equals("mission")) {
 			mission = new Mission(new Data(value));

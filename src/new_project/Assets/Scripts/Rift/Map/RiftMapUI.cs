@@ -505,7 +505,7 @@ public class RiftMapUI : MonoBehaviour
             objectivesBtn.gameObject.SetActive(true);
             exitBtn.gameObject.SetActive(true);
 
-            SyvoVia.MoveAnchoredX(topZoneGroup, 50, 0.75f).setEase(LeanTweenType.easeOutCubic).setOnComplete(() =>
+            TweenUtils.MoveAnchoredX(topZoneGroup, 50, 0.75f).setEase(LeanTweenType.easeOutCubic).setOnComplete(() =>
             {
                 RiftMng.Instance.RiftPlayer.SetData(RiftMng.Instance.CurrentRift.FirstMapPath.RiftPlayerData);
 
@@ -532,7 +532,7 @@ public class RiftMapUI : MonoBehaviour
 
                         }
 
-                        SyvoVia.FillImg(levelBarImg, 1f, 0.33f).setOnComplete(() =>
+                        TweenUtils.FillImg(levelBarImg, 1f, 0.33f).setOnComplete(() =>
                         {
                             levelUpText.transform.localScale = Vector3.zero;
                             levelUpText.gameObject.SetActive(true);
@@ -542,7 +542,7 @@ public class RiftMapUI : MonoBehaviour
                                 LeanTween.scale(levelUpText.gameObject, Vector3.zero, 0.5f).setEase(LeanTweenType.easeInBack).setOnComplete(() =>
                                 {
                                     levelUpText.gameObject.SetActive(false);
-                                    SyvoVia.FillImg(levelBarImg, (float)RiftMng.Instance.RiftPlayer.CurrentLevelXP / (float)RiftMng.Instance.RiftPlayer.NextLevelXP, 0.33f);
+                                    TweenUtils.FillImg(levelBarImg, (float)RiftMng.Instance.RiftPlayer.CurrentLevelXP / (float)RiftMng.Instance.RiftPlayer.NextLevelXP, 0.33f);
                                 });
                             });
                         });
@@ -564,7 +564,7 @@ public class RiftMapUI : MonoBehaviour
                             }
                         }
 
-                        SyvoVia.FillImg(levelBarImg, (float)RiftMng.Instance.RiftPlayer.CurrentLevelXP / (float)RiftMng.Instance.RiftPlayer.NextLevelXP, 0.33f);
+                        TweenUtils.FillImg(levelBarImg, (float)RiftMng.Instance.RiftPlayer.CurrentLevelXP / (float)RiftMng.Instance.RiftPlayer.NextLevelXP, 0.33f);
                     }
                 });
             });
@@ -589,7 +589,7 @@ public class RiftMapUI : MonoBehaviour
 
         maskTransform.sizeDelta = new Vector2(0, maskTransform.sizeDelta.y);
 
-        SyvoVia.MoveAnchoredX(topZoneGroup, -1200f, 0.75f).setEase(LeanTweenType.easeInCubic);
+        TweenUtils.MoveAnchoredX(topZoneGroup, -1200f, 0.75f).setEase(LeanTweenType.easeInCubic);
 
         visibilityText.GetComponent<Translatable>().X_Start("").Translate();
         goToCenterButton.SetActive(false);

@@ -139,15 +139,15 @@ public class PlayView : View
             {
                 if(NewsMng.Instance.LiveNews.Count > 0)
                 {
-                    textScroll1.text = BradaRio.GenerateLinksWithTag(NewsMng.Instance.LiveNews[0]).Replace("\n", " ");
+                    textScroll1.text = TextUtils.GenerateLinksWithTag(NewsMng.Instance.LiveNews[0]).Replace("\n", " ");
                     if (NewsMng.Instance.LiveNews.Count > 1)
-                        textScroll2.text = BradaRio.GenerateLinksWithTag(NewsMng.Instance.LiveNews[1]).Replace("\n", " ");
+                        textScroll2.text = TextUtils.GenerateLinksWithTag(NewsMng.Instance.LiveNews[1]).Replace("\n", " ");
                     else
-                        textScroll2.text = BradaRio.GenerateLinksWithTag(NewsMng.Instance.LiveNews[0]).Replace("\n", " ");
+                        textScroll2.text = TextUtils.GenerateLinksWithTag(NewsMng.Instance.LiveNews[0]).Replace("\n", " ");
                     if (NewsMng.Instance.LiveNews.Count > 2)
-                        textScroll3.text = BradaRio.GenerateLinksWithTag(NewsMng.Instance.LiveNews[2]).Replace("\n", " ");
+                        textScroll3.text = TextUtils.GenerateLinksWithTag(NewsMng.Instance.LiveNews[2]).Replace("\n", " ");
                     else
-                        textScroll3.text = BradaRio.GenerateLinksWithTag(NewsMng.Instance.LiveNews[0]).Replace("\n", " ");
+                        textScroll3.text = TextUtils.GenerateLinksWithTag(NewsMng.Instance.LiveNews[0]).Replace("\n", " ");
                 }
 
                 LeanTween.delayedCall(1.0f, () =>
@@ -198,9 +198,9 @@ public class PlayView : View
         Tweener moveDown = null;
         if (titleBackgroundRT != null)
         {
-            moveDown = SyvoVia.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true, Ease.OutQuad);
+            moveDown = TweenUtils.MoveAnchorYByHeight(titleBackgroundRT, animationSpeed, true, Ease.OutQuad);
         }
-        Tweener moveIn = SyvoVia.MoveAnchorXByWidth(titleRT, animationSpeed, true, Ease.OutQuad);
+        Tweener moveIn = TweenUtils.MoveAnchorXByWidth(titleRT, animationSpeed, true, Ease.OutQuad);
 
         Sequence sequence = DOTween.Sequence();
         if (moveDown != null)

@@ -7,36 +7,36 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-public static class BradaRio
+public static class TextUtils
 {
 	public static string GetMoneyNumber(long number, float size = 24f)
 	{
 		if (number >= 1000000000000000L)
 		{
-			return BradaRio.GetCleanNumber((float)number / 1E+15f) + "<size=" + size + ">Q</size>";
+			return TextUtils.GetCleanNumber((float)number / 1E+15f) + "<size=" + size + ">Q</size>";
 		}
 		if (number >= 1000000000000L)
 		{
-			return BradaRio.GetCleanNumber((float)number / 1E+12f) + "<size=" + size + ">T</size>";
+			return TextUtils.GetCleanNumber((float)number / 1E+12f) + "<size=" + size + ">T</size>";
 		}
 		if (number >= 1000000000L)
 		{
-			return BradaRio.GetCleanNumber((float)number / 1E+09f) + "<size=" + size + ">B</size>";
+			return TextUtils.GetCleanNumber((float)number / 1E+09f) + "<size=" + size + ">B</size>";
 		}
 		if (number >= 1000000L)
 		{
-			return BradaRio.GetCleanNumber((float)number / 1E+06f) + "<size=" + size + ">M</size>";
+			return TextUtils.GetCleanNumber((float)number / 1E+06f) + "<size=" + size + ">M</size>";
 		}
 		if (number >= 10000L)
 		{
-			return BradaRio.GetCleanNumber((float)number / 1000f) + "<size=" + size + ">K</size>";
+			return TextUtils.GetCleanNumber((float)number / 1000f) + "<size=" + size + ">K</size>";
 		}
-		return BradaRio.GetCleanNumber(number);
+		return TextUtils.GetCleanNumber(number);
 	}
 
 	public static string GetCleanNumber(this int number)
 	{
-		return BradaRio.GetCleanNumber((long)number);
+		return TextUtils.GetCleanNumber((long)number);
 	}
 
 	public static string GetCleanNumber(float number)
@@ -56,7 +56,7 @@ public static class BradaRio
 
 	public static string GetTimerTextFromTimestamp(this long timestamp, bool fullText = false, int customSize = -1, bool includeDays = false)
 	{
-		return BradaRio.GetTimerTextFromSecondsLeft(timestamp - AcuteUtils.Timestamp, fullText, customSize, includeDays);
+		return TextUtils.GetTimerTextFromSecondsLeft(timestamp - AcuteUtils.Timestamp, fullText, customSize, includeDays);
 	}
 
     public static string GetTimerTextFromSecondsLeft(long seconds, bool fullText = false, int customSize = -1, bool includeDays = false)
@@ -171,7 +171,7 @@ public static class BradaRio
                 case "player":
                 {
                     string playerId = match.Groups[2].Value;
-                    string playerName = BradaRio.Base64Decode(match.Groups[3].Value);
+                    string playerName = TextUtils.Base64Decode(match.Groups[3].Value);
                     s = s.Replace(string.Concat(new string[]
                     {
                         match.Groups[1].Value,
@@ -190,7 +190,7 @@ public static class BradaRio
                         match.Groups[2].Value,
                         ":",
                         match.Groups[3].Value
-                    }), BradaRio.Base64Decode(match.Groups[3].Value));
+                    }), TextUtils.Base64Decode(match.Groups[3].Value));
                     break;
                 case "mission":
                     s = s.Replace(string.Concat(new string[]
@@ -200,7 +200,7 @@ public static class BradaRio
                         match.Groups[2].Value,
                         ":",
                         match.Groups[3].Value
-                    }), BradaRio.Base64Decode(match.Groups[3].Value));
+                    }), TextUtils.Base64Decode(match.Groups[3].Value));
                     break;
                 case "tutorial":
                     s = s.Replace(string.Concat(new string[]
@@ -210,12 +210,12 @@ public static class BradaRio
                         match.Groups[2].Value,
                         ":",
                         match.Groups[3].Value
-                    }), BradaRio.Base64Decode(match.Groups[3].Value));
+                    }), TextUtils.Base64Decode(match.Groups[3].Value));
                     break;
                 case "character":
                 {
                     string cardId = match.Groups[2].Value;
-                    string cardName = BradaRio.Base64Decode(match.Groups[3].Value);
+                    string cardName = TextUtils.Base64Decode(match.Groups[3].Value);
                     s = s.Replace(string.Concat(new string[]
                     {
                         match.Groups[1].Value,
@@ -248,7 +248,7 @@ public static class BradaRio
                         match.Groups[2].Value,
                         ":",
                         match.Groups[3].Value
-                    }), BradaRio.Base64Decode(match.Groups[3].Value));
+                    }), TextUtils.Base64Decode(match.Groups[3].Value));
                     break;
                 case "event":
                     s = s.Replace(string.Concat(new string[]
@@ -258,12 +258,12 @@ public static class BradaRio
                         match.Groups[2].Value,
                         ":",
                         match.Groups[3].Value
-                    }), BradaRio.Base64Decode(match.Groups[3].Value));
+                    }), TextUtils.Base64Decode(match.Groups[3].Value));
                     break;
                 case "spotpost":
                 {
                     string postId = match.Groups[2].Value;
-                    string postTitle = BradaRio.Base64Decode(match.Groups[3].Value);
+                    string postTitle = TextUtils.Base64Decode(match.Groups[3].Value);
                     s = s.Replace(string.Concat(new string[]
                     {
                         match.Groups[1].Value,
@@ -277,7 +277,7 @@ public static class BradaRio
                 case "forumsubject":
                 {
                     string subjectId = match.Groups[2].Value;
-                    string subjectTitle = BradaRio.Base64Decode(match.Groups[3].Value);
+                    string subjectTitle = TextUtils.Base64Decode(match.Groups[3].Value);
                     s = s.Replace(string.Concat(new string[]
                     {
                         match.Groups[1].Value,
@@ -293,7 +293,7 @@ public static class BradaRio
                     {
                         string[] array = match.Groups[1].Value.Split(':');
                         string messageId = match.Groups[2].Value;
-                        string messageTitle = BradaRio.Base64Decode(match.Groups[3].Value);
+                        string messageTitle = TextUtils.Base64Decode(match.Groups[3].Value);
                         s = s.Replace(string.Concat(new string[]
                         {
                             match.Groups[1].Value,
@@ -353,7 +353,7 @@ public static class BradaRio
             .Replace("icon:savage", "<sprite name=savage>")
             .Replace("icon:goldensavage", "<sprite name=goldensavage>")
             .Replace("icon:rampage", "<sprite name=rampage>");
-        return WebUtility.HtmlDecode(BradaRio.ParseHTMLLinks(BradaRio.HTMLToStringWithLinks(s.Replace("&nbsp;", " "))));
+        return WebUtility.HtmlDecode(TextUtils.ParseHTMLLinks(TextUtils.HTMLToStringWithLinks(s.Replace("&nbsp;", " "))));
     }
 
     public static string HTMLToStringWithLinks(string html)

@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-public static class SyvoVia
+public static class TweenUtils
 {
 	public static LTDescr MoveAnchoredX(RectTransform rT, float endPosX, float duration)
 	{
@@ -175,7 +175,7 @@ public static class SyvoVia
 			{
 				duration = Mathf.Abs(to - from) * 0.05f;
 			}
-			Coroutines.FreeStart(SyvoVia.OnTweenLong(from, to, duration, onUpdate, onComplete));
+			Coroutines.FreeStart(TweenUtils.OnTweenLong(from, to, duration, onUpdate, onComplete));
 		}
 		else if (onComplete != null)
 		{
