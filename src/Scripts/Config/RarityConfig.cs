@@ -19,18 +19,25 @@ public class RarityConfig : MonoBehaviour {
 			case "p": 
 				states.Remove("");
 				return states ;
+			case "s": 
+				states.Remove("");
+				states.Remove("p");
+				return states ;
 			case "m1": 
 				states.Remove("");
 				states.Remove("p");
+				states.Remove("s");
 				return states ;
 			case "m2": 
 				states.Remove("");
 				states.Remove("p");
+				states.Remove("s");
 				states.Remove("m1");
 				return states ;
 			case "m3": 
 				states.Remove("");
 				states.Remove("p");
+				states.Remove("s");
 				states.Remove("m1");
 				states.Remove("m2");
 				return states ;

@@ -9,6 +9,7 @@ public class MontanaKOEffect : KOEffect
         koGameObject.GetComponent<ParticleSystem>().Play();
         SoundMng.Instance.PlaySFX("ko_montana");
         LeanTween.delayedCall(koDuration - 1f, () => {
+            UnityEngine.Object.Destroy(affectedCard);
             if (isTargetPlayer)
                 BattleScene.Instance.PlayerInBattleUI.RemoveLife(BattleMng.Instance.CurrentBattle.Player.Life);
             else

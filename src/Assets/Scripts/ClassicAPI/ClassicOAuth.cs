@@ -101,6 +101,10 @@ public class ClassicOAuth
     public string BuildOAuthParams()
     {
         string oauthParams = "";
+        this.oauthNonce = GetNonce();
+        this.oauthTimeStamp = GetTimestamp();
+        urlParamsDictionary[Uri.EscapeDataString("oauth_nonce")] = Uri.EscapeDataString(this.oauthNonce);
+        urlParamsDictionary[Uri.EscapeDataString("oauth_timestamp")] = Uri.EscapeDataString(this.oauthTimeStamp);
         foreach (KeyValuePair<string, string> pair in urlParamsDictionary)
         {
             oauthParams += pair.Key + "=\"" + pair.Value + "\",";

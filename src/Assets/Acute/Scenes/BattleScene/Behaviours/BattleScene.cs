@@ -1203,7 +1203,7 @@ public class BattleScene : MonoBehaviour
 
     public void GetShortRanking(Action<List<ResultRankingLine>> onRankingLoaded)
     {
-        APICall call = new APICall("rankings.getShort", new Dictionary<string, System.Object>() { { "ranking", "tourney" } }, (data, errors) =>
+        APICall call = new APICall("rankings.getShort", new Dictionary<string, System.Object>() { { "ranking", BattleMng.Instance.CurrentBattle.BattleRuleID == ModesConfig.EFC ? "efc" : "tourney" } }, (data, errors) =>
         {
             if (errors != null && errors.HasErrors())
             {
